@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityStandardAssets.Utility;
+
+namespace Dollhouse
+{
+    /// <summary>
+    /// Puzzle of finding Emily: only the Emily farthest from this puzzle is used, and arrows in
+    /// nearby rooms point back along shortest paths toward her.
+    /// </summary>
+    public class PrisonPuzzle : PuzzleController
+    {
+        [Header("Prison Puzzle Variables")]
+        [SerializeField]
+        private GameObject puzzleRoomEmily;
+
+        [SerializeField]
+        private AutoMoveAndRotate spinning;
+
+        [SerializeField]
+        private GameObject directionIndicator;
+
+        private List<GameObject> spawnedIndicators;
+
+        private EmilyPuzzleController emily;
+
+        private float percentShow = 0.3f;
+
+        private void Awake()
+        {
+            Animator[] componentsInChildren = GetComponentsInChildren<Animator>();
+            foreach (Animator animator in componentsInChildren)
+            {
+                if (animator.enabled)
+                {
+                    // Random start offsets keep the idle animations of several characters out of
+                    // step with each other.
+                    animator.PlayInFixedTime("Idle_other", 0, UnityEngine.Random.Range(0f, 5f));
+                }
+            }
+        }
+
+        protected override void _Setup()
+        {
+            puzzleCompleted = false;
+            puzzleRoomEmily.SetActive(value: true);
+            spinning.enabled = true;
+            EmilyPuzzleController[] array = UnityEngine.Object.FindObjectsOfType<EmilyPuzzleController>();
+            foreach (EmilyPuzzleController emilyPuzzleController in array)
+            {
+                emilyPuzzleController.HideEmily();
+            }
+            if (array.Length > 0)
+            {
+                // Starting at -1 makes the first candidate always win, even at distance 0. Ties
+                // keep the earlier entry, and with no candidates emily stays null.
+                float num = -1f;
+                float num2 = 0f;
+                for (int j = 0; j < array.Length; j++)
+                {
+                    num2 = Vector3.Distance(base.transform.position, array[j].transform.position);
+                    if (num2 > num)
+                    {
+                        num = num2;
+                        emily = array[j];
+                    }
+                }
+            }
+            SpawnIndicators();
+        }
+
+        /// <summary>
+        /// Breadth-first search from Emily's map node. Each reached node gets one hidden arrow
+        /// placed at a random nav node of that room, at height 0.1.
+        /// </summary>
+        private void SpawnIndicators()
+        {
+            Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(emily.transform.position);
+            HashSet<Mapgen.MapNode> hashSet = new HashSet<Mapgen.MapNode>();
+            LinkedList<Mapgen.MapNode> linkedList = new LinkedList<Mapgen.MapNode>();
+            Dictionary<Mapgen.MapNode, int> dictionary = new Dictionary<Mapgen.MapNode, int>();
+            Dictionary<Mapgen.MapNode, GameObject> dictionary2 = new Dictionary<Mapgen.MapNode, GameObject>();
+            spawnedIndicators = new List<GameObject>();
+            linkedList.AddLast(mapNode);
+            dictionary.Add(mapNode, 0);
+            while (linkedList.Count > 0)
+            {
+                Mapgen.MapNode mapNode2 = linkedList.First();
+                linkedList.RemoveFirst();
+                // A node can be queued several times because neighbours are added without a check;
+                // the visited set makes each node expand only once.
+                if (hashSet.Contains(mapNode2))
+                {
+                    continue;
+                }
+                hashSet.Add(mapNode2);
+                int num = dictionary[mapNode2];
+                foreach (Mapgen.NodeConnector connected in mapNode2.connected)
+                {
+                    Mapgen.MapNode mapNode3 = connected.to;
+                    linkedList.AddLast(mapNode3);
+                    int num2 = num + 1;
+                    GameObject gameObject;
+                    if (!dictionary2.ContainsKey(mapNode3))
+                    {
+                        gameObject = UnityEngine.Object.Instantiate(directionIndicator);
+                        List<Mapgen.NavNode> navNodes = _api.mapgen.GetMapNodeModelController(mapNode3).navNodes;
+                        Vector3 position = navNodes[UnityEngine.Random.Range(0, navNodes.Count)].transform.position;
+                        position.y = 0.1f;
+                        gameObject.transform.localPosition = position;
+                        dictionary2[mapNode3] = gameObject;
+                        spawnedIndicators.Add(gameObject);
+                        gameObject.SetActive(value: false);
+                    }
+                    else
+                    {
+                        gameObject = dictionary2[mapNode3];
+                    }
+                    // Since the search is breadth-first, the first distance recorded is already
+                    // the shortest. The arrow is aimed from its room's centre toward the neighbour
+                    // one step closer to Emily, then moved back to its spawn point.
+                    if (!dictionary.ContainsKey(mapNode3) || num2 < dictionary[mapNode3])
+                    {
+                        dictionary[mapNode3] = num2;
+                        Vector3 position2 = gameObject.transform.position;
+                        gameObject.transform.position = _api.mapgen.MapSpaceToWorldSpace(mapNode3);
+                        gameObject.transform.LookAt(_api.mapgen.MapSpaceToWorldSpace(mapNode2));
+                        gameObject.transform.position = position2;
+                    }
+                }
+            }
+        }
+
+        public override void _StartPuzzle()
+        {
+            puzzleStarted = true;
+            puzzleRoomEmily.SetActive(value: false);
+            spinning.enabled = false;
+            // Seeding with the map seed makes the same roughly 30% of arrows show every time the
+            // map is played, so a loaded game shows the same arrows. This also reseeds the global
+            // Random for every later caller.
+            UnityEngine.Random.InitState(_api.mapgen.Settings.seed);
+            foreach (GameObject spawnedIndicator in spawnedIndicators)
+            {
+                if (UnityEngine.Random.value < percentShow)
+                {
+                    spawnedIndicator.SetActive(value: true);
+                }
+            }
+            emily.StartPuzzle();
+            if (todoCounter != null)
+            {
+                todoCounter.text = "x1";
+            }
+        }
+
+        public override void PuzzleCheckCompletion()
+        {
+            if (!puzzleCompleted && emily != null)
+            {
+                puzzleCompleted = emily.complete;
+                if (puzzleCompleted)
+                {
+                    CompletePuzzleProcess(playAudio: false);
+                }
+            }
+        }
+
+        protected override void _PuzzleCleanup()
+        {
+            for (int i = 0; i < spawnedIndicators.Count; i++)
+            {
+                spawnedIndicators[i].gameObject.SetActive(value: false);
+            }
+            spinning.enabled = true;
+        }
+
+        public override void PenalizeProcess()
+        {
+        }
+
+        protected override PuzzleSaveState _GenerateSaveState()
+        {
+            PuzzlePieceState[] states = new PuzzlePieceState[0];
+            return new PuzzleSaveState(puzzleStarted, puzzleCompleted, states, curRoomID);
+        }
+
+        /// <summary>
+        /// The base class has already copied started and completed from the save, so these branches
+        /// reflect the loaded values.
+        /// </summary>
+        protected override void _LoadSaveState(PuzzleSaveState state)
+        {
+            if (puzzleCompleted)
+            {
+                for (int i = 0; i < spawnedIndicators.Count; i++)
+                {
+                    spawnedIndicators[i].gameObject.SetActive(value: false);
+                }
+                puzzleRoomEmily.SetActive(value: true);
+                spinning.enabled = true;
+                CompletePuzzleControl();
+            }
+            else if (puzzleStarted)
+            {
+                puzzleRoomEmily.SetActive(value: false);
+                spinning.enabled = false;
+                UnityEngine.Random.InitState(_api.mapgen.Settings.seed);
+                foreach (GameObject spawnedIndicator in spawnedIndicators)
+                {
+                    if (UnityEngine.Random.value < percentShow)
+                    {
+                        spawnedIndicator.SetActive(value: true);
+                    }
+                }
+                if (todoCounter != null)
+                {
+                    todoCounter.text = "x1";
+                }
+                emily.StartPuzzle();
+            }
+        }
+
+        protected override void _ReloadSaveState(PuzzleSaveState state)
+        {
+            if (puzzleStarted && !puzzleCompleted)
+            {
+                puzzleRoomEmily.SetActive(value: false);
+                spinning.enabled = false;
+                emily.StartPuzzle();
+                if (todoCounter != null)
+                {
+                    todoCounter.text = "x1";
+                }
+            }
+        }
+
+        public override List<Vector3> GetPuzzlePieces()
+        {
+            List<Vector3> list = new List<Vector3>();
+            list.Add(emily.transform.position);
+            return list;
+        }
+
+        public override int[] GetPuzzleCompletenessCount()
+        {
+            // Completeness is shown as {done, total}: zero found out of one.
+            return new int[2]
+            {
+                0,
+                1
+            };
+        }
+    }
+}

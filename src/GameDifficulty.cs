@@ -1,0 +1,10 @@
+/// <summary>
+/// Internal, so it is visible only inside this assembly.
+/// </summary>
+internal enum GameDifficulty
+{
+	EASY,
+	NORMAL,
+	ORIGINAL,
+	DIRECTORS_CUT
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Tga is 0, so an unset format reads as Tga.
+/// </summary>
+public enum IMGFormat
+{
+	Tga,
+	Jpg
+}

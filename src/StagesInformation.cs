@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[System.Serializable]
+public class StagesInformation {
+	public string id;
+	public int levelNum;
+	public string titleName;
+
+	public int bestScore;
+}

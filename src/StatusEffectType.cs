@@ -1,0 +1,21 @@
+/// <summary>
+/// UNKNOWN is 0, so default(StatusEffectType) is UNKNOWN.
+/// </summary>
+public enum StatusEffectType
+{
+	UNKNOWN,
+	CANNOT_ATTACK,
+	PROTECTION,
+	NO_FOCUS,
+	DIRECT_DISABLED,
+	FOCUSED,
+	HIDDEN,
+	INFECETED,
+	INFINITE_FLASH,
+	INFINITE_FOCUS,
+	POISONED,
+	REVEALED,
+	REVERSE_CONTROLS,
+	SLOWED,
+	VIRUS
+}
