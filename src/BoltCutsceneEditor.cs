@@ -1,6 +1,5 @@
 using UnityEngine;
 using Dollhouse;
-using Dollhouse.Constants;
 
 /// <summary>
 /// Base class for the film editor's bonus rules. Each subclass sets its BonusRequirementType in its

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using BasicResources;
 using Dollhouse;
 using JetBrains.Annotations;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Dollhouse.UI;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using AssetBundles;
-using BoltInternal;
 using InControl;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BitStrap;
 
 /// <summary>
 /// Girl that can only exist in single player; touching her completes the encounter by hurting and

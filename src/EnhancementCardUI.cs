@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using PumpkinUI;
 using Dollhouse.AI;
-using PumpkinUtilities;
-using PumpkinGame;
 
 public class EnhancementCardUI : MonoBehaviour 
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BitStrap;
 
 /// <summary>
 /// Camera prop the player aims at; the glow shows it is interactable, and Interact forwards to

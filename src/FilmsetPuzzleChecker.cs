@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BitStrap;
 
 /// <summary>
 /// One photo spot. A countdown starts when its camera is used, and the photo succeeds if, when the

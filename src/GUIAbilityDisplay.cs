@@ -6,5 +6,8 @@ public enum GUIAbilityDisplay
 	LUCID,
 	CHALK,
 	REEL,
-	MONSTER
+	MONSTER,
+	// Other names the HUD code uses for the abilities (LUCID) list.
+	NORMAL = LUCID,
+	ABILITY = LUCID
 }

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Dollhouse;
 using Dollhouse.Mapgen;
@@ -74,7 +73,7 @@ public class GUIController : MonoBehaviour {
 
 	[Serializable]
 	public class KeyboardIconMapping {
-		public Key key;
+		public InControl.Key key;
 		public string icon;
 	}
 

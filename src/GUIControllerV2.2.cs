@@ -292,7 +292,7 @@ public partial class GUIControllerV2 : MonoBehaviour
         }
     }
 
-    public void UpdateCleansedAbilityDisplay(bool animate = true)
+    public void UpdateCleansedAbilityDisplay(bool enable = true)
     {
         // Any running width animation is stopped first, so two coroutines never drive the panel
         // width at once.
@@ -301,7 +301,7 @@ public partial class GUIControllerV2 : MonoBehaviour
             StopCoroutine(updateCleanseAbilitiesList);
         }
 
-        if (animate)
+        if (enable)
         {
             updateCleanseAbilitiesList = _UpdateCleansedAbilityDisplay();
             StartCoroutine(updateCleanseAbilitiesList);
@@ -479,7 +479,7 @@ public partial class GUIControllerV2 : MonoBehaviour
         }
     }
 
-    public void ShowMasterKey(bool showing)
+    public void ShowMasterKey(bool show)
     {
         if (questItemImage != null)
         {
@@ -490,7 +490,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 
         if (masterKeySection != null)
         {
-            if (showing)
+            if (show)
             {
                 masterKeySection.alpha = 1;
             }
@@ -587,11 +587,11 @@ public partial class GUIControllerV2 : MonoBehaviour
         }
     }
 
-    public void ShowRecordingsSection(bool isShow)
+    public void ShowRecordingsSection(bool show)
     {
         if (recordingResourceSection != null)
         {
-            recordingResourceSection.gameObject.SetActive(isShow);
+            recordingResourceSection.gameObject.SetActive(show);
         }
     }
 
@@ -609,19 +609,19 @@ public partial class GUIControllerV2 : MonoBehaviour
         }
     }
 
-    public void ShowFinalTapeSection(bool toShow)
+    public void ShowFinalTapeSection(bool show)
     {
         if (finalTapeSection != null)
         {
-            finalTapeSection.gameObject.SetActive(toShow);
+            finalTapeSection.gameObject.SetActive(show);
         }
     }
 
-    public void ShowMpRecordingSection(bool toShow)
+    public void ShowMpRecordingSection(bool show)
     {
         if (recordingMPResourcesSection != null)
         {
-            recordingMPResourcesSection.gameObject.SetActive(toShow);
+            recordingMPResourcesSection.gameObject.SetActive(show);
         }
     }
 

@@ -749,7 +749,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 		}
 	}
 
-	public void SetAbilityAvailable(bool isAv)
+	public void SetAbilityAvailable(bool on)
 	{
 	}
 
@@ -783,9 +783,9 @@ public partial class GUIControllerV2 : MonoBehaviour
 			}
 		}
 
-		if (resourceCounters[(int)GUIResourceType.COLLECT].counterIcon != null)
+		if (resourceCounters[(int)GUICounterType.REEL].counterIcon != null)
 		{
-			Vector3 fullRot = resourceCounters[(int)GUIResourceType.COLLECT].counterIcon.rectTransform.localEulerAngles;
+			Vector3 fullRot = resourceCounters[(int)GUICounterType.REEL].counterIcon.rectTransform.localEulerAngles;
 			if (isPlaying)
 			{
 				// Spins the collect counter at 360 degrees per second while playing. Stopping
@@ -796,7 +796,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 			{
 				fullRot.z = 0f;
 			}
-			resourceCounters[(int)GUIResourceType.COLLECT].counterIcon.rectTransform.localEulerAngles = fullRot;
+			resourceCounters[(int)GUICounterType.REEL].counterIcon.rectTransform.localEulerAngles = fullRot;
 		}
 	}
 
@@ -815,11 +815,11 @@ public partial class GUIControllerV2 : MonoBehaviour
 	}
 
 	// shows HUD icon hint for charge abilities
-	public void SetNextSelectionHotkeySection(bool toShow)
+	public void SetNextSelectionHotkeySection(bool show)
 	{
 		if (nextSelectionHotkeySection != null)
 		{
-			nextSelectionHotkeySection.SetActive(toShow);
+			nextSelectionHotkeySection.SetActive(show);
 		}
 	}
 

@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Dollhouse;
 using Dollhouse.PlayerController;
-using Dollhouse.MapPieces;
 using Bolt;
 using TMPro;
-using DilmerGames.Core.Singletons;
 
 public partial class GUIControllerV2 : MonoBehaviour {
 
@@ -161,9 +159,9 @@ public partial class GUIControllerV2 : MonoBehaviour {
 		}
 	}
 
-	public void ShowDetectiveScanIcon(bool showing) { //shows the 'detective scan' Icon
+	public void ShowDetectiveScanIcon(bool show) { //shows the 'detective scan' Icon
 		if (detectiveScanIndicatorIcon != null) {
-			detectiveScanIndicatorIcon.gameObject.SetActive(showing);
+			detectiveScanIndicatorIcon.gameObject.SetActive(show);
 		}
 	}
 	public void DisplayUseAbilityHotkey(bool toShow) { //shows the 'use ability' instruction cue
@@ -465,8 +463,8 @@ public partial class GUIControllerV2 : MonoBehaviour {
 		}
 	}
 	
-	public void SetSightSwapLockManni(bool show) { //sets whether sight swap is locked
-		sightswapManniLock = show;
+	public void SetSightSwapLockManni(bool lockSwap) { //sets whether sight swap is locked
+		sightswapManniLock = lockSwap;
 	}
 
 	public void LockFlash() {
@@ -855,7 +853,7 @@ public partial class GUIControllerV2 : MonoBehaviour {
 		}
 	}
 	
-	public void SetScanBar(float cur, float max) {
+	public void SetScanBar(float cur, float max = 1f) {
 		//filling the bar
 		if (scanFillBarImage != null) {
 			if (max > 0) {

@@ -716,11 +716,11 @@ public partial class GUIControllerV2 : MonoBehaviour
 		}
 	}
 
-	public void SetFatigueLock(bool toShow)
+	public void SetFatigueLock(bool on)
 	{
 		if (this.fatigueLockIcon != null)
 		{
-			this.fatigueLockIcon.gameObject.SetActive(toShow);
+			this.fatigueLockIcon.gameObject.SetActive(on);
 		}
 	}
 

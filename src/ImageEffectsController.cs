@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.PostProcessing.Utilities;
 using Dollhouse.PlayerController;
 using Dollhouse;
 using System.Collections;

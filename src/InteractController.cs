@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.AI;
 using Dollhouse;
 using Dollhouse.AI;
+using Mapgen = Dollhouse.Mapgen;
 
 public class InteractController : MonoBehaviour {
 

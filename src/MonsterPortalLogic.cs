@@ -1,9 +1,5 @@
 using UnityEngine;
-using PumpkinUtilities;
-using PumpkinUI;
-using PumpkinGame;
 using Dollhouse.AI;
-using Dollhouse.Player;
 
 public class MonsterPortalLogic : MonoBehaviour 
 {

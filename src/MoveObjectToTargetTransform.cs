@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Path.Events;
-using Path.Audio;
 
 public class MoveObjectToTargetTransform : MonoBehaviour
 {

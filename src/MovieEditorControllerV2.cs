@@ -3925,8 +3925,8 @@ public class MovieEditorControllerV2 : MonoBehaviour
                     while (tempTypeUnique.Contains(j) || countDic[(BonusPiecesType)j] == 0);
 
                     tempTypeUnique.Add(j);
-                    ((BonusRequirementMinimumCount)tempRequirement).a = (BonusPiecesType)j;
-                    ((BonusRequirementMinimumCount)tempRequirement).c = Random.Range(1, countDic[(BonusPiecesType)j]);
+                    ((BonusRequirementMinimumCount)tempRequirement).requiredType = (BonusPiecesType)j;
+                    ((BonusRequirementMinimumCount)tempRequirement).requiredCount = Random.Range(1, countDic[(BonusPiecesType)j]);
                     tempRequirement.SetStrings(localStrings);
                     break;
                 case 1: // At most
@@ -3944,8 +3944,8 @@ public class MovieEditorControllerV2 : MonoBehaviour
                     while (tempTargetUnique.Contains(j) || countDic[(BonusPiecesType)j] >= 5);
 
                     tempTargetUnique.Add(j);
-                    ((BonusRequirementMaximumCount)tempRequirement).a = (BonusPiecesType)j;
-                    ((BonusRequirementMaximumCount)tempRequirement).c = Random.Range(countDic[(BonusPiecesType)j], 5);
+                    ((BonusRequirementMaximumCount)tempRequirement).requiredType = (BonusPiecesType)j;
+                    ((BonusRequirementMaximumCount)tempRequirement).requiredCount = Random.Range(countDic[(BonusPiecesType)j], 5);
                     tempRequirement.SetStrings(localStrings);
                     break;
                 case 2: // Following
@@ -3964,8 +3964,8 @@ public class MovieEditorControllerV2 : MonoBehaviour
 
                     tempFollowUnique.Add(tempFollowList[j]);
                     string[] temps = tempFollowList[j].Split(';');
-                    ((BonusRequirementFollowing)tempRequirement).a = (BonusPiecesType)System.Enum.Parse(typeof(BonusPiecesType), temps[0]);
-                    ((BonusRequirementFollowing)tempRequirement).b = (BonusPiecesType)System.Enum.Parse(typeof(BonusPiecesType), temps[1]);
+                    ((BonusRequirementFollowing)tempRequirement).firstRequiredType = (BonusPiecesType)System.Enum.Parse(typeof(BonusPiecesType), temps[0]);
+                    ((BonusRequirementFollowing)tempRequirement).secondRequiredType = (BonusPiecesType)System.Enum.Parse(typeof(BonusPiecesType), temps[1]);
                     tempRequirement.SetStrings(localStrings);
                     break;
                 case 3: // Not Following
@@ -4002,8 +4002,8 @@ public class MovieEditorControllerV2 : MonoBehaviour
                     while (tempNotFollowUnique.Contains(tempFirst.ToString() + tempSecond.ToString()) || matching);
 
                     tempNotFollowUnique.Add(tempFirst.ToString() + tempSecond.ToString());
-                    ((BonusRequirementNotFollowing)tempRequirement).a = tempFirst;
-                    ((BonusRequirementNotFollowing)tempRequirement).b = tempSecond;
+                    ((BonusRequirementNotFollowing)tempRequirement).firstRequiredType = tempFirst;
+                    ((BonusRequirementNotFollowing)tempRequirement).secondRequiredType = tempSecond;
                     tempRequirement.SetStrings(localStrings);
                     break;
             }

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
 using Dollhouse;
-using Dollhouse.Localization;
 using Dollhouse.Multiplayer;
 using Dollhouse.Mapgen;
 

@@ -954,15 +954,15 @@ public class PauseMenuController : MonoBehaviour
             // outside the three known states are not counted.
             for (int i = 0; i < ps.invRecs.processedState.Length; i++)
             {
-                switch ((RecsProcessedState)ps.invRecs.processedState[i])
+                switch ((RecordingProcessedState)ps.invRecs.processedState[i])
                 {
-                    case RecsProcessedState.Purified:
+                    case RecordingProcessedState.Purified:
                         purified++;
                         break;
-                    case RecsProcessedState.Blacklisted:
+                    case RecordingProcessedState.Blacklisted:
                         blacklisted++;
                         break;
-                    case RecsProcessedState.Cleansed:
+                    case RecordingProcessedState.Cleanse:
                         cleansed++;
                         break;
                     default:
@@ -1104,7 +1104,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.keyAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.keyAugments[i], (int)PlayerItemType.Keys);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.keyAugments[i], (int)PlayerUpgradeType.KeyAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1112,7 +1112,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.chalkAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.chalkAugments[i], (int)PlayerItemType.Chalks);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.chalkAugments[i], (int)PlayerUpgradeType.ChalkAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1120,7 +1120,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.globeAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.globeAugments[i], (int)PlayerItemType.Globes);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.globeAugments[i], (int)PlayerUpgradeType.BottleAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1128,7 +1128,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.wardrobeAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.wardrobeAugments[i], (int)PlayerItemType.Wardrobe);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.wardrobeAugments[i], (int)PlayerUpgradeType.WardrobeAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1136,7 +1136,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.threatAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.threatAugments[i], (int)PlayerItemType.Threat);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.threatAugments[i], (int)PlayerUpgradeType.EyeAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1144,7 +1144,7 @@ public class PauseMenuController : MonoBehaviour
             }
             for (int i = 0; i < _api.progressData.equippedUpgrades.chargeAugments.Count; i++)
             {
-                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.chargeAugments[i], (int)PlayerItemType.Charge);
+                slotData = _api.upgradeData.GetAugmentFromID(_api.progressData.equippedUpgrades.chargeAugments[i], (int)PlayerUpgradeType.ChargeAugment);
                 if (slotData != null)
                 {
                     slotUpgrades.AddLast(slotData);
@@ -1209,7 +1209,7 @@ public class PauseMenuController : MonoBehaviour
                 if (loadoutInfo[loadoutSetSetup].details == string.Empty)
                     loadoutInfo[loadoutSetSetup].details = loadedSlotData.descContent;
 
-                if (loadedSlotData.type == PlayerItemType.Ability)
+                if (loadedSlotData.type == PlayerUpgradeType.AbilitiesUpgrade)
                 {
                     // Grab ability stats relating to cooldown and use cost
                     if(loadedSlotData.name == "Copy" && 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Bolt;
-using Bolt.Utils;
 using System.Collections;
 using Dollhouse;
 using Dollhouse.Mapgen;

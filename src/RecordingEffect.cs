@@ -517,7 +517,7 @@ public class RecordingEffect : MonoBehaviour
             MapRoom thisRoom;
             if (_api.mapgen.GetRoom(node.transform.position, out thisRoom))
             {
-                if (thisRoom.type != RoomType.Lounge)
+                if (thisRoom.type != MapRoomType.NormalRoom)
                 {
                     continue;
                 }

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PumpkinUI;
-using Path;
 
 public class SearchingIndicator : MonoBehaviour 
 {

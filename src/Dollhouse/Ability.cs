@@ -1,4 +1,3 @@
-using BoltInternal;
 using Dollhouse.AI;
 using Dollhouse.PlayerController;
 using System.Collections.Generic;

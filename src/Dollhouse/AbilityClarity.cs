@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Dollhouse;
 using Dollhouse.AI;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Dollhouse
 {

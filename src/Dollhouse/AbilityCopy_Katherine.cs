@@ -20,7 +20,7 @@ namespace Dollhouse
 			// ability's own CanIUse.
 			if (state.invBottles.lastUsedAbilityID > 1)
 			{
-				Ability ability = _api.abilities.GetAbility(state.invBottles.lastUsedAbilityID, -1, isRandom: false);
+				Ability ability = _api.abilities.GetAbility(state.invBottles.lastUsedAbilityID, -1, isMonster: false);
 				if (ability == null)
 				{
 					return false;
@@ -44,7 +44,7 @@ namespace Dollhouse
 			IPlayerState state = playerEntity.GetState<IPlayerState>();
 			if (state.invBottles.lastUsedAbilityID > 1)
 			{
-				Ability ability = _api.abilities.GetAbility(state.invBottles.lastUsedAbilityID, -1, isRandom: false);
+				Ability ability = _api.abilities.GetAbility(state.invBottles.lastUsedAbilityID, -1, isMonster: false);
 				if (ability == null)
 				{
 					return;

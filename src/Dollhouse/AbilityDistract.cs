@@ -58,7 +58,7 @@ namespace Dollhouse
             // Only the owner spawns the decoy so a single networked instance exists; single-player
             // load mode spawns none.
             if (!playerEntity.isOwner) return;
-            if (_api.gameManager.t_debug.loadMode == GameManager.LoadMode.SINGLE_PLAYER) return;
+            if (_api.gameManager.t_debug.loadMode == GameController.DebugSettings.TestLoadType.CustomSinglePlayerProgress) return;
             
             IPlayerState playerState = playerEntity.GetState<IPlayerState>();
             BoltEntity decoy = BoltNetwork.Instantiate(BoltPrefabs.PlayerDecoyPrefab, playerEntity.transform.position, playerEntity.transform.rotation);

@@ -52,7 +52,7 @@ namespace Dollhouse
 				}
 				List<DoodleController> list = new List<DoodleController>();
 				HashSet<DoodleController> hashSet = _api.wallAttachments.VisibleDoodles(allPlayerEntity);
-				PlayerController playerCon = allPlayerEntity.GetComponent<PlayerController>();
+				PlayerController.PlayerController playerCon = allPlayerEntity.GetComponent<PlayerController.PlayerController>();
 				foreach (DoodleController item in hashSet)
 				{
 					// A doodle counts only if it passes the proximity check, using a 0.15
@@ -121,9 +121,9 @@ namespace Dollhouse
 				Vector3 vector2 = hitInfo.point - componentInChildren.transform.forward * 6f;
 				vector2.y = 0f;
 				Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(vector2);
-				// If the landing node is UNVISTED, fall back to the centre of the doodle's own map
+				// If the landing node is unvisited (impassable), fall back to the centre of the doodle's own map
 				// node.
-				if (mapNode != null && mapNode.type == Mapgen.MapNode.TYPE.UNVISTED)
+				if (mapNode != null && mapNode.type == Mapgen.NodeType.Impassable)
 				{
 					Mapgen.MapNode mapNode2 = _api.mapgen.GetMapNode(focusedDoodle[playerEntity].transform.position);
 					vector2 = _api.mapgen.MapSpaceToWorldSpace(mapNode2);

@@ -14,7 +14,7 @@ namespace Dollhouse
 			base.EffectOn(playerEntity);
 			if (animationID != -1)
 			{
-				PlayerController component = playerEntity.GetComponent<PlayerController>();
+				PlayerController.PlayerController component = playerEntity.GetComponent<PlayerController.PlayerController>();
 				if (component != null)
 				{
 					component.DoAbilityAnimation(animationID);
@@ -48,7 +48,7 @@ namespace Dollhouse
 				}
 				else
 				{
-					PlayerController component = allPlayerEntity.GetComponent<PlayerController>();
+					PlayerController.PlayerController component = allPlayerEntity.GetComponent<PlayerController.PlayerController>();
 					component.StopDisguise();
 					component.DoDisguise(base.effectDuration, true);
 				}

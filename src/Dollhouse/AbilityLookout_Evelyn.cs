@@ -11,7 +11,7 @@ namespace Dollhouse
 			base.EffectOn(playerEntity);
 			if (animationID != -1)
 			{
-				PlayerController component = playerEntity.GetComponent<PlayerController>();
+				PlayerController.PlayerController component = playerEntity.GetComponent<PlayerController.PlayerController>();
 				if (component != null)
 				{
 					component.DoAbilityAnimation(animationID);

@@ -4,7 +4,6 @@ using System.Linq;
 using Bolt;
 using UnityEngine;
 using UnityEngine.PostProcessing;
-using UnityEngine.PostProcessing.Utilities;
 using Dollhouse.PlayerController;
 
 namespace Dollhouse

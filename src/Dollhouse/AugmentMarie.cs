@@ -47,7 +47,7 @@ namespace Dollhouse
 
             // Showing requires local control of the owner; hiding does not, so prints already
             // shown can still be hidden.
-            if (!Helpers.LoadedAugment(parentEntity, PlayerUpgradeType.CharactersUpgrade, (int)CharactersUpgrades.F_MARIE_SEE) || !parentEntity.hasControl)
+            if (!Helpers.LoadedAugment(parentEntity, PlayerUpgradeType.CharactersUpgrade, (int)CharactersAugments.F_MARIE_SEE) || !parentEntity.hasControl)
                 return;
 
             if (other.gameObject.layer == LayerMask.NameToLayer("Footprints"))
@@ -65,7 +65,7 @@ namespace Dollhouse
 
             if (_api.gameManager.IsSinglePlayer) { return; }
 
-            if (!Helpers.LoadedAugment(parentEntity, PlayerUpgradeType.CharactersUpgrade, (int)CharactersUpgrades.F_MARIE_SEE))
+            if (!Helpers.LoadedAugment(parentEntity, PlayerUpgradeType.CharactersUpgrade, (int)CharactersAugments.F_MARIE_SEE))
                 return;
 
             if (other.gameObject.layer == LayerMask.NameToLayer("Footprints"))

@@ -33,7 +33,7 @@ namespace Dollhouse
 
         void Awake()
         {
-            _api = Dollhouse.Singleton<DollhouseAPI>.Instance;
+            _api = Singleton<DollhouseAPI>.Instance;
         }
 
         void Update()

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Dollhouse.Mapgen;
-using Dollhouse.Utility;
-using Dollhouse.Swarm;
 using UdpKit;
 
 namespace Dollhouse

@@ -8,7 +8,8 @@ namespace Dollhouse {
         public enum DoodleType {
             Standard,
             Levels,
-            Achievements
+            Achievements,
+            StartingDoodle = Standard // the name the upgrade menu uses for the starting doodles
         }
         public string name;
         public string localNameID;

@@ -271,7 +271,7 @@ namespace Dollhouse
 				
 					_monster.RevealFor (_api.augments.chalks.erase_slowDuration, false);
 
-					_api.augments.chalks.PlaySfx (DoodleSfx.Erase);
+					_api.augments.chalks.PlaySfx ((int)AugmentID.Chalk_Call);
 				} else if(otherBolt) {
 					var _player = otherBolt.GetComponent<PlayerController.PlayerController>();
 
@@ -282,7 +282,7 @@ namespace Dollhouse
 					evnt.target = otherBolt;
 					evnt.viewer = state.owner;
 					evnt.category = (int)PlayerUpgradeType.ChalkAugment;
-					evnt.id = (int)AugmentEvents.ChalkErase;
+					evnt.id = (int)AugmentID.Chalk_Call;
 					evnt.Send ();
 				}
 
@@ -296,13 +296,13 @@ namespace Dollhouse
 
 					_monster.motionController.RevealTarget (_api.augments.chalks.caution_revealDuration);
 
-					_api.augments.chalks.PlaySfx (DoodleSfx.Caution);
+					_api.augments.chalks.PlaySfx ((int)AugmentID.Chalk_Caution);
 				} else if (!is_owner && monster_entity) {
 					var evnt = TriggeredAugmentEvent.Create (GlobalTargets.Everyone);
 					evnt.target = otherBolt;
 					evnt.viewer = state.owner;
 					evnt.category = (int)PlayerUpgradeType.ChalkAugment;
-					evnt.id = (int)AugmentEvents.ChalkCaution;
+					evnt.id = (int)AugmentID.Chalk_Caution;
 					evnt.Send();
 				}
 

@@ -1,10 +1,9 @@
+using Dollhouse;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Dollhouse
-{
 	public partial class GUIControllerV2 : MonoBehaviour
 	{
 		// ***************** Setup / Common Functions ***************** //
@@ -1003,4 +1002,3 @@ namespace Dollhouse
 			}
 		}
 	}
-}

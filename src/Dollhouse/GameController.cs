@@ -9,7 +9,6 @@ using AssetBundles;
 
 using UnityEngine.SceneManagement;
 
-using Dollhouse.API;
 using Dollhouse.Mapgen;
 using Dollhouse.PlayerController;
 
@@ -19,7 +18,7 @@ namespace Dollhouse {
 
         [System.Serializable]
         public class DebugSettings {
-            public enum TestLoadType { NoLoad, Production, NewGame, LoadSave, WinGame, CustomSinglePlayerProgress, MultiplayerServer, MultiplayerMenu, AbilityTestRig }
+            public enum TestLoadType { NoLoad, Production, NewGame, LoadSave, WinGame, CustomSinglePlayerProgress, MultiplayerServer, MultiplayerMenu, AbilityTestRig, Start }
 
             public TestLoadType loadMode;
             [SerializeField]
@@ -860,7 +859,7 @@ namespace Dollhouse {
                 // Transitional rooms are loaded only when none of the three room models is already
                 // present.
                 bool loadTransitionalRooms = _api.mapgen.finalRoomModel == null && _api.mapgen.dressRoomModel == null && _api.mapgen.cuttingRoomModel == null;
-                yield return _api.mapgen.GenerateNewMap(curLevelSettings, loadTransitionalRooms: (IsSinglePlayer && loadTransitionalRooms));
+                yield return _api.mapgen.GenerateNewMap(curLevelSettings, null, loadTransitionalRooms: (IsSinglePlayer && loadTransitionalRooms));
             }
 
             // If Bolt stopped during generation, the load is abandoned and the player is sent back

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using BitStrap;
 using TMPro;
 using Dollhouse.Mapgen;
 
@@ -25,7 +24,7 @@ namespace Dollhouse
 			puzzleCompleted = false;
 
 			// spread out x number of merry-go-rounds in center furnitures
-			List<GroupModelController> ctrCenFurns = _api.mapgen.curCenterFurnitures;
+			List<GroupModelController> ctrCenFurns = new List<GroupModelController>(_api.mapgen.curCenterFurnitures);
 
 			GameObject gobj = null;
 			if (merryGoRoundLocation != null)

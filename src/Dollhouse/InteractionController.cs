@@ -1,8 +1,8 @@
 using Dollhouse.Mapgen;
 using Dollhouse.PlayerController;
-using Dollhouse.UI;
 using InControl;
 using UnityEngine;
+using System.Linq;
 
 namespace Dollhouse
 {
@@ -333,9 +333,9 @@ namespace Dollhouse
 					Debug.Log("Complete Puzzle!");
 					// Completes every puzzle room; each room model is expected to carry a
 					// PuzzleController.
-					for (int i = 0; i < _api.mapgen.PuzzleRooms.Count; i++)
+					for (int i = 0; i < _api.mapgen.PuzzleRooms.Count(); i++)
 					{
-						var curPuzzleRoom = _api.mapgen.PuzzleRooms[i];
+						var curPuzzleRoom = _api.mapgen.PuzzleRooms.ElementAt(i);
 						var puzzleController = curPuzzleRoom.model.GetComponent<PuzzleController>();
 						puzzleController.CompletePuzzleProcess(true);
 					}	
@@ -468,7 +468,7 @@ namespace Dollhouse
 							{
 								if (localPlayerState.invRecs.processedState[i] == -1)
 								{
-									localPlayerState.invRecs.processedState[i] = (int)RecordingResultType.InPlayerPocket;
+									localPlayerState.invRecs.processedState[i] = (int)RecordingProcessedState.Cleanse;
 
 									// Each recording marked this way also grants 50 experience.
 									_api.statsManager.AddToExp(50);

@@ -167,7 +167,7 @@ namespace Dollhouse
 
             if (Helpers.LoadedAugment(
                 playerEntity, PlayerUpgradeType.ChargeAugment,
-                (int)UpgradeState_Charge.EnlightenedAuraOfDiscovery))
+                (int)ChargeType.EnlightenedAuraOfDiscovery))
             {
                 // chance to gain one extra charge from any source
                 var r = UnityEngine.Random.Range(0f, 1f);

@@ -10,7 +10,6 @@ using UnityEngine;
 using Dollhouse.AI;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
-using ExitGames.Client.Photon;
 using Bolt;
 using Random = UnityEngine.Random;
 

@@ -240,7 +240,7 @@ namespace Dollhouse
             {
                 foreach (var block in blockList)
                 {
-                    block.GoAway(instant: true);
+                    block.GoAway(fully: true);
                 }
             }
         }

@@ -262,7 +262,7 @@ namespace Dollhouse
             _api.UI.hudDisplay.ClearPuzzleObjective();
             if (Time.time - _api.scaresManager.lastScareTime > 20f && UnityEngine.Random.Range(0f, 1f) < 0.5f)
             {
-                _api.scaresManager.Scare(force: true);
+                _api.scaresManager.Scare(isEvent: true);
             }
             if (playAudio)
             {

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Dollhouse.AI;
 using Dollhouse.Mapgen;
-using Dollhouse.PlayerControl;
-using Dollhouse.UI;
 using UnityEngine;
 using System.Linq;
 

@@ -274,7 +274,7 @@ namespace Dollhouse
 
         public int GetStat(StatisticType stat) { return statsContainer.GetInt(stat); }
         
-        public void AddToStat(StatisticType stat, int value)
+        public void AddToStat(StatisticType stat, int value = 1)
         {
             statsContainer.AddInt(stat, value);
             // The achievement check runs after the add, so thresholds see the new total.

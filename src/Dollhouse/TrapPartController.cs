@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Bolt;
-using Dollhouse.Utility;
 using Dollhouse.PlayerController;
 
 namespace Dollhouse

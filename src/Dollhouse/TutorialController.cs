@@ -1611,7 +1611,7 @@ namespace Dollhouse{
 			_api.UI.hudDisplay.ShowTargetObjective("objunlockdoor");
 			DoorController[] doors = GameObject.FindObjectsOfType<DoorController>();
 			foreach(DoorController door in doors){
-				if(!door.isExitDoor && !door.isEntryDoor && door.isLocked && door.type == MapRoomType.Normal){
+				if(!door.isExitDoor && !door.isEntryDoor && door.isLocked && door.type == MapRoomType.NormalRoom){
 					_api.UI.hudDisplay.StartFlagObjective(door.doorMeshTransform.position + Vector3.up * 15);
 					//show flag above here
 					break;

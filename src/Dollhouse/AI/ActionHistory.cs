@@ -78,7 +78,7 @@ namespace Dollhouse.AI {
                 heur += 100000;
             }
 
-            if (m.model != null && m.model.HasDoor() && m.model.door.type != DoorType.Blocker) {
+            if (m.model != null && m.model.HasDoor() && m.model.door.type != MapRoomType.NormalRoom) {
                 heur += 100000;
             }
             return heur;

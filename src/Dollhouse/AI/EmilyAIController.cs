@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Dollhouse.Constants;
 using Dollhouse.Mapgen;
 
 namespace Dollhouse.AI

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System;
 using Dollhouse.Mapgen;
 using UnityEngine.AI;
+using Bolt;
+using System.Linq;
 
 namespace Dollhouse.AI
 {
@@ -363,10 +365,10 @@ namespace Dollhouse.AI
 			if (collisionTracker && collisionTracker.doors.Count > 0 && !stopForDoor) 
 			{
 				for (int i = 0; i < collisionTracker.doors.Count; i++) {
-					DoorMeshInteractionController m = (DoorMeshInteractionController) collisionTracker.doors [i];
+					DoorMeshInteractionController m = (DoorMeshInteractionController) collisionTracker.doors.ElementAt(i);
 					targetDoor = m.GetComponentInParent<DoorController> ();
 					if (targetDoor) {
-						if (targetDoor.isDisabled || targetDoor.isLocked || targetDoor.type != DoorType.Blocker)
+						if (targetDoor.isDisabled || targetDoor.isLocked || targetDoor.type != MapRoomType.NormalRoom)
 							continue;
 					}
 					if (targetDoor && targetDoor.isClosed && Vector3.Distance (transform.position, m.transform.position) < 6f) {
@@ -389,7 +391,7 @@ namespace Dollhouse.AI
 					}
 				}
 			}
-			if (targetDoor == null || targetDoor.type != DoorType.Blocker || targetDoor.isDisabled || stopForDoor)
+			if (targetDoor == null || targetDoor.type != MapRoomType.NormalRoom || targetDoor.isDisabled || stopForDoor)
 				return;
 			if (!doorCloser && !targetDoor.isLocked) {
 				var LookDir = targetDoor.transform.position - transform.position;
@@ -701,7 +703,7 @@ namespace Dollhouse.AI
 			monsterCam.transform.LookAt (curHeadLookPos);
 		}
 		//called by target attracion!
-		public void SetHeadTarget(bool islooking, Transform target) 
+		public void SetHeadTarget(bool islooking, Transform target = null) 
 		{
 			isLookingAtTarget = islooking;
 			targetHeadTransform = target;

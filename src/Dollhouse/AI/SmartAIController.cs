@@ -205,7 +205,7 @@ namespace Dollhouse.AI
             //Confirm theme resources are loaded. If not, we're loaded in already and this shouldn't be possible.
                 if (_api.mapgen.themeResources == null) return Vector3.zero;
             //Find a node to wander to
-            Vector3 pos = _api.mapgen.GetRandomHallNode(transform.position, _api.mapgen.MapBlockUnit * 12);
+            var pos = _api.mapgen.GetRandomHallNode(transform.position, _api.mapgen.MapBlockUnit * 12);
             Vector3 destination = _api.mapgen.MapSpaceToWorldSpace(pos);
             return destination;
         }

@@ -1,5 +1,4 @@
 using Bolt;
-using Assets.Scripts.Network.Core.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Beebyte.Obfuscator;
 using Dollhouse;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Beebyte.Obfuscator;
 using System.Collections;
 using System.Collections.Generic;
 using Dollhouse;

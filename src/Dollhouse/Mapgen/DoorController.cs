@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Bolt;
 using Dollhouse.AI;
-using Dollhouse.Items;
 using Dollhouse.Multiplayer;
 using UnityEngine;
 using UnityEngine.Audio;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Bolt;
-using BoltInternal;
 using UnityEngine.AI;
 using TMPro;
 
@@ -27,7 +26,7 @@ namespace Dollhouse.Mapgen
 			_dc = GetComponentInParent<DoorController>();
 			// Non-regular doors get their outline on the "DoorSpecial" layer so they highlight
 			// differently.
-			if(_dc.type != DoorType.REGULAR)
+			if(_dc.type != MapRoomType.NormalRoom)
 			{
 				if (doorOutline != null)
 				{

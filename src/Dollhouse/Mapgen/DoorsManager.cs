@@ -107,7 +107,7 @@ namespace Dollhouse.Mapgen
 
 			if (_api.gameManager.IsSinglePlayer)
 			{
-				if (_api.levelProgress.pursuerPersona != Dollhouse.AI.MonsterPersona.Stalker)
+				if (_api.levelProgress.pursuerPersona != KillableCharType.Alice)
 				{
 					var activeAlices = 0;
 					for (var i = 0; i < _api.progressData.enhancements.Count; i++)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lornera;
 using System.Linq;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lornera;
 
 namespace Dollhouse.Mapgen
 {

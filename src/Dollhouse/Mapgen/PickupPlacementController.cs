@@ -4,7 +4,6 @@ namespace Dollhouse.Mapgen {
     using System.Collections.Generic;
     using System.Linq;
     using Bolt;
-    using Extensions;
     using UnityEngine;
     using AI;
     
@@ -236,7 +235,7 @@ namespace Dollhouse.Mapgen {
                 pNodes.Add(node);
             }
 
-            var staticSpots = unusedHallPickupSpots.Concat(unusedRoomPickupSpots).ToList().Shuffle();
+            var staticSpots = Helpers.Shuffle(unusedHallPickupSpots.Concat(unusedRoomPickupSpots).ToList());
             staticSpots = staticSpots.Where(spot => {
                 for (int i = 0; i < pCams.Count; i++) {
                     // Only cameras within 4 map blocks count. A farther camera never hides a spot,
@@ -273,7 +272,7 @@ namespace Dollhouse.Mapgen {
                     var navNode = type.navNodes[UnityEngine.Random.Range(0, type.navNodes.Count)];
                     tempTrans.Add(navNode.transform);
                 }
-                tempTrans = tempTrans.Shuffle();
+                tempTrans = Helpers.Shuffle(tempTrans);
                 tempTrans = tempTrans.Where(spot => {
                     for (int i = 0; i < pCams.Count; i++) {
                         if (Vector3.Distance(pCams[i].transform.position, spot.position) > (_api.mapgen.MapBlockUnit * 4f)) {

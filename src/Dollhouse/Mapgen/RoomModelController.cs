@@ -159,7 +159,7 @@ namespace Dollhouse.Mapgen
 
 			// Only Normal rooms lose their lights when the settings forbid lights; other room
 			// types keep theirs.
-			if (!settings.canPlaceLight && roomType == MapRoomType.Normal)
+			if (!settings.canPlaceLight && roomType == MapRoomType.NormalRoom)
 			{
 				LightController[] lights = GetComponentsInChildren<LightController>(true);
 

@@ -4,8 +4,6 @@ using System.Collections;
 using System;
 using System.Linq;
 using Bolt;
-using Scripting.Input;
-using Dollhouse.Globals;
 
 namespace Dollhouse.Mapgen {
 	/// <summary>

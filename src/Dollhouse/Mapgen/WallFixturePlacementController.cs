@@ -45,7 +45,7 @@ namespace Dollhouse.Mapgen
 
             var visibleNodes = playerMapNode.visibleNodes;
             var visibleDoodles = new HashSet<DoodleController>();
-            if (_api.mapgen.Settings.type == GenType.Demo)
+            if (_api.mapgen.Settings.type == MapThemeType.Test)
             {
                 // Demo levels skip node visibility and return every doodle in the scene.
                 visibleDoodles = new HashSet<DoodleController>(FindObjectsOfType<DoodleController>());

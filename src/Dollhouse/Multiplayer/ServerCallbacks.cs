@@ -1,12 +1,6 @@
 using Bolt;
-using Bolt.Utils;
-using Dollhouse.Characters;
 using Dollhouse.Mapgen;
-using Dollhouse.Pickups;
 using Dollhouse.PlayerController;
-using Dollhouse.Swarm;
-using Dollhouse.UI;
-using Photon;
 using System.Collections;
 using System.Collections.Generic;
 using System;
@@ -381,9 +375,9 @@ namespace Dollhouse.Multiplayer
                 }
 
                 // all charas spawn by Manni
-                if (customizeToken.characterID == (int)CharacterEnum.Manni)
+                if (customizeToken.characterID == (int)CharacterType.Manni)
                 {
-                    int totalCharaNum = (int)CharacterEnum.Manni;
+                    int totalCharaNum = (int)CharacterType.Manni;
                     customizeToken.replacementCharID = UnityEngine.Random.Range(0, totalCharaNum);
                 }
 
@@ -394,7 +388,7 @@ namespace Dollhouse.Multiplayer
                     testServeSpawn = true;
                     var visitedNodes = new HashSet<MapNode>();
                     var remainingCharacterIDs = new List<int>();
-                    for (int i = 0; i <= (int)CharacterEnum.Manni; i++)
+                    for (int i = 0; i <= (int)CharacterType.Manni; i++)
                     {
                         remainingCharacterIDs.Add(i);
                     }
@@ -528,8 +522,8 @@ namespace Dollhouse.Multiplayer
                 if (curPlayers.Exists(p => !p.disconnected && p.character != null && _api.multiplayer.score(p.character.GetState<IPlayerState>()) >= _api.multiplayer.maxPoint))
                 {
                     //this sends us through levelManager down to level end event (like the endgame actions achievement and county win sfx and stopping timer)
-                    var game_end_evnt = LevelEndEvent.Create(GlobalTargets.OnlyServer);
-                    game_end_evnt.Send();
+                    var score_end_evnt = LevelEndEvent.Create(GlobalTargets.OnlyServer);
+                    score_end_evnt.Send();
                     yield break;
                 }
 
@@ -840,7 +834,7 @@ namespace Dollhouse.Multiplayer
             if (affectedPlayer.disconnected) return;
 
             var evntCon = affectedPlayer.isServer;
-            var affectedPlayerController = affectedPlayer.character.GetComponent<PlayerController>();
+            var affectedPlayerController = affectedPlayer.character.GetComponent<PlayerController.PlayerController>();
 
             if (evnt.hasNegativeEffect)
             {

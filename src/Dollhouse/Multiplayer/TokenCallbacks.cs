@@ -8,7 +8,6 @@ using UnityEngine;
 
 using Dollhouse.Mapgen;
 using Dollhouse.PlayerController;
-using Dollhouse.Utils;
 
 namespace Dollhouse.Multiplayer
 {
@@ -498,7 +497,7 @@ namespace Dollhouse.Multiplayer
 
         public override void OnEvent(TriggeredAugmentEvent evnt)
         {
-            if (evnt.category == (int)AugmentCategory.Chalks)
+            if (evnt.category == (int)PlayerUpgradeType.ChalkAugment)
             {
                 switch (evnt.id)
                 {

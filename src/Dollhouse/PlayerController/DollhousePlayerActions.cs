@@ -2,6 +2,7 @@ using InControl;
 
 namespace Dollhouse.PlayerController
 {
+    using Key = InControl.Key;
     /// <summary>
     /// The player's input actions. CreateWithDefaultBindings sets the default bindings and the
     /// rules that apply while rebinding.

@@ -4,10 +4,8 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using Bolt;
-using Dollhouse.UI;
 using Dollhouse.Mapgen;
 using Dollhouse.AI;
-using Dollhouse.Optimization;
 
 namespace Dollhouse.PlayerController
 {
@@ -921,7 +919,7 @@ namespace Dollhouse.PlayerController
             if (!entity.hasControl)
             {
                 _motor.IngoreFakeWalls();
-                MemoryBlockLogic[] mBlocks = _api.wallBlocks.Blocks;
+                IEnumerable<MemoryBlockLogic> mBlocks = _api.wallBlocks.Blocks;
                 foreach (MemoryBlockLogic block in mBlocks)
                 {
                     foreach (Collider col in block.GetComponentsInChildren<Collider>())

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Dollhouse.Multiplayer;
 using Dollhouse.AI;
-using DHInterfaces;
 
 namespace Dollhouse.PlayerController
 {
