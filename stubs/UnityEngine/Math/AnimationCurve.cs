@@ -50,6 +50,5 @@ namespace UnityEngine
             float h11 = t3 - t2;
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
         }
-
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
         private Vector3 m_Center;
         private Vector3 m_Extents;
@@ -15,30 +15,15 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get { return m_Center; }
-        }
+        public Vector3 center { get { return m_Center; } }
 
-        public Vector3 size
-        {
-            get { return m_Extents * 2f; }
-        }
+        public Vector3 size { get { return m_Extents * 2f; } }
 
-        public Vector3 extents
-        {
-            get { return m_Extents; }
-        }
+        public Vector3 extents { get { return m_Extents; } }
 
-        public Vector3 min
-        {
-            get { return m_Center - m_Extents; }
-        }
+        public Vector3 min { get { return m_Center - m_Extents; } }
 
-        public Vector3 max
-        {
-            get { return m_Center + m_Extents; }
-        }
+        public Vector3 max { get { return m_Center + m_Extents; } }
 
         private void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -80,10 +65,6 @@ namespace UnityEngine
             Vector3 hi = max;
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
         }
-
-        public bool Equals(Bounds other) { return center.Equals(other.center) && extents.Equals(other.extents); }
-        public override bool Equals(object other) { return other is Bounds b && Equals(b); }
-        public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
 
         public override string ToString()
         {

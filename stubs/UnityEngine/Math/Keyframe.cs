@@ -18,6 +18,5 @@ namespace UnityEngine
             inTangent = 0f;
             outTangent = 0f;
         }
-
     }
 }

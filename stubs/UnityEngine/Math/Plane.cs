@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Plane (Unity engine): plain replacement, a real plane (unit normal, distance).
-using System;
-
 namespace UnityEngine
 {
     public struct Plane
@@ -14,20 +12,13 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public Vector3 normal
-        {
-            get { return m_Normal; }
-        }
+        public Vector3 normal { get { return m_Normal; } }
 
-        public float distance
-        {
-            get { return m_Distance; }
-        }
+        public float distance { get { return m_Distance; } }
 
         public float GetDistanceToPoint(Vector3 point)
         {
             return Vector3.Dot(m_Normal, point) + m_Distance;
         }
-
     }
 }

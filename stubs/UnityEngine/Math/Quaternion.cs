@@ -25,10 +25,7 @@ namespace UnityEngine
 
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-        public Vector3 eulerAngles
-        {
-            get { return ToEuler(this); }
-        }
+        public Vector3 eulerAngles { get { return ToEuler(this); } }
 
         private static Quaternion Normalize(Quaternion q)
         {
@@ -274,6 +271,5 @@ namespace UnityEngine
             CultureInfo c = CultureInfo.InvariantCulture;
             return "(" + x.ToString("F1", c) + ", " + y.ToString("F1", c) + ", " + z.ToString("F1", c) + ", " + w.ToString("F1", c) + ")";
         }
-
     }
 }

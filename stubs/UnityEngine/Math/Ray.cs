@@ -1,7 +1,4 @@
 // Stand-in for UnityEngine.Ray (Unity engine): plain replacement, an origin and a unit direction.
-using System;
-using System.Globalization;
-
 namespace UnityEngine
 {
     public struct Ray
@@ -15,20 +12,13 @@ namespace UnityEngine
             m_Direction = direction.normalized;
         }
 
-        public Vector3 origin
-        {
-            get { return m_Origin; }
-        }
+        public Vector3 origin { get { return m_Origin; } }
 
-        public Vector3 direction
-        {
-            get { return m_Direction; }
-        }
+        public Vector3 direction { get { return m_Direction; } }
 
         public Vector3 GetPoint(float distance)
         {
             return m_Origin + m_Direction * distance;
         }
-
     }
 }

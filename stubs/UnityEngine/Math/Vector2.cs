@@ -86,6 +86,5 @@ namespace UnityEngine
             CultureInfo c = CultureInfo.InvariantCulture;
             return "(" + x.ToString("F1", c) + ", " + y.ToString("F1", c) + ")";
         }
-
     }
 }

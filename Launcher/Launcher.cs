@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using Dollhouse;
+using Dollhouse.AI;
+using Dollhouse.LoadoutMenu;
+using Dollhouse.Mapgen;
+using Dollhouse.Multiplayer;
+using InControl;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// Does what the engine's player does with the game's first scene: creates its boot objects with
+/// their real components and the plainest working serialized values, and activates them.
+/// No level scene, prefab or art is made here.
+/// </summary>
+public static class Launcher
+{
+    /// <summary>Builds the first scene on a fresh engine and wakes it. Run frames afterwards.</summary>
+    public static DollhouseAPI Boot()
+    {
+        EngineLoop.Reset();
+        SceneObjects scene = new SceneObjects();
+
+        // The API object and the game controller.
+        GameObject apiGO = scene.Root("DollhouseAPI");
+        DollhouseAPI api = scene.Add<DollhouseAPI>(apiGO);
+        api.version = "1.0";
+        SceneObjects.Set(api, "_mixer", new AudioMixer());
+
+        GameObject gameGO = scene.Root("GameController");
+        GameController game = scene.Add<GameController>(gameGO);
+        game.t_debug.loadMode = GameController.DebugSettings.TestLoadType.Production;
+        ProgressDataContainer newProgress = scene.Child<ProgressDataContainer>(gameGO, "NewProgress");
+        SceneObjects.Set(game, "newProgressContainer", newProgress);
+        LevelSettingsContainer level = scene.Child<LevelSettingsContainer>(gameGO, "Level 1");
+        SceneObjects.Set(game, "levelSettingsContainers", new List<LevelSettingsContainer> { level });
+
+        GameObject mainMenuGO = scene.Root("MainMenu");
+        Camera menuCam = scene.Child<Camera>(mainMenuGO, "MainMenuCamera");
+        menuCam.gameObject.tag = "MainCamera";
+        game.sceneControls.mainMenuGO = mainMenuGO;
+        game.sceneControls.mainMenuCam = menuCam;
+
+        // The managers that register themselves on the API.
+        GameObject managers = scene.Root("Managers");
+        scene.Child<StatisticsManager>(managers, "StatisticsManager");
+        scene.Child<MultiplayerManager>(managers, "MultiplayerManager");
+        scene.Child<UpgradeMenuController>(managers, "UpgradeMenuController");
+        InteractionController interaction = scene.Child<InteractionController>(managers, "InteractionController");
+        scene.Add<InControlInputModule>(interaction.gameObject);
+        LocalizationAPI local = scene.Child<LocalizationAPI>(managers, "Localization");
+        scene.Add<SubtitleController>(local.gameObject);
+        scene.Child<VinylController>(managers, "VinylController");
+        scene.Child<DollhouseDebugDisplay>(managers, "DollhouseDebugDisplay");
+        scene.Child<CharacterDataContainer>(managers, "CharacterDataContainer");
+        scene.Child<GameRendererController>(managers, "GameRendererController");
+        scene.Child<MovieManager>(managers, "MovieManager");
+        scene.Child<AmbientMusicController>(managers, "AmbientMusicController");
+        scene.Child<GeneralSFXController>(managers, "GeneralSFXController");
+        scene.Child<MapGenerator>(managers, "MapGenerator");
+        scene.Child<DoorsManager>(managers, "DoorsManager");
+        scene.Child<PickupPlacementController>(managers, "PickupPlacementController");
+        scene.Child<WallFixturePlacementController>(managers, "WallFixturePlacementController");
+        scene.Child<MemoryBlockController>(managers, "MemoryBlockController");
+        scene.Child<MonsterSwarmController>(managers, "MonsterSwarmController");
+        scene.Child<StageController>(managers, "StageController");
+        scene.Child<CornerScaresController>(managers, "CornerScaresController");
+        scene.Child<RecordingEffect>(managers, "RecordingEffect");
+        scene.Child<RecordingStationManager>(managers, "RecordingStationManager");
+        scene.Child<RenderingOptimizationController>(managers, "RenderingOptimizationController");
+        scene.Child<TutorialController>(managers, "TutorialController");
+        scene.Child<AugmentEnabler>(managers, "AugmentEnabler");
+        scene.Child<AbilityEnabler>(managers, "AbilityEnabler");
+        scene.Child<CountDownController>(managers, "CountDownController");
+        scene.Child<ReviewController>(managers, "ReviewController");
+        scene.Child<ProfilerDividerScript>(managers, "ProfilerDividerScript");
+        scene.Child<PuzzleSoundController>(managers, "PuzzleSoundController");
+
+        // The GUI with its menus as children.
+        GameObject guiGO = scene.Root("GUI");
+        scene.Add<GUIController>(guiGO);
+        MenuGUIController menu = scene.Child<MenuGUIController>(guiGO, "MainMenu");
+        MenuPages(scene, menu);
+        scene.Child<HUDController>(guiGO, "HUD");
+        scene.Child<GUIControllerV2>(guiGO, "HUDDisplay");
+        scene.Child<EyelidsController>(scene.Child(guiGO, "Eyelids"), "EyelidsController");
+        scene.Child<CinematicsBarController>(guiGO, "CinematicsBars");
+        scene.Child<CreditController>(guiGO, "Credits");
+        scene.Child<PauseMenuController>(guiGO, "PauseMenu");
+        scene.Child<LoadoutMenuController>(guiGO, "LoadoutMenu");
+        scene.Child<ProfilerUIController>(guiGO, "Profiler");
+        scene.Child<MovieEditorControllerV2>(guiGO, "MovieEditor");
+        scene.Child<MPResultsUIControllerV2>(guiGO, "MPResults");
+        scene.Child<LoadingScreenController>(guiGO, "LoadingScreen");
+        scene.Child<OptionController>(guiGO, "Options");
+        scene.Child<MultiplayerMenuController>(guiGO, "MultiplayerMenu");
+        scene.Child<PhotoModeController>(guiGO, "PhotoMode");
+        scene.Child<DeathCanvasController>(guiGO, "DeathCanvas");
+
+        GameObject eventSystemGO = scene.Root("EventSystem");
+        scene.Add<EventSystem>(eventSystemGO);
+
+        scene.ActivateAll();
+        return api;
+    }
+
+    /// <summary>
+    /// The main menu's page list: one page for each id the code names, each with its own
+    /// CanvasGroup section and a default button, under one section parent.
+    /// </summary>
+    private static void MenuPages(SceneObjects scene, MenuGUIController menu)
+    {
+        GameObject menuGO = menu.gameObject;
+        SceneObjects.Set(menu, "mainMenuCanvas", scene.Add<CanvasGroup>(menuGO));
+        CanvasGroup center = scene.Child<CanvasGroup>(menuGO, "CenterSection");
+        SceneObjects.Set(menu, "centerSection", center);
+        SceneObjects.Set(menu, "epilepsySection", scene.Child<CanvasGroup>(menuGO, "EpilepsySection"));
+        List<MenuPagesInfo> pages = new List<MenuPagesInfo>();
+        foreach (MenuPagesID id in Enum.GetValues(typeof(MenuPagesID)))
+        {
+            MenuPagesInfo page = new MenuPagesInfo();
+            SceneObjects.Serialized(page);
+            page.id = id;
+            page.idName = id.ToString();
+            page.centerSection = scene.Child<CanvasGroup>(center.gameObject, id.ToString());
+            page.defaultSelected = scene.Child<Button>(page.centerSection.gameObject, id + " Default");
+            pages.Add(page);
+        }
+        SceneObjects.Set(menu, "menuInfo", pages.ToArray());
+    }
+
+    /// <summary>Runs frames until the main menu is up (or maxFrames pass); true when it is.</summary>
+    public static bool RunUntilMainMenu(DollhouseAPI api, int maxFrames = 1200)
+    {
+        return EngineLoop.RunUntil(() => api.gameState == GameState.InMainMenu, maxFrames);
+    }
+}
