@@ -52,10 +52,12 @@ public static class Launcher
         InteractionController interaction = scene.Child<InteractionController>(managers, "InteractionController");
         scene.Add<InControlInputModule>(interaction.gameObject);
         LocalizationAPI local = scene.Child<LocalizationAPI>(managers, "Localization");
-        scene.Add<SubtitleController>(local.gameObject);
-        scene.Child<VinylController>(managers, "VinylController");
+        SubtitleController subtitles = scene.Add<SubtitleController>(local.gameObject);
+        SceneObjects.Set(subtitles, "fontSizes", new int[] { 24, 32, 40 });
+        VinylController vinyl = scene.Child<VinylController>(managers, "VinylController");
+        SceneObjects.Set(vinyl, "vinyls", Records());
         scene.Child<DollhouseDebugDisplay>(managers, "DollhouseDebugDisplay");
-        scene.Child<CharacterDataContainer>(managers, "CharacterDataContainer");
+        CharacterData(scene, scene.Child<CharacterDataContainer>(managers, "CharacterDataContainer"));
         scene.Child<GameRendererController>(managers, "GameRendererController");
         scene.Child<MovieManager>(managers, "MovieManager");
         scene.Child<AmbientMusicController>(managers, "AmbientMusicController");
@@ -68,7 +70,11 @@ public static class Launcher
         scene.Child<MonsterSwarmController>(managers, "MonsterSwarmController");
         scene.Child<StageController>(managers, "StageController");
         scene.Child<CornerScaresController>(managers, "CornerScaresController");
-        scene.Child<RecordingEffect>(managers, "RecordingEffect");
+        RecordingEffect recordings = scene.Child<RecordingEffect>(managers, "RecordingEffect");
+        GameObject projector = scene.Child(recordings.gameObject, "ProjectorPrefab");
+        scene.Add<RecordingsProjectorController>(projector);
+        projector.SetActive(false);
+        SceneObjects.Set(recordings, "projectorPrefab", projector);
         scene.Child<RecordingStationManager>(managers, "RecordingStationManager");
         scene.Child<RenderingOptimizationController>(managers, "RenderingOptimizationController");
         scene.Child<TutorialController>(managers, "TutorialController");
@@ -81,6 +87,7 @@ public static class Launcher
 
         // The GUI with its menus as children.
         GameObject guiGO = scene.Root("GUI");
+        guiGO.AddComponent<RectTransform>();
         scene.Add<GUIController>(guiGO);
         MenuGUIController menu = scene.Child<MenuGUIController>(guiGO, "MainMenu");
         MenuPages(scene, menu);
@@ -88,16 +95,18 @@ public static class Launcher
         scene.Child<GUIControllerV2>(guiGO, "HUDDisplay");
         scene.Child<EyelidsController>(scene.Child(guiGO, "Eyelids"), "EyelidsController");
         scene.Child<CinematicsBarController>(guiGO, "CinematicsBars");
-        scene.Child<CreditController>(guiGO, "Credits");
+        scene.Child<CreditController>(guiGO, "Credits", typeof(Canvas));
         scene.Child<PauseMenuController>(guiGO, "PauseMenu");
         scene.Child<LoadoutMenuController>(guiGO, "LoadoutMenu");
         scene.Child<ProfilerUIController>(guiGO, "Profiler");
-        scene.Child<MovieEditorControllerV2>(guiGO, "MovieEditor");
+        scene.Child<MovieEditorControllerV2>(guiGO, "MovieEditor", typeof(Canvas));
         scene.Child<MPResultsUIControllerV2>(guiGO, "MPResults");
-        scene.Child<LoadingScreenController>(guiGO, "LoadingScreen");
+        LoadingScreenController loading = scene.Child<LoadingScreenController>(guiGO, "LoadingScreen");
+        SceneObjects.Set(loading, "tierIconList", new Sprite[] { new Sprite() });
+        scene.Child<Camera>(loading.gameObject, "LoadingCamera");
         scene.Child<OptionController>(guiGO, "Options");
         scene.Child<MultiplayerMenuController>(guiGO, "MultiplayerMenu");
-        scene.Child<PhotoModeController>(guiGO, "PhotoMode");
+        scene.Child<PhotoModeController>(guiGO, "PhotoMode", typeof(Canvas));
         scene.Child<DeathCanvasController>(guiGO, "DeathCanvas");
 
         GameObject eventSystemGO = scene.Root("EventSystem");
@@ -130,6 +139,53 @@ public static class Launcher
             pages.Add(page);
         }
         SceneObjects.Set(menu, "menuInfo", pages.ToArray());
+        SceneObjects.Set(menu, "theatreElements", scene.Rows<MenuGUIController.TheatreUIElements>(menu, 6));
+        SceneObjects.Set(menu, "theatreGridFilterText", scene.Children<Text>(menu, "FilterText", Enum.GetValues(typeof(MoviesFilter)).Length));
+        menu.campaignButtons = scene.Children<Button>(menu, "CampaignButton", 5);
+        SceneObjects.Set(menu, "menuSoundClips", Blank<AudioClip>(Enum.GetValues(typeof(MenuSoundType)).Length));
+    }
+
+    /// <summary>Blank placeholder art, as many as the code indexes.</summary>
+    private static T[] Blank<T>(int n) where T : new()
+    {
+        T[] art = new T[n];
+        for (int i = 0; i < n; i++)
+        {
+            art[i] = new T();
+        }
+        return art;
+    }
+
+    /// <summary>The vinyl records: a few, no art or sound (their paths name no file).</summary>
+    private static VinylData[] Records()
+    {
+        string[] ids = { "vinyl_a", "vinyl_b", "vinyl_c" };
+        VinylData[] records = new VinylData[ids.Length];
+        for (int i = 0; i < ids.Length; i++)
+        {
+            records[i] = new VinylData();
+            SceneObjects.Serialized(records[i]);
+            records[i].id = ids[i];
+            records[i].nameLocalID = ids[i];
+        }
+        return records;
+    }
+
+    /// <summary>One data container for each pursuer and each special character the code looks up.</summary>
+    private static void CharacterData(SceneObjects scene, CharacterDataContainer characters)
+    {
+        foreach (KillableCharType type in Enum.GetValues(typeof(KillableCharType)))
+        {
+            SpCharacterNormalContainer c = scene.Child<SpCharacterNormalContainer>(characters.gameObject, type.ToString());
+            c.data.type = type;
+            c.data.name = type.ToString();
+        }
+        foreach (SpecialKillableType type in Enum.GetValues(typeof(SpecialKillableType)))
+        {
+            SpCharacterSpecialContainer c = scene.Child<SpCharacterSpecialContainer>(characters.gameObject, type.ToString());
+            c.data.type = type;
+            c.data.name = type.ToString();
+        }
     }
 
     /// <summary>Runs frames until the main menu is up (or maxFrames pass); true when it is.</summary>

@@ -44,7 +44,7 @@ namespace Steamworks
                 m_nGameID = SteamLocalClient.GameID,
                 m_eResult = SteamLocalClient.IsUser(steamIDUser) ? EResult.k_EResultOK : EResult.k_EResultFail,
                 m_steamIDUser = steamIDUser
-            }, call);
+            }, call, () => { if (SteamLocalClient.IsUser(steamIDUser)) s_StatsReceived = true; });
             return call;
         }
 
@@ -79,8 +79,13 @@ namespace Steamworks
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
+            // Every achievement name the game asks for counts as one of the app's achievements:
+            // one never unlocked in this run reads as not achieved.
             pbAchieved = false;
-            return pchName != null && s_StatsReceived && s_Achievements.TryGetValue(pchName, out pbAchieved);
+            if (pchName == null || !s_StatsReceived)
+                return false;
+            s_Achievements.TryGetValue(pchName, out pbAchieved);
+            return true;
         }
 
         // Only the local user's achievements exist.

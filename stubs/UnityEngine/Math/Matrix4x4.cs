@@ -12,7 +12,7 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+        private static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
         // Element by column-major index (0..15): index = row + column * 4.
         public float this[int index]
