@@ -16,8 +16,29 @@ using UnityEngine.UI;
 /// their real components and the plainest working serialized values, and activates them.
 /// No level scene, prefab or art is made here.
 /// </summary>
-public static class Launcher
+public static partial class Launcher
 {
+    /// <summary>The boot scene's main parts, for the scene data each area of the game adds.</summary>
+    private sealed class BootScene
+    {
+        public SceneObjects Scene;
+        public DollhouseAPI Api;
+        public GameController Game;
+        public GameObject Managers;
+        public GameObject Gui;
+        public MenuGUIController Menu;
+    }
+
+    // The view data that each area's scripts bind, in Launcher.<Area>.cs.
+    static partial void MainMenuScene(BootScene boot);
+    static partial void CampaignScene(BootScene boot);
+    static partial void SaveScene(BootScene boot);
+    static partial void OptionsScene(BootScene boot);
+    static partial void StatisticsScene(BootScene boot);
+    static partial void MenuPagesScene(BootScene boot);
+    static partial void MultiplayerScene(BootScene boot);
+    static partial void InGameMenusScene(BootScene boot);
+
     /// <summary>Builds the first scene on a fresh engine and wakes it. Run frames afterwards.</summary>
     public static DollhouseAPI Boot()
     {
@@ -111,6 +132,16 @@ public static class Launcher
 
         GameObject eventSystemGO = scene.Root("EventSystem");
         scene.Add<EventSystem>(eventSystemGO);
+
+        BootScene boot = new BootScene { Scene = scene, Api = api, Game = game, Managers = managers, Gui = guiGO, Menu = menu };
+        MainMenuScene(boot);
+        CampaignScene(boot);
+        SaveScene(boot);
+        OptionsScene(boot);
+        StatisticsScene(boot);
+        MenuPagesScene(boot);
+        MultiplayerScene(boot);
+        InGameMenusScene(boot);
 
         scene.ActivateAll();
         return api;

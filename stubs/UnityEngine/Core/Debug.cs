@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-
         static string Text(object message)
         {
             if (message == null)
@@ -125,6 +124,5 @@ namespace UnityEngine
         public static void Break()
         {
         }
-
     }
 }

@@ -38,12 +38,6 @@ namespace UnityEngine
             get { return s_HasQuit; }
         }
 
-        /// <summary>True while a frame is being run.</summary>
-        public static bool IsInFrame
-        {
-            get { return s_InStep; }
-        }
-
         sealed class InvokeEntry
         {
             public MonoBehaviour Owner;
@@ -144,7 +138,11 @@ namespace UnityEngine
                 DoQuit();
         }
 
-        /// <summary>Destroys every object and clears loop state, scenes, time and the quit flag.</summary>
+        /// <summary>
+        /// Destroys every object (OnDisable/OnDestroy are sent) and clears coroutines, invokes, pending
+        /// destroys, scenes, time, loaded resources, the PlayerPrefs held in memory and the quit flag,
+        /// then raises OnReset. Subscribers of OnFrame and OnReset are kept.
+        /// </summary>
         public static void Reset()
         {
             s_InStep = false;

@@ -39,6 +39,5 @@ namespace UnityEngine
         {
             get { return new Vector3(0f, 0f, 0f); }
         }
-
     }
 }

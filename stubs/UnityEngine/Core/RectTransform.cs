@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-
         public enum Axis
         {
             Horizontal = 0,
@@ -94,6 +93,5 @@ namespace UnityEngine
             else
                 m_SizeDelta = new Vector2(m_SizeDelta.x, size - (m_AnchorMax.y - m_AnchorMin.y) * ps.y);
         }
-
     }
 }

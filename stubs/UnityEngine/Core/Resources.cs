@@ -173,6 +173,5 @@ namespace UnityEngine
             op.Complete();
             return op;
         }
-
     }
 }

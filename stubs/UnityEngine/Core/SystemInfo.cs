@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.SystemInfo (Unity engine): plain replacement reporting this machine plainly.
-using System;
-
+// Stand-in for UnityEngine.SystemInfo (Unity engine): plain replacement; image effects count as supported.
 namespace UnityEngine
 {
     public static class SystemInfo
@@ -9,6 +7,5 @@ namespace UnityEngine
         {
             get { return true; }
         }
-
     }
 }

@@ -87,6 +87,5 @@ namespace UnityEngine
 
         // Longest stretch of game time that fixed steps catch up on in one frame.
         internal const float MaximumDeltaTime = 1f / 3f;
-
     }
 }
