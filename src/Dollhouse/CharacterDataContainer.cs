@@ -218,8 +218,8 @@ namespace Dollhouse
 					}
 				}
 
-				// Always counts the first five entries, not the current block's.
-				for (int j = 0; j < 5; j++) {
+				// Counts the current block's clips for each candidate.
+				for (int j = i; j < i + 5; j++) {
 					if (j < movie.killableTypes.Length && j < movie.clipNumbers.Length && typeToCountMap.ContainsKey(movie.killableTypes[j]) && movie.clipNumbers[j] > 0) {
 						typeToCountMap[movie.killableTypes[j]]++;
 					}

@@ -299,7 +299,7 @@ namespace Dollhouse
             }
 
             // Level-up is detected before the exp is added, using the level as it stands now.
-            if (ExpForLevel(curPlayerLevel + 1) < exp + value)
+            if (ExpForLevel(curPlayerLevel + 1) <= exp + value)
             {
                 if(_api.gameState == GameState.InGame)
                 {

@@ -9,14 +9,17 @@ namespace Dollhouse.LoadoutMenu
     /// The loadout (equip) menu. Its child panels are one equipped panel (type NA) and one pool
     /// panel per upgrade kind; items move between them by drag and drop or through the popup.
     /// The menu edits the player's equipped upgrades and badges (progressData.equippedUpgrades and
-    /// equippedDoodles); in multiplayer these are the character's MPLoadout for the current token
-    /// tier in the save (saveWrapper.loadout), which is written back when the menu closes.
-    /// Rules: an upgrade can be equipped when it is unlocked (single player: in the unlocked
-    /// upgrades of the progress or of this run; multiplayer: always), not equipped yet, not a
+    /// equippedDoodles); outside a single-player game (the main and multiplayer menus, a
+    /// multiplayer match) these are the character's MPLoadout for the current token tier in the
+    /// save (saveWrapper.loadout), which is written back, and the save file written, when the menu
+    /// closes.
+    /// Rules: an upgrade can be equipped when it is unlocked (single-player game: in the unlocked
+    /// upgrades of the progress or of this run; saved loadouts: always), not equipped yet, not a
     /// second unique upgrade of its kind, when an unlocked equip slot is free and when the sum of
     /// the equipped upgrades' costs (unlockCost) stays within the player's tokens
-    /// (localPlayer.unlockTokenCount). Equip slots past the first open with the player level when
-    /// the level-unlock feature is on (StatisticsManager.curEquipSlotsUnlocked).
+    /// (localPlayer.unlockTokenCount; outside a game the player level + 7, as a level load sets
+    /// them). Equip slots open with the player level when the level-unlock feature is on
+    /// (StatisticsManager.curEquipSlotsUnlocked).
     /// </summary>
     public class LoadoutMenuController : MonoBehaviour
     {
@@ -100,6 +103,7 @@ namespace Dollhouse.LoadoutMenu
         private DollhouseAPI _api;
         private Messenger messenger;
         private bool isMultiplayer;
+        private bool savedLoadout;
 
         private readonly List<LoadoutMenuPanel> panels = new List<LoadoutMenuPanel>();
         private LoadoutMenuPanel equippedPanel;
@@ -146,17 +150,24 @@ namespace Dollhouse.LoadoutMenu
         #region Show and hide
 
         /// <summary>
-        /// Opens the menu on the single-player loadout, or on the multiplayer loadout of the
-        /// current character and token tier.
+        /// Opens the menu on the single-player game's loadout, or elsewhere on the saved loadout of
+        /// the current character and token tier.
         /// </summary>
         public void ShowMenu(bool isMultiplayer)
         {
             FindParts();
             _api = Singleton<DollhouseAPI>.Instance;
             this.isMultiplayer = isMultiplayer;
+            savedLoadout = isMultiplayer || !_api.gameManager.IsSinglePlayer;
+
+            if (!BoltNetwork.IsRunning)
+            {
+                // Outside a game the tokens follow the player level, as a level load sets them.
+                _api.localPlayer.unlockTokenCount = _api.statsManager.curPlayerLevel + 7;
+            }
 
             PlayerProgress progress = _api.progressData;
-            if (isMultiplayer)
+            if (savedLoadout)
             {
                 MPLoadout mp = MPLoadoutCheckForNullOrEmpty(progress.curCharacterID, _api.localPlayer.unlockTokenCount);
                 progress.equippedUpgrades = mp.loadout;
@@ -192,6 +203,10 @@ namespace Dollhouse.LoadoutMenu
             if (gameObject.activeSelf && _api.progressData != null)
             {
                 SaveLoadout();
+                if (savedLoadout)
+                {
+                    ProgressDataManager.SavePlayerProgressData(_api.saveWrapper);
+                }
             }
             foreach (LoadoutMenuPanel panel in panels)
             {
@@ -285,7 +300,7 @@ namespace Dollhouse.LoadoutMenu
         private bool IsUnlocked(PlayerUpgradeData data)
         {
             if (data == null) return false;
-            if (isMultiplayer) return true;
+            if (savedLoadout) return true;
 
             List<int> saved = _api.progressData.unlockedUpgrades != null ? _api.progressData.unlockedUpgrades.GetRef(data.type) : null;
             List<int> run = _api.upgradeData.cachedUnlockedUpgrades != null ? _api.upgradeData.cachedUnlockedUpgrades.GetRef(data.type) : null;
@@ -521,8 +536,8 @@ namespace Dollhouse.LoadoutMenu
         }
 
         /// <summary>
-        /// Writes the equipped panel's upgrades and the equipped badges to the progress, and in
-        /// multiplayer to the saved loadout of the character and token tier.
+        /// Writes the equipped panel's upgrades and the equipped badges to the progress, and for
+        /// saved loadouts to the saved loadout of the character and token tier.
         /// </summary>
         public void SaveLoadout()
         {
@@ -550,7 +565,7 @@ namespace Dollhouse.LoadoutMenu
                 progress.equippedDoodles = equippedDoodles;
             }
 
-            if (isMultiplayer)
+            if (savedLoadout)
             {
                 MPLoadout mp = MPLoadoutCheckForNullOrEmpty(progress.curCharacterID, _api.localPlayer.unlockTokenCount);
                 mp.loadout = progress.equippedUpgrades;

@@ -1,6 +1,7 @@
 // Stand-ins for UnityEngine.Screen, Resolution, Cursor, CursorLockMode, QualitySettings and
 // RenderSettings (Unity engine): plain replacements. There is no display: the screen is one
-// 1920x1080 desktop mode at 60 Hz, and everything set on these classes is kept and reported back.
+// 1920x1080 desktop mode at 60 Hz, and everything set on these classes is kept and reported back
+// until the engine is reset (EngineLoop.Reset, a new run), which brings back the start values.
 namespace UnityEngine
 {
     public struct Resolution
@@ -27,6 +28,11 @@ namespace UnityEngine
         }
 
         public static bool fullScreen { get; set; } = true;
+
+        static Screen()
+        {
+            EngineLoop.OnReset += () => { s_Width = s_Desktop.width; s_Height = s_Desktop.height; fullScreen = true; };
+        }
 
         /// <summary>The desktop mode (in full screen, the mode last set).</summary>
         public static Resolution currentResolution
@@ -63,12 +69,34 @@ namespace UnityEngine
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
+
+        static Cursor()
+        {
+            EngineLoop.OnReset += () => { visible = true; lockState = CursorLockMode.None; };
+        }
     }
 
     public static class QualitySettings
     {
         static readonly string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static int s_Level = 3;
+
+        static QualitySettings()
+        {
+            EngineLoop.OnReset += () =>
+            {
+                s_Level = 3;
+                vSyncCount = 1;
+                antiAliasing = 0;
+                shadows = ShadowQuality.All;
+                shadowResolution = ShadowResolution.Medium;
+                shadowProjection = ShadowProjection.StableFit;
+                shadowmaskMode = ShadowmaskMode.DistanceShadowmask;
+                shadowCascades = 2;
+                shadowDistance = 40f;
+                shadowNearPlaneOffset = 3f;
+            };
+        }
 
         public static int GetQualityLevel()
         {
@@ -97,5 +125,10 @@ namespace UnityEngine
         public static float fogDensity { get; set; } = 0.01f;
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static Material skybox { get; set; }
+
+        static RenderSettings()
+        {
+            EngineLoop.OnReset += () => { fog = false; fogDensity = 0.01f; ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); skybox = null; };
+        }
     }
 }

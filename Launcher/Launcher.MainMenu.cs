@@ -1,0 +1,99 @@
+using System;
+using Dollhouse;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// The main menu's own scene data: the epilepsy warning's text inside its page and the button that
+/// goes on to the sponsors; the sponsor logos and the order they show in; the splash button that
+/// opens the main page; the main page's entries (campaign, credits, quit); the quit page's confirm;
+/// a back button for each page; the message popups the code shows by id; the credits' listener.
+/// </summary>
+public static partial class Launcher
+{
+    /// <summary>The ids the game shows ShowMenuMessage with.</summary>
+    private static readonly string[] MenuMessageIds = { "mperror", "spfail", "complete", "completefirst" };
+
+    /// <summary>The start chain and the main page: their Cancel does not go back a page (set below).</summary>
+    private static readonly MenuPagesID[] StartPages = { MenuPagesID.EPILEPSY, MenuPagesID.SPONSOR, MenuPagesID.SPLASH, MenuPagesID.MAIN };
+
+    static partial void MainMenuScene(BootScene boot)
+    {
+        SceneObjects scene = boot.Scene;
+        MenuGUIController menu = boot.Menu;
+        MenuPagesInfo[] pages = (MenuPagesInfo[])SceneObjects.Get(menu, "menuInfo");
+        Func<MenuPagesID, MenuPagesInfo> page = id => Array.Find(pages, p => p.id == id);
+
+        // Every page after the main page has a button back to the page below.
+        foreach (MenuPagesInfo p in pages)
+        {
+            if (Array.IndexOf(StartPages, p.id) < 0)
+            {
+                p.backButton = scene.Child<Button>(p.centerSection.gameObject, p.id + " Back");
+                p.backButton.onClick.AddListener(menu.MoveToPreviousPage);
+            }
+        }
+
+        // The warning text fades in on the epilepsy page; its button (also on Cancel) goes on.
+        MenuPagesInfo epilepsy = page(MenuPagesID.EPILEPSY);
+        CanvasGroup warning = (CanvasGroup)SceneObjects.Get(menu, "epilepsySection");
+        warning.transform.SetParent(epilepsy.centerSection.transform, false);
+        Chain(epilepsy, () => menu.MoveToTargetMenu("SPONSOR"));
+
+        // Two sponsor logos on the sponsor page, shown in order; Cancel does not skip them.
+        MenuPagesInfo sponsor = page(MenuPagesID.SPONSOR);
+        SceneObjects.Set(menu, "sponsorSections", scene.Children<CanvasGroup>(sponsor.centerSection, "Sponsor", 2));
+        SceneObjects.Set(menu, "sponsorSteamDisplayOrder", new int[] { 0, 1 });
+        SceneObjects.Set(menu, "sponsorPS4DisplayOrder", new int[] { 0, 1 });
+        sponsor.backButton = scene.Child<Button>(sponsor.centerSection.gameObject, "SPONSOR Back");
+        sponsor.backButton.gameObject.SetActive(false);
+
+        // The splash's button (also on Cancel) opens the main page.
+        Chain(page(MenuPagesID.SPLASH), () => menu.MoveToTargetMenu("MAIN"));
+
+        // The main page: campaign (its default), credits and quit; Cancel asks to quit too.
+        MenuPagesInfo main = page(MenuPagesID.MAIN);
+        Click(main.defaultSelected, () => menu.MoveToTargetMenu("CAMPAIGN"));
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Credits"), menu.OpenCreditsMenu);
+        Button quit = scene.Child<Button>(main.centerSection.gameObject, "Quit");
+        Click(quit, () => { menu.MoveToTargetMenu("QUIT"); menu.ContinueDelegateDictionary("QUIT"); });
+        main.backButton = quit;
+
+        // The quit page: its default confirms, its back button stays.
+        Click(page(MenuPagesID.QUIT).defaultSelected, menu.ContinueConfirmed);
+
+        // The message page's default closes it.
+        Click(page(MenuPagesID.MENU_MESSAGE).defaultSelected, menu.MoveToPreviousPage);
+
+        MainMenuIconMessage[] messages = new MainMenuIconMessage[MenuMessageIds.Length];
+        for (int i = 0; i < messages.Length; i++)
+        {
+            messages[i] = new MainMenuIconMessage();
+            SceneObjects.Serialized(messages[i]);
+            messages[i].id = MenuMessageIds[i];
+            messages[i].titleLocalID = MenuMessageIds[i] + "_title";
+            messages[i].bodyLocalID = MenuMessageIds[i] + "_body";
+            messages[i].iconPath = "MenuIcons/" + MenuMessageIds[i];
+        }
+        SceneObjects.Set(menu, "menuMessages", messages);
+
+        // The credits play their music through their own listener, and scroll for a short while.
+        CreditController credits = boot.Gui.GetComponentInChildren<CreditController>(true);
+        scene.Add<AudioListener>(credits.gameObject);
+        SceneObjects.Set(credits, "bgmPath", "Music/Credits");
+        SceneObjects.Set(credits, "duration", 5f);
+    }
+
+    /// <summary>A page of the start chain: its default button goes on, and so does Cancel.</summary>
+    private static void Chain(MenuPagesInfo page, UnityAction next)
+    {
+        Click(page.defaultSelected, next);
+        page.backButton = (Button)page.defaultSelected;
+    }
+
+    private static void Click(Selectable button, UnityAction action)
+    {
+        ((Button)button).onClick.AddListener(action);
+    }
+}
