@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using Dollhouse;
+using Dollhouse.Mapgen;
+using UnityEngine;
+
+/// <summary>
+/// The campaign's scene data: two levels with what the load reads (plain values, three story types
+/// each, one theme each whose scene no file holds, clues), the loading screen's listener and its story selector.
+/// </summary>
+public static partial class Launcher
+{
+    /// <summary>The story types the selector offers (the index of curStoryType).</summary>
+    private const int StoryTypes = 3;
+
+    static partial void CampaignScene(BootScene boot)
+    {
+        List<LevelSettingsContainer> levels = (List<LevelSettingsContainer>)SceneObjects.Get(boot.Game, "levelSettingsContainers");
+        levels.Add(boot.Scene.Child<LevelSettingsContainer>(boot.Game.gameObject, "Level 2"));
+        for (int i = 0; i < levels.Count; i++)
+        {
+            Level(levels[i].settings, i);
+        }
+
+        // The first pursuer's clues for a chapter start, a line each (the profiler splits them into
+        // entries), of which the load keeps the level's total.
+        foreach (SpCharacterNormalContainer c in boot.Managers.GetComponentsInChildren<SpCharacterNormalContainer>(true))
+        {
+            if (c.data.type == KillableCharType.Rose)
+            {
+                c.data.cluesP1.entry = "Red\r\nDoor\r\nKey\r\nStage\r\nFilm\r\nMask\r\nDoll\r\nRose";
+            }
+        }
+
+        MapGenerator mapgen = boot.Managers.GetComponentInChildren<MapGenerator>(true);
+        SceneObjects.Set(mapgen.mapThemes, "themeTypes", new List<MapThemeMeta>
+        {
+            new MapThemeMeta { type = MapThemeType.Test, themeBundleName = "themes/test", themeSceneName = "Theme_Test" },
+            new MapThemeMeta { type = MapThemeType.House, themeBundleName = "themes/house", themeSceneName = "Theme_House" },
+        });
+
+        LoadingScreenController loading = boot.Gui.GetComponentInChildren<LoadingScreenController>(true);
+        boot.Scene.Add<AudioListener>(loading.GetComponentInChildren<Camera>(true).gameObject);
+        // The story selector is hidden until the loading screen offers it.
+        CanvasGroup section = (CanvasGroup)SceneObjects.Get(loading, "storySelectorSection");
+        CanvasGroup wrapper = (CanvasGroup)SceneObjects.Get(loading, "storySelectorWrapper");
+        foreach (CanvasGroup hidden in new CanvasGroup[] { section, wrapper })
+        {
+            hidden.alpha = 0f;
+            hidden.interactable = false;
+            hidden.blocksRaycasts = false;
+        }
+        SceneObjects.Set(loading, "storySelectorButtons", boot.Scene.Children<CanvasGroup>(wrapper, "StoryButton", StoryTypes));
+        SceneObjects.Set(loading, "selectClip", new AudioClip());
+    }
+
+    /// <summary>A level's texts for each story type (their ids, no translation holds them) and its map.</summary>
+    private static void Level(LevelSettings level, int index)
+    {
+        level.name = "Level " + (index + 1);
+        level.nameLocalID = Story("level" + index + "_name");
+        level.description = Story("level" + index + "_desc");
+        level.loadingNameID = Story("level" + index + "_loading");
+        level.loadingDesc = Story("level" + index + "_loadingdesc");
+        level.loadingSprites = Story(string.Empty);
+        MapThemeType theme = index == 0 ? MapThemeType.Test : MapThemeType.House;
+        level.mapThemeTypes = new MapThemeType[] { theme, theme, theme };
+        level.mapgenSettings.type = theme;
+        level.mapgenSettings.isChapterStart = index == 0;
+        level.mapgenSettings.clueSettings.total = 5;
+    }
+
+    private static string[] Story(string id)
+    {
+        string[] ids = new string[StoryTypes];
+        for (int i = 0; i < StoryTypes; i++)
+        {
+            ids[i] = id.Length == 0 ? id : id + "_" + i;
+        }
+        return ids;
+    }
+}

@@ -1,0 +1,103 @@
+using System.Linq;
+using Dollhouse;
+using Dollhouse.Mapgen;
+using Dollhouse.Multiplayer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class CampaignTests
+{
+    [Fact]
+    public void NewCampaignStartsTheLocalServerAndOffersTheStoryChoice()
+    {
+        DollhouseAPI api = Booted.MainMenu();
+        int players = PlayerRegistry.Count;
+        api.statsManager.SetExpSource(true);
+        api.statsManager.AddToExp(500);
+        Assert.Equal(500, api.statsManager.exp);
+
+        api.UI.mainMenu.StartNewGame();
+
+        Assert.Equal(0, api.progressData.curLevel);
+        Assert.False(api.progressData.storySelected);
+        Assert.Equal(0, api.statsManager.exp);
+        Assert.True(api.saveWrapper.hasValidSave);
+        Assert.True(api.gameManager.IsLoading);
+        Assert.True(api.gameManager.IsSinglePlayer);
+
+        Booted.RunUntil(() => BoltNetwork.IsServer && PlayerRegistry.Count == players + 1, "the local server did not start with its player");
+        Assert.True(PlayerRegistry.serverPlayer.isServer);
+
+        // The loading screen offers the story choice and takes a click only once it has faded in.
+        Transform loading = api.UI.loadingScreen.transform;
+        CanvasGroup selector = loading.Find("storySelectorSection").GetComponent<CanvasGroup>();
+        CanvasGroup wrapper = loading.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
+        Booted.RunUntil(() => selector.alpha == 1f && selector.interactable, "the story selector was not offered");
+        api.UI.loadingScreen.StoryTypeClick(2);
+        Assert.False(api.progressData.storySelected);
+        Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
+        api.UI.loadingScreen.StoryTypeClick(2);
+        Assert.Equal(2, api.progressData.curStoryType);
+        Assert.True(api.progressData.storySelected);
+
+        // The load goes on to the level's theme, whose scene no file holds, past the clue choice:
+        // of the pursuer's 8 clues the level uses 5, the other 3 are picked from the seed.
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Test").isLoaded, "the load did not reach the theme scene", 1200);
+        Assert.Equal(MapThemeType.Test, api.mapgen.CurMapTheme);
+        Assert.Equal(GameState.Transition, api.gameState);
+        Assert.Equal(3, api.levelProgress.unusedClueIndexes.Distinct().Count());
+    }
+
+    [Fact]
+    public void ContinueLoadsTheSavedLevel()
+    {
+        string folder = Booted.NewSaveFolder();
+        SaveAfterTheFirstLevel(folder);
+
+        DollhouseAPI api = Booted.MainMenu(folder);
+        Assert.Equal(1, api.saveWrapper.progressData.curLevel);
+        api.UI.mainMenu.ContinueDelegateDictionary("CONTINUE");
+        api.UI.mainMenu.ContinueConfirmed();
+
+        Assert.Equal(1, api.progressData.curLevel);
+        Assert.Equal(1, api.progressData.curStoryType);
+        Assert.True(api.gameManager.IsLoading);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the load did not reach the saved level's theme", 1200);
+        Assert.Equal(MapThemeType.House, api.mapgen.CurMapTheme);
+    }
+
+    [Fact]
+    public void StartingOverASaveAsksFirst()
+    {
+        string folder = Booted.NewSaveFolder();
+        SaveAfterTheFirstLevel(folder);
+
+        DollhouseAPI api = Booted.MainMenu(folder);
+        api.UI.mainMenu.StartAdventureMode();
+        Assert.Equal("NEW_GAME", api.UI.mainMenu.CurrentMenu());
+        Assert.False(api.gameManager.IsLoading);
+
+        api.UI.mainMenu.ContinueConfirmed();
+        Assert.Equal(0, api.progressData.curLevel);
+        Assert.True(api.progressData.isAdventure);
+        Assert.True(api.gameManager.IsLoading);
+        Booted.RunUntil(() => BoltNetwork.IsServer, "the local server did not start");
+    }
+
+    /// <summary>Plays a new campaign up to the theme and saves it as the first level's end saves it.</summary>
+    private static void SaveAfterTheFirstLevel(string folder)
+    {
+        DollhouseAPI api = Booted.MainMenu(folder);
+        api.UI.mainMenu.StartNewGame();
+        CanvasGroup wrapper = api.UI.loadingScreen.transform.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
+        Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
+        api.UI.loadingScreen.StoryTypeClick(1);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Test").isLoaded, "the load did not reach the theme scene", 1200);
+
+        // SaveProgress's last steps (the map it reads before them is not made here).
+        ++api.progressData.curLevel;
+        api.saveWrapper.progressData = api.progressData.DeepClone();
+        ProgressDataManager.SavePlayerProgressData(api.saveWrapper);
+    }
+}
