@@ -1,4 +1,6 @@
+using System;
 using Dollhouse;
+using Dollhouse.AI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -21,6 +23,49 @@ public static partial class Launcher
         PauseMenu(scene, boot.Gui.GetComponentInChildren<PauseMenuController>(true));
         CaseFile(scene, boot.Gui.GetComponentInChildren<ProfilerUIController>(true));
         MovieEditor(scene, boot.Gui.GetComponentInChildren<MovieEditorControllerV2>(true));
+        PlayerParts(scene, boot);
+    }
+
+    /// <summary>
+    /// The parts of the scene that a player in a level reads: the lens camera the swarm manager
+    /// shows lens damage on, the abilities a player's frame looks up, the HUD's resource counters.
+    /// </summary>
+    private static void PlayerParts(SceneObjects scene, BootScene boot)
+    {
+        MonsterSwarmController swarm = boot.Managers.GetComponentInChildren<MonsterSwarmController>(true);
+        GameObject lens = scene.Child(swarm.gameObject, "LensCamera");
+        scene.Add<Camera>(lens);
+        scene.Add<CameraFilterPack_TV_BrokenGlass>(lens);
+        scene.Add<CameraFilterPack_Colors_Adjust_ColorRGB>(lens);
+        scene.Add<Kino.AnalogGlitch>(lens);
+        SceneObjects.Set(swarm, "_lensDamage", scene.Add<LensDamageController>(lens));
+
+        // The abilities a player's frame reads; the ability manager registers them in its Start.
+        GameObject abilities = boot.Managers.GetComponentInChildren<AbilityEnabler>(true).gameObject;
+        Ability(scene, abilities, typeof(AbilitySightSwap), 0, -1); // its own code, no basic one
+        Ability(scene, abilities, typeof(AbilityAwaken), BasicAbilityType.Awaken, -1);
+        Ability(scene, abilities, typeof(AbilityDisguise), BasicAbilityType.Disguise, -1);
+        Ability(scene, abilities, typeof(AbilityGhost), BasicAbilityType.Ghost, -1);
+        Ability(scene, abilities, typeof(AbilityPacify), BasicAbilityType.Pacify, -1);
+        Ability(scene, abilities, typeof(AbilityDressUp_Gray), BasicAbilityType.CharacterSpecific, (int)CharacterAbilityType.Gray);
+
+        // The HUD's resource counters, one for each counter type.
+        GUIControllerV2 hud = boot.Gui.GetComponentInChildren<GUIControllerV2>(true);
+        GUIResourceCounter[] counters = scene.Rows<GUIResourceCounter>(hud, Enum.GetValues(typeof(GUICounterType)).Length);
+        for (int i = 0; i < counters.Length; i++)
+        {
+            counters[i].type = (GUICounterType)i;
+        }
+        SceneObjects.Set(hud, "resourceCounters", counters);
+    }
+
+    private static void Ability(SceneObjects scene, GameObject manager, Type type, BasicAbilityType code, int character)
+    {
+        GameObject go = scene.Child(manager, type.Name);
+        Ability ability = (Ability)go.AddComponent(type);
+        SceneObjects.Serialized(ability);
+        ability.abilityCode = code;
+        ability.characterID = character;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Linq;
 using Dollhouse;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class InGameMenusTests
@@ -152,12 +153,123 @@ public class InGameMenusTests
         Assert.True(api.localPlayer.paused);
     }
 
-    /// <summary>Boots, starts single player and raises the level's fade-in as the level load does.</summary>
-    private static DollhouseAPI InLevel(string folder)
+    [Fact]
+    public void PauseMenuOpensOnItsHubWithThePlayersItemsAndEscapeLeavesAPageBeforeTheMenu()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
+        {
+            level.progressData.curKeys = 2;
+            TestPlayer.Spawn(level);
+        });
+        PauseMenuController pause = api.UI.pauseMenu;
+        CanvasGroup hub = (CanvasGroup)SceneObjects.Get(pause, "threeTabSection");
+        CanvasGroup loadout = (CanvasGroup)SceneObjects.Get(pause, "loadoutSection");
+
+        api.localPlayer.StartInGameMenu(GameState.PauseMenu);
+        Settle(api, GameState.PauseMenu, "the pause menu did not open");
+        Assert.True(pause.gameObject.activeSelf);
+        Assert.Equal(1f, pause.pauseMenu.alpha);
+        Assert.Equal(1f, hub.alpha);
+        Assert.True(api.localPlayer.paused);
+        // The loadout counts come from the player's state, seeded from the progress.
+        Assert.Equal("2/" + api.progressData.maxKeys, pause.keysCounterText.text);
+
+        // Escape on a page goes back to the hub; on the hub it closes the menu.
+        pause.ShowFlowMenu(1);
+        pause.EscButtonPress();
+        Assert.Equal(1f, hub.alpha);
+        Assert.Equal(0f, loadout.alpha);
+        EngineLoop.Run(30);
+        Assert.Equal(GameState.PauseMenu, api.gameState);
+
+        pause.EscButtonPress();
+        Settle(api, GameState.InGame, "escape on the hub did not close the pause menu");
+        Assert.False(pause.gameObject.activeSelf);
+        Assert.Equal(0f, pause.pauseMenu.alpha);
+        Assert.False(api.localPlayer.paused);
+    }
+
+    [Fact]
+    public void PhotoModeFromThePauseMenuGoesBackToItOnSubmit()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level => TestPlayer.Spawn(level));
+        PauseMenuController pause = api.UI.pauseMenu;
+        PhotoModeController photo = api.UI.photo;
+        CanvasGroup panel = (CanvasGroup)SceneObjects.Get(photo, "photoCanvas");
+        api.localPlayer.StartInGameMenu(GameState.PauseMenu);
+        Settle(api, GameState.PauseMenu, "the pause menu did not open");
+
+        pause.ShowPhotoMode();
+        Assert.False(pause.gameObject.activeSelf);
+        Settle(api, GameState.PhotoMode, "photo mode did not open from the pause menu");
+        Booted.RunUntil(() => panel.alpha == 1f, "the photo panel did not show");
+        Assert.True(api.localPlayer.paused);
+
+        photo.OnPhotoModeSubmit();
+        Assert.Equal(0f, panel.alpha);
+        Settle(api, GameState.PauseMenu, "photo mode's submit did not return to the pause menu");
+        Assert.True(pause.gameObject.activeSelf);
+        Assert.Equal(1f, pause.pauseMenu.alpha);
+        Assert.True(api.localPlayer.paused);
+    }
+
+    [Fact]
+    public void MovieSubmissionScoresThePlaythroughAndEachReviewPageGivesItsExpOnceBeforeTheLevelEnds()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level => TestPlayer.Spawn(level));
+        api.levelProgress.recordingsCollected.AddRange(new[]
+        {
+            Clip(0, KillableCharType.Alice, RecordingProcessedState.Cleanse),
+            Clip(1, KillableCharType.Dahlia, RecordingProcessedState.Blacklisted),
+            Clip(2, KillableCharType.Ivy, RecordingProcessedState.Purified),
+        });
+        api.localPlayer.StartInGameMenu(GameState.MovieEditor);
+        Settle(api, GameState.MovieEditor, "the movie editor did not open");
+        MovieEditorControllerV2 editor = api.UI.movieEditor;
+        editor.TargetAddClipSelected(0);
+        editor.TargetAddClipSelected(1);
+
+        // A blacklisted clip gives no enhancement; the ratings: clips and clues at the lowest tier,
+        // no kills and no hints at the highest.
+        editor.SubmitButtonPressed();
+        Assert.Equal(new[] { Dollhouse.AI.MonsterScareType.Alice }, api.progressData.enhancements);
+        Assert.Equal(new[] { 0, 0, 2, 2 }, api.levelProgress.ratings);
+
+        Button next = (Button)SceneObjects.Get(editor, "submitCurseContinueButton");
+        Booted.RunUntil(() => next.gameObject.activeSelf, "the submission did not offer to continue");
+        editor.SubmissionContinueButtonClick();
+        EngineLoop.Run(30);
+        editor.EnhSkipButtonPressed();
+        editor.EnhNextButtonPressed();
+        // Tier factors 0.5, 0.5, 1.5, 1.5 of 150 EXP, each page once, also when paged back.
+        Booted.RunUntil(() => api.statsManager.exp == 75, "the first review page gave no EXP");
+        for (int i = 0; i < 3; i++)
+        {
+            editor.ReviewNextButtonPressed();
+        }
+        editor.ReviewPreviousButtonPressed();
+        editor.ReviewNextButtonPressed();
+        EngineLoop.Run(30);
+        Assert.Equal(600, api.statsManager.exp);
+
+        editor.ReviewDoneButtonPressed();
+        Booted.RunUntil(() => api.gameState == GameState.Transition, "the review's end did not end the level", 1200);
+        Assert.False(editor.gameObject.activeSelf);
+    }
+
+    /// <summary>
+    /// Boots, starts single player, does the level load's part (levelLoad: spawning the player)
+    /// and raises the level's fade-in as the level load does.
+    /// </summary>
+    private static DollhouseAPI InLevel(string folder, System.Action<DollhouseAPI> levelLoad = null)
     {
         DollhouseAPI api = Booted.MainMenu(folder);
         api.gameManager.BoltStartSinglePlayer();
-        Booted.RunUntil(() => BoltNetwork.IsServer, "the local server did not start");
+        // The level load starts once the local server is up; the fade-in comes after its loading
+        // screen is in.
+        Booted.RunUntil(() => BoltNetwork.IsServer && InTransition(api), "the level load did not start");
+        Booted.RunUntil(() => !InTransition(api), "the loading screen did not come in");
+        levelLoad?.Invoke(api);
         api.LevelFadeIn();
         Settle(api, GameState.InGame, "the level did not fade in");
         return api;
@@ -166,7 +278,12 @@ public class InGameMenusTests
     /// <summary>Runs until the state is reached and the menu transition has finished.</summary>
     private static void Settle(DollhouseAPI api, GameState state, string what)
     {
-        Booted.RunUntil(() => api.gameState == state && !(bool)SceneObjects.Get(api.UI, "inTransition"), what);
+        Booted.RunUntil(() => api.gameState == state && !InTransition(api), what);
+    }
+
+    private static bool InTransition(DollhouseAPI api)
+    {
+        return (bool)SceneObjects.Get(api.UI, "inTransition");
     }
 
     private static Recording Clip(int id, KillableCharType type, RecordingProcessedState state)
