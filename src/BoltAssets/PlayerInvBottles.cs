@@ -4,11 +4,8 @@
 using System;
 using BoltInternal;
 
-public class PlayerInvBottles : NetworkObject
+public class PlayerInvBottles : PlayerInventory
 {
-    int _CurrAmount;
-    int _MaxAmount;
-    int _totalPickedUp;
     int _curFocusIndex;
     int _abilityLoadedCount;
     int _lastUsedAbilityID;
@@ -22,24 +19,6 @@ public class PlayerInvBottles : NetworkObject
         abilityLastUseTime = Array<float>("abilityLastUseTime", 4);
         augmentIDs = Array<int>("augmentIDs", 8);
         augmentTypes = Array<int>("augmentTypes", 8);
-    }
-
-    public int CurrAmount
-    {
-        get { return _CurrAmount; }
-        set { Set(ref _CurrAmount, value, "CurrAmount"); }
-    }
-
-    public int MaxAmount
-    {
-        get { return _MaxAmount; }
-        set { Set(ref _MaxAmount, value, "MaxAmount"); }
-    }
-
-    public int totalPickedUp
-    {
-        get { return _totalPickedUp; }
-        set { Set(ref _totalPickedUp, value, "totalPickedUp"); }
     }
 
     public int curFocusIndex

@@ -2,32 +2,10 @@
 // written by hand in place of the code the Bolt networking plug-in generates from the game's assets.
 using BoltInternal;
 
-public class PlayerInvKeys : NetworkObject
+public class PlayerInvKeys : PlayerInventory
 {
-    int _CurrAmount;
-    int _MaxAmount;
-    int _totalPickedUp;
-
     public PlayerInvKeys(NetworkState state, string path)
         : base(state, path)
     {
-    }
-
-    public int CurrAmount
-    {
-        get { return _CurrAmount; }
-        set { Set(ref _CurrAmount, value, "CurrAmount"); }
-    }
-
-    public int MaxAmount
-    {
-        get { return _MaxAmount; }
-        set { Set(ref _MaxAmount, value, "MaxAmount"); }
-    }
-
-    public int totalPickedUp
-    {
-        get { return _totalPickedUp; }
-        set { Set(ref _totalPickedUp, value, "totalPickedUp"); }
     }
 }

@@ -3,11 +3,8 @@
 using System;
 using BoltInternal;
 
-public class PlayerInvLens : NetworkObject
+public class PlayerInvLens : PlayerInventory
 {
-    int _CurrAmount;
-    int _MaxAmount;
-    int _totalPickedUp;
     float _chargeUsedPercentage;
     bool _isLightOn;
     float _shatterVal;
@@ -20,24 +17,6 @@ public class PlayerInvLens : NetworkObject
     public PlayerInvLens(NetworkState state, string path)
         : base(state, path)
     {
-    }
-
-    public int CurrAmount
-    {
-        get { return _CurrAmount; }
-        set { Set(ref _CurrAmount, value, "CurrAmount"); }
-    }
-
-    public int MaxAmount
-    {
-        get { return _MaxAmount; }
-        set { Set(ref _MaxAmount, value, "MaxAmount"); }
-    }
-
-    public int totalPickedUp
-    {
-        get { return _totalPickedUp; }
-        set { Set(ref _totalPickedUp, value, "totalPickedUp"); }
     }
 
     public float chargeUsedPercentage
