@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Launcher
@@ -9,7 +11,9 @@ public static partial class Launcher
     /// the controls page), one slider row for each setting the code names (its id, the PlayerPrefs
     /// key it is kept under, its choices or range and its default), the key binding rows, the
     /// control sections and the shadow presets. Each slider saves itself through SliderValueUpdate
-    /// when its value changes, and its arrows step it; each page's back button goes back a page.
+    /// when its value changes and is applied at once by its page's apply handler; its arrows step
+    /// it and, hovered, select it; each page's back button goes back a page; the audio, in-game and
+    /// controls pages have a reset button; the language row has a label in the chosen language.
     /// </summary>
     static partial void OptionsScene(BootScene boot)
     {
@@ -81,10 +85,27 @@ public static partial class Launcher
             Choices(scene, options, pages["ingame"], "subtitle", "Subtitles", 2, 1),
             Choices(scene, options, pages["ingame"], "subtitlesize", "SubtitleSize", 3, 0),
             Choices(scene, options, pages["ingame"], "hud", "HUD", 2, 1),
-            // The language is kept by the localization ("Language"), not by this row: no key here.
-            Choices(scene, options, pages["ingame"], "language", string.Empty, 0, 0),
+            // The localization keeps the language's name ("Language", a string); the row keeps its
+            // choice's index under its own key. Its choices are the languages, English first.
+            Choices(scene, options, pages["ingame"], "language", "LanguageIndex", 0, 0),
         };
         SceneObjects.Set(options, "optionSlidersInfo", rows.ToArray());
+
+        // A row's change is applied at once: by its page's handler, or the row's own.
+        foreach (OptionController.OptionSliders row in rows)
+        {
+            UnityAction apply = row.id == "resolution" ? options.ResolutionUpdateCheck
+                : row.id == "custom" ? options.CustomGraphicsCheck
+                : row.slider.transform.IsChildOf(pages["audio"].transform) ? options.AudioSettingsChangeCheck
+                : row.slider.transform.IsChildOf(pages["graphics"].transform) ? options.GraphicsSettingsChangeCheck
+                : (UnityAction)options.InGameSettingsChangeCheck;
+            row.slider.onValueChanged.AddListener(value => apply());
+        }
+
+        // The resets (their rows' changes save and apply the defaults).
+        scene.Child<Button>(pages["audio"], "Reset").onClick.AddListener(options.ResetAudioSettings);
+        scene.Child<Button>(pages["ingame"], "Reset").onClick.AddListener(options.ResetInGameSettings);
+        scene.Child<Button>(pages["control"], "Reset").onClick.AddListener(options.OptionsControlReset);
 
         // The templates the resolution and language choices are made from, beside their rows.
         OptionController.OptionSliders resolution = rows.Find(r => r.id == "resolution");
@@ -94,6 +115,8 @@ public static partial class Launcher
         SceneObjects.Set(options, "languageWrapper", language.slider.transform.parent);
         SceneObjects.Set(options, "languageTemplate", Template(scene, language));
         SceneObjects.Set(options, "languageSliderObject", language.slider.transform.parent.gameObject);
+        LocalizationTextHelper label = scene.Child<LocalizationTextHelper>(language.slider.transform.parent.gameObject, "Label", typeof(Text));
+        label.textID = "optionslanguage";
 
         // One shadow preset for each preset level, from off to the highest.
         OptionController.OptionSliders shadow = rows.Find(r => r.id == "shadow");
@@ -181,6 +204,12 @@ public static partial class Launcher
         row.slider.onValueChanged.AddListener(value => options.SliderValueUpdate(id));
         row.left.onClick.AddListener(() => options.SliderDecrement(id));
         row.right.onClick.AddListener(() => options.SliderIncrement(id));
+        foreach (Button arrow in new[] { row.left, row.right })
+        {
+            EventTrigger.Entry hover = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+            hover.callback.AddListener(options.SelectSliderButtonHover);
+            scene.Add<EventTrigger>(arrow.gameObject).triggers.Add(hover);
+        }
         return row;
     }
 

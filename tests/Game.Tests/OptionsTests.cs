@@ -3,6 +3,7 @@ using Dollhouse;
 using Dollhouse.PlayerController;
 using InControl;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Key = InControl.Key;
@@ -40,6 +41,27 @@ public class OptionsTests
         return ((OptionController.ControlOptionButtons[])SceneObjects.Get(options, "controlRebindableButtons")).Single(b => b.name == name).text;
     }
 
+    /// <summary>Clicks a button of the options (a path under the options object) and runs a frame.</summary>
+    private static void Click(OptionController options, string path)
+    {
+        Click(options.transform.Find(path).GetComponent<Button>());
+    }
+
+    private static void Click(Button button)
+    {
+        button.OnPointerClick(new PointerEventData(EventSystem.current));
+        EngineLoop.Run(1);
+    }
+
+    /// <summary>Clicks a row's left or right arrow (its page must be open).</summary>
+    private static void Step(OptionController options, string id, int times, bool right)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            Click(right ? Row(options, id).right : Row(options, id).left);
+        }
+    }
+
     [Fact]
     public void VolumeAndQualityAreAppliedSavedAndBackAfterAFreshBoot()
     {
@@ -48,18 +70,19 @@ public class OptionsTests
         Assert.Equal(0f, Mixer(api, "masterVol"));
         OptionController options = OpenOptions(api);
 
-        options.SliderDecrement("master");
-        options.AudioSettingsChangeCheck();
-        options.SliderIncrement("quality");
-        options.GraphicsSettingsChangeCheck();
-
+        Click(options, "Page main/Open audio");
+        Step(options, "master", 1, false);
         Assert.Equal(0f, PlayerPrefs.GetFloat("MasterVolume", 1f));
         Assert.Equal(-80f, Mixer(api, "masterVol"));
         Assert.Equal(0f, Mixer(api, "musicVol"));
+        Click(options, "Page audio/Back");
+        Click(options, "Page main/Open graphics");
+        Step(options, "quality", 1, true);
         Assert.Equal(2, PlayerPrefs.GetInt("Quality"));
         // Quality tiers are stored inverted: tier 2 of 4 is quality level 2, tier 1 was level 3.
         Assert.Equal(2, QualitySettings.GetQualityLevel());
-        options.MoveToPreviousPage();
+        Click(options, "Page graphics/Back");
+        Click(options, "Page main/Back");
         Assert.False(options.gameObject.activeSelf);
         QuitGame(api);
 
@@ -78,46 +101,64 @@ public class OptionsTests
         ShadowQuality levelShadows = QualitySettings.shadows;
         Assert.NotEqual(ShadowQuality.Disable, levelShadows);
         OptionController options = OpenOptions(api);
+        Click(options, "Page main/Open graphics");
 
-        options.SliderIncrement("custom");
-        options.CustomGraphicsCheck();
+        Step(options, "custom", 1, true);
         Assert.Equal(1f, ((CanvasGroup)SceneObjects.Get(options, "customGraphicsSettingsSection")).alpha);
-        options.SliderDecrement("shadow");
-        options.SliderDecrement("shadow");
-        options.SliderDecrement("shadow");
+        Step(options, "shadow", 3, false);
         Assert.Equal((int)PresetShadowQuality.OFF, PlayerPrefs.GetInt("Shadows", -1));
-        options.GraphicsSettingsChangeCheck();
         Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
 
-        options.SliderDecrement("custom");
-        options.CustomGraphicsCheck();
+        Step(options, "custom", 1, false);
         Assert.Equal(0f, ((CanvasGroup)SceneObjects.Get(options, "customGraphicsSettingsSection")).alpha);
         Assert.Equal(levelShadows, QualitySettings.shadows);
     }
 
     [Fact]
-    public void InGameSettingsAreAppliedAndResetsRestoreTheDefaults()
+    public void InGameSettingsAndLanguageAreAppliedAndResetsRestoreTheDefaults()
     {
         DollhouseAPI api = Booted.MainMenu();
         OptionController options = OpenOptions(api);
+        Text subtitle = (Text)SceneObjects.Get(api.subtitles, "subtitleText");
+        Text languageLabel = Row(options, "language").slider.transform.parent.Find("Label").GetComponent<Text>();
+        Assert.Equal("Language", languageLabel.text);
+        Click(options, "Page main/Open ingame");
 
-        options.SliderIncrement("fps");
-        options.SliderIncrement("invert");
-        options.SliderDecrement("hud");
-        options.SliderDecrement("master");
-        options.InGameSettingsChangeCheck();
+        Step(options, "fps", 1, true);
+        Step(options, "invert", 1, true);
+        Step(options, "hud", 1, false);
+        Step(options, "subtitlesize", 2, true);
         Assert.True((bool)SceneObjects.Get(api.debug, "fpsCounterShown"));
         Assert.True(api.playerActions.Rotate.InvertYAxis);
         Assert.Equal(0f, api.UI.hudDisplay.GetHUDAlpha());
+        Assert.Equal(40, subtitle.fontSize);
 
-        options.ResetAudioSettings();
-        options.ResetInGameSettings();
-        Assert.Equal(1f, PlayerPrefs.GetFloat("MasterVolume"));
+        Step(options, "language", 1, true);
+        Assert.Equal("fr", PlayerPrefs.GetString("Language"));
+        Assert.Equal("Langue", languageLabel.text);
+        Assert.False(Row(options, "language").right.interactable);
+        Step(options, "language", 1, false);
+        Assert.Equal("Language", languageLabel.text);
+        Assert.True(Row(options, "language").right.interactable);
+
+        // Hovering an arrow selects its row's slider.
+        Button arrow = Row(options, "tutorial").right;
+        arrow.GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData(EventSystem.current) { pointerEnter = arrow.gameObject });
+        EngineLoop.Run(1);
+        Assert.Same(Row(options, "tutorial").slider.gameObject, EventSystem.current.currentSelectedGameObject);
+
+        Click(options, "Page ingame/Reset");
         Assert.Equal(0, PlayerPrefs.GetInt("FPS"));
-        Assert.Equal(1, PlayerPrefs.GetInt("HUD"));
-        options.InGameSettingsChangeCheck();
         Assert.False((bool)SceneObjects.Get(api.debug, "fpsCounterShown"));
         Assert.Equal(1f, api.UI.hudDisplay.GetHUDAlpha());
+        Assert.Equal(24, subtitle.fontSize);
+
+        Click(options, "Page ingame/Back");
+        Click(options, "Page main/Open audio");
+        Step(options, "master", 1, false);
+        Click(options, "Page audio/Reset");
+        Assert.Equal(1f, PlayerPrefs.GetFloat("MasterVolume"));
+        Assert.Equal(0f, Mixer(api, "masterVol"));
     }
 
     [Fact]
@@ -126,12 +167,11 @@ public class OptionsTests
         string folder = Booted.NewSaveFolder();
         DollhouseAPI api = Booted.MainMenu(folder);
         OptionController options = OpenOptions(api);
-        options.MoveToTargetMenu("control");
-        options.ControllerDisplayCheck();
-        EngineLoop.Run(2);
+        Click(options, "Page main/Open control");
+        EngineLoop.Run(1);
         Assert.Equal("W", BindingLabel(options, "forward").text);
 
-        options.OptionsControlRebinding("forward");
+        Click(options, "Page control/Bind forward");
         PlayerAction forward = api.playerActions.MoveForward;
         Assert.True(forward.IsListeningForBinding);
         // The key the player presses (no keyboard reaches the stand-in): InControl binds it and reports it.
@@ -147,12 +187,11 @@ public class OptionsTests
         api = Booted.MainMenu(folder);
         Assert.Contains(api.playerActions.MoveForward.Bindings, b => b == new KeyBindingSource(Key.X));
         options = OpenOptions(api);
-        options.MoveToTargetMenu("control");
-        options.ControllerDisplayCheck();
-        EngineLoop.Run(2);
+        Click(options, "Page main/Open control");
+        EngineLoop.Run(1);
         Assert.Equal("X", BindingLabel(options, "forward").text);
 
-        options.OptionsControlReset();
+        Click(options, "Page control/Reset");
         Assert.Equal("W", BindingLabel(options, "forward").text);
         QuitGame(api);
         Assert.Equal(DollhousePlayerActions.CreateWithDefaultBindings().Save(), PlayerPrefs.GetString("Bindings"));
@@ -163,9 +202,8 @@ public class OptionsTests
     {
         DollhouseAPI api = Booted.MainMenu();
         OptionController options = OpenOptions(api);
-        options.MoveToTargetMenu("control");
-        options.ControllerDisplayCheck();
-        options.OptionsControlRebinding("forward");
+        Click(options, "Page main/Open control");
+        Click(options, "Page control/Bind forward");
         PlayerAction forward = api.playerActions.MoveForward;
         Assert.True(forward.IsListeningForBinding);
 
