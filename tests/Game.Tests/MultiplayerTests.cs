@@ -4,6 +4,8 @@ using Dollhouse.Mapgen;
 using Dollhouse.Multiplayer;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,8 +24,34 @@ public class MultiplayerTests
 
     static void Host(DollhouseAPI api)
     {
-        api.UI.mpMenu.HostServer();
+        Click((Button)SceneObjects.Get(api.UI.mpMenu, "startLobbyButton"));
         Booted.RunUntil(() => SteamMatchmaking.GetLobbyData(FirstLobby, "bolt_id") != string.Empty, "the server's id was not announced in the lobby");
+    }
+
+    static void Click(Button button)
+    {
+        button.OnPointerClick(new PointerEventData(EventSystem.current));
+        EngineLoop.Run(1);
+    }
+
+    /// <summary>A button of a page (by its name under the page's section).</summary>
+    static Button PageButton(MultiplayerMenuController mp, MPMenuID id, string name)
+    {
+        foreach (MPMenuPagesInfo page in mp.mpPages)
+        {
+            if (page.id == id)
+            {
+                return page.centerSection.transform.Find(name).GetComponent<Button>();
+            }
+        }
+        return null;
+    }
+
+    /// <summary>Leaves the hosted lobby with the lobby's close button and its confirm.</summary>
+    static void CloseLobby(MultiplayerMenuController mp)
+    {
+        Click(PageButton(mp, MPMenuID.LOBBY_HOST, "Close"));
+        Click(PageButton(mp, MPMenuID.CLOSE_LOBBY, "CLOSE_LOBBY Default"));
     }
 
     static bool PageShown(MultiplayerMenuController mp, MPMenuID id)
@@ -70,14 +98,16 @@ public class MultiplayerTests
         Assert.True(PageShown(mp, MPMenuID.LOBBY_HOST));
         Assert.Equal(persona, mp.partyMemberDisplays[0].playerName.text);
 
-        ((InputField)SceneObjects.Get(mp, "chatboxInputField")).text = "hello";
-        mp.SendNewLineToChatbox();
+        InputField input = (InputField)SceneObjects.Get(mp, "chatboxInputField");
+        EventSystem.current.SetSelectedGameObject(input.gameObject);
+        input.text = "hello";
+        EventSystem.current.SetSelectedGameObject(null);
         Text chat = (Text)SceneObjects.Get(mp, "chatboxOutputText");
         Booted.RunUntil(() => chat.text.EndsWith("]" + persona + ": hello"), "the chat message did not arrive");
 
         Assert.Equal(new List<CSteamID> { FirstLobby }, Search(api));
 
-        mp.CloseServer();
+        CloseLobby(mp);
         Booted.RunUntil(() => !mp.lockeddown, "the lock screen stayed up after leaving");
         Assert.False(BoltNetwork.IsRunning);
         Assert.False(api.multiplayer.CurrentlyInRoom());
@@ -99,7 +129,9 @@ public class MultiplayerTests
         Assert.False(api.multiplayer.CurrentlyInRoom());
         Assert.False(api.gameManager.boltShutting);
 
-        Host(api);
+        // The failed join leaves the lock screen up (no button is reachable): host by the handler.
+        mp.HostServer();
+        Booted.RunUntil(() => SteamMatchmaking.GetLobbyData(FirstLobby, "bolt_id") != string.Empty, "the server's id was not announced in the lobby");
         Assert.True(BoltNetwork.IsServer);
         mp.CloseServer();
         EngineLoop.Run(2);
@@ -113,13 +145,13 @@ public class MultiplayerTests
         MultiplayerMenuController mp = OpenMenu(api);
         Host(api);
 
-        mp.ToggleServerPrivacy();
+        Click(PageButton(mp, MPMenuID.LOBBY_HOST, "Privacy"));
         Assert.Empty(Search(api));
-        mp.ToggleServerPrivacy();
+        Click(PageButton(mp, MPMenuID.LOBBY_HOST, "Privacy"));
         Assert.Equal(new List<CSteamID> { FirstLobby }, Search(api));
 
-        mp.CloseServer();
-        EngineLoop.Run(2);
+        CloseLobby(mp);
+        Assert.False(BoltNetwork.IsRunning);
     }
 
     [Fact]
@@ -129,16 +161,15 @@ public class MultiplayerTests
         MultiplayerMenuController mp = OpenMenu(api);
         Host(api);
 
-        mp.StartVote();
-        EngineLoop.Run(2);
+        Click((Button)SceneObjects.Get(mp, "startVoteButton"));
+        EngineLoop.Run(1);
         Assert.True(mp.lockeddown);
         Assert.Equal("needmorep", ((Text)SceneObjects.Get(mp, "lockdownText")).text);
         Assert.Equal(new List<CSteamID> { FirstLobby }, Search(api));
         Booted.RunUntil(() => !mp.lockeddown, "the warning stayed up", 240);
         Assert.True(PageShown(mp, MPMenuID.LOBBY_HOST));
 
-        mp.CloseServer();
-        EngineLoop.Run(2);
+        CloseLobby(mp);
     }
 
     [Fact]
@@ -147,14 +178,45 @@ public class MultiplayerTests
         DollhouseAPI api = Booted.MainMenu();
         MultiplayerMenuController mp = OpenMenu(api);
 
-        mp.StartServerSearching();
+        Click(PageButton(mp, MPMenuID.MAIN, "QuickMatch"));
         Assert.Equal(GameModeType.VERSUS, api.curGameMode);
         Booted.RunUntil(() => api.multiplayer.CurrentlyInRoom(), "the quick match did not host a lobby", 3000);
         Assert.True(BoltNetwork.IsServer);
         Assert.Equal("Production", SteamMatchmaking.GetLobbyData(FirstLobby, "lobbyType"));
 
-        mp.CloseServer();
-        EngineLoop.Run(2);
+        CloseLobby(mp);
         Assert.False(BoltNetwork.IsRunning);
+    }
+
+    [Fact]
+    public void AVersusStartRunsFromTheVoteThroughPreparationToTheMapLoad()
+    {
+        DollhouseAPI api = Booted.MainMenu();
+        MultiplayerMenuController mp = OpenMenu(api);
+        Host(api);
+
+        // What the lobby's vote button reaches with a full lobby.
+        api.multiplayer.StartVote();
+        Booted.RunUntil(() => PageShown(mp, MPMenuID.VOTING), "the vote did not open");
+        int house = api.multiplayer.CurVoteOptions.themeOptions.FindIndex(t => t.type == MapThemeType.House);
+        int[] votes = { house, 0, 1, 2 };
+        for (int kind = 0; kind < votes.Length; kind++)
+        {
+            var buttons = (MultiplayerMenuController.VotingButtonGrouping[])SceneObjects.Get(mp, "votingButtons" + (kind + 1));
+            Click(buttons[votes[kind]].button);
+        }
+        Click((Button)SceneObjects.Get(mp, "readyButton"));
+
+        Booted.RunUntil(() => PageShown(mp, MPMenuID.PRESHOW), "the vote's results did not open the preparation");
+        Assert.Equal(MapThemeType.House, api.gameManager.versusLevelSettings.mapgenSettings.type);
+        Assert.Equal("10 tokens", ((Text[])SceneObjects.Get(mp, "votingResults"))[2].text);
+        Assert.Equal(10, api.localPlayer.unlockTokenCount);
+
+        // The characters are chosen when the time for it runs out; then ready sends the preparation.
+        Button ready = (Button)SceneObjects.Get(mp, "prepReadyButton");
+        Booted.RunUntil(() => (bool)SceneObjects.Get(mp, "charSelected"), "the character choice did not end", 1500);
+        Click(ready);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the map load did not reach the theme scene", 1200);
+        Assert.False(mp.gameObject.activeSelf);
     }
 }
