@@ -14,12 +14,13 @@ public static partial class Launcher
     /// labels, the chat output with its size fitter, the server name and password placeholders, and
     /// the scene's skybox material, which opening the menu sets. The pages' buttons: hosting and the
     /// quick match on the main page; the vote, privacy, invite, kick, cast and close on the host's
-    /// lobby, with the close confirmed by its own page's default button; the kick page's player buttons; the three
-    /// choices of each vote and the ready button; the preparation's result rows, cast, safe and
-    /// ready buttons and a character icon for each playable character; the loading screen's player rows. A party display opens its
-    /// player's profile, the chat input sends its line when its edit ends, and the results' leave
-    /// confirm leaves the scoreboard. The character select is the main menu's, shared; the vote's
-    /// choices are a few themes, sizes, token counts and times.
+    /// lobby, the close confirmed by its own page's default button; the kick page's player buttons;
+    /// the three choices of each vote and the ready button; the preparation's result rows, cast,
+    /// safe and ready buttons and a character icon for each playable character. A party display
+    /// opens its player's profile, the chat input sends its line when its edit ends, and the
+    /// results' leave confirm leaves the scoreboard. The character select is the main menu's,
+    /// shared; the vote's choices are a few themes, sizes, token counts and times; the loading
+    /// screen has a row for each versus player.
     /// </summary>
     static partial void MultiplayerScene(BootScene boot)
     {
@@ -81,9 +82,10 @@ public static partial class Launcher
         SceneObjects.Set(mp, "characterSelect", select);
         boot.Gui.GetComponent<GUIController>().charSelectUI = select;
 
-        // The results' leave confirm button leaves the scoreboard.
+        // The results' leave confirm button (on its confirm section) leaves the scoreboard.
         MPResultsUIControllerV2 results = boot.Gui.GetComponentInChildren<MPResultsUIControllerV2>(true);
-        Button leave = scene.Child<Button>(results.gameObject, "QuitConfirm");
+        CanvasGroup confirm = (CanvasGroup)SceneObjects.Get(results, "leaveConfirmCanvas");
+        Button leave = scene.Child<Button>(confirm.gameObject, "QuitConfirm");
         leave.onClick.AddListener(results.LeaveScoreboardConfirmed);
         SceneObjects.Set(results, "quitConfirmButton", leave.gameObject);
     }
