@@ -1,8 +1,8 @@
 // Stand-in for Steamworks.NET SteamAPI (Steamworks plug-in): replacement that behaves as a Steam client
 // that is running and signed in as one local user (named after the operating system's user), with no
 // network and no other users. Init() succeeds; RunCallbacks() delivers what the other calls queued;
-// Shutdown() forgets everything (lobbies, stats, queued results, registered callbacks), so a test can
-// start again with Init().
+// Shutdown() forgets what it holds in memory (lobbies, stats, queued results, registered callbacks), so a
+// test can start again with Init(); stored stats and achievements stay in their file (SteamUserStats).
 using System;
 using System.IO;
 

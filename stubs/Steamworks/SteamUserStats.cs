@@ -1,10 +1,15 @@
 // Stand-in for Steamworks.NET SteamUserStats (Steamworks plug-in): replacement that keeps the local
-// user's stats and achievements for the run (SteamAPI.Shutdown forgets them). As with Steam, they can
-// be read and written once RequestCurrentStats has delivered UserStatsReceived_t. With no schema of the
-// app's stats, a name is known once it has been set in this run: reading a name never set fails, as
-// reading a stat the app does not define does, so the game keeps its own value for it. Other users do
+// user's stats and achievements between runs, as a Steam client keeps them: StoreStats writes them to one
+// file in the persistent data folder, and the first delivery of RequestCurrentStats after SteamAPI.Init
+// reads them back (SteamAPI.Shutdown forgets what was set and not stored). As with Steam, they can be read
+// and written once RequestCurrentStats has delivered UserStatsReceived_t. With no schema of the app's
+// stats, a name is known once it has been set or read back from the file: reading a name never set fails,
+// as reading a stat the app does not define does, so the game keeps its own value for it. Other users do
 // not exist: requests for their stats fail.
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
 
 namespace Steamworks
 {
@@ -25,6 +30,46 @@ namespace Steamworks
             s_UnlockedSinceStore.Clear();
         }
 
+        // The local user's stored stats and achievements: one line each, "int|float|achievement name value".
+        private static string StoreFile
+        {
+            get { return Path.Combine(Application.persistentDataPath, "SteamUserStats.txt"); }
+        }
+
+        // The stored values come in once per session, as the client fetches them once.
+        private static void Receive()
+        {
+            if (s_StatsReceived)
+                return;
+            s_StatsReceived = true;
+            if (!File.Exists(StoreFile))
+                return;
+            foreach (string line in File.ReadAllLines(StoreFile))
+            {
+                string[] parts = line.Split(' ');
+                if (parts.Length != 3)
+                    continue;
+                if (parts[0] == "int")
+                    s_IntStats[parts[1]] = int.Parse(parts[2], CultureInfo.InvariantCulture);
+                else if (parts[0] == "float")
+                    s_FloatStats[parts[1]] = float.Parse(parts[2], CultureInfo.InvariantCulture);
+                else if (parts[0] == "achievement")
+                    s_Achievements[parts[1]] = parts[2] == "1";
+            }
+        }
+
+        private static void WriteStore()
+        {
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, int> stat in s_IntStats)
+                lines.Add("int " + stat.Key + " " + stat.Value.ToString(CultureInfo.InvariantCulture));
+            foreach (KeyValuePair<string, float> stat in s_FloatStats)
+                lines.Add("float " + stat.Key + " " + stat.Value.ToString("R", CultureInfo.InvariantCulture));
+            foreach (KeyValuePair<string, bool> achievement in s_Achievements)
+                lines.Add("achievement " + achievement.Key + " " + (achievement.Value ? "1" : "0"));
+            File.WriteAllLines(StoreFile, lines);
+        }
+
         public static bool RequestCurrentStats()
         {
             SteamCallbackQueue.Post(new UserStatsReceived_t
@@ -32,7 +77,7 @@ namespace Steamworks
                 m_nGameID = SteamLocalClient.GameID,
                 m_eResult = EResult.k_EResultOK,
                 m_steamIDUser = SteamLocalClient.User
-            }, SteamAPICall_t.Invalid, () => s_StatsReceived = true);
+            }, SteamAPICall_t.Invalid, Receive);
             return true;
         }
 
@@ -44,7 +89,7 @@ namespace Steamworks
                 m_nGameID = SteamLocalClient.GameID,
                 m_eResult = SteamLocalClient.IsUser(steamIDUser) ? EResult.k_EResultOK : EResult.k_EResultFail,
                 m_steamIDUser = steamIDUser
-            }, call, () => { if (SteamLocalClient.IsUser(steamIDUser)) s_StatsReceived = true; });
+            }, call, () => { if (SteamLocalClient.IsUser(steamIDUser)) Receive(); });
             return call;
         }
 
@@ -134,12 +179,13 @@ namespace Steamworks
             return true;
         }
 
-        // Queues UserStatsStored_t, and UserAchievementStored_t for each achievement unlocked since the
-        // last store.
+        // Writes the stats and achievements to the user's file, then queues UserStatsStored_t, and
+        // UserAchievementStored_t for each achievement unlocked since the last store.
         public static bool StoreStats()
         {
             if (!s_StatsReceived)
                 return false;
+            WriteStore();
             SteamCallbackQueue.Post(new UserStatsStored_t
             {
                 m_nGameID = SteamLocalClient.GameID,

@@ -75,21 +75,29 @@ public class StatisticsTests
     }
 
     [Fact]
-    public void SaveKeepsACopyOfTheStatsInTheSaveFile()
+    public void StatsExpLevelAndAchievementsComeBackAfterAQuit()
     {
         string folder = Booted.NewSaveFolder();
         DollhouseAPI api = Booted.MainMenu(folder);
-        api.statsManager.AddToStat(StatisticType.keysCollected, 7);
-
-        api.statsManager.Save();
+        StatisticsManager stats = api.statsManager;
+        stats.AddToStat(StatisticType.keysCollected, 7);
+        stats.AddToStat(StatisticType.killCount);
+        // In the menu EXP counts as multiplayer EXP; the player level rides on it.
+        stats.AddToExp(stats.ExpForLevel(3));
+        stats.Save();
         ProgressDataManager.SavePlayerProgressData(api.saveWrapper);
-        api.statsManager.AddToStat(StatisticType.keysCollected);
-        Assert.Equal(7, api.saveWrapper.stats.GetInt(StatisticType.keysCollected));
+        EngineLoop.Run(2);
+        api.UI.mainMenu.ContinueDelegateDictionary("QUIT");
+        api.UI.mainMenu.ContinueConfirmed();
+        Assert.True(EngineLoop.HasQuit);
 
-        // The file carries the copy; the live stats are read back only from Steam (kept for a run).
-        api = Booted.MainMenu(folder);
-        Assert.Equal(7, api.saveWrapper.stats.GetInt(StatisticType.keysCollected));
-        Assert.Equal(0, api.statsManager.GetStat(StatisticType.keysCollected));
+        // Steam gives them back at the next boot; the save file carries its own copy.
+        stats = Booted.MainMenu(folder).statsManager;
+        Assert.Equal(7, stats.GetStat(StatisticType.keysCollected));
+        Assert.Equal(stats.ExpForLevel(3), stats.GetStat(StatisticType.mpExp));
+        Assert.Equal(3, stats.curPlayerLevel);
+        Assert.True(stats.HasAchievement(AchievementType.HERE_IT_IS));
+        Assert.Equal(7, DollhouseAPI.Instance.saveWrapper.stats.GetInt(StatisticType.keysCollected));
     }
 
     [Fact]
