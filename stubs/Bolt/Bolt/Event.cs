@@ -1,7 +1,8 @@
 // Stand-in for Bolt.Event (Photon Bolt networking plug-in): plain replacement, the base of the game's
-// global events. Send() queues the event; on the next frame it is delivered to every enabled
-// GlobalEventListener in this process (the only peer, so every target includes it), raised by this
-// process: RaisedBy null, FromSelf true.
+// global events. This process is the server, which also plays, and the only peer: an event whose targets
+// include it (Everyone, OnlyServer, AllClients) is queued by Send() and delivered on the next frame to
+// every enabled GlobalEventListener in this process, raised by this process: RaisedBy null, FromSelf
+// true; one for Others or OnlyClients goes to remote peers only, so with none here nobody receives it.
 namespace Bolt
 {
     public abstract class Event
@@ -24,6 +25,8 @@ namespace Bolt
         {
             RaisedBy = null;
             FromSelf = true;
+            if (Targets == GlobalTargets.Others || Targets == GlobalTargets.OnlyClients)
+                return;
             BoltNetwork.QueueEvent(this);
         }
 

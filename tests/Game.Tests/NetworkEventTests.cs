@@ -1,0 +1,23 @@
+using Dollhouse.Multiplayer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Bolt events on the hosted server reach only the targets they name.</summary>
+public class NetworkEventTests
+{
+    [Fact]
+    public void TheServerDoesNotReceiveAnEventForOnlyTheClients()
+    {
+        DollhouseAPI api = Booted.MainMenu();
+        api.UI.mainMenu.OpenMPMenu();
+        EngineLoop.Run(2);
+        api.UI.mpMenu.HostServer();
+        Booted.RunUntil(() => BoltNetwork.IsServer && PlayerRegistry.Count == 1, "the server did not start");
+
+        // The host's map build ends with an event for the clients; the server's own callbacks
+        // count a map as loaded only from an event that reaches them.
+        Object.FindObjectOfType<ServerCallbacks>().OnMapgenComplete();
+        EngineLoop.Run(3);
+        Assert.False(PlayerRegistry.serverPlayer.hasLoadedMap);
+    }
+}
