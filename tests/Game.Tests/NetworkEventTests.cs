@@ -9,10 +9,11 @@ public class NetworkEventTests
     public void TheServerDoesNotReceiveAnEventForOnlyTheClients()
     {
         DollhouseAPI api = Booted.MainMenu();
+        int players = PlayerRegistry.Count;
         api.UI.mainMenu.OpenMPMenu();
         EngineLoop.Run(2);
         api.UI.mpMenu.HostServer();
-        Booted.RunUntil(() => BoltNetwork.IsServer && PlayerRegistry.Count == 1, "the server did not start");
+        Booted.RunUntil(() => BoltNetwork.IsServer && PlayerRegistry.Count == players + 1, "the server did not start with its player");
 
         // The host's map build ends with an event for the clients; the server's own callbacks
         // count a map as loaded only from an event that reaches them.
