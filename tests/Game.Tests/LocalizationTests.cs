@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class LocalizationTests
@@ -46,5 +47,25 @@ public class LocalizationTests
         local.SetCurrentLanguage("Klingon");
         Assert.Equal("en", PlayerPrefs.GetString("Language"));
         Assert.Equal("Name of picture", local.GetStringValue("nameofpicturemenutab"));
+    }
+
+    [Fact]
+    public void TheRecordingShowsItsSubtitleForItsWindowThenHidesIt()
+    {
+        SubtitleController subtitles = Booted.MainMenu().subtitles;
+        CanvasGroup section = (CanvasGroup)SceneObjects.Get(subtitles, "subtitleSection");
+        Text line = (Text)SceneObjects.Get(subtitles, "subtitleText");
+
+        // As the loading screen plays it: the placeholder clip lasts 3 s, its line is timed 0 to 2 s.
+        subtitles.PlayTargetAudio("ThisisaRecording");
+        EngineLoop.Run(60);
+        Assert.Equal(1f, section.alpha);
+        Assert.Equal("This is a recording.", line.text);
+
+        EngineLoop.Run(66);
+        Assert.Equal(0f, section.alpha);
+        Assert.Equal(string.Empty, line.text);
+        Assert.False(subtitles.IsDonePlayingAudio);
+        Booted.RunUntil(() => subtitles.IsDonePlayingAudio, "the recording did not end at its length", 60);
     }
 }

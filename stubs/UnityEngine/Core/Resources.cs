@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine): plain replacement. A TextAsset comes from the file
 // Resources/<path>.* beside the build output (the build copies src/Resources there). Art (any type that
 // is not a TextAsset, GameObject, ScriptableObject or Component) comes back as a blank placeholder of the
-// asked type; a prefab, or anything that no file holds, is null. LoadAsync completes on the next frame.
+// asked type; an AudioClip whose path holds a .wav file takes its length from the file's header. A
+// prefab, or anything that no file holds, is null. LoadAsync completes on the next frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,6 +79,9 @@ namespace UnityEngine
                 {
                     result = (Object)Activator.CreateInstance(systemTypeInstance, true);
                     result.name = LastSegment(path);
+                    string file = result is AudioClip ? FindFile(path) : null;
+                    if (file != null && file.EndsWith(".wav", StringComparison.OrdinalIgnoreCase))
+                        ((AudioClip)result).ReadWavHeader(file);
                 }
                 catch (MissingMethodException)
                 {

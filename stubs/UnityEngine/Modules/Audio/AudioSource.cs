@@ -1,10 +1,45 @@
 // Stand-ins for UnityEngine.AudioSource, AudioRolloffMode and AudioSettings (Unity engine): plain
 // replacements. A source keeps its clip and settings; Play/PlayOneShot/PlayScheduled make it report
-// isPlaying until Stop or Pause. Nothing is heard and time does not run a clip out.
+// isPlaying until Stop or Pause. Nothing is heard, but a played clip runs: each frame its time moves on by
+// the frame's unscaled time times the pitch (audio does not follow Time.timeScale), and a clip that is
+// not looping stops at its length (a looping one starts over).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
+        static readonly List<AudioSource> s_Playing = new List<AudioSource>();
+
+        static AudioSource()
+        {
+            EngineLoop.OnFrame += AdvancePlaying;
+            EngineLoop.OnReset += s_Playing.Clear;
+        }
+
+        static void AdvancePlaying()
+        {
+            AudioSource[] playing = s_Playing.ToArray();
+            s_Playing.Clear();
+            foreach (AudioSource source in playing)
+            {
+                if (source == null || !source.isPlaying || source.clip == null)
+                    continue;
+                float length = source.clip.length;
+                source.time += Time.unscaledDeltaTime * source.pitch;
+                if (source.time >= length)
+                {
+                    if (!source.loop)
+                    {
+                        source.Stop();
+                        continue;
+                    }
+                    source.time = length > 0f ? source.time % length : 0f;
+                }
+                s_Playing.Add(source);
+            }
+        }
+
         [System.NonSerialized]
         bool m_Paused;
 
@@ -31,6 +66,13 @@ namespace UnityEngine
             time = 0f;
             isPlaying = true;
             m_Paused = false;
+            Run();
+        }
+
+        void Run()
+        {
+            if (!s_Playing.Contains(this))
+                s_Playing.Add(this);
         }
 
         /// <summary>Playback would start at the given DSP time; it counts as playing from now.</summary>
@@ -69,7 +111,10 @@ namespace UnityEngine
         public void UnPause()
         {
             if (m_Paused)
+            {
                 isPlaying = true;
+                Run();
+            }
             m_Paused = false;
         }
     }
