@@ -1,6 +1,7 @@
 // Stand-in for InControl.InputDevice / InputManager / BindingListenOptions (InControl input plug-in):
 // replacement with no devices: the active device is the null device named "None", the device list is
-// empty. The listen options keep what the game sets on them.
+// empty. The listen options keep what the game sets on them; PlayerAction.AddBinding applies
+// UnsetDuplicateBindingsOnSet and MaxAllowedBindingsPerType.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,11 @@
 // Stand-in for InControl.PlayerAction / PlayerTwoAxisAction (InControl input plug-in): replacement.
 // Bindings are real: default bindings, added and removed bindings, reset to defaults, and listening for
-// a new binding (which, with no device attached, never hears one). An action's value is read from its
-// bindings, which all rest at 0 here: no action is ever pressed, so none is pressed or released in a frame.
+// a new binding (which, with no device attached, never hears one). A binding given to AddBinding is set
+// as InControl sets one heard while listening, under the set's listen options: with
+// UnsetDuplicateBindingsOnSet it is first taken off every action of the set, and with
+// MaxAllowedBindingsPerType the action's oldest bindings of its type make room for it; defaults, reset and
+// Load bind as they are. An action's value is read from its bindings, which all rest at 0 here: no action
+// is ever pressed, so none is pressed or released in a frame.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -71,7 +75,7 @@ namespace InControl
                 return;
             if (!defaultBindings.Contains(binding))
                 defaultBindings.Add(binding);
-            AddBinding(binding);
+            Bind(binding);
         }
 
         // ---- bindings ----
@@ -82,6 +86,24 @@ namespace InControl
         }
 
         public bool AddBinding(BindingSource binding)
+        {
+            if (ReferenceEquals(binding, null) || HasBinding(binding))
+                return false;
+            BindingListenOptions options = Owner != null ? Owner.ListenOptions : null;
+            if (options != null && options.UnsetDuplicateBindingsOnSet)
+            {
+                foreach (PlayerAction action in Owner.Actions)
+                    action.RemoveBinding(binding);
+            }
+            if (options != null && options.MaxAllowedBindingsPerType > 0)
+            {
+                while (bindings.FindAll(b => b.BindingSourceType == binding.BindingSourceType).Count >= options.MaxAllowedBindingsPerType)
+                    RemoveBinding(bindings.Find(b => b.BindingSourceType == binding.BindingSourceType));
+            }
+            return Bind(binding);
+        }
+
+        private bool Bind(BindingSource binding)
         {
             if (ReferenceEquals(binding, null) || HasBinding(binding))
                 return false;
@@ -135,7 +157,7 @@ namespace InControl
         {
             ClearBindings();
             foreach (BindingSource binding in defaultBindings)
-                AddBinding(binding);
+                Bind(binding);
         }
 
         // ---- listening for a new binding ----
@@ -210,7 +232,7 @@ namespace InControl
         {
             ClearBindings();
             foreach (BindingSource binding in loaded)
-                AddBinding(binding);
+                Bind(binding);
         }
     }
 
