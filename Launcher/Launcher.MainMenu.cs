@@ -2,13 +2,16 @@ using System;
 using Dollhouse;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// The main menu's own scene data: the epilepsy warning's text inside its page and the button that
 /// goes on to the sponsors; the sponsor logos and the order they show in; the splash button that
-/// opens the main page; the main page's entries (campaign, credits, quit); the quit page's confirm;
-/// a back button for each page; the message popups the code shows by id; the credits' listener.
+/// opens the main page; the main page's entries (campaign, credits, quit, options, multiplayer,
+/// theatre, character select, loadout, Discord); the campaign page's buttons; the confirm of each
+/// page that asks first; a back button for each page; the message popups the code shows by id;
+/// the credits' listener.
 /// </summary>
 public static partial class Launcher
 {
@@ -23,7 +26,7 @@ public static partial class Launcher
         SceneObjects scene = boot.Scene;
         MenuGUIController menu = boot.Menu;
         MenuPagesInfo[] pages = (MenuPagesInfo[])SceneObjects.Get(menu, "menuInfo");
-        Func<MenuPagesID, MenuPagesInfo> page = id => Array.Find(pages, p => p.id == id);
+        Func<MenuPagesID, MenuPagesInfo> page = id => MenuPage(menu, id);
 
         // Every page after the main page has a button back to the page below.
         foreach (MenuPagesInfo p in pages)
@@ -52,16 +55,47 @@ public static partial class Launcher
         // The splash's button (also on Cancel) opens the main page.
         Chain(page(MenuPagesID.SPLASH), () => menu.MoveToTargetMenu("MAIN"));
 
-        // The main page: campaign (its default), credits and quit; Cancel asks to quit too.
+        // The main page: campaign (its default; the focus goes to the first campaign button shown),
+        // credits and quit (Cancel asks to quit too), and an entry for each other area the menu opens.
         MenuPagesInfo main = page(MenuPagesID.MAIN);
-        Click(main.defaultSelected, () => menu.MoveToTargetMenu("CAMPAIGN"));
+        Click(main.defaultSelected, () => { menu.MoveToTargetMenu("CAMPAIGN"); menu.CampaignButtonFocus(); });
         Click(scene.Child<Button>(main.centerSection.gameObject, "Credits"), menu.OpenCreditsMenu);
         Button quit = scene.Child<Button>(main.centerSection.gameObject, "Quit");
         Click(quit, () => { menu.MoveToTargetMenu("QUIT"); menu.ContinueDelegateDictionary("QUIT"); });
         main.backButton = quit;
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Options"), menu.OpenOptionsMenu);
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Multiplayer"), menu.OpenMPMenu);
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Theatre"), () =>
+        {
+            menu.ResetTheatreGrid();
+            menu.ResetFilter();
+            menu.MoveToTargetMenu("LIBRARY");
+        });
+        Click(scene.Child<Button>(main.centerSection.gameObject, "CharacterSelect"), menu.OpenCharacterSelect);
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Loadout"), menu.OpenEquipMenu);
+        Click(scene.Child<Button>(main.centerSection.gameObject, "Discord"), boot.Game.DiscordButtonClick);
 
-        // The quit page: its default confirms, its back button stays.
-        Click(page(MenuPagesID.QUIT).defaultSelected, menu.ContinueConfirmed);
+        // The campaign page's buttons by index: continue and final take ask first, new game and
+        // adventure ask first only over a save, delete opens its page; the selected one shows its
+        // description.
+        Button[] campaign = menu.campaignButtons;
+        Click(campaign[0], () => { menu.MoveToTargetMenu("CONTINUE"); menu.ContinueDelegateDictionary("CONTINUE"); });
+        Click(campaign[1], menu.StartNewGame);
+        Click(campaign[2], menu.StartAdventureMode);
+        Click(campaign[3], () => { menu.MoveToTargetMenu("FINAL_TAKE"); menu.ContinueDelegateDictionary("FINAL"); });
+        Click(campaign[4], () => menu.MoveToTargetMenu("DELETE"));
+        foreach (Button button in campaign)
+        {
+            Trigger(scene, button, EventTriggerType.Select, menu.OnCampaignButtonSelect);
+        }
+
+        // The pages that ask first: their default confirms (a page with nothing to confirm goes
+        // back), the delete page's deletes the save; their back buttons stay.
+        foreach (MenuPagesID id in new[] { MenuPagesID.QUIT, MenuPagesID.NEW_GAME, MenuPagesID.CONTINUE, MenuPagesID.FINAL_TAKE, MenuPagesID.CORRUPT_SAVE })
+        {
+            Click(page(id).defaultSelected, menu.ContinueConfirmed);
+        }
+        Click(page(MenuPagesID.DELETE).defaultSelected, menu.DeleteCurrentSave);
 
         // The message page's default closes it.
         Click(page(MenuPagesID.MENU_MESSAGE).defaultSelected, menu.MoveToPreviousPage);
@@ -95,5 +129,18 @@ public static partial class Launcher
     private static void Click(Selectable button, UnityAction action)
     {
         ((Button)button).onClick.AddListener(action);
+    }
+
+    /// <summary>An entry of the object's event trigger: the handler runs on that event.</summary>
+    private static void Trigger(SceneObjects scene, Component target, EventTriggerType type, UnityAction<BaseEventData> action)
+    {
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(action);
+        scene.Add<EventTrigger>(target.gameObject).triggers.Add(entry);
+    }
+
+    private static MenuPagesInfo MenuPage(MenuGUIController menu, MenuPagesID id)
+    {
+        return Array.Find((MenuPagesInfo[])SceneObjects.Get(menu, "menuInfo"), p => p.id == id);
     }
 }

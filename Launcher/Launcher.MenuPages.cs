@@ -1,18 +1,23 @@
+using System;
 using System.Collections.Generic;
 using Dollhouse;
 using Dollhouse.LoadoutMenu;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Launcher
 {
     /// <summary>
     /// The main menu's other pages: the character select screen (its portraits, one per playable
-    /// character) with the characters, their outfits and the upgrades they can equip; the loadout
-    /// menu's panels (the equipped row and one pool row per upgrade kind), its detail popup and the
-    /// slot and item templates the panels copy, with equip slots opening by player level; the
-    /// vinyl records' sound paths; the theatre's page and control buttons, favourite labels and
-    /// blank thumbnails; the skybox material that opening the character select sets.
+    /// character, each picking its character on a click and taking the focus on hover, the costume
+    /// arrows and the back button) with the characters, their outfits and the upgrades they can
+    /// equip; the loadout menu's panels (the equipped row and one pool row per upgrade kind), its
+    /// detail popup with its buttons and the slot and item templates the panels copy, with equip
+    /// slots opening by player level; the vinyl records' sound paths and the main page's record
+    /// buttons; the theatre's library grid, page and filter buttons, the movie page's controls and
+    /// favourite labels, the title edit page and blank thumbnails; the loading screen's continue
+    /// button; the skybox material that opening the character select sets.
     /// </summary>
     static partial void MenuPagesScene(BootScene boot)
     {
@@ -29,19 +34,89 @@ public static partial class Launcher
         CharacterSelect(scene, boot, upgrades.playableCharacters.Count);
         Loadout(scene, boot);
 
-        // The records' sounds: each record its own clip.
+        // The records' sounds: each record its own clip. Their buttons (previous, next) show with
+        // the main page.
         VinylController vinyl = boot.Managers.GetComponentInChildren<VinylController>(true);
         foreach (VinylData record in vinyl.GetRawVinylList())
         {
             record.audioPath = "Vinyls/" + record.id;
         }
+        MenuGUIController menu = boot.Menu;
+        MenuPage(menu, MenuPagesID.MAIN).showVinyl = true;
+        CanvasGroup vinylSection = (CanvasGroup)SceneObjects.Get(menu, "vinylSection");
+        foreach (string field in new[] { "vinylDecrementButton", "vinylIncrementButton" })
+        {
+            ((Button)SceneObjects.Get(menu, field)).transform.SetParent(vinylSection.transform, false);
+        }
+        Click((Button)SceneObjects.Get(menu, "vinylDecrementButton"), menu.DecrementVinyl);
+        Click((Button)SceneObjects.Get(menu, "vinylIncrementButton"), menu.IncrementVinyl);
 
-        // The theatre: its page buttons (previous, next), the movie controls and the favourite
-        // labels (off, on); the thumbnails atlas as a few blank sprites, indexed by thumbnail id.
-        SceneObjects.Set(boot.Menu, "theatrePageButtons", scene.Children<Button>(boot.Menu, "TheatrePageButton", 2));
-        SceneObjects.Set(boot.Menu, "theatreControlButtons", scene.Children<Button>(boot.Menu, "TheatreControlButton", 3));
-        SceneObjects.Set(boot.Menu, "theatreFavouriteText", scene.Children<Text>(boot.Menu, "TheatreFavouriteText", 2));
-        SceneObjects.Set(boot.Menu, "thumbnailsSprites", Blank<Sprite>(4));
+        Theatre(scene, menu);
+
+        // The loading screen's continue button sits in its continue prompt.
+        LoadingScreenController loading = boot.Gui.GetComponentInChildren<LoadingScreenController>(true);
+        Button next = (Button)SceneObjects.Get(loading, "pressContinueButton");
+        next.transform.SetParent(((CanvasGroup)SceneObjects.Get(loading, "pressContinueSection")).transform, false);
+        Click(next, loading.ButtonContinueClicked);
+    }
+
+    /// <summary>
+    /// The theatre. The library page: the grid section with six movie slots (a slot's thumbnail is
+    /// its button), the page buttons (previous, next), the filter (its default) with a label for
+    /// each filter. The movie page: the controls (play/pause, its default; edit; delete), the
+    /// favourite button with its labels (off, on), and a back button that also ends the movie.
+    /// The edit page: the title input (its default) and the submit button. The thumbnails atlas
+    /// as a few blank sprites, indexed by thumbnail id.
+    /// </summary>
+    private static void Theatre(SceneObjects scene, MenuGUIController menu)
+    {
+        MenuPagesInfo library = MenuPage(menu, MenuPagesID.LIBRARY);
+        CanvasGroup grid = (CanvasGroup)SceneObjects.Get(menu, "theatreGridSection");
+        grid.transform.SetParent(library.centerSection.transform, false);
+        var slots = new MenuGUIController.TheatreUIElements[6];
+        for (int i = 0; i < slots.Length; i++)
+        {
+            int slot = i;
+            slots[i] = new MenuGUIController.TheatreUIElements();
+            SceneObjects.Serialized(slots[i]);
+            slots[i].grouping = scene.Child<CanvasGroup>(grid.gameObject, "Slot " + i);
+            scene.Views(slots[i].grouping, slots[i]);
+            Click(scene.Add<Button>(slots[i].thumbnail.gameObject), () => menu.SelectMovieClip(slot));
+        }
+        SceneObjects.Set(menu, "theatreElements", slots);
+        Button[] pageButtons = scene.Children<Button>(library.centerSection, "TheatrePageButton", 2);
+        Click(pageButtons[0], menu.TheatreGridPreviousPage);
+        Click(pageButtons[1], menu.TheatreGridNextPage);
+        SceneObjects.Set(menu, "theatrePageButtons", pageButtons);
+        Click(library.defaultSelected, menu.RotateFilter);
+        SceneObjects.Set(menu, "theatreGridFilterText", scene.Children<Text>(library.defaultSelected, "FilterText", Enum.GetValues(typeof(MoviesFilter)).Length));
+
+        MenuPagesInfo theatre = MenuPage(menu, MenuPagesID.THEATRE);
+        Button play = (Button)theatre.defaultSelected;
+        Button edit = scene.Child<Button>(theatre.centerSection.gameObject, "Edit");
+        Button delete = scene.Child<Button>(theatre.centerSection.gameObject, "Delete");
+        Click(play, menu.TogglePlayPauseClip);
+        Click(edit, menu.StartEditTheatreClip);
+        Click(delete, menu.StartDeleteTheatreClip);
+        SceneObjects.Set(menu, "theatreControlButtons", new[] { play, edit, delete });
+        Button favourite = scene.Child<Button>(theatre.centerSection.gameObject, "Favourite");
+        Click(favourite, menu.ToggleFavouritesOption);
+        SceneObjects.Set(menu, "theatreFavouriteText", scene.Children<Text>(favourite, "FavouriteText", 2));
+        theatre.backButton.onClick.AddListener(menu.CleanupTheatreClip);
+
+        MenuPagesInfo editInfo = MenuPage(menu, MenuPagesID.EDIT_INFO);
+        InputField title = (InputField)SceneObjects.Get(menu, "newTitleInput");
+        title.transform.SetParent(editInfo.centerSection.transform, false);
+        Trigger(scene, title, EventTriggerType.Select, data => menu.EditInfoInputFieldSelect());
+        Trigger(scene, title, EventTriggerType.Deselect, data => menu.EditInfoInputFieldDeselect());
+        Button submit = (Button)editInfo.defaultSelected;
+        submit.name = "Submit";
+        Click(submit, menu.EndEditTheatreClip);
+        UnityEngine.Object.Destroy(((Selectable)SceneObjects.Get(menu, "submitNewTitleInput")).gameObject);
+        SceneObjects.Set(menu, "submitNewTitleInput", submit);
+        editInfo.defaultSelected = title;
+
+        SceneObjects.Set(menu, "thumbnailsSprites", Blank<Sprite>(4));
     }
 
     /// <summary>Three characters the code knows by name, each with a free outfit, a second free one and one that costs wins.</summary>
@@ -91,17 +166,24 @@ public static partial class Launcher
         parent.SetActive(false);
         CharacterSelectController select = scene.Child<CharacterSelectController>(parent, "CharacterSelectController");
         select.characterPorts = scene.Rows<CharacterSelectUI>(select, characters);
-        foreach (CharacterSelectUI port in select.characterPorts)
+        for (int i = 0; i < characters; i++)
         {
-            scene.Add<Button>(port.body.gameObject);
+            int character = i;
+            Button portrait = scene.Add<Button>(select.characterPorts[i].body.gameObject);
+            Click(portrait, () => select.SelectCharacterPort(character));
+            Trigger(scene, portrait, EventTriggerType.PointerEnter, select.SelectOnHover);
+            Trigger(scene, portrait, EventTriggerType.Select, data => select.OnCharacterSelectHover(character));
         }
+        Click((Button)SceneObjects.Get(select, "costumeUpArrow"), select.NextCostume);
+        Click((Button)SceneObjects.Get(select, "costumeDownArrow"), select.PreviousCostume);
+        Click(select.backSelect, select.BackButtonPress);
         SceneObjects.Set(boot.Menu, "characterSelect", select);
     }
 
     /// <summary>
     /// The loadout menu: the equipped row (four slots), a pool row for each kind of upgrade the
-    /// data has (two slots each), the detail popup, and the templates of a slot, an item and the
-    /// slot lock under an inactive holder.
+    /// data has (two slots each), the detail popup with its buttons (equip, unlock, remove,
+    /// cancel), and the templates of a slot, an item and the slot lock under an inactive holder.
     /// </summary>
     private static void Loadout(SceneObjects scene, BootScene boot)
     {
@@ -134,6 +216,10 @@ public static partial class Launcher
             SceneObjects.Set(kind, "text", type.ToString());
             typeImages.Add(kind);
         }
+        Click((Button)SceneObjects.Get(popup, "equipButton"), popup.Equip);
+        Click((Button)SceneObjects.Get(popup, "unlockButton"), popup.Unlock);
+        Click((Button)SceneObjects.Get(popup, "removeButton"), popup.Unequip);
+        Click((Button)SceneObjects.Get(popup, "cancelButton"), popup.Popdown);
     }
 
     /// <summary>A loadout row: its slot placeholders as its only children, its items laid out beside it.</summary>

@@ -149,7 +149,9 @@ public static partial class Launcher
 
     /// <summary>
     /// The main menu's page list: one page for each id the code names, each with its own
-    /// CanvasGroup section and a default button, under one section parent.
+    /// CanvasGroup section and a default button, under one section parent. The CAMPAIGN page holds
+    /// the five campaign buttons (continue, new game, adventure, final take, delete) with a
+    /// description beside each; new game, always shown, is its default.
     /// </summary>
     private static void MenuPages(SceneObjects scene, MenuGUIController menu)
     {
@@ -166,13 +168,19 @@ public static partial class Launcher
             page.id = id;
             page.idName = id.ToString();
             page.centerSection = scene.Child<CanvasGroup>(center.gameObject, id.ToString());
-            page.defaultSelected = scene.Child<Button>(page.centerSection.gameObject, id + " Default");
+            if (id == MenuPagesID.CAMPAIGN)
+            {
+                menu.campaignButtons = scene.Children<Button>(page.centerSection, "CampaignButton", 5);
+                SceneObjects.Set(menu, "campaignDescriptions", scene.Children<Text>(page.centerSection, "CampaignDescription", 5));
+                page.defaultSelected = menu.campaignButtons[1];
+            }
+            else
+            {
+                page.defaultSelected = scene.Child<Button>(page.centerSection.gameObject, id + " Default");
+            }
             pages.Add(page);
         }
         SceneObjects.Set(menu, "menuInfo", pages.ToArray());
-        SceneObjects.Set(menu, "theatreElements", scene.Rows<MenuGUIController.TheatreUIElements>(menu, 6));
-        SceneObjects.Set(menu, "theatreGridFilterText", scene.Children<Text>(menu, "FilterText", Enum.GetValues(typeof(MoviesFilter)).Length));
-        menu.campaignButtons = scene.Children<Button>(menu, "CampaignButton", 5);
         SceneObjects.Set(menu, "menuSoundClips", Blank<AudioClip>(Enum.GetValues(typeof(MenuSoundType)).Length));
     }
 
@@ -202,7 +210,11 @@ public static partial class Launcher
         return records;
     }
 
-    /// <summary>One data container for each pursuer and each special character the code looks up.</summary>
+    /// <summary>
+    /// One data container for each pursuer and each special character the code looks up, and the
+    /// local ids of the clues the boot splits (a pursuer's chapter-start clues, the special
+    /// characters', the versus and the epilogue clues).
+    /// </summary>
     private static void CharacterData(SceneObjects scene, CharacterDataContainer characters)
     {
         foreach (KillableCharType type in Enum.GetValues(typeof(KillableCharType)))
@@ -210,13 +222,17 @@ public static partial class Launcher
             SpCharacterNormalContainer c = scene.Child<SpCharacterNormalContainer>(characters.gameObject, type.ToString());
             c.data.type = type;
             c.data.name = type.ToString();
+            c.data.cluesP1.localID = "clues_" + type.ToString().ToLower();
         }
         foreach (SpecialKillableType type in Enum.GetValues(typeof(SpecialKillableType)))
         {
             SpCharacterSpecialContainer c = scene.Child<SpCharacterSpecialContainer>(characters.gameObject, type.ToString());
             c.data.type = type;
             c.data.name = type.ToString();
+            c.data.clues.localID = "clues_" + type.ToString().ToLower();
         }
+        characters.mpClues.localID = "clues_mp";
+        characters.epilogueBurnedClues.localID = "clues_epilogue";
     }
 
     /// <summary>Runs frames until the main menu is up (or maxFrames pass); true when it is.</summary>
