@@ -3,7 +3,9 @@ using Dollhouse;
 using Dollhouse.Mapgen;
 using Dollhouse.Multiplayer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class CampaignTests
@@ -17,7 +19,10 @@ public class CampaignTests
         api.statsManager.AddToExp(500);
         Assert.Equal(500, api.statsManager.exp);
 
-        api.UI.mainMenu.StartNewGame();
+        // No save: the campaign page offers no continue or delete, and new game starts at once.
+        MenuGUIController menu = OpenCampaign(api);
+        Assert.Equal(new[] { false, true, false, true, false }, menu.campaignButtons.Select(b => b.gameObject.activeSelf));
+        MainMenuTests.Click(menu.campaignButtons[1]);
 
         Assert.Equal(0, api.progressData.curLevel);
         Assert.False(api.progressData.storySelected);
@@ -37,6 +42,7 @@ public class CampaignTests
         api.UI.loadingScreen.StoryTypeClick(2);
         Assert.False(api.progressData.storySelected);
         Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
+        EngineLoop.Step(); // the fade's last frame can reach alpha 1 a frame before it ends
         api.UI.loadingScreen.StoryTypeClick(2);
         Assert.Equal(2, api.progressData.curStoryType);
         Assert.True(api.progressData.storySelected);
@@ -57,8 +63,13 @@ public class CampaignTests
 
         DollhouseAPI api = Booted.MainMenu(folder);
         Assert.Equal(1, api.saveWrapper.progressData.curLevel);
-        api.UI.mainMenu.ContinueDelegateDictionary("CONTINUE");
-        api.UI.mainMenu.ContinueConfirmed();
+        MenuGUIController menu = OpenCampaign(api);
+        Booted.RunUntil(() => EventSystem.current.currentSelectedGameObject == menu.campaignButtons[0].gameObject, "continue was not focused");
+        Assert.True(((Text[])SceneObjects.Get(menu, "campaignDescriptions"))[0].gameObject.activeSelf);
+        MainMenuTests.Click(menu.campaignButtons[0]);
+        Assert.Equal("CONTINUE", menu.CurrentMenu());
+        Assert.False(api.gameManager.IsLoading);
+        MainMenuTests.Click((Button)MainMenuTests.Page(menu, MenuPagesID.CONTINUE).defaultSelected);
 
         Assert.Equal(1, api.progressData.curLevel);
         Assert.Equal(1, api.progressData.curStoryType);
@@ -73,25 +84,49 @@ public class CampaignTests
         string folder = Booted.NewSaveFolder();
         SaveAfterTheFirstLevel(folder);
 
+        // Adventure is offered once the campaign has been played.
         DollhouseAPI api = Booted.MainMenu(folder);
-        api.UI.mainMenu.StartAdventureMode();
-        Assert.Equal("NEW_GAME", api.UI.mainMenu.CurrentMenu());
+        api.statsManager.AddToStat(StatisticType.spPlayCount);
+        MenuGUIController menu = OpenCampaign(api);
+        MainMenuTests.Click(menu.campaignButtons[2]);
+        Assert.Equal("NEW_GAME", menu.CurrentMenu());
         Assert.False(api.gameManager.IsLoading);
 
-        api.UI.mainMenu.ContinueConfirmed();
+        MainMenuTests.Click((Button)MainMenuTests.Page(menu, MenuPagesID.NEW_GAME).defaultSelected);
         Assert.Equal(0, api.progressData.curLevel);
         Assert.True(api.progressData.isAdventure);
         Assert.True(api.gameManager.IsLoading);
         Booted.RunUntil(() => BoltNetwork.IsServer, "the local server did not start");
+
+        // The final take always asks first.
+        api = Booted.MainMenu(folder);
+        menu = OpenCampaign(api);
+        MainMenuTests.Click(menu.campaignButtons[3]);
+        Assert.Equal("FINAL_TAKE", menu.CurrentMenu());
+        Assert.False(api.gameManager.IsLoading);
+        MainMenuTests.Click((Button)MainMenuTests.Page(menu, MenuPagesID.FINAL_TAKE).defaultSelected);
+        Assert.True(api.progressData.isHardcore);
+        Assert.True(api.gameManager.IsLoading);
+    }
+
+    /// <summary>From the main page (where the menu returns after play), the campaign entry.</summary>
+    internal static MenuGUIController OpenCampaign(DollhouseAPI api)
+    {
+        MenuGUIController menu = api.UI.mainMenu;
+        menu.Reset(true);
+        MainMenuTests.Click((Button)MainMenuTests.Page(menu, MenuPagesID.MAIN).defaultSelected);
+        Assert.Equal("CAMPAIGN", menu.CurrentMenu());
+        return menu;
     }
 
     /// <summary>Plays a new campaign up to the theme and saves it as the first level's end saves it.</summary>
     private static void SaveAfterTheFirstLevel(string folder)
     {
         DollhouseAPI api = Booted.MainMenu(folder);
-        api.UI.mainMenu.StartNewGame();
+        MainMenuTests.Click(OpenCampaign(api).campaignButtons[1]);
         CanvasGroup wrapper = api.UI.loadingScreen.transform.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
         Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
+        EngineLoop.Step(); // the fade's last frame can reach alpha 1 a frame before it ends
         api.UI.loadingScreen.StoryTypeClick(1);
         Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Test").isLoaded, "the load did not reach the theme scene", 1200);
 

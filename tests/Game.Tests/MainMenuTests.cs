@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The main menu's page stack on the booted scene: the start chain, a sub-page and back, messages, credits, quit.</summary>
+/// <summary>The main menu's page stack on the booted scene: the start chain, a sub-page and back, messages, credits, options, multiplayer, quit.</summary>
 public class MainMenuTests
 {
     [Fact]
@@ -55,7 +55,7 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void MessagesAndCreditsReturnToTheMainPage()
+    public void MessagesCreditsAndOptionsReturnToTheMainPageAndMultiplayerOpens()
     {
         DollhouseAPI api = Booted.MainMenu();
         MenuGUIController menu = api.UI.mainMenu;
@@ -70,6 +70,8 @@ public class MainMenuTests
         Image icon = (Image)SceneObjects.Get(menu, "messageIconImage");
         Assert.NotNull(icon.sprite);
         Assert.Equal(Color.white, icon.color);
+        Assert.Equal("Final take failed", ((Text)SceneObjects.Get(menu, "messageTitleText")).text);
+        Assert.Equal("Someone was lost. The final take allows no death.", ((Text)SceneObjects.Get(menu, "messageBodyText")).text);
         Submit(menu);
         AssertPage(menu, MenuPagesID.MAIN, MenuPagesID.SPLASH, MenuPagesID.SPONSOR, MenuPagesID.EPILEPSY);
 
@@ -82,8 +84,18 @@ public class MainMenuTests
         Assert.True(menu.mainMenuCanvas.interactable);
         Assert.False(api.UI.credits.GetComponent<Canvas>().enabled);
         AssertPage(menu, MenuPagesID.MAIN, MenuPagesID.SPLASH, MenuPagesID.SPONSOR, MenuPagesID.EPILEPSY);
-        Submit(menu);
-        Assert.Equal("CAMPAIGN", menu.CurrentMenu());
+
+        // The options take the menu's input until their first page's back button returns it.
+        Click(Button(menu, MenuPagesID.MAIN, "Options"));
+        Assert.True(api.UI.options.gameObject.activeSelf);
+        Assert.False(menu.mainMenuCanvas.interactable);
+        Click(api.UI.options.GetComponentsInChildren<Button>().Single(b => b.name == "Back" && b.transform.parent.name == "Page main"));
+        Assert.False(api.UI.options.gameObject.activeSelf);
+        Assert.True(menu.mainMenuCanvas.interactable);
+
+        Click(Button(menu, MenuPagesID.MAIN, "Multiplayer"));
+        Assert.Equal(GameState.InMPMenu, api.gameState);
+        Assert.True(api.UI.mpMenu.gameObject.activeSelf);
     }
 
     /// <summary>Submits the selected object as the event system does, once the page's default is selected.</summary>
@@ -95,18 +107,18 @@ public class MainMenuTests
         EngineLoop.Step();
     }
 
-    private static void Click(Button button)
+    internal static void Click(Button button)
     {
         button.OnPointerClick(null);
         EngineLoop.Step();
     }
 
-    private static Button Button(MenuGUIController menu, MenuPagesID id, string name)
+    internal static Button Button(MenuGUIController menu, MenuPagesID id, string name)
     {
         return Page(menu, id).centerSection.GetComponentsInChildren<Button>().Single(b => b.name == name);
     }
 
-    private static MenuPagesInfo Page(MenuGUIController menu, MenuPagesID id)
+    internal static MenuPagesInfo Page(MenuGUIController menu, MenuPagesID id)
     {
         return ((MenuPagesInfo[])SceneObjects.Get(menu, "menuInfo")).Single(p => p.id == id);
     }

@@ -2,6 +2,7 @@ using System.IO;
 using Dollhouse;
 using Dollhouse.Mapgen;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SaveTests
@@ -9,7 +10,7 @@ public class SaveTests
     /// <summary>Starts a new campaign from the menu and saves during play, with a few collectibles set.</summary>
     private static PlayerProgress PlayAndSave(DollhouseAPI api)
     {
-        api.UI.mainMenu.StartNewGame();
+        MainMenuTests.Click(CampaignTests.OpenCampaign(api).campaignButtons[1]);
         api.saveWrapper.costumeSelected[1] = 2;
         api.saveWrapper.vinylCollected[3] = true;
         api.saveWrapper.movies.Add(new MovieSaveData { name = "first take" });
@@ -61,6 +62,10 @@ public class SaveTests
         Assert.Equal("CORRUPT_SAVE", api.UI.mainMenu.CurrentMenu());
         Assert.False(api.saveWrapper.hasValidSave);
         Assert.False(ContinueShown(api.UI.mainMenu));
+
+        // Its button goes on to the start chain.
+        MainMenuTests.Click((Button)MainMenuTests.Page(api.UI.mainMenu, MenuPagesID.CORRUPT_SAVE).defaultSelected);
+        Assert.Equal("EPILEPSY", api.UI.mainMenu.CurrentMenu());
     }
 
     [Fact]
@@ -72,11 +77,12 @@ public class SaveTests
         Assert.True(ContinueShown(api.UI.mainMenu));
 
         // The campaign page's delete button opens the DELETE page, whose confirm button deletes.
-        api.UI.mainMenu.MoveToTargetMenu("CAMPAIGN");
-        api.UI.mainMenu.MoveToTargetMenu("DELETE");
-        api.UI.mainMenu.DeleteCurrentSave();
-        Assert.Equal("CAMPAIGN", api.UI.mainMenu.CurrentMenu());
-        Assert.False(ContinueShown(api.UI.mainMenu));
+        MenuGUIController menu = CampaignTests.OpenCampaign(api);
+        MainMenuTests.Click(menu.campaignButtons[4]);
+        Assert.Equal("DELETE", menu.CurrentMenu());
+        MainMenuTests.Click((Button)MainMenuTests.Page(menu, MenuPagesID.DELETE).defaultSelected);
+        Assert.Equal("CAMPAIGN", menu.CurrentMenu());
+        Assert.False(ContinueShown(menu));
 
         api = Booted.MainMenu(folder);
         Assert.False(api.saveWrapper.hasValidSave);
