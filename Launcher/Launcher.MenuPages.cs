@@ -119,7 +119,10 @@ public static partial class Launcher
         SceneObjects.Set(menu, "thumbnailsSprites", Blank<Sprite>(4));
     }
 
-    /// <summary>Three characters the code knows by name, each with a free outfit, a second free one and one that costs wins.</summary>
+    /// <summary>
+    /// Three characters the code knows by name, with the ids of their name, bio and tip, each with
+    /// a free outfit, a second free one and one that costs wins (outfit names shared by position).
+    /// </summary>
     private static List<PlayableCharacter> Characters()
     {
         var characters = new List<PlayableCharacter>();
@@ -129,11 +132,14 @@ public static partial class Launcher
             SceneObjects.Serialized(c);
             c.name = name;
             c.localNameID = name.ToLower();
+            c.localBioID = c.localNameID + "_bio";
+            c.localTipsID = c.localNameID + "_tip";
             foreach (int cost in new[] { 0, 0, 5 })
             {
                 Outfit outfit = new Outfit();
                 SceneObjects.Serialized(outfit);
                 outfit.name = name + " outfit " + c.outfits.Count;
+                outfit.localNameID = "outfit_" + c.outfits.Count;
                 outfit.cost = cost;
                 c.outfits.Add(outfit);
             }
@@ -142,7 +148,7 @@ public static partial class Launcher
         return characters;
     }
 
-    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs.</summary>
+    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs and the ids of their name and description.</summary>
     private static List<PlayerUpgradeData> Upgrades(PlayerUpgradeType type, string name, params int[] costs)
     {
         var list = new List<PlayerUpgradeData>();
@@ -153,6 +159,8 @@ public static partial class Launcher
             data.id = i;
             data.type = type;
             data.name = name + " " + i;
+            data.localNameID = name + "_" + i;
+            data.localDescID = data.localNameID + "_desc";
             data.unlockCost = costs[i];
             list.Add(data);
         }
@@ -182,8 +190,8 @@ public static partial class Launcher
 
     /// <summary>
     /// The loadout menu: the equipped row (four slots), a pool row for each kind of upgrade the
-    /// data has (two slots each), the detail popup with its buttons (equip, unlock, remove,
-    /// cancel), and the templates of a slot, an item and the slot lock under an inactive holder.
+    /// data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
+    /// unlock, remove, cancel), and the templates of a slot, an item and the slot lock under an inactive holder.
     /// </summary>
     private static void Loadout(SceneObjects scene, BootScene boot)
     {
@@ -205,6 +213,8 @@ public static partial class Launcher
         GameObject popupGO = scene.Child(menuGO, "Popup");
         popupGO.AddComponent<Animator>();
         LoadoutMenuPopup popup = popupGO.AddComponent<LoadoutMenuPopup>();
+        SceneObjects.Set(popup, "defaultDescTextID", "emptyslot");
+        SceneObjects.Set(popup, "defaultMsgsTextID", "emptyslot_desc");
         SceneObjects.Set(popup, "slotUnlockText", scene.Child<Text>(scene.Child(popupGO, "SlotUnlockRow"), "SlotUnlockText"));
         scene.Add<LoadoutMenuPopup>(popupGO);
         System.Type kindType = typeof(LoadoutMenuPopup).GetNestedType("UpgradeTypeData", System.Reflection.BindingFlags.NonPublic);
@@ -214,6 +224,7 @@ public static partial class Launcher
             object kind = System.Activator.CreateInstance(kindType, true);
             SceneObjects.Set(kind, "type", type);
             SceneObjects.Set(kind, "text", type.ToString());
+            SceneObjects.Set(kind, "textLocalID", "upgrade_" + type.ToString().ToLower());
             typeImages.Add(kind);
         }
         Click((Button)SceneObjects.Get(popup, "equipButton"), popup.Equip);

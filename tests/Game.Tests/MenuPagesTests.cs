@@ -4,6 +4,7 @@ using System.Linq;
 using Dollhouse;
 using Dollhouse.LoadoutMenu;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -12,6 +13,11 @@ public class MenuPagesTests
     private static CharacterSelectController CharacterSelect(DollhouseAPI api)
     {
         return (CharacterSelectController)SceneObjects.Get(api.UI.mainMenu, "characterSelect");
+    }
+
+    private static void Click(Button button)
+    {
+        MainMenuTests.Click(button);
     }
 
     private static SaveWrapper SavedFile()
@@ -26,26 +32,39 @@ public class MenuPagesTests
     public void CharacterSelectKeepsTheChosenCostumeAndRefusesALockedOne()
     {
         DollhouseAPI api = Booted.MainMenu();
-        api.UI.mainMenu.OpenCharacterSelect();
+        api.UI.mainMenu.Reset(true);
+        Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "CharacterSelect"));
         CharacterSelectController select = CharacterSelect(api);
         EngineLoop.Run(3);
         Assert.Equal(1, PlayerPrefs.GetInt("CharacterHints", 0));
+        Assert.Equal("MARIE", select.characterName.text);
+        Button next = (Button)SceneObjects.Get(select, "costumeUpArrow");
+        Button marie = select.characterPorts[0].body.GetComponent<Button>();
 
-        select.NextCostume();
-        select.SelectButtonPressed();
+        Click(next);
+        Click(marie);
         Assert.Equal(1, api.saveWrapper.costumeSelected[0]);
 
         // The third outfit costs 5 wins against the character: refused, back to the first.
-        select.NextCostume();
-        select.SelectButtonPressed();
+        Click(next);
+        Click(marie);
         Assert.Equal(0, api.saveWrapper.costumeSelected[0]);
         api.statsManager.AddToStat(StatisticType.versusMarieWon, 5);
-        select.SelectButtonPressed();
+        Click(marie);
         Assert.Equal(2, api.saveWrapper.costumeSelected[0]);
 
-        select.DoneButtonPress();
-        Assert.Equal(2, api.progressData.curOutfit);
+        // Hovering a portrait shows that character; the other arrow steps back from its first outfit to its second.
+        Button king = select.characterPorts[1].body.GetComponent<Button>();
+        king.GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData(EventSystem.current) { pointerEnter = king.gameObject });
+        Booted.RunUntil(() => select.characterName.text == "KING", "hovering the portrait did not show its character");
+        Click((Button)SceneObjects.Get(select, "costumeDownArrow"));
+        Click((Button)SceneObjects.Get(select, "costumeDownArrow"));
+        Click(king);
+        Assert.Equal(1, api.saveWrapper.costumeSelected[1]);
+
+        Click(select.backSelect);
         Assert.False(select.transform.parent.gameObject.activeSelf);
+        Assert.True(api.UI.mainMenu.mainMenuCanvas.interactable);
     }
 
     [Fact]
@@ -55,7 +74,8 @@ public class MenuPagesTests
         // Level 10: one equip slot open.
         api.statsManager.AddToStat(StatisticType.exp, api.statsManager.ExpForLevel(10));
         api.statsManager.AddToStat(StatisticType.mpExp, 10600);
-        api.UI.mainMenu.OpenEquipMenu();
+        api.UI.mainMenu.Reset(true);
+        Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "Loadout"));
         EngineLoop.Run(3);
         LoadoutMenuController loadout = api.UI.loadout;
         LoadoutMenuPopup popup = loadout.GetComponentInChildren<LoadoutMenuPopup>(true);
@@ -64,27 +84,29 @@ public class MenuPagesTests
         LoadoutMenuPanel keys = panels.First(p => p.type == PlayerUpgradeType.KeyAugment);
 
         Button equip = (Button)SceneObjects.Get(popup, "equipButton");
+        Button cancel = (Button)SceneObjects.Get(popup, "cancelButton");
 
         // 20 tokens' worth is past the level 10 player's 17 tokens: refused with the slot free.
         LoadoutMenuPanel chalks = panels.First(p => p.type == PlayerUpgradeType.ChalkAugment);
         LoadoutUpgradeItem dear = chalks.items[1];
         dear.OnClick();
         Assert.False(equip.interactable);
-        popup.Equip();
+        Click(equip);
         Assert.DoesNotContain(dear, equipped.items);
-        popup.Popdown();
+        Click(cancel);
         EngineLoop.Run(30);
+        Assert.False(popup.gameObject.activeSelf);
 
         LoadoutUpgradeItem first = keys.items[0];
         first.OnClick();
         Assert.True(equip.interactable);
-        popup.Equip();
+        Click(equip);
         Assert.Contains(first, equipped.items);
 
         LoadoutUpgradeItem second = keys.items[0];
         second.OnClick();
         Assert.False(equip.interactable);
-        popup.Equip();
+        Click(equip);
         Assert.DoesNotContain(second, equipped.items);
 
         loadout.HideMenu();
@@ -96,22 +118,28 @@ public class MenuPagesTests
     [Fact]
     public void VinylStepsOverTheUnlockedRecords()
     {
-        DollhouseAPI api = Booted.MainMenu();
+        // One record: the main page shows no record buttons.
+        string folder = Booted.NewSaveFolder();
+        DollhouseAPI api = Booted.MainMenu(folder);
+        api.UI.mainMenu.Reset(true);
+        Assert.False(((Button)SceneObjects.Get(api.UI.mainMenu, "vinylIncrementButton")).gameObject.activeInHierarchy);
+        api.vinylPlayer.UnlockVinyl(api.vinylPlayer.GetRawVinylList()[2].id);
+        ProgressDataManager.SavePlayerProgressData(api.saveWrapper);
+
+        api = Booted.MainMenu(folder);
         VinylData[] records = api.vinylPlayer.GetRawVinylList();
         AudioSource audio = (AudioSource)SceneObjects.Get(api.vinylPlayer, "_audio");
         MenuGUIController menu = api.UI.mainMenu;
-
-        menu.IncrementVinyl();
-        Assert.Equal(0, PlayerPrefs.GetInt("Vinyl", -1));
-
-        api.vinylPlayer.UnlockVinyl(records[2].id);
+        Button next = (Button)SceneObjects.Get(menu, "vinylIncrementButton");
+        Button previous = (Button)SceneObjects.Get(menu, "vinylDecrementButton");
         menu.Reset(true);
-        menu.IncrementVinyl();
+
+        Click(next);
         Assert.Equal(1, PlayerPrefs.GetInt("Vinyl", -1));
         Booted.RunUntil(() => audio.clip == records[2].audioClip && audio.isPlaying, "the second unlocked record plays");
-        menu.IncrementVinyl();
+        Click(next);
         Assert.Equal(0, PlayerPrefs.GetInt("Vinyl", -1));
-        menu.DecrementVinyl();
+        Click(previous);
         Assert.Equal(1, PlayerPrefs.GetInt("Vinyl", -1));
     }
 
@@ -136,39 +164,45 @@ public class MenuPagesTests
         api = Booted.MainMenu(folder);
         MenuGUIController menu = api.UI.mainMenu;
         var grid = (MenuGUIController.TheatreUIElements[])SceneObjects.Get(menu, "theatreElements");
-        menu.MoveToTargetMenu("MAIN");
-        menu.MoveToTargetMenu("LIBRARY");
-        menu.RotateFilter();
+        Button filter = (Button)MainMenuTests.Page(menu, MenuPagesID.LIBRARY).defaultSelected;
+        Button[] pages = (Button[])SceneObjects.Get(menu, "theatrePageButtons");
+        menu.Reset(true);
+        Click(MainMenuTests.Button(menu, MenuPagesID.MAIN, "Theatre"));
+        Assert.Equal("LIBRARY", menu.CurrentMenu());
+        Click(filter);
         Assert.Equal(new[] { "a", "b", "c", "d", "e", "f" }, grid.Select(e => e.title.text));
-        menu.TheatreGridNextPage();
+        Click(pages[1]);
         Assert.Equal("g", grid[0].title.text);
         Assert.Equal(0f, grid[1].grouping.alpha);
-        menu.TheatreGridPreviousPage();
+        Click(pages[0]);
 
-        menu.SelectMovieClip(1);
+        Click(grid[1].thumbnail.GetComponent<Button>());
         Assert.Equal("THEATRE", menu.CurrentMenu());
-        menu.ToggleFavouritesOption();
-        menu.StartEditTheatreClip();
+        Click((Button)MainMenuTests.Page(menu, MenuPagesID.THEATRE).defaultSelected);
+        Assert.Equal(Color.white, ((Text)SceneObjects.Get(menu, "theatrePauseText")).color);
+        Click(MainMenuTests.Button(menu, MenuPagesID.THEATRE, "Favourite"));
+        Click(MainMenuTests.Button(menu, MenuPagesID.THEATRE, "Edit"));
         InputField title = (InputField)SceneObjects.Get(menu, "newTitleInput");
         Assert.Equal("b", title.text);
         title.text = "renamed";
-        menu.EndEditTextbox();
-        menu.EndEditTheatreClip();
+        Click(MainMenuTests.Button(menu, MenuPagesID.EDIT_INFO, "Submit"));
+        Assert.Equal("THEATRE", menu.CurrentMenu());
         MovieSaveData saved = SavedFile().movies[1];
         Assert.Equal("renamed", saved.name);
         Assert.True(saved.favourite);
 
         // Back to the library, on to the favourites filter.
-        menu.CleanupTheatreClip();
-        menu.MoveToPreviousPage();
-        menu.RotateFilter();
-        menu.RotateFilter();
+        Click(MainMenuTests.Page(menu, MenuPagesID.THEATRE).backButton);
+        Assert.Equal("LIBRARY", menu.CurrentMenu());
+        Click(filter);
+        Click(filter);
         Assert.Equal("renamed", grid[0].title.text);
         Assert.Equal(0f, grid[1].grouping.alpha);
 
-        menu.SelectMovieClip(0);
-        menu.StartDeleteTheatreClip();
-        menu.ContinueConfirmed();
+        Click(grid[0].thumbnail.GetComponent<Button>());
+        Click(MainMenuTests.Button(menu, MenuPagesID.THEATRE, "Delete"));
+        Assert.Equal("CONTINUE", menu.CurrentMenu());
+        Click((Button)MainMenuTests.Page(menu, MenuPagesID.CONTINUE).defaultSelected);
         Assert.Equal("LIBRARY", menu.CurrentMenu());
         Assert.DoesNotContain(SavedFile().movies, m => m.name == "renamed");
         Assert.Equal(6, SavedFile().movies.Count);
