@@ -1728,7 +1728,7 @@ public class MenuGUIController : MonoBehaviour {
     }
 
     private string GetTheatreNextClip(int curClip) {
-        string nextClip = null;
+        string nextClip = string.Empty;
 
         if(theatreCurMovie != null && curClip + 1 < theatreCurMovie.clipNumbers.Length) {
             if(selectedPlayingList[curClip + 1] != null) {
