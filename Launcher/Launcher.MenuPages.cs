@@ -16,8 +16,8 @@ public static partial class Launcher
     /// detail popup with its buttons and the slot and item templates the panels copy, with equip
     /// slots opening by player level; the vinyl records' sound paths and the main page's record
     /// buttons; the theatre's library grid, page and filter buttons, the movie page's controls and
-    /// favourite labels, the title edit page and blank thumbnails; the loading screen's continue
-    /// button; the skybox material that opening the character select sets.
+    /// favourite labels, the title edit page and blank thumbnails; the loading screen's tips and
+    /// continue button; the skybox material that opening the character select sets.
     /// </summary>
     static partial void MenuPagesScene(BootScene boot)
     {
@@ -53,7 +53,8 @@ public static partial class Launcher
 
         Theatre(scene, menu);
 
-        // The loading screen's continue button sits in its continue prompt.
+        // The loading screen's tips, and its continue button in its continue prompt.
+        boot.Gui.GetComponent<GUIController>().generalTipsLocal = new[] { "tip_0", "tip_1" };
         LoadingScreenController loading = boot.Gui.GetComponentInChildren<LoadingScreenController>(true);
         Button next = (Button)SceneObjects.Get(loading, "pressContinueButton");
         next.transform.SetParent(((CanvasGroup)SceneObjects.Get(loading, "pressContinueSection")).transform, false);
