@@ -2,7 +2,8 @@
 // Fields are copied by reflection; lists, arrays and [Serializable] classes get their own copies;
 // [NonSerialized] fields, delegates and values the engine would not serialize (dictionaries, sets,
 // objects of classes that are not [Serializable]) keep the copy's own initial value. Every reference
-// to an object inside the copied tree is pointed at its copy.
+// to an object inside the copied tree is pointed at its copy; so is an event's listener (an event's
+// listeners come along, as the engine copies its persistent ones).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -224,6 +225,8 @@ namespace UnityEngine
             map[value] = copy;
             foreach (var f in FieldsOf(t))
                 f.SetValue(copy, CopyValue(f.GetValue(value), map));
+            if (value is Events.UnityEventBase events)
+                ((Events.UnityEventBase)copy).CopyListeners(events, o => map.TryGetValue(o, out object c) ? c : o);
             return copy;
         }
 

@@ -1,6 +1,7 @@
 // Stand-ins for UnityEngine.Events (Unity engine): UnityAction delegates and UnityEvent with runtime
 // listeners (AddListener, RemoveListener, RemoveAllListeners, Invoke). Plain replacement: no
-// persistent (inspector) listeners exist here.
+// persistent (inspector) listeners exist here; the listeners a scene adds stand for them, so
+// Instantiate copies them (ObjectCloner).
 using System;
 using System.Collections.Generic;
 
@@ -27,6 +28,16 @@ namespace UnityEngine.Events
         {
             if (d != null)
                 m_Listeners.Add(d);
+        }
+
+        // The copy's listeners: the source's, each bound to the copy of its target where copyOf has one.
+        internal void CopyListeners(UnityEventBase source, Func<object, object> copyOf)
+        {
+            foreach (var d in source.m_Listeners)
+            {
+                object target = d.Target == null ? null : copyOf(d.Target);
+                m_Listeners.Add(ReferenceEquals(target, d.Target) ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method));
+            }
         }
 
         internal void Remove(Delegate d)
