@@ -89,7 +89,7 @@ public class MenuPagesTests
         // 20 tokens' worth is past the level 10 player's 17 tokens: refused with the slot free.
         LoadoutMenuPanel chalks = panels.First(p => p.type == PlayerUpgradeType.ChalkAugment);
         LoadoutUpgradeItem dear = chalks.items[1];
-        dear.OnClick();
+        Click(dear.GetComponent<Button>());
         Assert.False(equip.interactable);
         Click(equip);
         Assert.DoesNotContain(dear, equipped.items);
@@ -98,13 +98,13 @@ public class MenuPagesTests
         Assert.False(popup.gameObject.activeSelf);
 
         LoadoutUpgradeItem first = keys.items[0];
-        first.OnClick();
+        Click(first.GetComponent<Button>());
         Assert.True(equip.interactable);
         Click(equip);
         Assert.Contains(first, equipped.items);
 
         LoadoutUpgradeItem second = keys.items[0];
-        second.OnClick();
+        Click(second.GetComponent<Button>());
         Assert.False(equip.interactable);
         Click(equip);
         Assert.DoesNotContain(second, equipped.items);
