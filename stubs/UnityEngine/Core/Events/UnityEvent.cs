@@ -4,6 +4,8 @@
 // Instantiate copies them (ObjectCloner).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
@@ -30,12 +32,23 @@ namespace UnityEngine.Events
                 m_Listeners.Add(d);
         }
 
-        // The copy's listeners: the source's, each bound to the copy of its target where copyOf has one.
+        // The copy's listeners: the source's, each bound to the copy of its target where copyOf has
+        // one (a closure's target: a copy of the closure holding the copies of what it captured).
         internal void CopyListeners(UnityEventBase source, Func<object, object> copyOf)
         {
             foreach (var d in source.m_Listeners)
             {
                 object target = d.Target == null ? null : copyOf(d.Target);
+                if (target != null && ReferenceEquals(target, d.Target) && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+                {
+                    object closure = RuntimeHelpers.GetUninitializedObject(target.GetType());
+                    foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    {
+                        object v = f.GetValue(target);
+                        f.SetValue(closure, v == null ? null : copyOf(v));
+                    }
+                    target = closure;
+                }
                 m_Listeners.Add(ReferenceEquals(target, d.Target) ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method));
             }
         }
