@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// opens the main page; the main page's entries (campaign, credits, quit, options, multiplayer,
 /// theatre, character select, loadout, Discord); the campaign page's buttons; the confirm of each
 /// page that asks first; a back button for each page; the message popups the code shows by id;
-/// the credits' listener.
+/// the first boot's brightness screen; the credits' listener.
 /// </summary>
 public static partial class Launcher
 {
@@ -112,11 +112,47 @@ public static partial class Launcher
         }
         SceneObjects.Set(menu, "menuMessages", messages);
 
+        FirstTimeBrightness(scene, boot);
+
         // The credits play their music through their own listener, and scroll for a short while.
         CreditController credits = boot.Gui.GetComponentInChildren<CreditController>(true);
         scene.Add<AudioListener>(credits.gameObject);
         SceneObjects.Set(credits, "bgmPath", "Music/Credits");
         SceneObjects.Set(credits, "duration", 5f);
+    }
+
+    /// <summary>
+    /// The brightness screen the menu shows over itself on the first boot, a copy of a view kept
+    /// under an inactive holder: its main section with the brightness slider (a change saves and
+    /// applies it) and the continue button, and the continue prompt whose default closes the screen
+    /// and whose back button returns to the slider.
+    /// </summary>
+    private static void FirstTimeBrightness(SceneObjects scene, BootScene boot)
+    {
+        GameObject templates = scene.Child(boot.Gui, "Templates");
+        templates.SetActive(false);
+        GameObject view = scene.Child(templates, "FirstTimeBrightness");
+        scene.Add<CanvasGroup>(view);
+        FirstTimeBrightnessController brightness = view.AddComponent<FirstTimeBrightnessController>();
+        CanvasGroup main = scene.Child<CanvasGroup>(view, "MainSection");
+        Slider slider = scene.Child<Slider>(main.gameObject, "BrightnessSlider");
+        Button next = scene.Child<Button>(main.gameObject, "Continue");
+        CanvasGroup prompt = scene.Child<CanvasGroup>(view, "ContinueSection");
+        Button yes = scene.Child<Button>(prompt.gameObject, "Yes");
+        Button back = scene.Child<Button>(prompt.gameObject, "Back");
+        SceneObjects.Set(brightness, "mainSection", main);
+        SceneObjects.Set(brightness, "brightnessSlider", slider);
+        SceneObjects.Set(brightness, "continueButton", next);
+        SceneObjects.Set(brightness, "continueCanvas", prompt);
+        SceneObjects.Set(brightness, "defaultContinue", yes);
+        SceneObjects.Set(brightness, "backButton", back);
+        SceneObjects.Set(brightness, "brightnessSSID", "GraphicsBrightness");
+        scene.Add<FirstTimeBrightnessController>(view);
+        slider.onValueChanged.AddListener(value => brightness.BrightnessSliderUpdate());
+        Click(next, brightness.ShowContinueCanvas);
+        Click(yes, brightness.CloseFirstBrightnessController);
+        Click(back, brightness.HideContinueCanvas);
+        SceneObjects.Set(boot.Menu, "firstTimeBrightness", view);
     }
 
     /// <summary>A page of the start chain: its default button goes on, and so does Cancel.</summary>

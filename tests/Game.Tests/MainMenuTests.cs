@@ -16,6 +16,23 @@ public class MainMenuTests
         DollhouseAPI api = Booted.MainMenu();
         MenuGUIController menu = api.UI.mainMenu;
 
+        // The first boot shows the brightness screen over the menu: its slider saves the brightness,
+        // continue asks to confirm, back returns to the slider, yes gives the menu back.
+        FirstTimeBrightnessController screen = UnityEngine.Object.FindObjectOfType<FirstTimeBrightnessController>();
+        Assert.False(menu.mainMenuCanvas.interactable);
+        Slider slider = screen.GetComponentInChildren<Slider>();
+        ShowFirstTimeBrightness(screen);
+        slider.value = 0.7f;
+        Assert.Equal(0.7f, PlayerPrefs.GetFloat("GraphicsBrightness", 0f));
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(screen, "continueCanvas");
+        Click(BrightnessButton(screen, "Continue"));
+        Booted.RunUntil(() => prompt.interactable, "continue did not ask to confirm");
+        Click(BrightnessButton(screen, "Back"));
+        Booted.RunUntil(() => prompt.alpha == 0f && !prompt.interactable, "back did not return to the slider");
+        CloseFirstTimeBrightness();
+        Assert.True(menu.mainMenuCanvas.interactable);
+        Booted.RunUntil(() => screen == null, "the brightness screen was not removed", 120);
+
         AssertPage(menu, MenuPagesID.EPILEPSY);
         CanvasGroup warning = (CanvasGroup)SceneObjects.Get(menu, "epilepsySection");
         Booted.RunUntil(() => warning.alpha == 1f, "the epilepsy warning did not fade in");
@@ -96,6 +113,29 @@ public class MainMenuTests
         Click(Button(menu, MenuPagesID.MAIN, "Multiplayer"));
         Assert.Equal(GameState.InMPMenu, api.gameState);
         Assert.True(api.UI.mpMenu.gameObject.activeSelf);
+    }
+
+    /// <summary>The first boot's brightness screen: continue, then yes.</summary>
+    internal static void CloseFirstTimeBrightness()
+    {
+        FirstTimeBrightnessController screen = UnityEngine.Object.FindObjectOfType<FirstTimeBrightnessController>();
+        Button yes = BrightnessButton(screen, "Yes");
+        ShowFirstTimeBrightness(screen);
+        Click(BrightnessButton(screen, "Continue"));
+        Booted.RunUntil(() => yes.IsInteractable(), "the brightness screen did not ask to confirm");
+        Click(yes);
+    }
+
+    /// <summary>Runs the brightness screen's start: it shows its controls after a short pause.</summary>
+    private static void ShowFirstTimeBrightness(FirstTimeBrightnessController screen)
+    {
+        EngineLoop.Step();
+        Booted.RunUntil(() => screen.GetComponent<CanvasGroup>().alpha == 1f, "the brightness screen was not shown");
+    }
+
+    private static Button BrightnessButton(FirstTimeBrightnessController screen, string name)
+    {
+        return screen.GetComponentsInChildren<Button>().Single(b => b.name == name);
     }
 
     /// <summary>Submits the selected object as the event system does, once the page's default is selected.</summary>

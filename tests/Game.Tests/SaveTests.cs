@@ -63,7 +63,8 @@ public class SaveTests
         Assert.False(api.saveWrapper.hasValidSave);
         Assert.False(ContinueShown(api.UI.mainMenu));
 
-        // Its button goes on to the start chain.
+        // Its button goes on to the start chain (once the brightness screen of a boot that saved no settings is closed).
+        MainMenuTests.CloseFirstTimeBrightness();
         MainMenuTests.Click((Button)MainMenuTests.Page(api.UI.mainMenu, MenuPagesID.CORRUPT_SAVE).defaultSelected);
         Assert.Equal("EPILEPSY", api.UI.mainMenu.CurrentMenu());
     }
