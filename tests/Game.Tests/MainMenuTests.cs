@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The main menu's page stack on the booted scene: the start chain, a sub-page and back, messages, credits, quit.</summary>
+/// <summary>The main menu's page stack on the booted scene: the start chain, a sub-page and back, messages, credits, options, multiplayer, quit.</summary>
 public class MainMenuTests
 {
     [Fact]
@@ -15,6 +15,23 @@ public class MainMenuTests
     {
         DollhouseAPI api = Booted.MainMenu();
         MenuGUIController menu = api.UI.mainMenu;
+
+        // The first boot shows the brightness screen over the menu: its slider saves the brightness,
+        // continue asks to confirm, back returns to the slider, yes gives the menu back.
+        FirstTimeBrightnessController screen = UnityEngine.Object.FindObjectOfType<FirstTimeBrightnessController>();
+        Assert.False(menu.mainMenuCanvas.interactable);
+        Slider slider = screen.GetComponentInChildren<Slider>();
+        ShowFirstTimeBrightness(screen);
+        slider.value = 0.7f;
+        Assert.Equal(0.7f, PlayerPrefs.GetFloat("GraphicsBrightness", 0f));
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(screen, "continueCanvas");
+        Click(BrightnessButton(screen, "Continue"));
+        Booted.RunUntil(() => prompt.interactable, "continue did not ask to confirm");
+        Click(BrightnessButton(screen, "Back"));
+        Booted.RunUntil(() => prompt.alpha == 0f && !prompt.interactable, "back did not return to the slider");
+        CloseFirstTimeBrightness();
+        Assert.True(menu.mainMenuCanvas.interactable);
+        Booted.RunUntil(() => screen == null, "the brightness screen was not removed", 120);
 
         AssertPage(menu, MenuPagesID.EPILEPSY);
         CanvasGroup warning = (CanvasGroup)SceneObjects.Get(menu, "epilepsySection");
@@ -55,7 +72,7 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void MessagesAndCreditsReturnToTheMainPage()
+    public void MessagesCreditsAndOptionsReturnToTheMainPageAndMultiplayerOpens()
     {
         DollhouseAPI api = Booted.MainMenu();
         MenuGUIController menu = api.UI.mainMenu;
@@ -70,6 +87,8 @@ public class MainMenuTests
         Image icon = (Image)SceneObjects.Get(menu, "messageIconImage");
         Assert.NotNull(icon.sprite);
         Assert.Equal(Color.white, icon.color);
+        Assert.Equal("Final take failed", ((Text)SceneObjects.Get(menu, "messageTitleText")).text);
+        Assert.Equal("Someone was lost. The final take allows no death.", ((Text)SceneObjects.Get(menu, "messageBodyText")).text);
         Submit(menu);
         AssertPage(menu, MenuPagesID.MAIN, MenuPagesID.SPLASH, MenuPagesID.SPONSOR, MenuPagesID.EPILEPSY);
 
@@ -82,8 +101,41 @@ public class MainMenuTests
         Assert.True(menu.mainMenuCanvas.interactable);
         Assert.False(api.UI.credits.GetComponent<Canvas>().enabled);
         AssertPage(menu, MenuPagesID.MAIN, MenuPagesID.SPLASH, MenuPagesID.SPONSOR, MenuPagesID.EPILEPSY);
-        Submit(menu);
-        Assert.Equal("CAMPAIGN", menu.CurrentMenu());
+
+        // The options take the menu's input until their first page's back button returns it.
+        Click(Button(menu, MenuPagesID.MAIN, "Options"));
+        Assert.True(api.UI.options.gameObject.activeSelf);
+        Assert.False(menu.mainMenuCanvas.interactable);
+        Click(api.UI.options.GetComponentsInChildren<Button>().Single(b => b.name == "Back" && b.transform.parent.name == "Page main"));
+        Assert.False(api.UI.options.gameObject.activeSelf);
+        Assert.True(menu.mainMenuCanvas.interactable);
+
+        Click(Button(menu, MenuPagesID.MAIN, "Multiplayer"));
+        Assert.Equal(GameState.InMPMenu, api.gameState);
+        Assert.True(api.UI.mpMenu.gameObject.activeSelf);
+    }
+
+    /// <summary>The first boot's brightness screen: continue, then yes.</summary>
+    internal static void CloseFirstTimeBrightness()
+    {
+        FirstTimeBrightnessController screen = UnityEngine.Object.FindObjectOfType<FirstTimeBrightnessController>();
+        Button yes = BrightnessButton(screen, "Yes");
+        ShowFirstTimeBrightness(screen);
+        Click(BrightnessButton(screen, "Continue"));
+        Booted.RunUntil(() => yes.IsInteractable(), "the brightness screen did not ask to confirm");
+        Click(yes);
+    }
+
+    /// <summary>Runs the brightness screen's start: it shows its controls after a short pause.</summary>
+    private static void ShowFirstTimeBrightness(FirstTimeBrightnessController screen)
+    {
+        EngineLoop.Step();
+        Booted.RunUntil(() => screen.GetComponent<CanvasGroup>().alpha == 1f, "the brightness screen was not shown");
+    }
+
+    private static Button BrightnessButton(FirstTimeBrightnessController screen, string name)
+    {
+        return screen.GetComponentsInChildren<Button>().Single(b => b.name == name);
     }
 
     /// <summary>Submits the selected object as the event system does, once the page's default is selected.</summary>
@@ -95,18 +147,18 @@ public class MainMenuTests
         EngineLoop.Step();
     }
 
-    private static void Click(Button button)
+    internal static void Click(Button button)
     {
         button.OnPointerClick(null);
         EngineLoop.Step();
     }
 
-    private static Button Button(MenuGUIController menu, MenuPagesID id, string name)
+    internal static Button Button(MenuGUIController menu, MenuPagesID id, string name)
     {
         return Page(menu, id).centerSection.GetComponentsInChildren<Button>().Single(b => b.name == name);
     }
 
-    private static MenuPagesInfo Page(MenuGUIController menu, MenuPagesID id)
+    internal static MenuPagesInfo Page(MenuGUIController menu, MenuPagesID id)
     {
         return ((MenuPagesInfo[])SceneObjects.Get(menu, "menuInfo")).Single(p => p.id == id);
     }
