@@ -2,10 +2,13 @@ using System.Collections.Generic;
 using Dollhouse;
 using Dollhouse.Mapgen;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
 
 /// <summary>
 /// The campaign's scene data: two levels with what the load reads (plain values, three story types
-/// each, one theme each whose scene no file holds, clues), the loading screen's listener and its story selector.
+/// each, one story theme each whose scene no file holds, clues), the map generator's navigation
+/// surface and transitional rooms, the loading screen's listener and its story selector buttons.
 /// </summary>
 public static partial class Launcher
 {
@@ -31,12 +34,18 @@ public static partial class Launcher
             }
         }
 
+        // The themes: the versus map's test theme and the levels' story themes. The map is built
+        // on the generator's navigation surface; the transitional rooms are scenes of their own.
         MapGenerator mapgen = boot.Managers.GetComponentInChildren<MapGenerator>(true);
         SceneObjects.Set(mapgen.mapThemes, "themeTypes", new List<MapThemeMeta>
         {
             new MapThemeMeta { type = MapThemeType.Test, themeBundleName = "themes/test", themeSceneName = "Theme_Test" },
             new MapThemeMeta { type = MapThemeType.House, themeBundleName = "themes/house", themeSceneName = "Theme_House" },
+            new MapThemeMeta { type = MapThemeType.Hotel, themeBundleName = "themes/hotel", themeSceneName = "Theme_Hotel" },
         });
+        boot.Scene.Add<NavMeshSurface>(mapgen.gameObject);
+        SceneObjects.Set(mapgen, "cuttingRoomSceneData", new MapThemeMeta { themeBundleName = "rooms/cutting", themeSceneName = "CuttingRoom" });
+        SceneObjects.Set(mapgen, "dressingRoomSceneData", new MapThemeMeta { themeBundleName = "rooms/dressing", themeSceneName = "DressingRoom" });
 
         LoadingScreenController loading = boot.Gui.GetComponentInChildren<LoadingScreenController>(true);
         boot.Scene.Add<AudioListener>(loading.GetComponentInChildren<Camera>(true).gameObject);
@@ -49,11 +58,20 @@ public static partial class Launcher
             hidden.interactable = false;
             hidden.blocksRaycasts = false;
         }
-        SceneObjects.Set(loading, "storySelectorButtons", boot.Scene.Children<CanvasGroup>(wrapper, "StoryButton", StoryTypes));
+        // A button for each story type, each choosing its story.
+        CanvasGroup[] stories = new CanvasGroup[StoryTypes];
+        for (int i = 0; i < StoryTypes; i++)
+        {
+            int story = i;
+            Button button = boot.Scene.Child<Button>(wrapper.gameObject, "StoryButton " + i, typeof(CanvasGroup));
+            button.onClick.AddListener(() => loading.StoryTypeClick(story));
+            stories[i] = button.GetComponent<CanvasGroup>();
+        }
+        SceneObjects.Set(loading, "storySelectorButtons", stories);
         SceneObjects.Set(loading, "selectClip", new AudioClip());
     }
 
-    /// <summary>A level's texts for each story type (their ids, no translation holds them) and its map.</summary>
+    /// <summary>A level's texts for each story type (their ids, no translation holds them) and its map in the story's themes, one a level.</summary>
     private static void Level(LevelSettings level, int index)
     {
         level.name = "Level " + (index + 1);
@@ -62,7 +80,7 @@ public static partial class Launcher
         level.loadingNameID = Story("level" + index + "_loading");
         level.loadingDesc = Story("level" + index + "_loadingdesc");
         level.loadingSprites = Story(string.Empty);
-        MapThemeType theme = index == 0 ? MapThemeType.Test : MapThemeType.House;
+        MapThemeType theme = MapThemeType.House + index;
         level.mapThemeTypes = new MapThemeType[] { theme, theme, theme };
         level.mapgenSettings.type = theme;
         level.mapgenSettings.isChapterStart = index == 0;

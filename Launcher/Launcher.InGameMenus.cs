@@ -2,14 +2,17 @@ using System;
 using Dollhouse;
 using Dollhouse.AI;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Launcher
 {
     /// <summary>
-    /// The in-game menus' rows and buttons that their scripts bind. The pause menu's pages and the
-    /// movie editor's submission and review also read the local player's state, which only a
-    /// spawned player gives.
+    /// The in-game menus' rows and buttons that their scripts bind, each button, row and trigger
+    /// calling its handler: the pause menu, the case file (hidden until it is opened), the movie
+    /// editor, photo mode and the death screen. The pause menu's pages and the movie editor's
+    /// submission and review also read the local player's state, which only a spawned player gives.
     /// </summary>
     static partial void InGameMenusScene(BootScene boot)
     {
@@ -23,12 +26,55 @@ public static partial class Launcher
         PauseMenu(scene, boot.Gui.GetComponentInChildren<PauseMenuController>(true));
         CaseFile(scene, boot.Gui.GetComponentInChildren<ProfilerUIController>(true));
         MovieEditor(scene, boot.Gui.GetComponentInChildren<MovieEditorControllerV2>(true));
+        PhotoMode(scene, boot.Gui.GetComponentInChildren<PhotoModeController>(true));
+        DeathScreen(scene, boot.Gui.GetComponentInChildren<DeathCanvasController>(true));
         PlayerParts(scene, boot);
+    }
+
+    /// <summary>Photo mode: its selected button submits (back to the pause menu), and so does leaving it.</summary>
+    private static void PhotoMode(SceneObjects scene, PhotoModeController photo)
+    {
+        Button select = ViewAsButton(scene, photo, "defaultSelect");
+        Click(select, photo.OnPhotoModeSubmit);
+        TriggerEntry(scene, select, EventTriggerType.Deselect, data => photo.OnPhotoModeDeselect());
+    }
+
+    /// <summary>The death screen: its first button retries the level, the other gives up.</summary>
+    private static void DeathScreen(SceneObjects scene, DeathCanvasController death)
+    {
+        CanvasGroup canvas = (CanvasGroup)SceneObjects.Get(death, "deathCanvas");
+        Button retry = (Button)SceneObjects.Get(death, "firstButton");
+        retry.transform.SetParent(canvas.transform, false);
+        Click(retry, death.RetryButtonPress);
+        Click(scene.Child<Button>(canvas.gameObject, "GiveUp"), death.GiveUpButtonPress);
+    }
+
+    /// <summary>The button that a serialized selectable of owner is: the bound view made a button.</summary>
+    private static Button ViewAsButton(SceneObjects scene, Component owner, string field)
+    {
+        Selectable view = (Selectable)SceneObjects.Get(owner, field);
+        if (view is Button button)
+        {
+            return button;
+        }
+        GameObject go = view.gameObject;
+        UnityEngine.Object.DestroyImmediate(view);
+        button = scene.Add<Button>(go);
+        SceneObjects.Set(owner, field, button);
+        return button;
+    }
+
+    /// <summary>An entry of the view's event trigger: the handler runs on that event.</summary>
+    private static void TriggerEntry(SceneObjects scene, Component view, EventTriggerType type, UnityAction<BaseEventData> handler)
+    {
+        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddListener(handler);
+        scene.Add<EventTrigger>(view.gameObject).triggers.Add(entry);
     }
 
     /// <summary>
     /// The parts of the scene that a player in a level reads: the lens camera the swarm manager
-    /// shows lens damage on, the abilities a player's frame looks up, the HUD's resource counters.
+    /// shows lens damage on (with its fire particles), the abilities a player's frame looks up, the HUD's resource counters.
     /// </summary>
     private static void PlayerParts(SceneObjects scene, BootScene boot)
     {
@@ -38,6 +84,7 @@ public static partial class Launcher
         scene.Add<CameraFilterPack_TV_BrokenGlass>(lens);
         scene.Add<CameraFilterPack_Colors_Adjust_ColorRGB>(lens);
         scene.Add<Kino.AnalogGlitch>(lens);
+        scene.Child<ParticleSystem>(lens, "FireParticles");
         SceneObjects.Set(swarm, "_lensDamage", scene.Add<LensDamageController>(lens));
 
         // The abilities a player's frame reads; the ability manager registers them in its Start.
@@ -69,12 +116,58 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// The pause menu's galleries: an icon and a title id for each collectible type with the list's
-    /// row template, and for each evidence type an icon path and a title id, and a column of
-    /// evidence rows with their progress marks.
+    /// The pause menu: the hub's tabs to its pages (loadout, collectibles, evidence), the back
+    /// button, photo mode, reset and the quit to the main menu beside them, and its sounds; the loadout page's ability and
+    /// doodle slots, each showing its details when selected, and its enhancement cards; the
+    /// galleries: an icon and a title id for each collectible type with the list's row template,
+    /// and for each evidence type an icon path and a title id, and a column of evidence rows with
+    /// their progress marks.
     /// </summary>
     private static void PauseMenu(SceneObjects scene, PauseMenuController pause)
     {
+        // The hub's tabs open pages 1 to 3, the first is selected on the hub; the back button
+        // leaves a page, or the menu from the hub.
+        CanvasGroup hub = (CanvasGroup)SceneObjects.Get(pause, "threeTabSection");
+        Button[] tabs = new Button[3];
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            int page = i + 1;
+            tabs[i] = i == 0 ? ViewAsButton(scene, pause, "defaultThreeTabSelect") : scene.Child<Button>(hub.gameObject, "Tab " + i);
+            tabs[i].transform.SetParent(hub.transform, false);
+            Click(tabs[i], () => pause.ShowFlowMenu(page));
+        }
+        SceneObjects.Set(pause, "threeTabButtons", tabs);
+        Click(pause.defaultBackSelectable, pause.EscButtonPress);
+        Click(scene.Child<Button>(pause.gameObject, "PhotoMode"), pause.ShowPhotoMode);
+        Click(scene.Child<Button>(pause.gameObject, "Reset"), pause.ResetGame);
+        Click(scene.Child<Button>(pause.gameObject, "Quit"), pause.QuitGame);
+        SceneObjects.Set(pause, "selectingAudioClip", new AudioClip());
+        SceneObjects.Set(pause, "backAudioClip", new AudioClip());
+
+        // The loadout page: four ability slots and four doodle slots, and a card for each of the
+        // eight enhancement kinds.
+        CanvasGroup loadoutPage = (CanvasGroup)SceneObjects.Get(pause, "loadoutSection");
+        const int slots = 4;
+        pause.loadoutIconSlots = new RawImage[slots];
+        pause.chalkLoadoutSlots = new Image[slots];
+        for (int i = 0; i < slots; i++)
+        {
+            int slot = i;
+            pause.loadoutIconSlots[i] = scene.Child<RawImage>(loadoutPage.gameObject, "AbilitySlot " + i, typeof(Button));
+            TriggerEntry(scene, pause.loadoutIconSlots[i], EventTriggerType.Select, data => pause.UpdateAugmentLoadoutInfo(slot));
+            pause.chalkLoadoutSlots[i] = scene.Child<Image>(loadoutPage.gameObject, "DoodleSlot " + i, typeof(Button));
+            TriggerEntry(scene, pause.chalkLoadoutSlots[i], EventTriggerType.Select, data => pause.UpdateChalkLoadoutInfo(slot));
+        }
+        GameObject[] cardButtons = new GameObject[8];
+        for (int i = 0; i < cardButtons.Length; i++)
+        {
+            int card = i;
+            Button button = scene.Child<Button>(loadoutPage.gameObject, "EnhancementCard " + i);
+            Click(button, () => pause.ShowEnhCardInfo(card));
+            cardButtons[i] = button.gameObject;
+        }
+        SceneObjects.Set(pause, "enhCardButtons", cardButtons);
+
         int collectibleTypes = System.Enum.GetValues(typeof(CollectibleTypes)).Length;
         SceneObjects.Set(pause, "collectibleTypeImages", scene.Children<Image>(pause, "CollectibleType", collectibleTypes));
         SceneObjects.Set(pause, "collectibleTypeIconPath", Ids("Collectibles/type", collectibleTypes));
@@ -121,23 +214,65 @@ public static partial class Launcher
         return ids;
     }
 
-    /// <summary>The case file: its canvas, the clue board's slot template and a column of clue buttons.</summary>
+    /// <summary>
+    /// The case file, hidden until it is opened: its canvas, the clue board's slot template and a
+    /// column of clue lines, each picked by a click or dragged onto the board (a pointer over one
+    /// selects it, its selection names the interact button's action); the back, check, reset and
+    /// close buttons, the chapter arrows, the evaluation's speed-up, the cheat (the code enables
+    /// it with the cheats), the demo's continue, and the done screen's close and back.
+    /// </summary>
     private static void CaseFile(SceneObjects scene, ProfilerUIController profiler)
     {
         scene.Add<Canvas>(profiler.gameObject);
+        CanvasGroup canvas = (CanvasGroup)SceneObjects.Get(profiler, "profilerCanvas");
+        canvas.alpha = 0f;
+        canvas.interactable = false;
+        canvas.blocksRaycasts = false;
         ProfilerButtonController slot = scene.Child<ProfilerButtonController>(profiler.gameObject, "ClueSlot");
         slot.targetButton.gameObject.AddComponent<Image>();
         SceneObjects.Set(profiler, "profilerClueOptions", slot);
         const int clueButtons = 8;
-        SceneObjects.Set(profiler, "cluesAvailableButton", ImageButtons(scene, profiler, "ClueButton", clueButtons));
+        Button[] lines = ImageButtons(scene, profiler, "ClueButton", clueButtons);
+        for (int i = 0; i < lines.Length; i++)
+        {
+            int line = i;
+            Click(lines[i], () => profiler.ProfilerOnLeftClick(line));
+            TriggerEntry(scene, lines[i], EventTriggerType.BeginDrag, profiler.OnLineBeginDrag);
+            TriggerEntry(scene, lines[i], EventTriggerType.Drag, profiler.OnLineDrag);
+            TriggerEntry(scene, lines[i], EventTriggerType.EndDrag, profiler.OnLineEndDrag);
+            TriggerEntry(scene, lines[i], EventTriggerType.PointerEnter, profiler.OnPointerEnter);
+            TriggerEntry(scene, lines[i], EventTriggerType.Select, profiler.OnPointerSelect);
+        }
+        SceneObjects.Set(profiler, "cluesAvailableButton", lines);
         SceneObjects.Set(profiler, "cluesAvailableText", scene.Children<Text>(profiler, "ClueText", clueButtons));
         SceneObjects.Set(profiler, "cluesBackText", scene.Children<CanvasGroup>(profiler, "ClueBack", clueButtons));
         SceneObjects.Set(profiler, "cluesAvailableIcon", scene.Children<Image>(profiler, "ClueIcon", clueButtons));
+
+        Click((Button)SceneObjects.Get(profiler, "backSelectable"), profiler.BackButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "checkCluesButton"), profiler.EvaluateJournal);
+        Click((Button)SceneObjects.Get(profiler, "resetButton"), profiler.ResetButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "closeSelectable"), profiler.CloseButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "previousLevelButton"), profiler.PreviousLevelButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "nextLevelButton"), profiler.NextLevelButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "speedUpButton"), profiler.SpeedUpButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "cheatButton"), profiler.CheatButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "demoContinueButton"), profiler.DemoContinueButtonPressed);
+        // The done screen (the level's end, asked first): its default closes the case file
+        // forward, its other button goes back to it.
+        CanvasGroup done = (CanvasGroup)SceneObjects.Get(profiler, "continueDoneSection");
+        Button doneClose = ViewAsButton(scene, profiler, "continueDoneDefaultSelect");
+        doneClose.transform.SetParent(done.transform, false);
+        Click(doneClose, profiler.CloseButtonClick);
+        Click(scene.Child<Button>(done.gameObject, "DoneBack"), profiler.HideContinueDoneScreen);
     }
 
     /// <summary>
-    /// The movie editor: the level's clip list (the count shows a level's fifteen), the playlist's five
-    /// slots (one block of the saved movie), each with a mark for every cut position.
+    /// The movie editor: the level's clip list (the count shows a level's fifteen), each clip's
+    /// button (a pointer over it selects it, its selection shows its settings, its click adds or
+    /// moves it in the playlist) and its settings' transition and cut buttons; the playlist's five
+    /// slots (one block of the saved movie), each with a mark for every cut position; the back and
+    /// submit buttons; the submission's continue and speed-up, the enhancement cards (each flips
+    /// on a click) with their skip and next, and the review's previous, next and done.
     /// </summary>
     private static void MovieEditor(SceneObjects scene, MovieEditorControllerV2 editor)
     {
@@ -147,7 +282,17 @@ public static partial class Launcher
         {
             clips[i] = scene.Child<MovieEditorClipUIComponents>(editor.gameObject, "Clip " + i);
             SceneObjects.Set(clips[i], "cutPositions", scene.Children<CanvasGroup>(clips[i], "Cut", cuts));
+            int clip = i;
+            Button button = clips[i].clipButton;
+            TriggerEntry(scene, button, EventTriggerType.PointerEnter, data => editor.SelectTargetClip(clip));
+            TriggerEntry(scene, button, EventTriggerType.Select, data => editor.OnSelectTargetClip(clip));
+            Click(button, () => editor.TargetAddClipSelected(clip));
+            GameObject settings = clips[i].settingLayer.gameObject;
+            Click(scene.Child<Button>(settings, "Transition"), () => editor.TargetTransitionButtonPressed(clip));
+            Click(scene.Child<Button>(settings, "CutPosition"), () => editor.TargetCutPositionButtonPressed(clip));
         }
+        Click(scene.Child<Button>(editor.gameObject, "Back"), editor.BackButtonPressed);
+        Click(scene.Child<Button>(editor.gameObject, "Submit"), editor.SubmitButtonPressed);
         SceneObjects.Set(editor, "clipComponents", clips);
         MovieEditorPlayListUIComponents[] playlist = scene.Rows<MovieEditorPlayListUIComponents>(editor, 5);
         foreach (MovieEditorPlayListUIComponents slot in playlist)
@@ -168,7 +313,15 @@ public static partial class Launcher
         for (int i = 0; i < cards.Length; i++)
         {
             cards[i] = scene.Child<EnhancementCardUI>(editor.gameObject, "Card " + i, typeof(CanvasGroup));
+            Click(scene.Add<Button>(cards[i].gameObject), cards[i].FlipCard);
         }
+        Click((Button)SceneObjects.Get(editor, "submitCurseContinueButton"), editor.SubmissionContinueButtonClick);
+        Click((Button)SceneObjects.Get(editor, "submitSpeedupButton"), editor.SubmitSpeedup);
+        Click(ViewAsButton(scene, editor, "enhSkipButton"), editor.EnhSkipButtonPressed);
+        Click(ViewAsButton(scene, editor, "enhContButton"), editor.EnhNextButtonPressed);
+        SceneObjects.Set(editor, "reviewPrevButton", ReviewButton(scene, editor, "ReviewPrevious", editor.ReviewPreviousButtonPressed));
+        SceneObjects.Set(editor, "reviewNextButton", ReviewButton(scene, editor, "ReviewNext", editor.ReviewNextButtonPressed));
+        SceneObjects.Set(editor, "reviewDoneButton", ReviewButton(scene, editor, "ReviewDone", editor.ReviewDoneButtonPressed));
         SceneObjects.Set(editor, "cards", cards);
         SceneObjects.Set(editor, "enhHeaderStrings", Ids("enhheader", characters));
         SceneObjects.Set(editor, "defaultCardFacesPath", Ids("Cards/face", characters));
@@ -189,6 +342,14 @@ public static partial class Launcher
         SceneObjects.Set(editor, "reviewTokensSprites", Blank<Sprite>(3));
         SceneObjects.Set(editor, "reviewInfos", Ids("reviewinfo", 4));
         SceneObjects.Set(editor, "reviewPaperLocal", Ids("reviewpaper", 4));
+    }
+
+    /// <summary>A review page button: the object the code shows and hides, holding the button.</summary>
+    private static GameObject ReviewButton(SceneObjects scene, Component editor, string name, UnityAction handler)
+    {
+        Button button = scene.Child<Button>(editor.gameObject, name);
+        Click(button, handler);
+        return button.gameObject;
     }
 
     /// <summary>n buttons drawn with an image (the code colours their Image).</summary>

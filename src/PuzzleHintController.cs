@@ -34,6 +34,15 @@ public class PuzzleHintController : MonoBehaviour
 
     public void Activate()
     {
+        // The counterpart of Deactivate: the view stays as it is, and the object and its children
+        // move back to the Interactive layer, where the player can interact with the hint.
+        int num = LayerMask.NameToLayer("Interactive");
+        base.gameObject.layer = num;
+        Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
+        foreach (Renderer renderer in componentsInChildren)
+        {
+            renderer.gameObject.layer = num;
+        }
     }
 
     public void Deactivate()

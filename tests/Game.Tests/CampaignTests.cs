@@ -3,7 +3,9 @@ using Dollhouse;
 using Dollhouse.Mapgen;
 using Dollhouse.Multiplayer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class CampaignTests
@@ -34,17 +36,17 @@ public class CampaignTests
         CanvasGroup selector = loading.Find("storySelectorSection").GetComponent<CanvasGroup>();
         CanvasGroup wrapper = loading.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
         Booted.RunUntil(() => selector.alpha == 1f && selector.interactable, "the story selector was not offered");
-        api.UI.loadingScreen.StoryTypeClick(2);
+        ClickStory(api, 2);
         Assert.False(api.progressData.storySelected);
         Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
-        api.UI.loadingScreen.StoryTypeClick(2);
+        ClickStory(api, 2);
         Assert.Equal(2, api.progressData.curStoryType);
         Assert.True(api.progressData.storySelected);
 
         // The load goes on to the level's theme, whose scene no file holds, past the clue choice:
         // of the pursuer's 8 clues the level uses 5, the other 3 are picked from the seed.
-        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Test").isLoaded, "the load did not reach the theme scene", 1200);
-        Assert.Equal(MapThemeType.Test, api.mapgen.CurMapTheme);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the load did not reach the theme scene", 1200);
+        Assert.Equal(MapThemeType.House, api.mapgen.CurMapTheme);
         Assert.Equal(GameState.Transition, api.gameState);
         Assert.Equal(3, api.levelProgress.unusedClueIndexes.Distinct().Count());
     }
@@ -63,8 +65,8 @@ public class CampaignTests
         Assert.Equal(1, api.progressData.curLevel);
         Assert.Equal(1, api.progressData.curStoryType);
         Assert.True(api.gameManager.IsLoading);
-        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the load did not reach the saved level's theme", 1200);
-        Assert.Equal(MapThemeType.House, api.mapgen.CurMapTheme);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Hotel").isLoaded, "the load did not reach the saved level's theme", 1200);
+        Assert.Equal(MapThemeType.Hotel, api.mapgen.CurMapTheme);
     }
 
     [Fact]
@@ -92,12 +94,19 @@ public class CampaignTests
         api.UI.mainMenu.StartNewGame();
         CanvasGroup wrapper = api.UI.loadingScreen.transform.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
         Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
-        api.UI.loadingScreen.StoryTypeClick(1);
-        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_Test").isLoaded, "the load did not reach the theme scene", 1200);
+        ClickStory(api, 1);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the load did not reach the theme scene", 1200);
 
         // SaveProgress's last steps (the map it reads before them is not made here).
         ++api.progressData.curLevel;
         api.saveWrapper.progressData = api.progressData.DeepClone();
         ProgressDataManager.SavePlayerProgressData(api.saveWrapper);
+    }
+
+    /// <summary>Clicks the loading screen's button for a story type.</summary>
+    internal static void ClickStory(DollhouseAPI api, int story)
+    {
+        Transform wrapper = api.UI.loadingScreen.transform.Find("storySelectorWrapper");
+        wrapper.Find("StoryButton " + story).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
     }
 }

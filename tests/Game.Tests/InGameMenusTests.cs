@@ -1,17 +1,21 @@
 using System.Linq;
 using Dollhouse;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 public class InGameMenusTests
 {
     [Fact]
-    public void CaseFileOpensAndClosesBackToTheGameOrOnToTheLevelsEnd()
+    public void CaseFileOpensAndClosesBackToTheGameOrItsLinesOnTheBoardEndTheLevel()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder());
         ProfilerUIController caseFile = api.UI.profiler;
         CanvasGroup canvas = (CanvasGroup)SceneObjects.Get(caseFile, "profilerCanvas");
+        // Hidden from the boot until it is opened.
+        Assert.Equal(0f, canvas.alpha);
 
         api.localPlayer.StartInGameMenu(GameState.Profiler);
         Settle(api, GameState.Profiler, "the case file did not open");
@@ -19,15 +23,28 @@ public class InGameMenusTests
         Assert.Equal(1f, canvas.alpha);
         Assert.True(api.localPlayer.paused);
 
-        caseFile.BackButtonClick();
+        Click((Button)SceneObjects.Get(caseFile, "backSelectable"));
         Settle(api, GameState.InGame, "the case file's back button did not return to the game");
         Assert.False(caseFile.gameObject.activeSelf);
         Assert.False(api.localPlayer.paused);
 
-        // Closing it forward (below the last level) wins the level.
+        // Each line dragged onto its slot, checked, and closed forward (below the last level)
+        // wins the level.
         api.localPlayer.StartInGameMenu(GameState.Profiler);
         Settle(api, GameState.Profiler, "the case file did not open again");
-        caseFile.CloseButtonClick();
+        var clues = (System.Collections.Generic.List<CollectedClue>)SceneObjects.Get(caseFile, "cluesCollected");
+        var slots = (System.Collections.Generic.List<ProfilerButtonController>)SceneObjects.Get(caseFile, "profilerDrawingBoardOptions");
+        Button[] lines = (Button[])SceneObjects.Get(caseFile, "cluesAvailableButton");
+        for (int i = 0; i < clues.Count; i++)
+        {
+            Drag(lines[i], slots[clues[i].index]);
+            Assert.Equal(clues[i].index, clues[i].placementID);
+        }
+        Click((Button)SceneObjects.Get(caseFile, "checkCluesButton"));
+        Button close = (Button)SceneObjects.Get(caseFile, "closeSelectable");
+        Booted.RunUntil(() => close.gameObject.activeInHierarchy, "the check did not offer to close");
+        Assert.True(api.levelProgress.proCom);
+        Click(close);
         Booted.RunUntil(() => api.gameState == GameState.Transition, "closing the case file did not end the level");
         Assert.False(caseFile.gameObject.activeSelf);
     }
@@ -49,12 +66,17 @@ public class InGameMenusTests
         Settle(api, GameState.MovieEditor, "the movie editor did not open");
         MovieEditorControllerV2 editor = api.UI.movieEditor;
         // The editor lists the processed clips only: Alice, Dahlia, Ivy.
-        editor.TargetAddClipSelected(0);
-        editor.TargetAddClipSelected(2);
-        editor.TargetAddClipSelected(1);
-        editor.TargetTransitionButtonPressed(0);
-        editor.TargetCutPositionButtonPressed(2);
-        editor.TargetCutPositionButtonPressed(2);
+        var clips = (MovieEditorClipUIComponents[])SceneObjects.Get(editor, "clipComponents");
+        Click(clips[0].clipButton);
+        Click(clips[2].clipButton);
+        Click(clips[1].clipButton);
+        // A pointer over a clip shows its settings.
+        Hover(clips[0].clipButton);
+        Click(clips[0].settingLayer.transform.Find("Transition").GetComponent<Button>());
+        Hover(clips[2].clipButton);
+        Button cut = clips[2].settingLayer.transform.Find("CutPosition").GetComponent<Button>();
+        Click(cut);
+        Click(cut);
         editor.SaveMovie();
 
         MovieSaveData movie = api.progressData.currentMovieSave;
@@ -63,7 +85,7 @@ public class InGameMenusTests
         Assert.Equal(MovieTransitions.FADE_BLACK, movie.transitions[0]);
         Assert.Equal(new[] { MovieCutPositions.FRONT, MovieCutPositions.BACK, MovieCutPositions.FRONT }, movie.cutPositions.Take(3));
 
-        editor.BackButtonPressed();
+        Click(editor.transform.Find("Back").GetComponent<Button>());
         Settle(api, GameState.InGame, "the movie editor's back button did not return to the game");
         Assert.False(editor.gameObject.activeSelf);
 
@@ -83,21 +105,30 @@ public class InGameMenusTests
     }
 
     [Fact]
-    public void PhotoModeShowsAndHidesItsPanel()
+    public void ANewGameWithAStoryClickGoesIntoTheLevelWherePhotoModeOpensAndLeavesToThePauseMenu()
     {
-        DollhouseAPI api = InLevel(Booted.NewSaveFolder());
+        DollhouseAPI api = Booted.MainMenu();
+        api.UI.mainMenu.StartNewGame();
+        CanvasGroup wrapper = api.UI.loadingScreen.transform.Find("storySelectorWrapper").GetComponent<CanvasGroup>();
+        Booted.RunUntil(() => wrapper.alpha == 1f, "the story selector did not fade in");
+        CampaignTests.ClickStory(api, 1);
+        Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded && !InTransition(api), "the load did not reach the level", 1200);
+        TestPlayer.Spawn(api);
+        api.LevelFadeIn();
+        Settle(api, GameState.InGame, "the level did not fade in");
+
         PhotoModeController photo = api.UI.photo;
         CanvasGroup panel = (CanvasGroup)SceneObjects.Get(photo, "photoCanvas");
-
         api.localPlayer.StartInGameMenu(GameState.PhotoMode);
         Settle(api, GameState.PhotoMode, "photo mode did not open");
         Assert.True(photo.GetComponent<Canvas>().enabled);
         Booted.RunUntil(() => panel.alpha == 1f, "the photo panel did not show");
 
-        api.localPlayer.StopInGameMenu(GameState.PhotoMode);
-        Settle(api, GameState.InGame, "photo mode did not close");
+        // Leaving photo mode's button goes to the pause menu.
+        EventSystem.current.SetSelectedGameObject(null);
         Assert.Equal(0f, panel.alpha);
-        Assert.False(api.localPlayer.paused);
+        Settle(api, GameState.PauseMenu, "leaving photo mode did not open the pause menu");
+        Assert.True(api.localPlayer.paused);
     }
 
     [Fact]
@@ -117,8 +148,10 @@ public class InGameMenusTests
         Assert.False(api.localPlayer.paused);
     }
 
-    [Fact]
-    public void DeathScreenFadesInAndRetryRestartsTheLevel()
+    [Theory]
+    [InlineData("deathCanvas/firstButton", 0)]
+    [InlineData("deathCanvas/GiveUp", 1)]
+    public void DeathScreenFadesInAndRetryRestartsTheLevelOrGiveUpWinsIt(string button, int level)
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder());
         DeathCanvasController death = api.UI.deathUI;
@@ -129,10 +162,11 @@ public class InGameMenusTests
         Booted.RunUntil(() => canvas.alpha == 1f, "the death screen did not fade in");
         Assert.True(api.localPlayer.paused);
 
-        death.RetryButtonPress();
+        Click(death.transform.Find(button).GetComponent<Button>());
         Assert.Equal(GameState.Transition, api.gameState);
         Booted.RunUntil(() => !death.gameObject.activeSelf, "the death screen did not close");
         Assert.Equal(0f, canvas.alpha);
+        Booted.RunUntil(() => api.progressData.curLevel == level && api.gameManager.IsLoading, "the level did not load again");
     }
 
     [Fact]
@@ -154,16 +188,18 @@ public class InGameMenusTests
     }
 
     [Fact]
-    public void PauseMenuOpensOnItsHubWithThePlayersItemsAndEscapeLeavesAPageBeforeTheMenu()
+    public void PauseMenuOpensOnItsHubWithThePlayersItemsItsButtonsOpenAndLeaveItsPagesAndQuitUnloadsTheLevel()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
         {
             level.progressData.curKeys = 2;
+            level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
         CanvasGroup hub = (CanvasGroup)SceneObjects.Get(pause, "threeTabSection");
         CanvasGroup loadout = (CanvasGroup)SceneObjects.Get(pause, "loadoutSection");
+        var tabs = (Selectable[])SceneObjects.Get(pause, "threeTabButtons");
 
         api.localPlayer.StartInGameMenu(GameState.PauseMenu);
         Settle(api, GameState.PauseMenu, "the pause menu did not open");
@@ -174,19 +210,33 @@ public class InGameMenusTests
         // The loadout counts come from the player's state, seeded from the progress.
         Assert.Equal("2/" + api.progressData.maxKeys, pause.keysCounterText.text);
 
-        // Escape on a page goes back to the hub; on the hub it closes the menu.
-        pause.ShowFlowMenu(1);
-        pause.EscButtonPress();
+        // A tab opens its page; on the loadout page a card shows its details.
+        Click(tabs[0]);
+        Assert.Equal(1f, loadout.alpha);
+        Assert.Equal(0f, hub.alpha);
+        Click(pause.transform.Find("loadoutSection/EnhancementCard 0").GetComponent<Button>());
+        Assert.Equal(1f, ((CanvasGroup)SceneObjects.Get(pause, "enhCardSection")).alpha);
+
+        // Back on a page goes back to the hub; on the hub it closes the menu.
+        Click(pause.defaultBackSelectable);
         Assert.Equal(1f, hub.alpha);
         Assert.Equal(0f, loadout.alpha);
         EngineLoop.Run(30);
         Assert.Equal(GameState.PauseMenu, api.gameState);
+        Click(pause.transform.Find("Reset").GetComponent<Button>());
+        Assert.Equal(SceneObjects.Get(pause, "selectingAudioClip"), pause.pauseMenuSoundSource.clip);
 
-        pause.EscButtonPress();
-        Settle(api, GameState.InGame, "escape on the hub did not close the pause menu");
+        Click(pause.defaultBackSelectable);
+        Settle(api, GameState.InGame, "the back button on the hub did not close the pause menu");
         Assert.False(pause.gameObject.activeSelf);
         Assert.Equal(0f, pause.pauseMenu.alpha);
         Assert.False(api.localPlayer.paused);
+
+        // Quitting unloads the level: the map is reset, the theme unloaded, the local server shut.
+        api.localPlayer.StartInGameMenu(GameState.PauseMenu);
+        Settle(api, GameState.PauseMenu, "the pause menu did not open again");
+        Click(pause.transform.Find("Quit").GetComponent<Button>());
+        Booted.RunUntil(() => !BoltNetwork.IsRunning, "quitting did not unload the level");
     }
 
     [Fact]
@@ -199,13 +249,13 @@ public class InGameMenusTests
         api.localPlayer.StartInGameMenu(GameState.PauseMenu);
         Settle(api, GameState.PauseMenu, "the pause menu did not open");
 
-        pause.ShowPhotoMode();
+        Click(pause.transform.Find("PhotoMode").GetComponent<Button>());
         Assert.False(pause.gameObject.activeSelf);
         Settle(api, GameState.PhotoMode, "photo mode did not open from the pause menu");
         Booted.RunUntil(() => panel.alpha == 1f, "the photo panel did not show");
         Assert.True(api.localPlayer.paused);
 
-        photo.OnPhotoModeSubmit();
+        Click((Button)SceneObjects.Get(photo, "defaultSelect"));
         Assert.Equal(0f, panel.alpha);
         Settle(api, GameState.PauseMenu, "photo mode's submit did not return to the pause menu");
         Assert.True(pause.gameObject.activeSelf);
@@ -226,35 +276,80 @@ public class InGameMenusTests
         api.localPlayer.StartInGameMenu(GameState.MovieEditor);
         Settle(api, GameState.MovieEditor, "the movie editor did not open");
         MovieEditorControllerV2 editor = api.UI.movieEditor;
-        editor.TargetAddClipSelected(0);
-        editor.TargetAddClipSelected(1);
+        var clips = (MovieEditorClipUIComponents[])SceneObjects.Get(editor, "clipComponents");
+        Click(clips[0].clipButton);
+        Click(clips[1].clipButton);
 
         // A blacklisted clip gives no enhancement; the ratings: clips and clues at the lowest tier,
         // no kills and no hints at the highest.
-        editor.SubmitButtonPressed();
+        Click(editor.transform.Find("Submit").GetComponent<Button>());
         Assert.Equal(new[] { Dollhouse.AI.MonsterScareType.Alice }, api.progressData.enhancements);
         Assert.Equal(new[] { 0, 0, 2, 2 }, api.levelProgress.ratings);
 
         Button next = (Button)SceneObjects.Get(editor, "submitCurseContinueButton");
         Booted.RunUntil(() => next.gameObject.activeSelf, "the submission did not offer to continue");
-        editor.SubmissionContinueButtonClick();
+        Click(next);
         EngineLoop.Run(30);
-        editor.EnhSkipButtonPressed();
-        editor.EnhNextButtonPressed();
+        Click((Button)SceneObjects.Get(editor, "enhSkipButton"));
+        var cards = (EnhancementCardUI[])SceneObjects.Get(editor, "cards");
+        Click(cards[0].GetComponent<Button>());
+        Booted.RunUntil(() => cards[0].transform.localEulerAngles.y == 0f, "the card did not flip");
+        Button enhNext = (Button)SceneObjects.Get(editor, "enhContButton");
+        Booted.RunUntil(() => enhNext.IsInteractable(), "the enhancements did not offer to go on");
+        Click(enhNext);
         // Tier factors 0.5, 0.5, 1.5, 1.5 of 150 EXP, each page once, also when paged back.
         Booted.RunUntil(() => api.statsManager.exp == 75, "the first review page gave no EXP");
-        for (int i = 0; i < 3; i++)
+        foreach (string page in new[] { "ReviewNext", "ReviewNext", "ReviewNext", "ReviewPrevious", "ReviewNext", "ReviewDone" })
         {
-            editor.ReviewNextButtonPressed();
+            Button button = editor.transform.Find(page).GetComponent<Button>();
+            Booted.RunUntil(() => button.gameObject.activeInHierarchy, "the review did not offer " + page);
+            Click(button);
         }
-        editor.ReviewPreviousButtonPressed();
-        editor.ReviewNextButtonPressed();
-        EngineLoop.Run(30);
         Assert.Equal(600, api.statsManager.exp);
 
-        editor.ReviewDoneButtonPressed();
         Booted.RunUntil(() => api.gameState == GameState.Transition, "the review's end did not end the level", 1200);
         Assert.False(editor.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnActivatedPuzzleHintIsOnTheInteractiveLayerAgain()
+    {
+        Booted.MainMenu();
+        GameObject go = new GameObject("PuzzleHint");
+        PuzzleHintController hint = go.AddComponent<PuzzleHintController>();
+        GameObject model = new GameObject("Model");
+        model.AddComponent<MeshRenderer>();
+        model.transform.SetParent(go.transform, false);
+        EngineLoop.Step();
+        Assert.Equal(LayerMask.NameToLayer("Default"), model.layer);
+
+        hint.Activate();
+        Assert.Equal(LayerMask.NameToLayer("Interactive"), go.layer);
+        Assert.Equal(LayerMask.NameToLayer("Interactive"), model.layer);
+    }
+
+    private static void Click(Selectable button)
+    {
+        ((Button)button).OnPointerClick(new PointerEventData(EventSystem.current));
+    }
+
+    /// <summary>The pointer comes over a view, and the frame ends.</summary>
+    private static void Hover(Component view)
+    {
+        view.GetComponent<EventTrigger>().OnPointerEnter(new PointerEventData(EventSystem.current) { pointerEnter = view.gameObject });
+        EngineLoop.Step();
+    }
+
+    /// <summary>Drags a line onto a board slot and drops it there.</summary>
+    private static void Drag(Button line, ProfilerButtonController slot)
+    {
+        EventTrigger trigger = line.GetComponent<EventTrigger>();
+        PointerEventData data = new PointerEventData(EventSystem.current) { pointerDrag = line.gameObject };
+        trigger.OnBeginDrag(data);
+        trigger.OnDrag(data);
+        data.pointerCurrentRaycast = new RaycastResult { gameObject = slot.targetButton.gameObject };
+        slot.OnDrop(data);
+        trigger.OnEndDrag(data);
     }
 
     /// <summary>
