@@ -71,7 +71,10 @@ public static partial class Launcher
         SceneObjects.Set(loading, "selectClip", new AudioClip());
     }
 
-    /// <summary>A level's texts for each story type (their ids, no translation holds them) and its map in the story's themes, one a level.</summary>
+    /// <summary>
+    /// A level's texts for each story type (their ids, no translation holds them) and its map, in
+    /// the story's themes (House, then Hotel), one a level.
+    /// </summary>
     private static void Level(LevelSettings level, int index)
     {
         level.name = "Level " + (index + 1);

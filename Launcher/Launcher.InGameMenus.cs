@@ -74,7 +74,8 @@ public static partial class Launcher
 
     /// <summary>
     /// The parts of the scene that a player in a level reads: the lens camera the swarm manager
-    /// shows lens damage on (with its fire particles), the abilities a player's frame looks up, the HUD's resource counters.
+    /// shows lens damage on (with its fire particles), the abilities a player's frame looks up, the
+    /// HUD's resource counters.
     /// </summary>
     private static void PlayerParts(SceneObjects scene, BootScene boot)
     {
@@ -117,11 +118,11 @@ public static partial class Launcher
 
     /// <summary>
     /// The pause menu: the hub's tabs to its pages (loadout, collectibles, evidence), the back
-    /// button, photo mode, reset and the quit to the main menu beside them, and its sounds; the loadout page's ability and
-    /// doodle slots, each showing its details when selected, and its enhancement cards; the
-    /// galleries: an icon and a title id for each collectible type with the list's row template,
-    /// and for each evidence type an icon path and a title id, and a column of evidence rows with
-    /// their progress marks.
+    /// button, photo mode, reset and the quit to the main menu beside them, and its sounds; the
+    /// loadout page's ability and doodle slots, each showing its details when selected, and its
+    /// enhancement cards; the galleries: an icon and a title id for each collectible type with the
+    /// list's row template, and for each evidence type an icon path and a title id, and a column of
+    /// evidence rows with their progress marks.
     /// </summary>
     private static void PauseMenu(SceneObjects scene, PauseMenuController pause)
     {

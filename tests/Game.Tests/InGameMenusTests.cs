@@ -33,6 +33,8 @@ public class InGameMenusTests
         api.localPlayer.StartInGameMenu(GameState.Profiler);
         Settle(api, GameState.Profiler, "the case file did not open again");
         var clues = (System.Collections.Generic.List<CollectedClue>)SceneObjects.Get(caseFile, "cluesCollected");
+        // The first line is selected, and names the interact button's action.
+        Assert.Equal(api.local.GetStringValue("selectbutton", "SELECT"), ((Text)SceneObjects.Get(caseFile, "interactButtonText")).text);
         var slots = (System.Collections.Generic.List<ProfilerButtonController>)SceneObjects.Get(caseFile, "profilerDrawingBoardOptions");
         Button[] lines = (Button[])SceneObjects.Get(caseFile, "cluesAvailableButton");
         for (int i = 0; i < clues.Count; i++)
@@ -194,6 +196,7 @@ public class InGameMenusTests
         {
             level.progressData.curKeys = 2;
             level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
+            level.progressData.equippedUpgrades.keyAugments.Add(0);
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -210,10 +213,12 @@ public class InGameMenusTests
         // The loadout counts come from the player's state, seeded from the progress.
         Assert.Equal("2/" + api.progressData.maxKeys, pause.keysCounterText.text);
 
-        // A tab opens its page; on the loadout page a card shows its details.
+        // A tab opens its page; on the loadout page a selected slot and a clicked card show their details.
         Click(tabs[0]);
         Assert.Equal(1f, loadout.alpha);
         Assert.Equal(0f, hub.alpha);
+        pause.loadoutIconSlots[0].GetComponent<Button>().Select();
+        Assert.Equal("KEY 0", ((Text)SceneObjects.Get(pause, "loadoutTitleText")).text);
         Click(pause.transform.Find("loadoutSection/EnhancementCard 0").GetComponent<Button>());
         Assert.Equal(1f, ((CanvasGroup)SceneObjects.Get(pause, "enhCardSection")).alpha);
 
