@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Dollhouse;
 using UnityEngine;
@@ -32,10 +33,10 @@ public class InGameMenusTests
         // wins the level.
         api.localPlayer.StartInGameMenu(GameState.Profiler);
         Settle(api, GameState.Profiler, "the case file did not open again");
-        var clues = (System.Collections.Generic.List<CollectedClue>)SceneObjects.Get(caseFile, "cluesCollected");
         // The first line is selected, and names the interact button's action.
         Assert.Equal(api.local.GetStringValue("selectbutton", "SELECT"), ((Text)SceneObjects.Get(caseFile, "interactButtonText")).text);
-        var slots = (System.Collections.Generic.List<ProfilerButtonController>)SceneObjects.Get(caseFile, "profilerDrawingBoardOptions");
+        var clues = (List<CollectedClue>)SceneObjects.Get(caseFile, "cluesCollected");
+        var slots = (List<ProfilerButtonController>)SceneObjects.Get(caseFile, "profilerDrawingBoardOptions");
         Button[] lines = (Button[])SceneObjects.Get(caseFile, "cluesAvailableButton");
         for (int i = 0; i < clues.Count; i++)
         {
