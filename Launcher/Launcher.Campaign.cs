@@ -34,7 +34,8 @@ public static partial class Launcher
             }
         }
 
-        // The themes: the versus map's test theme and the levels' story themes. The map is built
+        // The themes: the versus map's test theme, the levels' story themes and the versus vote's
+        // third (House, Hotel, Hospital), each a scene no file holds. The map is built
         // on the generator's navigation surface; the transitional rooms are scenes of their own.
         MapGenerator mapgen = boot.Managers.GetComponentInChildren<MapGenerator>(true);
         SceneObjects.Set(mapgen.mapThemes, "themeTypes", new List<MapThemeMeta>
@@ -42,6 +43,7 @@ public static partial class Launcher
             new MapThemeMeta { type = MapThemeType.Test, themeBundleName = "themes/test", themeSceneName = "Theme_Test" },
             new MapThemeMeta { type = MapThemeType.House, themeBundleName = "themes/house", themeSceneName = "Theme_House" },
             new MapThemeMeta { type = MapThemeType.Hotel, themeBundleName = "themes/hotel", themeSceneName = "Theme_Hotel" },
+            new MapThemeMeta { type = MapThemeType.Hospital, themeBundleName = "themes/hospital", themeSceneName = "Theme_Hospital" },
         });
         boot.Scene.Add<NavMeshSurface>(mapgen.gameObject);
         SceneObjects.Set(mapgen, "cuttingRoomSceneData", new MapThemeMeta { themeBundleName = "rooms/cutting", themeSceneName = "CuttingRoom" });

@@ -130,7 +130,7 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// The vote's choices (three of each kind: themes with their scenes, sizes, token counts, times),
+    /// The vote's choices (three of each kind: themes, sizes, token counts, times),
     /// its buttons, and the preparation page's rows and buttons.
     /// </summary>
     private static void VoteAndPreparation(SceneObjects scene, BootScene boot, MultiplayerMenuController mp, Func<MPMenuID, GameObject> page)
@@ -147,23 +147,6 @@ public static partial class Launcher
             manager.TokenOptions.Add(new TokenVoteOption { name = "Tokens " + i, localId = "tokens" + i, amount = 5 + 5 * i });
             manager.TimeOptions.Add(new TimeVoteOption { name = "Time " + i, localId = "time" + i, durationInMinutes = 7 + 3 * i });
         }
-
-        // A versus theme that the campaign gave no scene gets its own (no file holds it).
-        MapThemes mapThemes = boot.Managers.GetComponentInChildren<MapGenerator>(true).mapThemes;
-        foreach (MapThemeType theme in themes)
-        {
-            if (mapThemes.Get(theme) == null)
-            {
-                ((List<MapThemeMeta>)SceneObjects.Get(mapThemes, "themeTypes")).Add(new MapThemeMeta
-                {
-                    type = theme,
-                    themeBundleName = "themes/" + theme.ToString().ToLower(),
-                    themeSceneName = "Theme_" + theme,
-                });
-            }
-        }
-        // The lookups leave no theme cached.
-        mapThemes.ClearCache();
 
         // The vote: a button for each choice of each kind (VoteFor's number is kind * 10 + choice).
         GameObject voting = page(MPMenuID.VOTING);
