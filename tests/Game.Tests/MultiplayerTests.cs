@@ -16,7 +16,8 @@ public class MultiplayerTests
 
     static MultiplayerMenuController OpenMenu(DollhouseAPI api)
     {
-        api.UI.mainMenu.OpenMPMenu();
+        api.UI.mainMenu.Reset(true);
+        MainMenuTests.Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "Multiplayer"));
         EngineLoop.Run(2);
         Assert.Equal(GameState.InMPMenu, api.gameState);
         return api.UI.mpMenu;

@@ -1,5 +1,6 @@
 using Dollhouse.Multiplayer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Bolt events on the hosted server reach only the targets they name.</summary>
@@ -10,9 +11,10 @@ public class NetworkEventTests
     {
         DollhouseAPI api = Booted.MainMenu();
         int players = PlayerRegistry.Count;
-        api.UI.mainMenu.OpenMPMenu();
+        api.UI.mainMenu.Reset(true);
+        MainMenuTests.Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "Multiplayer"));
         EngineLoop.Run(2);
-        api.UI.mpMenu.HostServer();
+        MainMenuTests.Click((Button)SceneObjects.Get(api.UI.mpMenu, "startLobbyButton"));
         Booted.RunUntil(() => BoltNetwork.IsServer && PlayerRegistry.Count == players + 1, "the server did not start with its player");
 
         // The host's map build ends with an event for the clients; the server's own callbacks

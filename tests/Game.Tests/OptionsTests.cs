@@ -12,7 +12,8 @@ public class OptionsTests
 {
     private static OptionController OpenOptions(DollhouseAPI api)
     {
-        api.UI.mainMenu.OpenOptionsMenu();
+        api.UI.mainMenu.Reset(true);
+        MainMenuTests.Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "Options"));
         EngineLoop.Run(2);
         return api.UI.options;
     }
