@@ -45,13 +45,12 @@ public static partial class Launcher
         EngineLoop.Reset();
         SceneObjects scene = new SceneObjects();
 
-        // The API object and the game controller.
-        GameObject apiGO = scene.Root("DollhouseAPI");
-        DollhouseAPI api = scene.Add<DollhouseAPI>(apiGO);
+        // The game controller, kept across loads, holds the API object, the main menu's scene and
+        // the managers: the level unload destroys the first scene's other roots.
+        GameObject gameGO = scene.Root("GameController");
+        DollhouseAPI api = scene.Child<DollhouseAPI>(gameGO, "DollhouseAPI");
         api.version = "1.0";
         SceneObjects.Set(api, "_mixer", new AudioMixer());
-
-        GameObject gameGO = scene.Root("GameController");
         GameController game = scene.Add<GameController>(gameGO);
         game.t_debug.loadMode = GameController.DebugSettings.TestLoadType.Production;
         ProgressDataContainer newProgress = scene.Child<ProgressDataContainer>(gameGO, "NewProgress");
@@ -59,14 +58,14 @@ public static partial class Launcher
         LevelSettingsContainer level = scene.Child<LevelSettingsContainer>(gameGO, "Level 1");
         SceneObjects.Set(game, "levelSettingsContainers", new List<LevelSettingsContainer> { level });
 
-        GameObject mainMenuGO = scene.Root("MainMenu");
+        GameObject mainMenuGO = scene.Child(gameGO, "MainMenu");
         Camera menuCam = scene.Child<Camera>(mainMenuGO, "MainMenuCamera");
         menuCam.gameObject.tag = "MainCamera";
         game.sceneControls.mainMenuGO = mainMenuGO;
         game.sceneControls.mainMenuCam = menuCam;
 
         // The managers that register themselves on the API.
-        GameObject managers = scene.Root("Managers");
+        GameObject managers = scene.Child(gameGO, "Managers");
         scene.Child<StatisticsManager>(managers, "StatisticsManager");
         scene.Child<MultiplayerManager>(managers, "MultiplayerManager");
         scene.Child<UpgradeMenuController>(managers, "UpgradeMenuController");
@@ -130,8 +129,8 @@ public static partial class Launcher
         scene.Child<PhotoModeController>(guiGO, "PhotoMode", typeof(Canvas));
         scene.Child<DeathCanvasController>(guiGO, "DeathCanvas");
 
-        GameObject eventSystemGO = scene.Root("EventSystem");
-        scene.Add<EventSystem>(eventSystemGO);
+        // The event system, under the GUI that is kept across loads.
+        scene.Child<EventSystem>(guiGO, "EventSystem");
 
         BootScene boot = new BootScene { Scene = scene, Api = api, Game = game, Managers = managers, Gui = guiGO, Menu = menu };
         MainMenuScene(boot);

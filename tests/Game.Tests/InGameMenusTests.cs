@@ -192,7 +192,7 @@ public class InGameMenusTests
     }
 
     [Fact]
-    public void PauseMenuOpensOnItsHubWithThePlayersItemsItsButtonsOpenAndLeaveItsPagesAndQuitUnloadsTheLevel()
+    public void PauseMenuOpensOnItsHubWithThePlayersItemsItsButtonsOpenAndLeaveItsPagesAndQuitReturnsToTheMainMenu()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
         {
@@ -239,11 +239,15 @@ public class InGameMenusTests
         Assert.Equal(0f, pause.pauseMenu.alpha);
         Assert.False(api.localPlayer.paused);
 
-        // Quitting unloads the level: the map is reset, the theme unloaded, the local server shut.
+        // Quitting unloads the level (the map is reset, the theme unloaded, the local server shut)
+        // and brings the main menu back on its main page.
         api.localPlayer.StartInGameMenu(GameState.PauseMenu);
         Settle(api, GameState.PauseMenu, "the pause menu did not open again");
         Click(pause.transform.Find("Quit").GetComponent<Button>());
-        Booted.RunUntil(() => !BoltNetwork.IsRunning, "quitting did not unload the level");
+        Booted.RunUntil(() => api.gameState == GameState.InMainMenu, "quitting did not bring the main menu back");
+        Assert.False(BoltNetwork.IsRunning);
+        Assert.Equal(1f, MainMenuTests.Page(api.UI.mainMenu, MenuPagesID.MAIN).centerSection.alpha);
+        Assert.True(api.gameManager.sceneControls.mainMenuCam.gameObject.activeInHierarchy);
     }
 
     [Fact]
