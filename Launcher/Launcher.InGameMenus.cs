@@ -121,7 +121,7 @@ public static partial class Launcher
     /// button, photo mode, reset and the quit to the main menu beside them, and its sounds; the
     /// loadout page's ability and doodle slots, each showing its details when selected, and its
     /// enhancement cards; the galleries: an icon and a title id for each collectible type with the
-    /// list's row template, and for each evidence type an icon path and a title id, and a column of
+    /// list's row template and the pickups' ids, and for each evidence type an icon path and a title id, and a column of
     /// evidence rows with their progress marks.
     /// </summary>
     private static void PauseMenu(SceneObjects scene, PauseMenuController pause)
@@ -178,9 +178,24 @@ public static partial class Launcher
         SceneObjects.Set(pause, "collectibleInfoRawSplash", scene.Children<RawImage>(pause, "CollectibleRawSplash", collectibleTypes));
         SceneObjects.Set(pause, "collectibleInfoExtraInfo", scene.Children<Text>(pause, "CollectibleExtra", collectibleTypes));
         SceneObjects.Set(pause, "collectibleInfoFlares", scene.Children<CanvasGroup>(pause, "CollectibleFlare", collectibleTypes));
-        Button entry = scene.Child<Button>(pause.gameObject, "CollectibleEntry", typeof(Image));
+        // The list's row template, under an inactive holder: a click on a row shows its item, its
+        // selection scrolls the list to it when it is out of view. The rows are 50 high and the
+        // list's mask shows six. The pickups' rows take their ids from one entry per pickup flag.
+        GameObject templates = scene.Child(pause.gameObject, "Templates");
+        templates.SetActive(false);
+        Button entry = scene.Child<Button>(templates, "CollectibleEntry", typeof(Image));
+        ((RectTransform)entry.transform).sizeDelta = new Vector2(100f, 50f);
         scene.Child<Text>(entry.gameObject, "Title");
+        Click(entry, pause.OnCollectibleOnClick);
+        TriggerEntry(scene, entry, EventTriggerType.Select, data => pause.OnCollectibleSelect());
         SceneObjects.Set(pause, "collectibleEntryPrefab", entry.gameObject);
+        ((RectTransform)SceneObjects.Get(pause, "collectibleDisplaySpaceMask")).sizeDelta = new Vector2(100f, 300f);
+        EvidenceUIData[] pickups = new EvidenceUIData[9];
+        for (int i = 0; i < pickups.Length; i++)
+        {
+            pickups[i] = new EvidenceUIData { titleLocal = "pickup" + i, bodyLocal = "pickup" + i + "_desc", splashPath = "Evidence/pickup" + i };
+        }
+        SceneObjects.Set(pause, "evidenceDataPickup", pickups);
 
         // Evidence: monster, mannequin, penalty, wall, trap and tape kinds.
         const int evidenceTypes = 6;

@@ -199,6 +199,7 @@ public class InGameMenusTests
             level.progressData.curKeys = 2;
             level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
             level.progressData.equippedUpgrades.keyAugments.Add(0);
+            System.Array.Fill(level.saveWrapper.pickupsCollected, true);
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -228,6 +229,16 @@ public class InGameMenusTests
         Click(pause.defaultBackSelectable);
         Assert.Equal(1f, hub.alpha);
         Assert.Equal(0f, loadout.alpha);
+
+        // On the collectibles page a row pressed shows its item and the list scrolls to it.
+        Click(tabs[1]);
+        RectTransform list = (RectTransform)SceneObjects.Get(pause, "collectibleDisplaySpace");
+        Button row = list.GetChild(7).GetComponent<Button>();
+        row.OnPointerDown(new PointerEventData(EventSystem.current));
+        Click(row);
+        Assert.Equal("pickup7", ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
+        Assert.Equal(300f, list.anchoredPosition.y);
+        Click(pause.defaultBackSelectable);
         EngineLoop.Run(30);
         Assert.Equal(GameState.PauseMenu, api.gameState);
         Click(pause.transform.Find("Reset").GetComponent<Button>());
