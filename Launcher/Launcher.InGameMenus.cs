@@ -121,8 +121,8 @@ public static partial class Launcher
     /// button, photo mode, reset and the quit to the main menu beside them, and its sounds; the
     /// loadout page's ability and doodle slots, each showing its details when selected, and its
     /// enhancement cards; the galleries: an icon and a title id for each collectible type with the
-    /// list's row template and the pickups' ids, and for each evidence type an icon path and a title id, and a column of
-    /// evidence rows with their progress marks.
+    /// list's row template and the pickups' ids, and for each evidence type an icon path and a
+    /// title id, and a column of evidence rows with their progress marks.
     /// </summary>
     private static void PauseMenu(SceneObjects scene, PauseMenuController pause)
     {
