@@ -192,13 +192,14 @@ public class InGameMenusTests
     }
 
     [Fact]
-    public void PauseMenuOpensOnItsHubWithThePlayersItemsItsButtonsOpenAndLeaveItsPagesAndQuitUnloadsTheLevel()
+    public void PauseMenuOpensOnItsHubWithThePlayersItemsItsButtonsOpenAndLeaveItsPagesAndQuitReturnsToTheMainMenu()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
         {
             level.progressData.curKeys = 2;
             level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
             level.progressData.equippedUpgrades.keyAugments.Add(0);
+            System.Array.Fill(level.saveWrapper.pickupsCollected, true);
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -228,6 +229,16 @@ public class InGameMenusTests
         Click(pause.defaultBackSelectable);
         Assert.Equal(1f, hub.alpha);
         Assert.Equal(0f, loadout.alpha);
+
+        // On the collectibles page a row pressed shows its item and the list scrolls to it.
+        Click(tabs[1]);
+        RectTransform list = (RectTransform)SceneObjects.Get(pause, "collectibleDisplaySpace");
+        Button row = list.GetChild(7).GetComponent<Button>();
+        row.OnPointerDown(new PointerEventData(EventSystem.current));
+        Click(row);
+        Assert.Equal("pickup7", ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
+        Assert.Equal(300f, list.anchoredPosition.y);
+        Click(pause.defaultBackSelectable);
         EngineLoop.Run(30);
         Assert.Equal(GameState.PauseMenu, api.gameState);
         Click(pause.transform.Find("Reset").GetComponent<Button>());
@@ -239,11 +250,15 @@ public class InGameMenusTests
         Assert.Equal(0f, pause.pauseMenu.alpha);
         Assert.False(api.localPlayer.paused);
 
-        // Quitting unloads the level: the map is reset, the theme unloaded, the local server shut.
+        // Quitting unloads the level (the map is reset, the theme unloaded, the local server shut)
+        // and brings the main menu back on its main page.
         api.localPlayer.StartInGameMenu(GameState.PauseMenu);
         Settle(api, GameState.PauseMenu, "the pause menu did not open again");
         Click(pause.transform.Find("Quit").GetComponent<Button>());
-        Booted.RunUntil(() => !BoltNetwork.IsRunning, "quitting did not unload the level");
+        Booted.RunUntil(() => api.gameState == GameState.InMainMenu, "quitting did not bring the main menu back");
+        Assert.False(BoltNetwork.IsRunning);
+        Assert.Equal(1f, MainMenuTests.Page(api.UI.mainMenu, MenuPagesID.MAIN).centerSection.alpha);
+        Assert.True(api.gameManager.sceneControls.mainMenuCam.gameObject.activeInHierarchy);
     }
 
     [Fact]
