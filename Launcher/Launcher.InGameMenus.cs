@@ -36,7 +36,7 @@ public static partial class Launcher
     {
         Button select = ViewAsButton(scene, photo, "defaultSelect");
         Click(select, photo.OnPhotoModeSubmit);
-        TriggerEntry(scene, select, EventTriggerType.Deselect, data => photo.OnPhotoModeDeselect());
+        Trigger(scene, select, EventTriggerType.Deselect, data => photo.OnPhotoModeDeselect());
     }
 
     /// <summary>The death screen: its first button retries the level, the other gives up.</summary>
@@ -62,14 +62,6 @@ public static partial class Launcher
         button = scene.Add<Button>(go);
         SceneObjects.Set(owner, field, button);
         return button;
-    }
-
-    /// <summary>An entry of the view's event trigger: the handler runs on that event.</summary>
-    private static void TriggerEntry(SceneObjects scene, Component view, EventTriggerType type, UnityAction<BaseEventData> handler)
-    {
-        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
-        entry.callback.AddListener(handler);
-        scene.Add<EventTrigger>(view.gameObject).triggers.Add(entry);
     }
 
     /// <summary>
@@ -155,9 +147,9 @@ public static partial class Launcher
         {
             int slot = i;
             pause.loadoutIconSlots[i] = scene.Child<RawImage>(loadoutPage.gameObject, "AbilitySlot " + i, typeof(Button));
-            TriggerEntry(scene, pause.loadoutIconSlots[i], EventTriggerType.Select, data => pause.UpdateAugmentLoadoutInfo(slot));
+            Trigger(scene, pause.loadoutIconSlots[i], EventTriggerType.Select, data => pause.UpdateAugmentLoadoutInfo(slot));
             pause.chalkLoadoutSlots[i] = scene.Child<Image>(loadoutPage.gameObject, "DoodleSlot " + i, typeof(Button));
-            TriggerEntry(scene, pause.chalkLoadoutSlots[i], EventTriggerType.Select, data => pause.UpdateChalkLoadoutInfo(slot));
+            Trigger(scene, pause.chalkLoadoutSlots[i], EventTriggerType.Select, data => pause.UpdateChalkLoadoutInfo(slot));
         }
         GameObject[] cardButtons = new GameObject[8];
         for (int i = 0; i < cardButtons.Length; i++)
@@ -187,7 +179,7 @@ public static partial class Launcher
         ((RectTransform)entry.transform).sizeDelta = new Vector2(100f, 50f);
         scene.Child<Text>(entry.gameObject, "Title");
         Click(entry, pause.OnCollectibleOnClick);
-        TriggerEntry(scene, entry, EventTriggerType.Select, data => pause.OnCollectibleSelect());
+        Trigger(scene, entry, EventTriggerType.Select, data => pause.OnCollectibleSelect());
         SceneObjects.Set(pause, "collectibleEntryPrefab", entry.gameObject);
         ((RectTransform)SceneObjects.Get(pause, "collectibleDisplaySpaceMask")).sizeDelta = new Vector2(100f, 300f);
         EvidenceUIData[] pickups = new EvidenceUIData[9];
@@ -253,11 +245,11 @@ public static partial class Launcher
         {
             int line = i;
             Click(lines[i], () => profiler.ProfilerOnLeftClick(line));
-            TriggerEntry(scene, lines[i], EventTriggerType.BeginDrag, profiler.OnLineBeginDrag);
-            TriggerEntry(scene, lines[i], EventTriggerType.Drag, profiler.OnLineDrag);
-            TriggerEntry(scene, lines[i], EventTriggerType.EndDrag, profiler.OnLineEndDrag);
-            TriggerEntry(scene, lines[i], EventTriggerType.PointerEnter, profiler.OnPointerEnter);
-            TriggerEntry(scene, lines[i], EventTriggerType.Select, profiler.OnPointerSelect);
+            Trigger(scene, lines[i], EventTriggerType.BeginDrag, profiler.OnLineBeginDrag);
+            Trigger(scene, lines[i], EventTriggerType.Drag, profiler.OnLineDrag);
+            Trigger(scene, lines[i], EventTriggerType.EndDrag, profiler.OnLineEndDrag);
+            Trigger(scene, lines[i], EventTriggerType.PointerEnter, profiler.OnPointerEnter);
+            Trigger(scene, lines[i], EventTriggerType.Select, profiler.OnPointerSelect);
         }
         SceneObjects.Set(profiler, "cluesAvailableButton", lines);
         SceneObjects.Set(profiler, "cluesAvailableText", scene.Children<Text>(profiler, "ClueText", clueButtons));
@@ -300,8 +292,8 @@ public static partial class Launcher
             SceneObjects.Set(clips[i], "cutPositions", scene.Children<CanvasGroup>(clips[i], "Cut", cuts));
             int clip = i;
             Button button = clips[i].clipButton;
-            TriggerEntry(scene, button, EventTriggerType.PointerEnter, data => editor.SelectTargetClip(clip));
-            TriggerEntry(scene, button, EventTriggerType.Select, data => editor.OnSelectTargetClip(clip));
+            Trigger(scene, button, EventTriggerType.PointerEnter, data => editor.SelectTargetClip(clip));
+            Trigger(scene, button, EventTriggerType.Select, data => editor.OnSelectTargetClip(clip));
             Click(button, () => editor.TargetAddClipSelected(clip));
             GameObject settings = clips[i].settingLayer.gameObject;
             Click(scene.Child<Button>(settings, "Transition"), () => editor.TargetTransitionButtonPressed(clip));

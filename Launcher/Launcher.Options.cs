@@ -206,9 +206,7 @@ public static partial class Launcher
         row.right.onClick.AddListener(() => options.SliderIncrement(id));
         foreach (Button arrow in new[] { row.left, row.right })
         {
-            EventTrigger.Entry hover = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
-            hover.callback.AddListener(options.SelectSliderButtonHover);
-            scene.Add<EventTrigger>(arrow.gameObject).triggers.Add(hover);
+            Trigger(scene, arrow, EventTriggerType.PointerEnter, options.SelectSliderButtonHover);
         }
         return row;
     }
