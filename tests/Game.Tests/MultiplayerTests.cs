@@ -31,8 +31,7 @@ public class MultiplayerTests
 
     static void Click(Button button)
     {
-        button.OnPointerClick(new PointerEventData(EventSystem.current));
-        EngineLoop.Run(1);
+        MainMenuTests.Click(button);
     }
 
     /// <summary>A button of a page (by its name under the page's section).</summary>

@@ -50,8 +50,7 @@ public class OptionsTests
 
     private static void Click(Button button)
     {
-        button.OnPointerClick(new PointerEventData(EventSystem.current));
-        EngineLoop.Run(1);
+        MainMenuTests.Click(button);
     }
 
     /// <summary>Clicks a row's left or right arrow (its page must be open).</summary>
