@@ -11,8 +11,9 @@ public static partial class Launcher
     /// the controls page), one slider row for each setting the code names (its id, the PlayerPrefs
     /// key it is kept under, its choices or range and its default), the key binding rows, the
     /// control sections and the shadow presets. Each slider saves itself through SliderValueUpdate
-    /// when its value changes and is applied at once by its page's apply handler; its arrows step
-    /// it and, hovered, select it; each page's back button goes back a page; the audio, in-game and
+    /// when its value changes and is applied at once by its page's apply handler; a row of choices
+    /// has arrows that step it and, hovered, select it (a range is dragged: the arrows step by one
+    /// and need whole numbers); each page's back button goes back a page; the audio, in-game and
     /// controls pages have a reset button; the language row has a label in the chosen language.
     /// </summary>
     static partial void OptionsScene(BootScene boot)
@@ -173,6 +174,15 @@ public static partial class Launcher
         OptionController.OptionSliders row = Row(scene, options, page, id, ppid);
         row.isDiscrete = true;
         row.defaultInt = defaultIndex;
+        GameObject rowGO = row.slider.transform.parent.gameObject;
+        row.left = scene.Child<Button>(rowGO, "Left");
+        row.right = scene.Child<Button>(rowGO, "Right");
+        row.left.onClick.AddListener(() => options.SliderDecrement(id));
+        row.right.onClick.AddListener(() => options.SliderIncrement(id));
+        foreach (Button arrow in new[] { row.left, row.right })
+        {
+            Trigger(scene, arrow, EventTriggerType.PointerEnter, options.SelectSliderButtonHover);
+        }
         for (int i = 0; i < n; i++)
         {
             row.options.Add(scene.Child<Text>(row.slider.transform.parent.gameObject, "Choice " + i));
@@ -198,16 +208,8 @@ public static partial class Launcher
             PPID = ppid,
             slider = scene.Child<Slider>(rowGO, "Slider"),
             options = new List<Text>(),
-            left = scene.Child<Button>(rowGO, "Left"),
-            right = scene.Child<Button>(rowGO, "Right"),
         };
         row.slider.onValueChanged.AddListener(value => options.SliderValueUpdate(id));
-        row.left.onClick.AddListener(() => options.SliderDecrement(id));
-        row.right.onClick.AddListener(() => options.SliderIncrement(id));
-        foreach (Button arrow in new[] { row.left, row.right })
-        {
-            Trigger(scene, arrow, EventTriggerType.PointerEnter, options.SelectSliderButtonHover);
-        }
         return row;
     }
 

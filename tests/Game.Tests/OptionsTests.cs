@@ -62,6 +62,13 @@ public class OptionsTests
         }
     }
 
+    /// <summary>Drags a range row's slider to a value (its page must be open) and runs a frame.</summary>
+    private static void Drag(OptionController options, string id, float value)
+    {
+        Row(options, id).slider.value = value;
+        EngineLoop.Run(1);
+    }
+
     [Fact]
     public void VolumeAndQualityAreAppliedSavedAndBackAfterAFreshBoot()
     {
@@ -71,7 +78,7 @@ public class OptionsTests
         OptionController options = OpenOptions(api);
 
         Click(options, "Page main/Open audio");
-        Step(options, "master", 1, false);
+        Drag(options, "master", 0f);
         Assert.Equal(0f, PlayerPrefs.GetFloat("MasterVolume", 1f));
         Assert.Equal(-80f, Mixer(api, "masterVol"));
         Assert.Equal(0f, Mixer(api, "musicVol"));
@@ -155,7 +162,7 @@ public class OptionsTests
 
         Click(options, "Page ingame/Back");
         Click(options, "Page main/Open audio");
-        Step(options, "master", 1, false);
+        Drag(options, "master", 0.5f);
         Click(options, "Page audio/Reset");
         Assert.Equal(1f, PlayerPrefs.GetFloat("MasterVolume"));
         Assert.Equal(0f, Mixer(api, "masterVol"));
