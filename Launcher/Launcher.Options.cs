@@ -20,6 +20,8 @@ public static partial class Launcher
     {
         SceneObjects scene = boot.Scene;
         OptionController options = boot.Gui.GetComponentInChildren<OptionController>(true);
+        // The options' canvas: shown and hidden with the menu; Cancel is watched while it shows.
+        SceneObjects.Set(options, "optionCanvas", scene.Add<CanvasGroup>(options.gameObject));
 
         // Pages: "main" first (the stack's default), then the pages it opens.
         string[] pageIds = { "main", "audio", "graphics", "ingame", "control" };
