@@ -190,8 +190,8 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// The loadout menu: the equipped row (four slots), a pool row for each kind of upgrade the
-    /// data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
+    /// The loadout menu: its back button, the equipped row (four slots), a pool row for each kind
+    /// of upgrade the data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
     /// unlock, remove, cancel), and the templates of a slot, an item and the slot lock (a click on
     /// an item or the lock opens the popup) under an inactive holder.
     /// </summary>
@@ -208,6 +208,8 @@ public static partial class Launcher
         LoadoutUpgradeItem lockItem = scene.Child<LoadoutUpgradeItem>(templates, "Lock", typeof(Button));
         Click(item.GetComponent<Button>(), item.OnClick);
         Click(lockItem.GetComponent<Button>(), lockItem.OnClick);
+
+        Click(scene.Child<Button>(menuGO, "Back"), menu.BackButtonPress);
 
         Panel(scene, menuGO, PlayerUpgradeType.NA, 4, slot, item, lockItem);
         Panel(scene, menuGO, PlayerUpgradeType.KeyAugment, 2, slot, item, lockItem);

@@ -67,10 +67,16 @@ public class MenuPagesTests
         Assert.True(api.UI.mainMenu.mainMenuCanvas.interactable);
     }
 
+    private static Button ChildButton(Component owner, string name)
+    {
+        return owner.GetComponentsInChildren<Button>(true).Single(b => b.name == name);
+    }
+
     [Fact]
     public void LoadoutEquipsIntoTheUnlockedSlotsOnly()
     {
-        DollhouseAPI api = Booted.MainMenu();
+        string folder = Booted.NewSaveFolder();
+        DollhouseAPI api = Booted.MainMenu(folder);
         // Level 10: one equip slot open.
         api.statsManager.AddToStat(StatisticType.exp, api.statsManager.ExpForLevel(10));
         api.statsManager.AddToStat(StatisticType.mpExp, 10600);
@@ -109,9 +115,15 @@ public class MenuPagesTests
         Click(equip);
         Assert.DoesNotContain(second, equipped.items);
 
-        loadout.HideMenu();
-        api.UI.mainMenu.CloseEquipMenu();
-        MPLoadout saved = SavedFile().loadout.GetTargetLoadout(api.progressData.curCharacterID, api.localPlayer.unlockTokenCount);
+        // Back: the menu closes, the main page takes clicks again, the save holds the loadout.
+        Click(ChildButton(loadout, "Back"));
+        Assert.False(loadout.gameObject.activeSelf);
+        Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "Loadout"));
+        Assert.True(loadout.gameObject.activeSelf);
+        int character = api.progressData.curCharacterID;
+        int tokens = api.localPlayer.unlockTokenCount;
+        api = Booted.MainMenu(folder);
+        MPLoadout saved = api.saveWrapper.loadout.GetTargetLoadout(character, tokens);
         Assert.Equal(new List<int> { 0 }, saved.loadout.keyAugments);
     }
 

@@ -116,6 +116,15 @@ namespace Dollhouse.LoadoutMenu
             FindParts();
         }
 
+        private void Update()
+        {
+            // The player's Cancel goes back, as the back button does, while no popup is up.
+            if (messenger.state == Messenger.MenuState.InMain && _api.playerActions.Cancel.WasReleased)
+            {
+                BackButtonPress();
+            }
+        }
+
         private void FindParts()
         {
             if (messenger != null) return;
@@ -214,6 +223,31 @@ namespace Dollhouse.LoadoutMenu
             }
             messenger.state = Messenger.MenuState.InMain;
             gameObject.SetActive(false);
+        }
+
+        /// <summary>
+        /// Closes the menu through its owner for the game state: the main or multiplayer menu (the
+        /// multiplayer one closes only while the menu is still shown, so it is hidden after), or in
+        /// a level the in-game menu's close.
+        /// </summary>
+        public void BackButtonPress()
+        {
+            switch (_api.gameState)
+            {
+                case GameState.InMainMenu:
+                    _api.UI.mainMenu.CloseEquipMenu();
+                    HideMenu();
+                    break;
+                case GameState.InMPMenu:
+                    _api.UI.mpMenu.CloseEquipMenu();
+                    HideMenu();
+                    break;
+                case GameState.LoadoutMenu:
+                    _api.localPlayer.StopInGameMenu(GameState.LoadoutMenu);
+                    break;
+                default:
+                    break;
+            }
         }
 
         /// <summary>
