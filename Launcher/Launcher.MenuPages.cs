@@ -11,7 +11,8 @@ public static partial class Launcher
     /// <summary>
     /// The main menu's other pages: the character select screen (its portraits, one per playable
     /// character, each picking its character on a click and taking the focus on hover, the costume
-    /// arrows and the back button) with the characters, their outfits and the upgrades they can
+    /// arrows, the done and back buttons, the hint button and the hint overlay's two pages with
+    /// their page buttons) with the characters, their outfits and the upgrades they can
     /// equip; the loadout menu's panels (the equipped row and one pool row per upgrade kind), its
     /// detail popup with its buttons and the slot and item templates the panels copy, with equip
     /// slots opening by player level; the vinyl records' sound paths and the main page's record
@@ -186,6 +187,17 @@ public static partial class Launcher
         Click((Button)SceneObjects.Get(select, "costumeUpArrow"), select.NextCostume);
         Click((Button)SceneObjects.Get(select, "costumeDownArrow"), select.PreviousCostume);
         Click(select.backSelect, select.BackButtonPress);
+        Click(scene.Child<Button>(select.gameObject, "Done"), select.DoneButtonPress);
+        // The hint overlay's button (over the overlay) and its two pages with their page buttons.
+        CanvasGroup hint = (CanvasGroup)SceneObjects.Get(select, "hintSection");
+        Click(scene.Child<Button>(select.gameObject, "Hint"), select.ToggleHintSection);
+        SceneObjects.Set(select, "hintPages", scene.Children<CanvasGroup>(hint, "HintPage", 2));
+        foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
+        {
+            ((Button)SceneObjects.Get(select, field)).transform.SetParent(hint.transform, false);
+        }
+        Click((Button)SceneObjects.Get(select, "hintPrevButton"), select.PreviousHintPage);
+        Click((Button)SceneObjects.Get(select, "hintNextButton"), select.NextHintPage);
         SceneObjects.Set(boot.Menu, "characterSelect", select);
     }
 

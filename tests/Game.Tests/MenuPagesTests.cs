@@ -38,6 +38,18 @@ public class MenuPagesTests
         EngineLoop.Run(3);
         Assert.Equal(1, PlayerPrefs.GetInt("CharacterHints", 0));
         Assert.Equal("MARIE", select.characterName.text);
+
+        // The first opening shows the hint overlay: its pages step round, its button closes it.
+        CanvasGroup hint = (CanvasGroup)SceneObjects.Get(select, "hintSection");
+        var hintPages = (CanvasGroup[])SceneObjects.Get(select, "hintPages");
+        Booted.RunUntil(() => hint.interactable, "the hint overlay did not come up");
+        Click((Button)SceneObjects.Get(select, "hintPrevButton"));
+        Assert.Equal(new[] { 0f, 1f }, hintPages.Select(p => p.alpha));
+        Click((Button)SceneObjects.Get(select, "hintNextButton"));
+        Assert.Equal(new[] { 1f, 0f }, hintPages.Select(p => p.alpha));
+        Click(ChildButton(select, "Hint"));
+        Booted.RunUntil(() => !hint.gameObject.activeSelf, "the hint button did not close the overlay");
+
         Button next = (Button)SceneObjects.Get(select, "costumeUpArrow");
         Button marie = select.characterPorts[0].body.GetComponent<Button>();
 
@@ -62,9 +74,17 @@ public class MenuPagesTests
         Click(king);
         Assert.Equal(1, api.saveWrapper.costumeSelected[1]);
 
+        // Done keeps the choice; back leaves it as it was.
+        Click(ChildButton(select, "Done"));
+        Assert.Equal(1, api.progressData.curCharacterID);
+        Assert.Equal(1, api.progressData.curOutfit);
+        Assert.False(select.transform.parent.gameObject.activeSelf);
+        Click(MainMenuTests.Button(api.UI.mainMenu, MenuPagesID.MAIN, "CharacterSelect"));
+        Click(marie);
         Click(select.backSelect);
         Assert.False(select.transform.parent.gameObject.activeSelf);
         Assert.True(api.UI.mainMenu.mainMenuCanvas.interactable);
+        Assert.Equal(1, api.progressData.curCharacterID);
     }
 
     private static Button ChildButton(Component owner, string name)
