@@ -11,7 +11,8 @@ public static partial class Launcher
     /// <summary>
     /// The main menu's other pages: the character select screen (its portraits, one per playable
     /// character, each picking its character on a click and taking the focus on hover, the costume
-    /// arrows and the back button) with the characters, their outfits and the upgrades they can
+    /// arrows, the done and back buttons, the hint button and the hint overlay's two pages with
+    /// their page buttons) with the characters, their outfits and the upgrades they can
     /// equip; the loadout menu's panels (the equipped row and one pool row per upgrade kind), its
     /// detail popup with its buttons and the slot and item templates the panels copy, with equip
     /// slots opening by player level; the vinyl records' sound paths and the main page's record
@@ -186,12 +187,23 @@ public static partial class Launcher
         Click((Button)SceneObjects.Get(select, "costumeUpArrow"), select.NextCostume);
         Click((Button)SceneObjects.Get(select, "costumeDownArrow"), select.PreviousCostume);
         Click(select.backSelect, select.BackButtonPress);
+        Click(scene.Child<Button>(select.gameObject, "Done"), select.DoneButtonPress);
+        // The hint overlay's button (over the overlay) and its two pages with their page buttons.
+        CanvasGroup hint = (CanvasGroup)SceneObjects.Get(select, "hintSection");
+        Click(scene.Child<Button>(select.gameObject, "Hint"), select.ToggleHintSection);
+        SceneObjects.Set(select, "hintPages", scene.Children<CanvasGroup>(hint, "HintPage", 2));
+        foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
+        {
+            ((Button)SceneObjects.Get(select, field)).transform.SetParent(hint.transform, false);
+        }
+        Click((Button)SceneObjects.Get(select, "hintPrevButton"), select.PreviousHintPage);
+        Click((Button)SceneObjects.Get(select, "hintNextButton"), select.NextHintPage);
         SceneObjects.Set(boot.Menu, "characterSelect", select);
     }
 
     /// <summary>
-    /// The loadout menu: the equipped row (four slots), a pool row for each kind of upgrade the
-    /// data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
+    /// The loadout menu: its back button, the equipped row (four slots), a pool row for each kind
+    /// of upgrade the data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
     /// unlock, remove, cancel), and the templates of a slot, an item and the slot lock (a click on
     /// an item or the lock opens the popup) under an inactive holder.
     /// </summary>
@@ -208,6 +220,8 @@ public static partial class Launcher
         LoadoutUpgradeItem lockItem = scene.Child<LoadoutUpgradeItem>(templates, "Lock", typeof(Button));
         Click(item.GetComponent<Button>(), item.OnClick);
         Click(lockItem.GetComponent<Button>(), lockItem.OnClick);
+
+        Click(scene.Child<Button>(menuGO, "Back"), menu.BackButtonPress);
 
         Panel(scene, menuGO, PlayerUpgradeType.NA, 4, slot, item, lockItem);
         Panel(scene, menuGO, PlayerUpgradeType.KeyAugment, 2, slot, item, lockItem);
