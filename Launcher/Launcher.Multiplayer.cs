@@ -4,23 +4,27 @@ using Dollhouse;
 using Dollhouse.Mapgen;
 using Dollhouse.Multiplayer;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Launcher
 {
     /// <summary>
-    /// The multiplayer menu: one page for each id the code names (its own CanvasGroup section and a
-    /// default button, under one section parent), the party displays, the kick buttons with their
-    /// labels, the chat output with its size fitter, the server name and password placeholders, and
-    /// the scene's skybox material, which opening the menu sets. The pages' buttons: hosting and the
-    /// quick match on the main page; the vote, privacy, invite, kick, cast and close on the host's
-    /// lobby, the close confirmed by its own page's default button; the kick page's player buttons;
-    /// the three choices of each vote and the ready button; the preparation's result rows, cast,
-    /// safe and ready buttons and a character icon for each playable character. A party display
-    /// opens its player's profile, the chat input sends its line when its edit ends, and the
-    /// results' leave confirm leaves the scoreboard. The character select is the main menu's,
-    /// shared; the vote's choices are a few themes, sizes, token counts and times; the loading
-    /// screen has a row for each versus player.
+    /// The multiplayer menu: one page for each id the code names (its own CanvasGroup section,
+    /// under one section parent inside the menu's canvas group), the party displays, the kick
+    /// buttons with their labels, the chat output with its size fitter, the server name and
+    /// password placeholders, and the scene's skybox material, which opening the menu sets. The
+    /// pages' buttons, each page's default one of its own controls: hosting, the quick match, the
+    /// how-to, the options, the loadout and quit on the main page; the vote, privacy, invite, kick,
+    /// cast, name, password and close on the host's lobby, leave on the player's; the confirm and
+    /// edit pages' confirms; the kick page's player buttons; the three choices of each vote and the
+    /// ready button; the preparation's result rows, cast, safe, ready and options buttons and a
+    /// character icon for each playable character; a back button on every page but the
+    /// preparation; the how-to's pages and buttons. A party display opens its player's profile, the
+    /// chat input sends its line when its edit ends and its slider scrolls it, and the results'
+    /// leave confirm leaves the scoreboard. The character select is the main menu's, shared; the
+    /// vote's choices are a few themes, sizes, token counts and times; the loading screen has a row
+    /// for each versus player.
     /// </summary>
     static partial void MultiplayerScene(BootScene boot)
     {
@@ -41,11 +45,15 @@ public static partial class Launcher
             SceneObjects.Serialized(page);
             page.id = ids[i];
             page.centerSection = scene.Child<CanvasGroup>(pagesGO, ids[i].ToString());
-            page.defaultFocus = scene.Child<Button>(page.centerSection.gameObject, ids[i] + " Default");
             pages[i] = page;
         }
         mp.mpPages = pages;
         Func<MPMenuID, GameObject> pageGO = id => Array.Find(pages, p => p.id == id).centerSection.gameObject;
+
+        // The menu's canvas group is on the menu itself, over its pages, so a screen opened over
+        // the menu (options, loadout, character select) takes the pages' clicks away.
+        UnityEngine.Object.Destroy(((CanvasGroup)SceneObjects.Get(mp, "multiplayerMenu")).gameObject);
+        SceneObjects.Set(mp, "multiplayerMenu", scene.Add<CanvasGroup>(mpGO));
 
         mp.partyMemberDisplays = scene.Rows<MultiplayerMenuController.PartyDisplays>(mp, 8);
         mp.defaultPlayerSprite = new Sprite();
@@ -66,6 +74,8 @@ public static partial class Launcher
 
         MenuButtons(scene, mp, pageGO);
         VoteAndPreparation(scene, boot, mp, pageGO);
+        MPBackButtons(scene, mp);
+        MPHowTo(scene, mp);
 
         // The party displays open their player's profile.
         for (int i = 0; i < mp.partyMemberDisplays.Length; i++)
@@ -74,8 +84,9 @@ public static partial class Launcher
             scene.Add<Button>(mp.partyMemberDisplays[i].section.gameObject).onClick.AddListener(() => mp.OnPartyClick(target));
         }
 
-        // The chat input sends its line when its edit ends.
+        // The chat input sends its line when its edit ends; its slider scrolls the chat.
         ((InputField)SceneObjects.Get(mp, "chatboxInputField")).onEndEdit.AddListener(line => mp.SendNewLineToChatbox());
+        ((Slider)SceneObjects.Get(mp, "chatboxSlider")).onValueChanged.AddListener(value => mp.ChatboxSliderValueChanged());
 
         // The character select the lobby's cast opens, and the one the vote resets, is the main menu's.
         CharacterSelectController select = (CharacterSelectController)SceneObjects.Get(boot.Menu, "characterSelect");
@@ -91,30 +102,65 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// The main page's and the host lobby's buttons, the lobby's close confirm page and the kick page.
+    /// The pages' buttons and default focus. The main page: quick match (its default), hosting,
+    /// the how-to, the options, the loadout and quit. The host's lobby: the vote (its default),
+    /// privacy, invite, kick, cast, the server name and password pages, and close, also its back.
+    /// The player's lobby: leave, its default and back. The confirm pages (close, leave, quit): a
+    /// confirm (their default). The name and password pages: the input (their default) and a
+    /// confirm. The kick page: a button for each player and its cancel (its default and back).
+    /// Every other page but the preparation has a back button to the page below (from the main
+    /// page, to the main menu), its default where it has no other control.
     /// </summary>
     private static void MenuButtons(SceneObjects scene, MultiplayerMenuController mp, Func<MPMenuID, GameObject> page)
     {
+        Func<MPMenuID, MPMenuPagesInfo> info = id => Array.Find(mp.mpPages, p => p.id == id);
+        GameObject main = page(MPMenuID.MAIN);
         Button host = (Button)SceneObjects.Get(mp, "startLobbyButton");
-        host.transform.SetParent(page(MPMenuID.MAIN).transform, false);
+        host.transform.SetParent(main.transform, false);
         host.onClick.AddListener(mp.HostServer);
-        scene.Child<Button>(page(MPMenuID.MAIN), "QuickMatch").onClick.AddListener(mp.StartServerSearching);
+        Button quick = scene.Child<Button>(main, "QuickMatch");
+        quick.onClick.AddListener(mp.StartServerSearching);
+        info(MPMenuID.MAIN).defaultFocus = quick;
+        Click(scene.Child<Button>(main, "HowTo"), mp.ShowHowToPage);
+        Click(scene.Child<Button>(main, "Options"), mp.OpenOptionsMenu);
+        Click(scene.Child<Button>(main, "Loadout"), mp.OpenEquipMenu);
+        Click(scene.Child<Button>(main, "Quit"), () => mp.MoveToTargetMenu("QUIT"));
 
         GameObject lobby = page(MPMenuID.LOBBY_HOST);
         Button vote = (Button)SceneObjects.Get(mp, "startVoteButton");
         vote.transform.SetParent(lobby.transform, false);
         vote.onClick.AddListener(mp.StartVote);
+        info(MPMenuID.LOBBY_HOST).defaultFocus = vote;
         Button privacy = scene.Child<Button>(lobby, "Privacy");
         privacy.onClick.AddListener(mp.ToggleServerPrivacy);
         privacy.onClick.AddListener(mp.SetNewServerPrivacyText);
         scene.Child<Button>(lobby, "Invite").onClick.AddListener(mp.SetupInviteSection);
         scene.Child<Button>(lobby, "Kick").onClick.AddListener(mp.SetupKickPlayer);
         scene.Child<Button>(lobby, "Cast").onClick.AddListener(mp.CastButton);
-        scene.Child<Button>(lobby, "Close").onClick.AddListener(() => mp.MoveToTargetMenu("CLOSE_LOBBY"));
-        MPMenuPagesInfo close = Array.Find(mp.mpPages, p => p.id == MPMenuID.CLOSE_LOBBY);
-        ((Button)close.defaultFocus).onClick.AddListener(mp.CloseServer);
-        close.backButton = scene.Child<Button>(close.centerSection.gameObject, "Back");
-        close.backButton.onClick.AddListener(mp.MoveToPreviousPage);
+        Click(scene.Child<Button>(lobby, "Name"), () => mp.MoveToTargetMenu("NAME_CHANGE"));
+        Click(scene.Child<Button>(lobby, "Password"), () => mp.MoveToTargetMenu("PASS_CHANGE"));
+        info(MPMenuID.LOBBY_HOST).backButton = scene.Child<Button>(lobby, "Close");
+        Click(info(MPMenuID.LOBBY_HOST).backButton, () => mp.MoveToTargetMenu("CLOSE_LOBBY"));
+        Button leave = scene.Child<Button>(page(MPMenuID.LOBBY_PLAYER), "Leave");
+        Click(leave, () => mp.MoveToTargetMenu("LEAVE_LOBBY"));
+        info(MPMenuID.LOBBY_PLAYER).defaultFocus = leave;
+        info(MPMenuID.LOBBY_PLAYER).backButton = leave;
+
+        MPConfirm(scene, info(MPMenuID.CLOSE_LOBBY), mp.CloseServer);
+        MPConfirm(scene, info(MPMenuID.LEAVE_LOBBY), () => mp.LeaveServer());
+        MPConfirm(scene, info(MPMenuID.QUIT), mp.QuitGame);
+        var edits = new (MPMenuID, string, UnityAction)[]
+        {
+            (MPMenuID.NAME_CHANGE, "serverNameInput", mp.SetServerName),
+            (MPMenuID.PASS_CHANGE, "serverPassInput", mp.SetServerPassword),
+        };
+        foreach ((MPMenuID id, string field, UnityAction confirm) in edits)
+        {
+            InputField input = (InputField)SceneObjects.Get(mp, field);
+            input.transform.SetParent(page(id).transform, false);
+            MPConfirm(scene, info(id), confirm);
+            info(id).defaultFocus = input;
+        }
 
         // Kick button i shows party member i + 1 (the list leaves the host out).
         Button[] kicks = (Button[])SceneObjects.Get(mp, "playerKickButtons");
@@ -127,6 +173,61 @@ public static partial class Launcher
         Button cancelKick = (Button)SceneObjects.Get(mp, "cancelKickButton");
         cancelKick.transform.SetParent(page(MPMenuID.KICK_PLAYER).transform, false);
         cancelKick.onClick.AddListener(mp.MoveToPreviousPage);
+        info(MPMenuID.KICK_PLAYER).defaultFocus = cancelKick;
+        info(MPMenuID.KICK_PLAYER).backButton = cancelKick;
+    }
+
+    /// <summary>A page's confirm button, its default (the back button comes with the others).</summary>
+    private static void MPConfirm(SceneObjects scene, MPMenuPagesInfo page, UnityAction confirm)
+    {
+        page.defaultFocus = scene.Child<Button>(page.centerSection.gameObject, "Confirm");
+        Click(page.defaultFocus, confirm);
+    }
+
+    /// <summary>The back button of every page that has none yet, but the preparation's.</summary>
+    private static void MPBackButtons(SceneObjects scene, MultiplayerMenuController mp)
+    {
+        foreach (MPMenuPagesInfo page in mp.mpPages)
+        {
+            if (page.backButton == null && page.id != MPMenuID.PRESHOW)
+            {
+                page.backButton = scene.Child<Button>(page.centerSection.gameObject, "Back");
+                Click(page.backButton, mp.MoveToPreviousPage);
+                if (page.defaultFocus == null)
+                {
+                    page.defaultFocus = page.backButton;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The how-to over the pages: its background, three pages each with its splash, the art's
+    /// paths, and its buttons (previous, next, close), which its opening makes usable.
+    /// </summary>
+    private static void MPHowTo(SceneObjects scene, MultiplayerMenuController mp)
+    {
+        CanvasGroup canvas = (CanvasGroup)SceneObjects.Get(mp, "howToCanvas");
+        ((Image)SceneObjects.Get(mp, "howToBackground")).transform.SetParent(canvas.transform, false);
+        SceneObjects.Set(mp, "howToBackgroundPath", "MPHowTo/Background");
+        CanvasGroup[] pages = scene.Children<CanvasGroup>(canvas, "HowToPage", 3);
+        Image[] splashes = new Image[pages.Length];
+        string[] paths = new string[pages.Length];
+        for (int i = 0; i < pages.Length; i++)
+        {
+            splashes[i] = scene.Child<Image>(pages[i].gameObject, "Splash");
+            paths[i] = "MPHowTo/Page " + i;
+        }
+        SceneObjects.Set(mp, "howToPages", pages);
+        SceneObjects.Set(mp, "howToSplashes", splashes);
+        SceneObjects.Set(mp, "howToSpritesPath", paths);
+        Button previous = scene.Child<Button>(canvas.gameObject, "Previous");
+        Button next = scene.Child<Button>(canvas.gameObject, "Next");
+        Button close = scene.Child<Button>(canvas.gameObject, "Close");
+        Click(previous, mp.PreviousHowToPage);
+        Click(next, mp.NextHowToPage);
+        Click(close, mp.HideHowToPage);
+        SceneObjects.Set(mp, "howToButtons", new[] { previous, next, close });
     }
 
     /// <summary>
@@ -168,6 +269,8 @@ public static partial class Launcher
             }
             SceneObjects.Set(mp, "votingButtons" + (kind + 1), buttons);
         }
+        var firstChoices = (MultiplayerMenuController.VotingButtonGrouping[])SceneObjects.Get(mp, "votingButtons1");
+        Array.Find(mp.mpPages, p => p.id == MPMenuID.VOTING).defaultFocus = firstChoices[0].button;
         Button ready = (Button)SceneObjects.Get(mp, "readyButton");
         ready.transform.SetParent(voting.transform, false);
         ready.onClick.AddListener(mp.ReadyButtonPress);
@@ -187,6 +290,11 @@ public static partial class Launcher
         Button prepReady = (Button)SceneObjects.Get(mp, "prepReadyButton");
         prepReady.transform.SetParent(prep.transform, false);
         prepReady.onClick.AddListener(mp.PrepReadyButtonPressed);
+        Array.Find(mp.mpPages, p => p.id == MPMenuID.PRESHOW).defaultFocus = (Button)SceneObjects.Get(mp, "prepButtonCast");
+        UnityEngine.Object.Destroy(((Selectable)SceneObjects.Get(mp, "prepOptionButton")).gameObject);
+        Button prepOptions = scene.Child<Button>(prep, "prepOptionButton");
+        Click(prepOptions, mp.OpenOptionsMenu);
+        SceneObjects.Set(mp, "prepOptionButton", prepOptions);
         int characters = boot.Managers.GetComponentInChildren<UpgradeMenuController>(true).playableCharacters.Count;
         Image[] icons = new Image[characters];
         for (int i = 0; i < icons.Length; i++)

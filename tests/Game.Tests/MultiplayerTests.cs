@@ -51,7 +51,7 @@ public class MultiplayerTests
     static void CloseLobby(MultiplayerMenuController mp)
     {
         Click(PageButton(mp, MPMenuID.LOBBY_HOST, "Close"));
-        Click(PageButton(mp, MPMenuID.CLOSE_LOBBY, "CLOSE_LOBBY Default"));
+        Click(PageButton(mp, MPMenuID.CLOSE_LOBBY, "Confirm"));
     }
 
     static bool PageShown(MultiplayerMenuController mp, MPMenuID id)
@@ -79,12 +79,41 @@ public class MultiplayerTests
         return (List<CSteamID>)SceneObjects.Get(api.multiplayer, "lobbyIDS");
     }
 
+    /// <summary>The how-to page shown (the others hidden).</summary>
+    static bool HowToPageShown(MultiplayerMenuController mp, int shown)
+    {
+        CanvasGroup[] pages = (CanvasGroup[])SceneObjects.Get(mp, "howToPages");
+        for (int i = 0; i < pages.Length; i++)
+        {
+            if ((pages[i].alpha == 1) != (i == shown))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
     [Fact]
-    public void HostingALobbyRunsTheServerWithChatAndLeavingStopsIt()
+    public void HostingALobbyRunsTheServerWithChatAndANameAndLeavingStopsItAndTheMenuGoesBack()
     {
         DollhouseAPI api = Booted.MainMenu();
         MultiplayerMenuController mp = OpenMenu(api);
         Assert.True(PageShown(mp, MPMenuID.MAIN));
+
+        // The how-to opens over the main page on its first page; its buttons turn and wrap the pages.
+        CanvasGroup howTo = (CanvasGroup)SceneObjects.Get(mp, "howToCanvas");
+        Click(PageButton(mp, MPMenuID.MAIN, "HowTo"));
+        Assert.Equal(1f, howTo.alpha);
+        Assert.True(HowToPageShown(mp, 0));
+        Click(howTo.transform.Find("Next").GetComponent<Button>());
+        Assert.True(HowToPageShown(mp, 1));
+        Click(howTo.transform.Find("Previous").GetComponent<Button>());
+        Click(howTo.transform.Find("Previous").GetComponent<Button>());
+        Assert.True(HowToPageShown(mp, 2));
+        Button closeHowTo = howTo.transform.Find("Close").GetComponent<Button>();
+        Click(closeHowTo);
+        Assert.Equal(0f, howTo.alpha);
+        Assert.False(closeHowTo.IsInteractable());
 
         Host(api);
         string persona = SteamFriends.GetPersonaName();
@@ -97,6 +126,16 @@ public class MultiplayerTests
         Assert.True(api.multiplayer.isHost);
         Assert.True(PageShown(mp, MPMenuID.LOBBY_HOST));
         Assert.Equal(persona, mp.partyMemberDisplays[0].playerName.text);
+
+        // The name page: its input takes the focus, its confirm renames the lobby and goes back.
+        Click(PageButton(mp, MPMenuID.LOBBY_HOST, "Name"));
+        InputField name = (InputField)SceneObjects.Get(mp, "serverNameInput");
+        Booted.RunUntil(() => EventSystem.current.currentSelectedGameObject == name.gameObject, "the name input did not take the focus");
+        name.text = "Night shift";
+        Click(PageButton(mp, MPMenuID.NAME_CHANGE, "Confirm"));
+        Assert.Equal("Night shift", SteamMatchmaking.GetLobbyData(FirstLobby, "name"));
+        Assert.Equal("Night shift", ((Text)name.placeholder).text);
+        Assert.True(PageShown(mp, MPMenuID.LOBBY_HOST));
 
         InputField input = (InputField)SceneObjects.Get(mp, "chatboxInputField");
         EventSystem.current.SetSelectedGameObject(input.gameObject);
@@ -115,10 +154,20 @@ public class MultiplayerTests
         Assert.True(PageShown(mp, MPMenuID.MAIN));
         Assert.Equal("youleftlobby", NetworkMessage(mp));
         Assert.Empty(Search(api));
+
+        // The main page's back returns to the main menu, whose main page takes clicks again.
+        MenuGUIController menu = api.UI.mainMenu;
+        Click(PageButton(mp, MPMenuID.MAIN, "Back"));
+        Assert.Equal(GameState.InMainMenu, api.gameState);
+        Assert.False(mp.gameObject.activeSelf);
+        Assert.True(menu.mainMenuCanvas.interactable);
+        MainMenuTests.Click(MainMenuTests.Button(menu, MenuPagesID.MAIN, "Multiplayer"));
+        Assert.Equal(GameState.InMPMenu, api.gameState);
+        Assert.True(PageShown(mp, MPMenuID.MAIN));
     }
 
     [Fact]
-    public void AClientThatFindsNoServerFailsAndCanHostAfterwards()
+    public void AClientThatFindsNoServerFailsAndCanLeaveTheLockScreenToHost()
     {
         DollhouseAPI api = Booted.MainMenu();
         MultiplayerMenuController mp = OpenMenu(api);
@@ -129,12 +178,22 @@ public class MultiplayerTests
         Assert.False(api.multiplayer.CurrentlyInRoom());
         Assert.False(api.gameManager.boltShutting);
 
-        // The failed join leaves the lock screen up (no button is reachable): host by the handler.
-        mp.HostServer();
-        Booted.RunUntil(() => SteamMatchmaking.GetLobbyData(FirstLobby, "bolt_id") != string.Empty, "the server's id was not announced in the lobby");
+        // The failed join leaves the lock screen up: its back returns to the main page.
+        Assert.True(PageShown(mp, MPMenuID.LOCKSCREEN));
+        Click(PageButton(mp, MPMenuID.LOCKSCREEN, "Back"));
+        Assert.True(PageShown(mp, MPMenuID.MAIN));
+
+        // The main page's options open over the menu, which takes clicks again after their back.
+        CanvasGroup menuCanvas = (CanvasGroup)SceneObjects.Get(mp, "multiplayerMenu");
+        Click(PageButton(mp, MPMenuID.MAIN, "Options"));
+        Assert.False(menuCanvas.interactable);
+        Assert.False(PageButton(mp, MPMenuID.MAIN, "startLobbyButton").IsInteractable());
+        Click(api.UI.options.transform.Find("Page main/Back").GetComponent<Button>());
+        Assert.True(menuCanvas.interactable);
+
+        Host(api);
         Assert.True(BoltNetwork.IsServer);
-        mp.CloseServer();
-        EngineLoop.Run(2);
+        CloseLobby(mp);
         Assert.False(BoltNetwork.IsRunning);
     }
 
