@@ -191,6 +191,15 @@ public class MultiplayerTests
         Click(api.UI.options.transform.Find("Page main/Back").GetComponent<Button>());
         Assert.True(menuCanvas.interactable);
 
+        // So does the loadout, after its own back (each click once the menu's fade has ended).
+        EngineLoop.Run(30);
+        Click(PageButton(mp, MPMenuID.MAIN, "Loadout"));
+        EngineLoop.Run(30);
+        Assert.False(menuCanvas.interactable);
+        Click(api.UI.loadout.transform.Find("Back").GetComponent<Button>());
+        Assert.False(api.UI.loadout.gameObject.activeSelf);
+        Assert.True(menuCanvas.interactable);
+
         Host(api);
         Assert.True(BoltNetwork.IsServer);
         CloseLobby(mp);
