@@ -191,7 +191,7 @@ public static partial class Launcher
 
         // Evidence: monster, mannequin, penalty, wall, trap and tape kinds.
         const int evidenceTypes = 6;
-        const int rows = 6;
+        const int rows = 11; // a kind's detection types
         SceneObjects.Set(pause, "evidenceTypeIconPaths", Ids("Evidence/type", evidenceTypes));
         SceneObjects.Set(pause, "evidenceSelectIcons", scene.Children<Image>(pause, "EvidenceType", evidenceTypes));
         SceneObjects.Set(pause, "curEvidenceTypeLocalID", Ids("evidencetype", evidenceTypes));
@@ -209,6 +209,62 @@ public static partial class Launcher
         {
             SceneObjects.Set(pause, "evidenceProgressState" + state, scene.Children<Image>(pause, "EvidenceState" + state, rows));
         }
+        PauseMenuControls(scene, pause);
+    }
+
+    /// <summary>
+    /// The pause menu's controls that its keys also reach: the options button, the continue splash
+    /// (opened beside the tabs, its back button on it), the hint toggle with one hint for each page
+    /// (hub, loadout, collectibles, evidence), the type arrows of the collectibles and evidence
+    /// pages (in the button sets that the code shows with their page), and the evidence rows on the
+    /// evidence page, each showing its item; and the evidence each kind lists: one entry for each
+    /// detection type of its group, and the tape kind's one tape.
+    /// </summary>
+    private static void PauseMenuControls(SceneObjects scene, PauseMenuController pause)
+    {
+        Click(ViewAsButton(scene, pause, "optionButton"), pause.ShowOptionsMenu);
+        CanvasGroup splash = (CanvasGroup)SceneObjects.Get(pause, "continueSplashSection");
+        Click(scene.Child<Button>(pause.gameObject, "ContinueSplash"), pause.ShowContinueSplash);
+        Button splashBack = (Button)SceneObjects.Get(pause, "continueBackButton");
+        splashBack.transform.SetParent(splash.transform, false);
+        Click(splashBack, pause.HideContinueSplash);
+        Click(scene.Child<Button>(pause.gameObject, "Hint"), pause.ToggleHintSection);
+        SceneObjects.Set(pause, "hintSpritesPaths", Ids("Hints/pause", 4));
+        SceneObjects.Set(pause, "hintBodyLocalID", Ids("pausehint", 4));
+
+        GameObject collectibleArrows = scene.Child(pause.gameObject, "CollectibleButtonSet");
+        Click(scene.Child<Button>(collectibleArrows, "Previous"), pause.DecrementCollectibleType);
+        Click(scene.Child<Button>(collectibleArrows, "Next"), pause.IncrementCollectibleType);
+        SceneObjects.Set(pause, "collectibleButtonSet", collectibleArrows);
+        GameObject evidenceArrows = scene.Child(pause.gameObject, "EvidenceButtonSet");
+        Click(scene.Child<Button>(evidenceArrows, "Previous"), pause.DecrementEvidenceType);
+        Click(scene.Child<Button>(evidenceArrows, "Next"), pause.IncrementEvidenceType);
+        SceneObjects.Set(pause, "evidenceButtonSet", evidenceArrows);
+
+        Transform evidencePage = ((CanvasGroup)SceneObjects.Get(pause, "evidenceSection")).transform;
+        Button[] evidenceRows = (Button[])SceneObjects.Get(pause, "evidenceItemButton");
+        for (int i = 0; i < evidenceRows.Length; i++)
+        {
+            int row = i;
+            evidenceRows[i].transform.SetParent(evidencePage, false);
+            Click(evidenceRows[i], () => pause.ShowTargetEvidenceItem(row));
+        }
+        string[] groups = { "MONSTER", "MANNI", "MANNI_PENALTY", "ILLUSION_WALLS", "TRAP" };
+        string[] kinds = { "evidenceDataMonster", "evidenceDataManni", "evidenceDataPenalty", "evidenceDataWall", "evidenceDataTrap" };
+        for (int k = 0; k < groups.Length; k++)
+        {
+            System.Collections.Generic.List<EvidenceUIData> entries = new System.Collections.Generic.List<EvidenceUIData>();
+            foreach (DetectionTypes type in Enum.GetValues(typeof(DetectionTypes)))
+            {
+                string name = type.ToString();
+                if (name.Substring(0, name.LastIndexOf('_')) == groups[k])
+                {
+                    entries.Add(new EvidenceUIData { id = type, titleLocal = name.ToLower(), bodyLocal = name.ToLower() + "_desc", splashPath = "Evidence/" + name.ToLower() });
+                }
+            }
+            SceneObjects.Set(pause, kinds[k], entries.ToArray());
+        }
+        SceneObjects.Set(pause, "evidenceDataEmily", new[] { new EvidenceUIData { titleLocal = "emilytape", bodyLocal = "emilytape_desc", splashPath = "Evidence/emilytape" } });
     }
 
     /// <summary>n ids (or resource paths) made of a stem and the index.</summary>

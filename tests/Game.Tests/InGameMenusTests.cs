@@ -200,6 +200,8 @@ public class InGameMenusTests
             level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
             level.progressData.equippedUpgrades.keyAugments.Add(0);
             System.Array.Fill(level.saveWrapper.pickupsCollected, true);
+            level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_1, 0));
+            level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_2, 0));
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -239,8 +241,25 @@ public class InGameMenusTests
         Assert.Equal("pickup7", ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
         Assert.Equal(300f, list.anchoredPosition.y);
         Click(pause.defaultBackSelectable);
+
+        // On the evidence page the next type lists the mannequins found, a row shows its item.
+        Click(tabs[2]);
+        Click(pause.transform.Find("EvidenceButtonSet/Next").GetComponent<Button>());
+        var manni = (EvidenceUIData[])SceneObjects.Get(pause, "evidenceDataManni");
+        Click(((Button[])SceneObjects.Get(pause, "evidenceItemButton"))[1]);
+        Assert.NotNull(manni[1].splash);
+        Assert.Same(manni[1].splash, ((Image)SceneObjects.Get(pause, "targetSplash")).sprite);
+        Click(pause.defaultBackSelectable);
         EngineLoop.Run(30);
         Assert.Equal(GameState.PauseMenu, api.gameState);
+
+        // The options open over the menu and their back returns to it.
+        Click(pause.optionButton);
+        Assert.Equal(0f, pause.pauseMenu.alpha);
+        Assert.Equal(1f, ((CanvasGroup)SceneObjects.Get(api.UI.options, "optionCanvas")).alpha);
+        Click(api.UI.options.transform.Find("Page main/Back").GetComponent<Button>());
+        Booted.RunUntil(() => pause.pauseMenu.alpha == 1f, "the options' back did not return to the pause menu");
+        Assert.Equal(0f, ((CanvasGroup)SceneObjects.Get(api.UI.options, "optionCanvas")).alpha);
         Click(pause.transform.Find("Reset").GetComponent<Button>());
         Assert.Equal(SceneObjects.Get(pause, "selectingAudioClip"), pause.pauseMenuSoundSource.clip);
 
