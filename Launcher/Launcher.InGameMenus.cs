@@ -328,6 +328,35 @@ public static partial class Launcher
         doneClose.transform.SetParent(done.transform, false);
         Click(doneClose, profiler.CloseButtonClick);
         Click(scene.Child<Button>(done.gameObject, "DoneBack"), profiler.HideContinueDoneScreen);
+        CaseFileControls(scene, profiler);
+    }
+
+    /// <summary>
+    /// The case file's continue screen, which Cancel opens: its default leaves the case file back
+    /// to the level (as Cancel does where the screen is not offered), its other button goes back
+    /// to the case file; and its hint button with the hint's pages.
+    /// </summary>
+    private static void CaseFileControls(SceneObjects scene, ProfilerUIController profiler)
+    {
+        Prompt(scene, profiler, "continueSection", "continueDefaultSelect", profiler.BackButtonClick, profiler.HideContinueScreen);
+        InGameHint(scene, profiler, profiler.gameObject, profiler.ToggleHintSection, profiler.PreviousHintPage, profiler.NextHintPage);
+    }
+
+    /// <summary>
+    /// A screen's hint: a button toggling it (under toggleParent), and the overlay's pages (three)
+    /// with its previous and next buttons on it.
+    /// </summary>
+    private static void InGameHint(SceneObjects scene, Component owner, GameObject toggleParent, UnityAction toggle, UnityAction previous, UnityAction next)
+    {
+        CanvasGroup overlay = (CanvasGroup)SceneObjects.Get(owner, "hintSection");
+        SceneObjects.Set(owner, "hintPages", scene.Children<CanvasGroup>(overlay, "HintPage", 3));
+        foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
+        {
+            Button button = (Button)SceneObjects.Get(owner, field);
+            button.transform.SetParent(overlay.transform, false);
+            Click(button, field == "hintPrevButton" ? previous : next);
+        }
+        Click(scene.Child<Button>(toggleParent, "Hint"), toggle);
     }
 
     /// <summary>
@@ -406,6 +435,16 @@ public static partial class Launcher
         SceneObjects.Set(editor, "reviewTokensSprites", Blank<Sprite>(3));
         SceneObjects.Set(editor, "reviewInfos", Ids("reviewinfo", 4));
         SceneObjects.Set(editor, "reviewPaperLocal", Ids("reviewpaper", 4));
+    }
+
+    /// <summary>A prompt section: its default selectable confirms, its back button hides it.</summary>
+    private static void Prompt(SceneObjects scene, Component owner, string section, string confirmField, UnityAction confirm, UnityAction hide)
+    {
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(owner, section);
+        Button yes = ViewAsButton(scene, owner, confirmField);
+        yes.transform.SetParent(prompt.transform, false);
+        Click(yes, confirm);
+        Click(scene.Child<Button>(prompt.gameObject, "Back"), hide);
     }
 
     /// <summary>A review page button: the object the code shows and hides, holding the button.</summary>

@@ -23,6 +23,11 @@ public class InGameMenusTests
         Assert.True(caseFile.gameObject.activeSelf);
         Assert.Equal(1f, canvas.alpha);
         Assert.True(api.localPlayer.paused);
+        // Cancel asks first; the prompt's back returns to the case file.
+        caseFile.ShowContinueScreen();
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(caseFile, "continueSection");
+        Click(prompt.transform.Find("Back").GetComponent<Button>());
+        Assert.Equal(0f, prompt.alpha);
 
         Click((Button)SceneObjects.Get(caseFile, "backSelectable"));
         Settle(api, GameState.InGame, "the case file's back button did not return to the game");
