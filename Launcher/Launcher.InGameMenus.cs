@@ -384,8 +384,8 @@ public static partial class Launcher
             Click(scene.Child<Button>(settings, "Transition"), () => editor.TargetTransitionButtonPressed(clip));
             Click(scene.Child<Button>(settings, "CutPosition"), () => editor.TargetCutPositionButtonPressed(clip));
         }
-        Click(scene.Child<Button>(editor.gameObject, "Back"), editor.BackButtonPressed);
-        Click(scene.Child<Button>(editor.gameObject, "Submit"), editor.SubmitButtonPressed);
+        Click(scene.Child<Button>(editor.gameObject, "Back"), editor.ShowContinueSection);
+        Click(scene.Child<Button>(editor.gameObject, "Submit"), editor.ShowProceedSection);
         SceneObjects.Set(editor, "clipComponents", clips);
         MovieEditorPlayListUIComponents[] playlist = scene.Rows<MovieEditorPlayListUIComponents>(editor, 5);
         foreach (MovieEditorPlayListUIComponents slot in playlist)
@@ -435,6 +435,31 @@ public static partial class Launcher
         SceneObjects.Set(editor, "reviewTokensSprites", Blank<Sprite>(3));
         SceneObjects.Set(editor, "reviewInfos", Ids("reviewinfo", 4));
         SceneObjects.Set(editor, "reviewPaperLocal", Ids("reviewpaper", 4));
+        MovieEditorControls(scene, editor);
+    }
+
+    /// <summary>
+    /// The movie editor's controls that its keys also reach, on the editor's section: play and
+    /// stop (one shown at a time), remove and preview of the selected clip, and the hint button
+    /// with the hint's pages; and the prompts that the submit and back buttons open, as the keys
+    /// do: the proceed section (its default submits) and the continue section (its default leaves
+    /// the editor), each with a button going back to the editor.
+    /// </summary>
+    private static void MovieEditorControls(SceneObjects scene, MovieEditorControllerV2 editor)
+    {
+        GameObject section = ((CanvasGroup)SceneObjects.Get(editor, "movieEditorSection")).gameObject;
+        Button play = scene.Child<Button>(section, "Play");
+        Click(play, editor.PlayButtonPressed);
+        SceneObjects.Set(editor, "playButton", play.gameObject);
+        Button stop = scene.Child<Button>(section, "Stop");
+        Click(stop, editor.StoppedButtonPressed);
+        SceneObjects.Set(editor, "stopButton", stop.gameObject);
+        Click(scene.Child<Button>(section, "Remove"), editor.RemoveButtonPressed);
+        Click(scene.Child<Button>(section, "Preview"), editor.PreviewButtonPressed);
+        InGameHint(scene, editor, section, editor.ToggleHintSection, editor.PreviousHintPage, editor.NextHintPage);
+
+        Prompt(scene, editor, "proceedSection", "proceedDefaultSelectable", editor.SubmitButtonPressed, editor.HideProceedSection);
+        Prompt(scene, editor, "continueSection", "continueDefaultSelectable", editor.BackButtonPressed, editor.HideContinueSection);
     }
 
     /// <summary>A prompt section: its default selectable confirms, its back button hides it.</summary>

@@ -86,6 +86,16 @@ public class InGameMenusTests
         Click(cut);
         Click(cut);
         editor.SaveMovie();
+        // Play shows stop in its place, stop shows play again.
+        GameObject play = (GameObject)SceneObjects.Get(editor, "playButton");
+        GameObject stop = (GameObject)SceneObjects.Get(editor, "stopButton");
+        Click(play.GetComponent<Button>());
+        Assert.False(play.activeSelf);
+        Assert.True(stop.activeSelf);
+        EngineLoop.Run(10);
+        Click(stop.GetComponent<Button>());
+        Assert.True(play.activeSelf);
+        Assert.False(stop.activeSelf);
 
         MovieSaveData movie = api.progressData.currentMovieSave;
         Assert.Equal(new[] { 0, 2, -1, -1, -1 }, movie.clipNumbers.Take(5));
@@ -93,7 +103,9 @@ public class InGameMenusTests
         Assert.Equal(MovieTransitions.FADE_BLACK, movie.transitions[0]);
         Assert.Equal(new[] { MovieCutPositions.FRONT, MovieCutPositions.BACK, MovieCutPositions.FRONT }, movie.cutPositions.Take(3));
 
+        // Back asks first; the prompt's default leaves.
         Click(editor.transform.Find("Back").GetComponent<Button>());
+        Click((Button)SceneObjects.Get(editor, "continueDefaultSelectable"));
         Settle(api, GameState.InGame, "the movie editor's back button did not return to the game");
         Assert.False(editor.gameObject.activeSelf);
 
@@ -329,6 +341,7 @@ public class InGameMenusTests
         // A blacklisted clip gives no enhancement; the ratings: clips and clues at the lowest tier,
         // no kills and no hints at the highest.
         Click(editor.transform.Find("Submit").GetComponent<Button>());
+        Click((Button)SceneObjects.Get(editor, "proceedDefaultSelectable"));
         Assert.Equal(new[] { Dollhouse.AI.MonsterScareType.Alice }, api.progressData.enhancements);
         Assert.Equal(new[] { 0, 0, 2, 2 }, api.levelProgress.ratings);
 
