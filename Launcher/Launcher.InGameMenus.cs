@@ -191,7 +191,7 @@ public static partial class Launcher
 
         // Evidence: monster, mannequin, penalty, wall, trap and tape kinds.
         const int evidenceTypes = 6;
-        const int rows = 6;
+        const int rows = 11; // a kind's detection types
         SceneObjects.Set(pause, "evidenceTypeIconPaths", Ids("Evidence/type", evidenceTypes));
         SceneObjects.Set(pause, "evidenceSelectIcons", scene.Children<Image>(pause, "EvidenceType", evidenceTypes));
         SceneObjects.Set(pause, "curEvidenceTypeLocalID", Ids("evidencetype", evidenceTypes));
@@ -209,6 +209,62 @@ public static partial class Launcher
         {
             SceneObjects.Set(pause, "evidenceProgressState" + state, scene.Children<Image>(pause, "EvidenceState" + state, rows));
         }
+        PauseMenuControls(scene, pause);
+    }
+
+    /// <summary>
+    /// The pause menu's controls that its keys also reach: the options button, the continue splash
+    /// (opened beside the tabs, its back button on it), the hint toggle with one hint for each page
+    /// (hub, loadout, collectibles, evidence), the type arrows of the collectibles and evidence
+    /// pages (in the button sets that the code shows with their page), and the evidence rows on the
+    /// evidence page, each showing its item; and the evidence each kind lists: one entry for each
+    /// detection type of its group, and the tape kind's one tape.
+    /// </summary>
+    private static void PauseMenuControls(SceneObjects scene, PauseMenuController pause)
+    {
+        Click(ViewAsButton(scene, pause, "optionButton"), pause.ShowOptionsMenu);
+        CanvasGroup splash = (CanvasGroup)SceneObjects.Get(pause, "continueSplashSection");
+        Click(scene.Child<Button>(pause.gameObject, "ContinueSplash"), pause.ShowContinueSplash);
+        Button splashBack = (Button)SceneObjects.Get(pause, "continueBackButton");
+        splashBack.transform.SetParent(splash.transform, false);
+        Click(splashBack, pause.HideContinueSplash);
+        Click(scene.Child<Button>(pause.gameObject, "Hint"), pause.ToggleHintSection);
+        SceneObjects.Set(pause, "hintSpritesPaths", Ids("Hints/pause", 4));
+        SceneObjects.Set(pause, "hintBodyLocalID", Ids("pausehint", 4));
+
+        GameObject collectibleArrows = scene.Child(pause.gameObject, "CollectibleButtonSet");
+        Click(scene.Child<Button>(collectibleArrows, "Previous"), pause.DecrementCollectibleType);
+        Click(scene.Child<Button>(collectibleArrows, "Next"), pause.IncrementCollectibleType);
+        SceneObjects.Set(pause, "collectibleButtonSet", collectibleArrows);
+        GameObject evidenceArrows = scene.Child(pause.gameObject, "EvidenceButtonSet");
+        Click(scene.Child<Button>(evidenceArrows, "Previous"), pause.DecrementEvidenceType);
+        Click(scene.Child<Button>(evidenceArrows, "Next"), pause.IncrementEvidenceType);
+        SceneObjects.Set(pause, "evidenceButtonSet", evidenceArrows);
+
+        Transform evidencePage = ((CanvasGroup)SceneObjects.Get(pause, "evidenceSection")).transform;
+        Button[] evidenceRows = (Button[])SceneObjects.Get(pause, "evidenceItemButton");
+        for (int i = 0; i < evidenceRows.Length; i++)
+        {
+            int row = i;
+            evidenceRows[i].transform.SetParent(evidencePage, false);
+            Click(evidenceRows[i], () => pause.ShowTargetEvidenceItem(row));
+        }
+        string[] groups = { "MONSTER", "MANNI", "MANNI_PENALTY", "ILLUSION_WALLS", "TRAP" };
+        string[] kinds = { "evidenceDataMonster", "evidenceDataManni", "evidenceDataPenalty", "evidenceDataWall", "evidenceDataTrap" };
+        for (int k = 0; k < groups.Length; k++)
+        {
+            System.Collections.Generic.List<EvidenceUIData> entries = new System.Collections.Generic.List<EvidenceUIData>();
+            foreach (DetectionTypes type in Enum.GetValues(typeof(DetectionTypes)))
+            {
+                string name = type.ToString();
+                if (name.Substring(0, name.LastIndexOf('_')) == groups[k])
+                {
+                    entries.Add(new EvidenceUIData { id = type, titleLocal = name.ToLower(), bodyLocal = name.ToLower() + "_desc", splashPath = "Evidence/" + name.ToLower() });
+                }
+            }
+            SceneObjects.Set(pause, kinds[k], entries.ToArray());
+        }
+        SceneObjects.Set(pause, "evidenceDataEmily", new[] { new EvidenceUIData { titleLocal = "emilytape", bodyLocal = "emilytape_desc", splashPath = "Evidence/emilytape" } });
     }
 
     /// <summary>n ids (or resource paths) made of a stem and the index.</summary>
@@ -272,6 +328,35 @@ public static partial class Launcher
         doneClose.transform.SetParent(done.transform, false);
         Click(doneClose, profiler.CloseButtonClick);
         Click(scene.Child<Button>(done.gameObject, "DoneBack"), profiler.HideContinueDoneScreen);
+        CaseFileControls(scene, profiler);
+    }
+
+    /// <summary>
+    /// The case file's continue screen, which Cancel opens: its default leaves the case file back
+    /// to the level (as Cancel does where the screen is not offered), its other button goes back
+    /// to the case file; and its hint button with the hint's pages.
+    /// </summary>
+    private static void CaseFileControls(SceneObjects scene, ProfilerUIController profiler)
+    {
+        Prompt(scene, profiler, "continueSection", "continueDefaultSelect", profiler.BackButtonClick, profiler.HideContinueScreen);
+        InGameHint(scene, profiler, profiler.gameObject, profiler.ToggleHintSection, profiler.PreviousHintPage, profiler.NextHintPage);
+    }
+
+    /// <summary>
+    /// A screen's hint: a button toggling it (under toggleParent), and the overlay's pages (three)
+    /// with its previous and next buttons on it.
+    /// </summary>
+    private static void InGameHint(SceneObjects scene, Component owner, GameObject toggleParent, UnityAction toggle, UnityAction previous, UnityAction next)
+    {
+        CanvasGroup overlay = (CanvasGroup)SceneObjects.Get(owner, "hintSection");
+        SceneObjects.Set(owner, "hintPages", scene.Children<CanvasGroup>(overlay, "HintPage", 3));
+        foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
+        {
+            Button button = (Button)SceneObjects.Get(owner, field);
+            button.transform.SetParent(overlay.transform, false);
+            Click(button, field == "hintPrevButton" ? previous : next);
+        }
+        Click(scene.Child<Button>(toggleParent, "Hint"), toggle);
     }
 
     /// <summary>
@@ -299,8 +384,8 @@ public static partial class Launcher
             Click(scene.Child<Button>(settings, "Transition"), () => editor.TargetTransitionButtonPressed(clip));
             Click(scene.Child<Button>(settings, "CutPosition"), () => editor.TargetCutPositionButtonPressed(clip));
         }
-        Click(scene.Child<Button>(editor.gameObject, "Back"), editor.BackButtonPressed);
-        Click(scene.Child<Button>(editor.gameObject, "Submit"), editor.SubmitButtonPressed);
+        Click(scene.Child<Button>(editor.gameObject, "Back"), editor.ShowContinueSection);
+        Click(scene.Child<Button>(editor.gameObject, "Submit"), editor.ShowProceedSection);
         SceneObjects.Set(editor, "clipComponents", clips);
         MovieEditorPlayListUIComponents[] playlist = scene.Rows<MovieEditorPlayListUIComponents>(editor, 5);
         foreach (MovieEditorPlayListUIComponents slot in playlist)
@@ -350,6 +435,41 @@ public static partial class Launcher
         SceneObjects.Set(editor, "reviewTokensSprites", Blank<Sprite>(3));
         SceneObjects.Set(editor, "reviewInfos", Ids("reviewinfo", 4));
         SceneObjects.Set(editor, "reviewPaperLocal", Ids("reviewpaper", 4));
+        MovieEditorControls(scene, editor);
+    }
+
+    /// <summary>
+    /// The movie editor's controls that its keys also reach, on the editor's section: play and
+    /// stop (one shown at a time), remove and preview of the selected clip, and the hint button
+    /// with the hint's pages; and the prompts that the submit and back buttons open, as the keys
+    /// do: the proceed section (its default submits) and the continue section (its default leaves
+    /// the editor), each with a button going back to the editor.
+    /// </summary>
+    private static void MovieEditorControls(SceneObjects scene, MovieEditorControllerV2 editor)
+    {
+        GameObject section = ((CanvasGroup)SceneObjects.Get(editor, "movieEditorSection")).gameObject;
+        Button play = scene.Child<Button>(section, "Play");
+        Click(play, editor.PlayButtonPressed);
+        SceneObjects.Set(editor, "playButton", play.gameObject);
+        Button stop = scene.Child<Button>(section, "Stop");
+        Click(stop, editor.StoppedButtonPressed);
+        SceneObjects.Set(editor, "stopButton", stop.gameObject);
+        Click(scene.Child<Button>(section, "Remove"), editor.RemoveButtonPressed);
+        Click(scene.Child<Button>(section, "Preview"), editor.PreviewButtonPressed);
+        InGameHint(scene, editor, section, editor.ToggleHintSection, editor.PreviousHintPage, editor.NextHintPage);
+
+        Prompt(scene, editor, "proceedSection", "proceedDefaultSelectable", editor.SubmitButtonPressed, editor.HideProceedSection);
+        Prompt(scene, editor, "continueSection", "continueDefaultSelectable", editor.BackButtonPressed, editor.HideContinueSection);
+    }
+
+    /// <summary>A prompt section: its default selectable confirms, its back button hides it.</summary>
+    private static void Prompt(SceneObjects scene, Component owner, string section, string confirmField, UnityAction confirm, UnityAction hide)
+    {
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(owner, section);
+        Button yes = ViewAsButton(scene, owner, confirmField);
+        yes.transform.SetParent(prompt.transform, false);
+        Click(yes, confirm);
+        Click(scene.Child<Button>(prompt.gameObject, "Back"), hide);
     }
 
     /// <summary>A review page button: the object the code shows and hides, holding the button.</summary>

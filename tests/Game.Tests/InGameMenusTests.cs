@@ -23,6 +23,11 @@ public class InGameMenusTests
         Assert.True(caseFile.gameObject.activeSelf);
         Assert.Equal(1f, canvas.alpha);
         Assert.True(api.localPlayer.paused);
+        // Cancel asks first; the prompt's back returns to the case file.
+        caseFile.ShowContinueScreen();
+        CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(caseFile, "continueSection");
+        Click(prompt.transform.Find("Back").GetComponent<Button>());
+        Assert.Equal(0f, prompt.alpha);
 
         Click((Button)SceneObjects.Get(caseFile, "backSelectable"));
         Settle(api, GameState.InGame, "the case file's back button did not return to the game");
@@ -81,6 +86,16 @@ public class InGameMenusTests
         Click(cut);
         Click(cut);
         editor.SaveMovie();
+        // Play shows stop in its place, stop shows play again.
+        GameObject play = (GameObject)SceneObjects.Get(editor, "playButton");
+        GameObject stop = (GameObject)SceneObjects.Get(editor, "stopButton");
+        Click(play.GetComponent<Button>());
+        Assert.False(play.activeSelf);
+        Assert.True(stop.activeSelf);
+        EngineLoop.Run(10);
+        Click(stop.GetComponent<Button>());
+        Assert.True(play.activeSelf);
+        Assert.False(stop.activeSelf);
 
         MovieSaveData movie = api.progressData.currentMovieSave;
         Assert.Equal(new[] { 0, 2, -1, -1, -1 }, movie.clipNumbers.Take(5));
@@ -88,7 +103,9 @@ public class InGameMenusTests
         Assert.Equal(MovieTransitions.FADE_BLACK, movie.transitions[0]);
         Assert.Equal(new[] { MovieCutPositions.FRONT, MovieCutPositions.BACK, MovieCutPositions.FRONT }, movie.cutPositions.Take(3));
 
+        // Back asks first; the prompt's default leaves.
         Click(editor.transform.Find("Back").GetComponent<Button>());
+        Click((Button)SceneObjects.Get(editor, "continueDefaultSelectable"));
         Settle(api, GameState.InGame, "the movie editor's back button did not return to the game");
         Assert.False(editor.gameObject.activeSelf);
 
@@ -200,6 +217,8 @@ public class InGameMenusTests
             level.progressData.enhancements.Add(Dollhouse.AI.MonsterScareType.Alice);
             level.progressData.equippedUpgrades.keyAugments.Add(0);
             System.Array.Fill(level.saveWrapper.pickupsCollected, true);
+            level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_1, 0));
+            level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_2, 0));
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -239,8 +258,25 @@ public class InGameMenusTests
         Assert.Equal("pickup7", ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
         Assert.Equal(300f, list.anchoredPosition.y);
         Click(pause.defaultBackSelectable);
+
+        // On the evidence page the next type lists the mannequins found, a row shows its item.
+        Click(tabs[2]);
+        Click(pause.transform.Find("EvidenceButtonSet/Next").GetComponent<Button>());
+        var manni = (EvidenceUIData[])SceneObjects.Get(pause, "evidenceDataManni");
+        Click(((Button[])SceneObjects.Get(pause, "evidenceItemButton"))[1]);
+        Assert.NotNull(manni[1].splash);
+        Assert.Same(manni[1].splash, ((Image)SceneObjects.Get(pause, "targetSplash")).sprite);
+        Click(pause.defaultBackSelectable);
         EngineLoop.Run(30);
         Assert.Equal(GameState.PauseMenu, api.gameState);
+
+        // The options open over the menu and their back returns to it.
+        Click(pause.optionButton);
+        Assert.Equal(0f, pause.pauseMenu.alpha);
+        Assert.Equal(1f, ((CanvasGroup)SceneObjects.Get(api.UI.options, "optionCanvas")).alpha);
+        Click(api.UI.options.transform.Find("Page main/Back").GetComponent<Button>());
+        Booted.RunUntil(() => pause.pauseMenu.alpha == 1f, "the options' back did not return to the pause menu");
+        Assert.Equal(0f, ((CanvasGroup)SceneObjects.Get(api.UI.options, "optionCanvas")).alpha);
         Click(pause.transform.Find("Reset").GetComponent<Button>());
         Assert.Equal(SceneObjects.Get(pause, "selectingAudioClip"), pause.pauseMenuSoundSource.clip);
 
@@ -305,6 +341,7 @@ public class InGameMenusTests
         // A blacklisted clip gives no enhancement; the ratings: clips and clues at the lowest tier,
         // no kills and no hints at the highest.
         Click(editor.transform.Find("Submit").GetComponent<Button>());
+        Click((Button)SceneObjects.Get(editor, "proceedDefaultSelectable"));
         Assert.Equal(new[] { Dollhouse.AI.MonsterScareType.Alice }, api.progressData.enhancements);
         Assert.Equal(new[] { 0, 0, 2, 2 }, api.levelProgress.ratings);
 
