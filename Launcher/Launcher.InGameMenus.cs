@@ -312,7 +312,7 @@ public static partial class Launcher
         SceneObjects.Set(profiler, "cluesBackText", scene.Children<CanvasGroup>(profiler, "ClueBack", clueButtons));
         SceneObjects.Set(profiler, "cluesAvailableIcon", scene.Children<Image>(profiler, "ClueIcon", clueButtons));
 
-        Click((Button)SceneObjects.Get(profiler, "backSelectable"), profiler.BackButtonClick);
+        Click((Button)SceneObjects.Get(profiler, "backSelectable"), profiler.ShowContinueScreen);
         Click((Button)SceneObjects.Get(profiler, "checkCluesButton"), profiler.EvaluateJournal);
         Click((Button)SceneObjects.Get(profiler, "resetButton"), profiler.ResetButtonClick);
         Click((Button)SceneObjects.Get(profiler, "closeSelectable"), profiler.CloseButtonClick);
@@ -332,9 +332,9 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// The case file's continue screen, which Cancel opens: its default leaves the case file back
-    /// to the level (as Cancel does where the screen is not offered), its other button goes back
-    /// to the case file; and its hint button with the hint's pages.
+    /// The case file's continue screen, which Cancel and the back button open: its default leaves
+    /// the case file back to the level (as Cancel does where the screen is not offered), its other
+    /// button goes back to the case file; and its hint button with the hint's pages.
     /// </summary>
     private static void CaseFileControls(SceneObjects scene, ProfilerUIController profiler)
     {

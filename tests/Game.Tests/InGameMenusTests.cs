@@ -23,13 +23,17 @@ public class InGameMenusTests
         Assert.True(caseFile.gameObject.activeSelf);
         Assert.Equal(1f, canvas.alpha);
         Assert.True(api.localPlayer.paused);
-        // Cancel asks first; the prompt's back returns to the case file.
-        caseFile.ShowContinueScreen();
+        // The back button asks first; the prompt's back returns to the case file, its default leaves.
+        Button back = (Button)SceneObjects.Get(caseFile, "backSelectable");
         CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(caseFile, "continueSection");
+        Click(back);
+        Assert.Equal(1f, prompt.alpha);
         Click(prompt.transform.Find("Back").GetComponent<Button>());
         Assert.Equal(0f, prompt.alpha);
+        Assert.Equal(GameState.Profiler, api.gameState);
 
-        Click((Button)SceneObjects.Get(caseFile, "backSelectable"));
+        Click(back);
+        Click((Button)SceneObjects.Get(caseFile, "continueDefaultSelect"));
         Settle(api, GameState.InGame, "the case file's back button did not return to the game");
         Assert.False(caseFile.gameObject.activeSelf);
         Assert.False(api.localPlayer.paused);
@@ -163,8 +167,8 @@ public class InGameMenusTests
         Assert.True(loadout.gameObject.activeSelf);
         Assert.NotNull(api.progressData.equippedUpgrades);
 
-        api.localPlayer.StopInGameMenu(GameState.LoadoutMenu);
-        Settle(api, GameState.InGame, "the loadout did not close");
+        Click(loadout.transform.Find("Back").GetComponent<Button>());
+        Settle(api, GameState.InGame, "the loadout's back did not close it");
         Assert.False(loadout.gameObject.activeSelf);
         Assert.False(api.localPlayer.paused);
     }
