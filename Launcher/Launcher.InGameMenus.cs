@@ -188,6 +188,7 @@ public static partial class Launcher
             pickups[i] = new EvidenceUIData { titleLocal = "pickup" + i, bodyLocal = "pickup" + i + "_desc", splashPath = "Evidence/pickup" + i };
         }
         SceneObjects.Set(pause, "evidenceDataPickup", pickups);
+        SceneObjects.Set(pause, "emptyCollectibleData", new CollectibleUIData { titleLocal = "collectibleempty", bodyLocal = "collectibleempty_desc" });
 
         // Evidence: monster, mannequin, penalty, wall, trap and tape kinds.
         const int evidenceTypes = 6;
@@ -239,6 +240,8 @@ public static partial class Launcher
         ProfilerButtonController slot = scene.Child<ProfilerButtonController>(profiler.gameObject, "ClueSlot");
         slot.targetButton.gameObject.AddComponent<Image>();
         SceneObjects.Set(profiler, "profilerClueOptions", slot);
+        SceneObjects.Set(profiler, "levelLocalID", "profilerlevel");
+        SceneObjects.Set(profiler, "discoveredLocalID", "cluesdiscovered");
         const int clueButtons = 8;
         Button[] lines = ImageButtons(scene, profiler, "ClueButton", clueButtons);
         for (int i = 0; i < lines.Length; i++)

@@ -149,7 +149,7 @@ public static partial class Launcher
         return characters;
     }
 
-    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs and the ids of their name and description.</summary>
+    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs and the ids of their name, header and description.</summary>
     private static List<PlayerUpgradeData> Upgrades(PlayerUpgradeType type, string name, params int[] costs)
     {
         var list = new List<PlayerUpgradeData>();
@@ -162,6 +162,7 @@ public static partial class Launcher
             data.name = name + " " + i;
             data.localNameID = name + "_" + i;
             data.localDescID = data.localNameID + "_desc";
+            data.localHeaderID = data.localNameID + "_header";
             data.unlockCost = costs[i];
             list.Add(data);
         }

@@ -108,7 +108,7 @@ public static partial class Launcher
         // The GUI with its menus as children.
         GameObject guiGO = scene.Root("GUI");
         guiGO.AddComponent<RectTransform>();
-        scene.Add<GUIController>(guiGO);
+        EditorLabels(scene.Add<GUIController>(guiGO));
         MenuGUIController menu = scene.Child<MenuGUIController>(guiGO, "MainMenu");
         MenuPages(scene, menu);
         scene.Child<HUDController>(guiGO, "HUD");
@@ -222,6 +222,7 @@ public static partial class Launcher
             c.data.type = type;
             c.data.name = type.ToString();
             c.data.cluesP1.localID = "clues_" + type.ToString().ToLower();
+            c.data.cluesTitleLocal = "cluestitle_" + type.ToString().ToLower();
         }
         foreach (SpecialKillableType type in Enum.GetValues(typeof(SpecialKillableType)))
         {
@@ -232,6 +233,18 @@ public static partial class Launcher
         }
         characters.mpClues.localID = "clues_mp";
         characters.epilogueBurnedClues.localID = "clues_epilogue";
+    }
+
+    /// <summary>
+    /// The movie editor's labels: the text id of each transition and of each cut position, with
+    /// the name shown where no translation holds it.
+    /// </summary>
+    private static void EditorLabels(GUIController gui)
+    {
+        gui.transitionStrings = Array.ConvertAll((MovieTransitions[])Enum.GetValues(typeof(MovieTransitions)),
+            t => new TransitionString { type = t, localID = "transition_" + t.ToString().ToLower(), defaultValue = t.ToString() });
+        gui.cutPosStrings = Array.ConvertAll((MovieCutPositions[])Enum.GetValues(typeof(MovieCutPositions)),
+            p => new CutPositionString { type = p, localID = "cutpos_" + p.ToString().ToLower(), defaultValue = p.ToString() });
     }
 
     /// <summary>Runs frames until the main menu is up (or maxFrames pass); true when it is.</summary>

@@ -236,7 +236,7 @@ public class InGameMenusTests
         Button row = list.GetChild(7).GetComponent<Button>();
         row.OnPointerDown(new PointerEventData(EventSystem.current));
         Click(row);
-        Assert.Equal("pickup7", ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
+        Assert.Equal(api.local.GetStringValue("pickup7"), ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
         Assert.Equal(300f, list.anchoredPosition.y);
         Click(pause.defaultBackSelectable);
         EngineLoop.Run(30);

@@ -113,7 +113,7 @@ public class MultiplayerTests
         Assert.False(api.multiplayer.CurrentlyInRoom());
         Assert.Equal(0, PlayerRegistry.Count);
         Assert.True(PageShown(mp, MPMenuID.MAIN));
-        Assert.Equal("youleftlobby", NetworkMessage(mp));
+        Assert.Equal(api.local.GetStringValue("youleftlobby"), NetworkMessage(mp));
         Assert.Empty(Search(api));
     }
 
@@ -124,7 +124,7 @@ public class MultiplayerTests
         MultiplayerMenuController mp = OpenMenu(api);
 
         api.multiplayer.StartClient();
-        Booted.RunUntil(() => NetworkMessage(mp) == "failedtojoingame", "the failed connection was not reported");
+        Booted.RunUntil(() => NetworkMessage(mp) == api.local.GetStringValue("failedtojoingame"), "the failed connection was not reported");
         Assert.False(BoltNetwork.IsRunning);
         Assert.False(api.multiplayer.CurrentlyInRoom());
         Assert.False(api.gameManager.boltShutting);
@@ -164,7 +164,7 @@ public class MultiplayerTests
         Click((Button)SceneObjects.Get(mp, "startVoteButton"));
         EngineLoop.Run(1);
         Assert.True(mp.lockeddown);
-        Assert.Equal("needmorep", ((Text)SceneObjects.Get(mp, "lockdownText")).text);
+        Assert.Equal(api.local.GetStringValue("needmorep"), ((Text)SceneObjects.Get(mp, "lockdownText")).text);
         Assert.Equal(new List<CSteamID> { FirstLobby }, Search(api));
         Booted.RunUntil(() => !mp.lockeddown, "the warning stayed up", 240);
         Assert.True(PageShown(mp, MPMenuID.LOBBY_HOST));

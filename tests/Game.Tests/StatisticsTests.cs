@@ -198,10 +198,10 @@ public class StatisticsTests
         ReviewOutputGroup time = review.GetResults(1);
         ReviewOutputGroup memories = review.GetResults(2);
         Assert.Equal(("THE COLLECTOR", 2, 3, 150), (recordings.publisher, recordings.tierLevel, recordings.tokenCount, recordings.exp));
-        Assert.EndsWith("_star3", recordings.quote);
+        Assert.Equal(api.local.GetStringValue("review_collector_0_star3"), recordings.quote);
         // 250 seconds is within 600 and 300 but not 120; 4 clues reach 1 and 3 but not 5.
         Assert.Equal(("L.A. EXPRESS", 1, 2, 100), (time.publisher, time.tierLevel, time.tokenCount, time.exp));
-        Assert.EndsWith("_star2", time.quote);
+        Assert.Equal(api.local.GetStringValue("review_laexpress_0_star2"), time.quote);
         Assert.Equal(("DAILY INSIDER", 1, 2, 100), (memories.publisher, memories.tierLevel, memories.tokenCount, memories.exp));
         // Detections are not counted: one more than the loosest tier, so no detection tier is met.
         Assert.Null(review.GetResults(3));
