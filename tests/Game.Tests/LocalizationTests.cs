@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,6 +30,23 @@ public class LocalizationTests
         local = Booted.MainMenu(folder).local;
         Assert.Equal("Français", local.GetCurrentLanguage());
         Assert.Equal("Nom du film", local.GetStringValue("nameofpicturemenutab"));
+    }
+
+    [Fact]
+    public void AStartInFrenchReadsAnEntryForEveryIdThatEnglishHas()
+    {
+        string[] english = Ids(Booted.MainMenu().local);
+        string folder = Booted.NewSaveFolder();
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", folder);
+        PlayerPrefs.SetString("Language", "fr");
+        PlayerPrefs.Save();
+
+        Assert.Equal(english, Ids(Booted.MainMenu(folder).local));
+    }
+
+    private static string[] Ids(LocalizationAPI local)
+    {
+        return ((Dictionary<string, LanguageEntryInfo>)SceneObjects.Get(local, "translationTable")).Keys.OrderBy(id => id).ToArray();
     }
 
     [Fact]
