@@ -342,17 +342,17 @@ public static partial class Launcher
     private static void CaseFileControls(SceneObjects scene, ProfilerUIController profiler)
     {
         Prompt(scene, profiler, "continueSection", "continueDefaultSelect", profiler.BackButtonClick, profiler.HideContinueScreen);
-        InGameHint(scene, profiler, profiler.gameObject, profiler.ToggleHintSection, profiler.PreviousHintPage, profiler.NextHintPage);
+        HintControls(scene, profiler, profiler.gameObject, profiler.ToggleHintSection, profiler.PreviousHintPage, profiler.NextHintPage);
     }
 
     /// <summary>
-    /// A screen's hint: a button toggling it (under toggleParent), and the overlay's pages (three)
-    /// with its previous and next buttons on it.
+    /// A screen's hint: a button toggling it (under toggleParent), and the overlay's pages with its
+    /// previous and next buttons on it.
     /// </summary>
-    private static void InGameHint(SceneObjects scene, Component owner, GameObject toggleParent, UnityAction toggle, UnityAction previous, UnityAction next)
+    private static void HintControls(SceneObjects scene, Component owner, GameObject toggleParent, UnityAction toggle, UnityAction previous, UnityAction next, int pages = 3)
     {
         CanvasGroup overlay = (CanvasGroup)SceneObjects.Get(owner, "hintSection");
-        SceneObjects.Set(owner, "hintPages", scene.Children<CanvasGroup>(overlay, "HintPage", 3));
+        SceneObjects.Set(owner, "hintPages", scene.Children<CanvasGroup>(overlay, "HintPage", pages));
         foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
         {
             Button button = (Button)SceneObjects.Get(owner, field);
@@ -459,7 +459,7 @@ public static partial class Launcher
         SceneObjects.Set(editor, "stopButton", stop.gameObject);
         Click(scene.Child<Button>(section, "Remove"), editor.RemoveButtonPressed);
         Click(scene.Child<Button>(section, "Preview"), editor.PreviewButtonPressed);
-        InGameHint(scene, editor, section, editor.ToggleHintSection, editor.PreviousHintPage, editor.NextHintPage);
+        HintControls(scene, editor, section, editor.ToggleHintSection, editor.PreviousHintPage, editor.NextHintPage);
 
         Prompt(scene, editor, "proceedSection", "proceedDefaultSelectable", editor.SubmitButtonPressed, editor.HideProceedSection);
         Prompt(scene, editor, "continueSection", "continueDefaultSelectable", editor.BackButtonPressed, editor.HideContinueSection);

@@ -190,15 +190,7 @@ public static partial class Launcher
         Click(select.backSelect, select.BackButtonPress);
         Click(scene.Child<Button>(select.gameObject, "Done"), select.DoneButtonPress);
         // The hint overlay's button (over the overlay) and its two pages with their page buttons.
-        CanvasGroup hint = (CanvasGroup)SceneObjects.Get(select, "hintSection");
-        Click(scene.Child<Button>(select.gameObject, "Hint"), select.ToggleHintSection);
-        SceneObjects.Set(select, "hintPages", scene.Children<CanvasGroup>(hint, "HintPage", 2));
-        foreach (string field in new[] { "hintPrevButton", "hintNextButton" })
-        {
-            ((Button)SceneObjects.Get(select, field)).transform.SetParent(hint.transform, false);
-        }
-        Click((Button)SceneObjects.Get(select, "hintPrevButton"), select.PreviousHintPage);
-        Click((Button)SceneObjects.Get(select, "hintNextButton"), select.NextHintPage);
+        HintControls(scene, select, select.gameObject, select.ToggleHintSection, select.PreviousHintPage, select.NextHintPage, 2);
         SceneObjects.Set(boot.Menu, "characterSelect", select);
     }
 

@@ -113,14 +113,13 @@ public static partial class Launcher
     /// </summary>
     private static void MenuButtons(SceneObjects scene, MultiplayerMenuController mp, Func<MPMenuID, GameObject> page)
     {
-        Func<MPMenuID, MPMenuPagesInfo> info = id => Array.Find(mp.mpPages, p => p.id == id);
         GameObject main = page(MPMenuID.MAIN);
         Button host = (Button)SceneObjects.Get(mp, "startLobbyButton");
         host.transform.SetParent(main.transform, false);
         host.onClick.AddListener(mp.HostServer);
         Button quick = scene.Child<Button>(main, "QuickMatch");
         quick.onClick.AddListener(mp.StartServerSearching);
-        info(MPMenuID.MAIN).defaultFocus = quick;
+        MPPage(mp, MPMenuID.MAIN).defaultFocus = quick;
         Click(scene.Child<Button>(main, "HowTo"), mp.ShowHowToPage);
         Click(scene.Child<Button>(main, "Options"), mp.OpenOptionsMenu);
         Click(scene.Child<Button>(main, "Loadout"), mp.OpenEquipMenu);
@@ -130,7 +129,7 @@ public static partial class Launcher
         Button vote = (Button)SceneObjects.Get(mp, "startVoteButton");
         vote.transform.SetParent(lobby.transform, false);
         vote.onClick.AddListener(mp.StartVote);
-        info(MPMenuID.LOBBY_HOST).defaultFocus = vote;
+        MPPage(mp, MPMenuID.LOBBY_HOST).defaultFocus = vote;
         Button privacy = scene.Child<Button>(lobby, "Privacy");
         privacy.onClick.AddListener(mp.ToggleServerPrivacy);
         privacy.onClick.AddListener(mp.SetNewServerPrivacyText);
@@ -139,16 +138,16 @@ public static partial class Launcher
         scene.Child<Button>(lobby, "Cast").onClick.AddListener(mp.CastButton);
         Click(scene.Child<Button>(lobby, "Name"), () => mp.MoveToTargetMenu("NAME_CHANGE"));
         Click(scene.Child<Button>(lobby, "Password"), () => mp.MoveToTargetMenu("PASS_CHANGE"));
-        info(MPMenuID.LOBBY_HOST).backButton = scene.Child<Button>(lobby, "Close");
-        Click(info(MPMenuID.LOBBY_HOST).backButton, () => mp.MoveToTargetMenu("CLOSE_LOBBY"));
+        MPPage(mp, MPMenuID.LOBBY_HOST).backButton = scene.Child<Button>(lobby, "Close");
+        Click(MPPage(mp, MPMenuID.LOBBY_HOST).backButton, () => mp.MoveToTargetMenu("CLOSE_LOBBY"));
         Button leave = scene.Child<Button>(page(MPMenuID.LOBBY_PLAYER), "Leave");
         Click(leave, () => mp.MoveToTargetMenu("LEAVE_LOBBY"));
-        info(MPMenuID.LOBBY_PLAYER).defaultFocus = leave;
-        info(MPMenuID.LOBBY_PLAYER).backButton = leave;
+        MPPage(mp, MPMenuID.LOBBY_PLAYER).defaultFocus = leave;
+        MPPage(mp, MPMenuID.LOBBY_PLAYER).backButton = leave;
 
-        MPConfirm(scene, info(MPMenuID.CLOSE_LOBBY), mp.CloseServer);
-        MPConfirm(scene, info(MPMenuID.LEAVE_LOBBY), () => mp.LeaveServer());
-        MPConfirm(scene, info(MPMenuID.QUIT), mp.QuitGame);
+        MPConfirm(scene, MPPage(mp, MPMenuID.CLOSE_LOBBY), mp.CloseServer);
+        MPConfirm(scene, MPPage(mp, MPMenuID.LEAVE_LOBBY), () => mp.LeaveServer());
+        MPConfirm(scene, MPPage(mp, MPMenuID.QUIT), mp.QuitGame);
         var edits = new (MPMenuID, string, UnityAction)[]
         {
             (MPMenuID.NAME_CHANGE, "serverNameInput", mp.SetServerName),
@@ -158,8 +157,8 @@ public static partial class Launcher
         {
             InputField input = (InputField)SceneObjects.Get(mp, field);
             input.transform.SetParent(page(id).transform, false);
-            MPConfirm(scene, info(id), confirm);
-            info(id).defaultFocus = input;
+            MPConfirm(scene, MPPage(mp, id), confirm);
+            MPPage(mp, id).defaultFocus = input;
         }
 
         // Kick button i shows party member i + 1 (the list leaves the host out).
@@ -173,8 +172,14 @@ public static partial class Launcher
         Button cancelKick = (Button)SceneObjects.Get(mp, "cancelKickButton");
         cancelKick.transform.SetParent(page(MPMenuID.KICK_PLAYER).transform, false);
         cancelKick.onClick.AddListener(mp.MoveToPreviousPage);
-        info(MPMenuID.KICK_PLAYER).defaultFocus = cancelKick;
-        info(MPMenuID.KICK_PLAYER).backButton = cancelKick;
+        MPPage(mp, MPMenuID.KICK_PLAYER).defaultFocus = cancelKick;
+        MPPage(mp, MPMenuID.KICK_PLAYER).backButton = cancelKick;
+    }
+
+    /// <summary>The menu's page of the id.</summary>
+    private static MPMenuPagesInfo MPPage(MultiplayerMenuController mp, MPMenuID id)
+    {
+        return Array.Find(mp.mpPages, p => p.id == id);
     }
 
     /// <summary>A page's confirm button, its default (the back button comes with the others).</summary>
@@ -270,7 +275,7 @@ public static partial class Launcher
             SceneObjects.Set(mp, "votingButtons" + (kind + 1), buttons);
         }
         var firstChoices = (MultiplayerMenuController.VotingButtonGrouping[])SceneObjects.Get(mp, "votingButtons1");
-        Array.Find(mp.mpPages, p => p.id == MPMenuID.VOTING).defaultFocus = firstChoices[0].button;
+        MPPage(mp, MPMenuID.VOTING).defaultFocus = firstChoices[0].button;
         Button ready = (Button)SceneObjects.Get(mp, "readyButton");
         ready.transform.SetParent(voting.transform, false);
         ready.onClick.AddListener(mp.ReadyButtonPress);
@@ -290,7 +295,7 @@ public static partial class Launcher
         Button prepReady = (Button)SceneObjects.Get(mp, "prepReadyButton");
         prepReady.transform.SetParent(prep.transform, false);
         prepReady.onClick.AddListener(mp.PrepReadyButtonPressed);
-        Array.Find(mp.mpPages, p => p.id == MPMenuID.PRESHOW).defaultFocus = (Button)SceneObjects.Get(mp, "prepButtonCast");
+        MPPage(mp, MPMenuID.PRESHOW).defaultFocus = (Button)SceneObjects.Get(mp, "prepButtonCast");
         UnityEngine.Object.Destroy(((Selectable)SceneObjects.Get(mp, "prepOptionButton")).gameObject);
         Button prepOptions = scene.Child<Button>(prep, "prepOptionButton");
         Click(prepOptions, mp.OpenOptionsMenu);

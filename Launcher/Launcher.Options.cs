@@ -187,7 +187,7 @@ public static partial class Launcher
         }
         for (int i = 0; i < n; i++)
         {
-            row.options.Add(scene.Child<Text>(row.slider.transform.parent.gameObject, "Choice " + i));
+            row.options.Add(scene.Child<Text>(rowGO, "Choice " + i));
         }
         return row;
     }
