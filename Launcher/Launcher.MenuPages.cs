@@ -122,20 +122,31 @@ public static partial class Launcher
     }
 
     /// <summary>
-    /// Three characters the code knows by name, with the ids of their name, bio and tip, each with
-    /// a free outfit, a second free one and one that costs wins (outfit names shared by position).
+    /// One character per <see cref="CharacterType"/>, in its order and named as it, with the ids
+    /// of their name, bio and tip, their ability and their own upgrade (the augment id of a
+    /// character's own upgrade is its character id; the character ability's id is
+    /// <see cref="BasicAbilityType.CharacterSpecific"/>), each with a free outfit, a second free
+    /// one and one that costs wins (outfit names shared by position). Only Marie, King and Alice
+    /// have a model path, so the character select shows only them.
     /// </summary>
     private static List<PlayableCharacter> Characters()
     {
         var characters = new List<PlayableCharacter>();
-        foreach (string name in new[] { "Marie", "King", "Alice" })
+        foreach (CharacterType type in Enum.GetValues(typeof(CharacterType)))
         {
+            string name = type.ToString();
             PlayableCharacter c = new PlayableCharacter();
             SceneObjects.Serialized(c);
             c.name = name;
             c.localNameID = name.ToLower();
             c.localBioID = c.localNameID + "_bio";
             c.localTipsID = c.localNameID + "_tip";
+            if (type > CharacterType.Alice)
+            {
+                c.modelPrefabPath = null;
+            }
+            c.defaultUpgrades.Add(Upgrade(PlayerUpgradeType.AbilitiesUpgrade, (int)BasicAbilityType.CharacterSpecific, c.localNameID + "_ability"));
+            c.defaultUpgrades.Add(Upgrade(PlayerUpgradeType.CharactersUpgrade, (int)type, c.localNameID + "_upgrade"));
             foreach (int cost in new[] { 0, 0, 5 })
             {
                 Outfit outfit = new Outfit();
@@ -150,24 +161,32 @@ public static partial class Launcher
         return characters;
     }
 
-    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs and the ids of their name, header and description.</summary>
+    /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs.</summary>
     private static List<PlayerUpgradeData> Upgrades(PlayerUpgradeType type, string name, params int[] costs)
     {
         var list = new List<PlayerUpgradeData>();
         for (int i = 0; i < costs.Length; i++)
         {
-            PlayerUpgradeData data = new PlayerUpgradeData();
-            SceneObjects.Serialized(data);
-            data.id = i;
-            data.type = type;
+            PlayerUpgradeData data = Upgrade(type, i, name + "_" + i);
             data.name = name + " " + i;
-            data.localNameID = name + "_" + i;
-            data.localDescID = data.localNameID + "_desc";
-            data.localHeaderID = data.localNameID + "_header";
             data.unlockCost = costs[i];
             list.Add(data);
         }
         return list;
+    }
+
+    /// <summary>An upgrade named by the id of its name, with the ids of its header and description made from it.</summary>
+    private static PlayerUpgradeData Upgrade(PlayerUpgradeType type, int id, string localNameID)
+    {
+        PlayerUpgradeData data = new PlayerUpgradeData();
+        SceneObjects.Serialized(data);
+        data.id = id;
+        data.type = type;
+        data.name = localNameID;
+        data.localNameID = localNameID;
+        data.localDescID = localNameID + "_desc";
+        data.localHeaderID = localNameID + "_header";
+        return data;
     }
 
     /// <summary>The character select screen under its own parent, hidden until the menu opens it.</summary>
@@ -177,6 +196,9 @@ public static partial class Launcher
         parent.SetActive(false);
         CharacterSelectController select = scene.Child<CharacterSelectController>(parent, "CharacterSelectController");
         select.characterPorts = scene.Rows<CharacterSelectUI>(select, characters);
+        // The chosen character's upgrade rows: the stat boost's, then its own upgrade's.
+        select.infoIcons = scene.Children<RawImage>(select, "InfoIcon", 2);
+        select.infoTexts = scene.Children<Text>(select, "InfoText", 2);
         for (int i = 0; i < characters; i++)
         {
             int character = i;
