@@ -13,9 +13,9 @@ public static partial class Launcher
     /// character, each picking its character on a click and taking the focus on hover, the costume
     /// arrows, the done and back buttons, the hint button and the hint overlay's two pages with
     /// their page buttons) with the characters, their outfits and the upgrades they can
-    /// equip; the loadout menu's panels (the equipped row and one pool row per upgrade kind), its
-    /// detail popup with its buttons and the slot and item templates the panels copy, with equip
-    /// slots opening by player level; the vinyl records' sound paths and the main page's record
+    /// equip, and the doodles; the loadout menu's panels (the equipped row and one pool row per
+    /// upgrade kind), its doodle slot and picker, its detail popup with its buttons and the slot
+    /// and item templates the panels copy, with equip slots opening by player level; the vinyl records' sound paths and the main page's record
     /// buttons; the theatre's library grid, page and filter buttons, the movie page's controls and
     /// favourite labels, the title edit page and blank thumbnails; the loading screen's tips and
     /// continue button; the skybox material that opening the character select sets.
@@ -31,6 +31,7 @@ public static partial class Launcher
         upgrades.playableCharacters = Characters();
         upgrades.singlePlayerUpgrades.keyAugments = Upgrades(PlayerUpgradeType.KeyAugment, "key", 1, 2);
         upgrades.singlePlayerUpgrades.chalkAugments = Upgrades(PlayerUpgradeType.ChalkAugment, "chalk", 1, 20);
+        upgrades.playerDoodles = Doodles();
 
         CharacterSelect(scene, boot, upgrades.playableCharacters.Count);
         Loadout(scene, boot);
@@ -161,6 +162,33 @@ public static partial class Launcher
         return characters;
     }
 
+    /// <summary>
+    /// Eight doodles, each one's id its list position, with the ids of their name and description:
+    /// four the player starts with, two that player levels 5 and 10 unlock and two that achievements
+    /// unlock.
+    /// </summary>
+    private static List<Doodle> Doodles()
+    {
+        var doodles = new List<Doodle>();
+        for (int i = 0; i < 8; i++)
+        {
+            Doodle doodle = new Doodle();
+            SceneObjects.Serialized(doodle);
+            doodle.name = "doodle " + i;
+            doodle.localNameID = "doodle_" + i;
+            doodle.localDescID = doodle.localNameID + "_desc";
+            doodle.menuTexPath = "Doodles/" + i;
+            doodles.Add(doodle);
+        }
+        doodles[4].type = doodles[5].type = Doodle.DoodleType.Levels;
+        doodles[4].levelID = 5;
+        doodles[5].levelID = 10;
+        doodles[6].type = doodles[7].type = Doodle.DoodleType.Achievements;
+        doodles[6].achievement = AchievementType.CHALK_COLLECTOR;
+        doodles[7].achievement = AchievementType.MASTERS_OF_ILLUSTRATION;
+        return doodles;
+    }
+
     /// <summary>Upgrades of one kind, ids 0.. in list order, with the given costs.</summary>
     private static List<PlayerUpgradeData> Upgrades(PlayerUpgradeType type, string name, params int[] costs)
     {
@@ -218,8 +246,8 @@ public static partial class Launcher
 
     /// <summary>
     /// The loadout menu: its back button, the equipped row (four slots), a pool row for each kind
-    /// of upgrade the data has (two slots each), the detail popup with its texts' ids and its buttons (equip,
-    /// unlock, remove, cancel), and the templates of a slot, an item and the slot lock (a click on
+    /// of upgrade the data has (two slots each), the doodle slot and picker, the detail popup with
+    /// its texts' ids and its buttons (equip, unlock, remove, cancel), and the templates of a slot, an item and the slot lock (a click on
     /// an item or the lock opens the popup) under an inactive holder.
     /// </summary>
     private static void Loadout(SceneObjects scene, BootScene boot)
@@ -241,6 +269,7 @@ public static partial class Launcher
         Panel(scene, menuGO, PlayerUpgradeType.NA, 4, slot, item, lockItem);
         Panel(scene, menuGO, PlayerUpgradeType.KeyAugment, 2, slot, item, lockItem);
         Panel(scene, menuGO, PlayerUpgradeType.ChalkAugment, 2, slot, item, lockItem);
+        DoodlePicker(scene, menuGO);
 
         // The popup, with the slot unlock line in its own row (the popup hides the row, not itself).
         GameObject popupGO = scene.Child(menuGO, "Popup");
@@ -264,6 +293,40 @@ public static partial class Launcher
         Click((Button)SceneObjects.Get(popup, "unlockButton"), popup.Unlock);
         Click((Button)SceneObjects.Get(popup, "removeButton"), popup.Unequip);
         Click((Button)SceneObjects.Get(popup, "cancelButton"), popup.Popdown);
+    }
+
+    /// <summary>
+    /// The loadout's equipped doodle slot (a click opens the picker) and the doodle picker, with
+    /// the templates it copies under an inactive holder: a cell (a click equips its doodle into
+    /// the slot), a row of six cell holders and a section title with a label per doodle kind.
+    /// </summary>
+    private static void DoodlePicker(SceneObjects scene, GameObject menuGO)
+    {
+        LoadoutMenuDoodleButton slot = scene.Child<LoadoutMenuDoodleButton>(menuGO, "Doodle", typeof(Button));
+        Click(slot.GetComponent<Button>(), slot.OnClick);
+
+        LoadoutMenuDoodle picker = scene.Child<LoadoutMenuDoodle>(menuGO, "DoodlePicker", typeof(Animator));
+        GameObject templates = scene.Child(picker.gameObject, "Templates");
+        templates.SetActive(false);
+        GameObject cellGO = scene.Child(templates, "DoodleCell");
+        LoadoutMenuDoodleButton cell = cellGO.AddComponent<LoadoutMenuDoodleButton>();
+        SceneObjects.Set(cell, "lockAnimator", scene.Child<Animator>(cellGO, "Lock"));
+        SceneObjects.Set(cell, "doodleIcon", scene.Child<Image>(cellGO, "Icon"));
+        Click(scene.Add<Button>(cellGO), cell.OnClick);
+        GameObject row = scene.Child(templates, "DoodleRow");
+        for (int i = 0; i < 6; i++)
+        {
+            scene.Child(row, "Cell " + i);
+        }
+        GameObject title = scene.Child(templates, "DoodleTitle");
+        GameObject labels = scene.Child(title, "Labels");
+        foreach (Doodle.DoodleType type in new[] { Doodle.DoodleType.Standard, Doodle.DoodleType.Levels, Doodle.DoodleType.Achievements })
+        {
+            scene.Child(labels, type.ToString());
+        }
+        SceneObjects.Set(picker, "doodleItemPrefab", cellGO);
+        SceneObjects.Set(picker, "rowItemPrefab", row);
+        SceneObjects.Set(picker, "rowTitlePrefab", title);
     }
 
     /// <summary>A loadout row: its slot placeholders as its only children, its items laid out beside it.</summary>

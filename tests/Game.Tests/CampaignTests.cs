@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Dollhouse;
 using Dollhouse.Mapgen;
 using Dollhouse.Multiplayer;
@@ -52,6 +53,11 @@ public class CampaignTests
         Assert.Equal(MapThemeType.House, api.mapgen.CurMapTheme);
         Assert.Equal(GameState.Transition, api.gameState);
         Assert.Equal(3, api.levelProgress.unusedClueIndexes.Distinct().Count());
+
+        // The level load's menu setup (after the map, which is not made here) tags each
+        // character's ability but the last one's with the character.
+        typeof(GameController).GetMethod("SetupMenus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api.gameManager, null);
+        Assert.Equal(1, api.upgradeData.playableCharacters[1].defaultUpgrades[0].chID);
     }
 
     [Fact]

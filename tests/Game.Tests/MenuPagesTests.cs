@@ -135,6 +135,20 @@ public class MenuPagesTests
         Click(equip);
         Assert.DoesNotContain(second, equipped.items);
 
+        // The doodle slot opens the picker: a locked doodle is refused, an unlocked one is equipped.
+        List<Doodle> doodles = api.upgradeData.playerDoodles;
+        LoadoutMenuDoodle picker = loadout.GetComponentInChildren<LoadoutMenuDoodle>(true);
+        Click(ChildButton(loadout, "Doodle"));
+        Assert.True(picker.gameObject.activeSelf);
+        // Every doodle but the equipped one (the slot's, lifted over the picker) is listed.
+        LoadoutMenuDoodleButton[] cells = picker.GetComponentsInChildren<LoadoutMenuDoodleButton>().Where(c => c.data != null && c.name != "Doodle").ToArray();
+        Assert.Equal(doodles.Skip(1), cells.Select(c => c.data).OrderBy(doodles.IndexOf));
+        Click(cells.Single(c => c.data == doodles[7]).GetComponent<Button>());
+        Assert.True(picker.gameObject.activeSelf);
+        Click(cells.Single(c => c.data == doodles[1]).GetComponent<Button>());
+        Booted.RunUntil(() => !picker.gameObject.activeSelf, "the picker did not close");
+        Assert.Equal(new List<int> { 1 }, api.progressData.equippedDoodles);
+
         // Back: the menu closes, the main page takes clicks again, the save holds the loadout.
         Click(ChildButton(loadout, "Back"));
         Assert.False(loadout.gameObject.activeSelf);
@@ -145,6 +159,7 @@ public class MenuPagesTests
         api = Booted.MainMenu(folder);
         MPLoadout saved = api.saveWrapper.loadout.GetTargetLoadout(character, tokens);
         Assert.Equal(new List<int> { 0 }, saved.loadout.keyAugments);
+        Assert.Equal(new List<int> { 1 }, saved.doodles);
     }
 
     [Fact]
