@@ -2829,12 +2829,19 @@ public class MovieEditorControllerV2 : MonoBehaviour
             }
             if (reviewQuoteText != null)
             {
-                // EvaluatePlaythrough keeps the quote and the writer already translated.
-                reviewQuoteText.text = reviewResults[target].quoteLocal;
+                reviewQuoteText.text = _api.local.GetStringValue(reviewResults[target].quoteLocal, string.Empty);
+                if (reviewQuoteText.text == null || reviewQuoteText.text == string.Empty)
+                {
+                    reviewQuoteText.text = reviewResults[target].quoteLocal;
+                }
             }
             if (reviewQuoteReviewerText != null)
             {
-                reviewQuoteReviewerText.text = reviewResults[target].writerLocal;
+                reviewQuoteReviewerText.text = _api.local.GetStringValue(reviewResults[target].writerLocal, string.Empty);
+                if (reviewQuoteReviewerText.text == null || reviewQuoteReviewerText.text == string.Empty)
+                {
+                    reviewQuoteReviewerText.text = reviewResults[target].writerLocal;
+                }
             }
             if (reviewPlusExpText != null)
             {
