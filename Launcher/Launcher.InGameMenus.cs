@@ -189,6 +189,7 @@ public static partial class Launcher
         }
         SceneObjects.Set(pause, "evidenceDataPickup", pickups);
         SceneObjects.Set(pause, "emptyCollectibleData", new CollectibleUIData { titleLocal = "collectibleempty", bodyLocal = "collectibleempty_desc" });
+        CollectibleTables(pause);
 
         // Evidence: monster, mannequin, penalty, wall, trap and tape kinds.
         const int evidenceTypes = 6;
@@ -268,6 +269,31 @@ public static partial class Launcher
         SceneObjects.Set(pause, "evidenceDataEmily", new[] { new EvidenceUIData { titleLocal = "emilytape", bodyLocal = "emilytape_desc", splashPath = "Evidence/emilytape" } });
     }
 
+    /// <summary>
+    /// The collectibles that the save's flags index: a photo path and text ids for each of the
+    /// three stations (purifying, blacklisting, cleansing, as the tutorial marks them sighted; the
+    /// body shows the EXP the station gives), a photo path for each theme code's Emily tape, and
+    /// for each of the eight photo rows (Alice, Dahlia, Evelyn, Ivy, Katherine, Marie, Rose,
+    /// Vesper) a text shown with the persona's name and five photos' titles and paths.
+    /// </summary>
+    private static void CollectibleTables(PauseMenuController pause)
+    {
+        string[] stations = Ids("station", 3);
+        SceneObjects.Set(pause, "stationPhotoPath", Ids("Collectibles/station", 3));
+        SceneObjects.Set(pause, "stationTitleString", stations);
+        SceneObjects.Set(pause, "stationBodyString", Array.ConvertAll(stations, id => id + "_desc"));
+        SceneObjects.Set(pause, "stationExpString", new[] { "50", "200", "0" });
+        SceneObjects.Set(pause, "stationExtraString", Array.ConvertAll(stations, id => id + "_extra"));
+        SceneObjects.Set(pause, "emilyTapePhotoPath", Ids("Collectibles/tape", 7));
+        string[] personas = { "alice", "dahlia", "evelyn", "ivy", "katherine", "marie", "rose", "vesper" };
+        SceneObjects.Set(pause, "photoUIDatas", Array.ConvertAll(personas, name => new PhotoUIData
+        {
+            titleLocal = "Photos_Generic",
+            descLocal = Ids("photo", 5),
+            splashPath = Ids("Collectibles/photo_" + name, 5),
+        }));
+    }
+
     /// <summary>n ids (or resource paths) made of a stem and the index.</summary>
     private static string[] Ids(string stem, int n)
     {
@@ -298,6 +324,7 @@ public static partial class Launcher
         SceneObjects.Set(profiler, "profilerClueOptions", slot);
         SceneObjects.Set(profiler, "levelLocalID", "profilerlevel");
         SceneObjects.Set(profiler, "discoveredLocalID", "cluesdiscovered");
+        SceneObjects.Set(profiler, "tokenRewardTier", new[] { 1, 3, 5 });
         const int clueButtons = 8;
         Button[] lines = ImageButtons(scene, profiler, "ClueButton", clueButtons);
         for (int i = 0; i < lines.Length; i++)
@@ -401,6 +428,13 @@ public static partial class Launcher
         SceneObjects.Set(editor, "enhCharacterChalkSprite", Blank<Sprite>(characters));
         SceneObjects.Set(editor, "enhNameLocalID", Ids("enhname", characters));
         SceneObjects.Set(editor, "enhInfoLocalID", Ids("enhinfo", characters));
+        SceneObjects.Set(editor, "enhBlacklistedNameLocalID", "enhblacklistedname");
+        SceneObjects.Set(editor, "enhBlacklistedInfoLocalID", "enhblacklistedinfo");
+        // The bonus goals: a label for each piece (the cut positions' and transitions' ids, in
+        // BonusPiecesType order), a format for each goal type, and up to seven goal rows.
+        SceneObjects.Set(editor, "bonusTypeLocalID", new[] { "cutpos_front", "cutpos_middle", "cutpos_back", "transition_cut", "transition_fade_black", "transition_fade_white", "transition_crossfade" });
+        SceneObjects.Set(editor, "bonusRequirementLocalID", Array.ConvertAll(Enum.GetNames(typeof(BonusRequirementType)), type => "bonusrequirement_" + type.ToLower()));
+        SceneObjects.Set(editor, "bonusRequirementText", scene.Children<Text>((RectTransform)SceneObjects.Get(editor, "bonusRequirementContainer"), "BonusRequirement", 7));
 
         // The submission's enhancement cards (one per playlist slot and a bonus one) and their art
         // for each character, and the review: a reviewer with a quote for each of the five kinds,

@@ -56,6 +56,9 @@ public class InGameMenusTests
         Button close = (Button)SceneObjects.Get(caseFile, "closeSelectable");
         Booted.RunUntil(() => close.gameObject.activeInHierarchy, "the check did not offer to close");
         Assert.True(api.levelProgress.proCom);
+        // Right at the first check: the top tier's three tokens, each worth 50 EXP.
+        Assert.Equal("x3", ((Text)SceneObjects.Get(caseFile, "tokenRewardText")).text);
+        Assert.Equal(150, api.statsManager.exp);
         Click(close);
         Booted.RunUntil(() => api.gameState == GameState.Transition, "closing the case file did not end the level");
         Assert.False(caseFile.gameObject.activeSelf);
@@ -65,7 +68,8 @@ public class InGameMenusTests
     public void MovieEditorBuildsAndSavesAMovieThatTheTheatreListsAfterTheGamesEnd()
     {
         string folder = Booted.NewSaveFolder();
-        DollhouseAPI api = InLevel(folder);
+        // The level's cutting room builds the bonus goals before the editor opens.
+        DollhouseAPI api = InLevel(folder, level => Assert.True(level.UI.movieEditor.InitializeBonusRequirements()));
         api.levelProgress.recordingsCollected.AddRange(new[]
         {
             Clip(5, KillableCharType.Katherine, RecordingProcessedState.Unprocessed),
@@ -89,6 +93,12 @@ public class InGameMenusTests
         Button cut = clips[2].settingLayer.transform.Find("CutPosition").GetComponent<Button>();
         Click(cut);
         Click(cut);
+        // A blacklisted clip's title says so; the goal is shown in words (a raw id holds a '_').
+        Hover(clips[1].clipButton);
+        Assert.Equal(api.local.GetStringValue("enhblacklistedname"), ((Text)SceneObjects.Get(editor, "enhClipTitleText")).text);
+        Text goal = ((Text[])SceneObjects.Get(editor, "bonusRequirementText"))[0];
+        Assert.NotEmpty(goal.text);
+        Assert.DoesNotContain("_", goal.text);
         editor.SaveMovie();
         // Play shows stop in its place, stop shows play again.
         GameObject play = (GameObject)SceneObjects.Get(editor, "playButton");
