@@ -12,7 +12,7 @@ public class InGameMenusTests
     [Fact]
     public void CaseFileOpensAndClosesBackToTheGameOrItsLinesOnTheBoardEndTheLevel()
     {
-        DollhouseAPI api = InLevel(Booted.NewSaveFolder());
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), CollectedSave);
         ProfilerUIController caseFile = api.UI.profiler;
         CanvasGroup canvas = (CanvasGroup)SceneObjects.Get(caseFile, "profilerCanvas");
         // Hidden from the boot until it is opened.
@@ -233,6 +233,7 @@ public class InGameMenusTests
             System.Array.Fill(level.saveWrapper.pickupsCollected, true);
             level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_1, 0));
             level.progressData.evidenceList.Add(new DetectiveProgress(DetectionTypes.MANNI_2, 0));
+            CollectedSave(level);
             TestPlayer.Spawn(level);
         });
         PauseMenuController pause = api.UI.pauseMenu;
@@ -271,6 +272,25 @@ public class InGameMenusTests
         Click(row);
         Assert.Equal(api.local.GetStringValue("pickup7"), ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
         Assert.Equal(300f, list.anchoredPosition.y);
+        // The next types list the stations, a recording of each persona, no clue, the tape and the
+        // photo, each showing its first item.
+        Button next = pause.transform.Find("CollectibleButtonSet/Next").GetComponent<Button>();
+        var rows = (List<Button>)SceneObjects.Get(pause, "collectibleItemsUI");
+        Text body = (Text)SceneObjects.Get(pause, "collectibleInfoBodyText");
+        Click(next);
+        Assert.Equal(3, rows.Count);
+        Assert.Equal(string.Format(api.local.GetStringValue("station0_desc"), 50), body.text);
+        Booted.RunUntil(() => SceneObjects.Get(pause, "recordingsAsyncIEnu") == null, "the recordings did not load");
+        Click(next);
+        Assert.Equal(7, rows.Count);
+        rows[2].OnPointerDown(new PointerEventData(EventSystem.current));
+        Click(rows[2]);
+        Assert.Equal(string.Format(api.local.GetStringValue("Memories_Generic"), "Dahlia"), body.text);
+        Click(next);
+        Click(next);
+        Assert.Equal(api.local.GetStringValue("ETR_002"), ((Text)SceneObjects.Get(pause, "collectibleInfoTitleText")).text);
+        Click(next);
+        Assert.Equal(string.Format(api.local.GetStringValue("Photos_Generic"), "Dahlia"), body.text);
         Click(pause.defaultBackSelectable);
 
         // On the evidence page the next type lists the mannequins found, a row shows its item.
@@ -452,6 +472,24 @@ public class InGameMenusTests
     private static bool InTransition(DollhouseAPI api)
     {
         return (bool)SceneObjects.Get(api.UI, "inTransition");
+    }
+
+    /// <summary>
+    /// What a few levels leave in the save: a recording of each persona, the three stations
+    /// sighted, Emily's tape from the hotel and a photo of Dahlia.
+    /// </summary>
+    private static void CollectedSave(DollhouseAPI level)
+    {
+        foreach (KillableCharType type in System.Enum.GetValues(typeof(KillableCharType)))
+        {
+            if (type != KillableCharType.GHOST)
+            {
+                level.levelProgress.recordingsCollected.Add(Clip((int)type, type, RecordingProcessedState.Purified));
+            }
+        }
+        System.Array.Fill(level.saveWrapper.stationsSighted, true);
+        level.saveWrapper.emilyTapeCollected.Add(Dollhouse.Mapgen.MapThemeType.Hotel);
+        level.saveWrapper.photoCollected[(int)KillableCharType.Dahlia][0] = true;
     }
 
     private static Recording Clip(int id, KillableCharType type, RecordingProcessedState state)
