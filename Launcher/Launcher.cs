@@ -38,6 +38,7 @@ public static partial class Launcher
     static partial void MenuPagesScene(BootScene boot);
     static partial void MultiplayerScene(BootScene boot);
     static partial void InGameMenusScene(BootScene boot);
+    static partial void HUDScene(BootScene boot);
 
     /// <summary>Builds the first scene on a fresh engine and wakes it. Run frames afterwards.</summary>
     public static DollhouseAPI Boot()
@@ -141,6 +142,7 @@ public static partial class Launcher
         MenuPagesScene(boot);
         MultiplayerScene(boot);
         InGameMenusScene(boot);
+        HUDScene(boot);
 
         scene.ActivateAll();
         return api;

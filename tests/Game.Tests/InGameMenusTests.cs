@@ -391,6 +391,40 @@ public class InGameMenusTests
         Assert.Equal(LayerMask.NameToLayer("Interactive"), model.layer);
     }
 
+    [Fact]
+    public void TheHUDSetsUpOnTheLevelLoadAndShowsItsCounterStatusEffectAbilityPageObjectiveAndHint()
+    {
+        // The level load's part: the map's settings, the player, then the HUD's setup.
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
+        {
+            level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
+            TestPlayer.Spawn(level);
+            typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
+        });
+        GUIControllerV2 hud = api.UI.hudDisplay;
+        IPlayerState state = api.localPlayerEntity.GetState<IPlayerState>();
+
+        // A clue picked up: its counter, then its header.
+        state.cluesCollected = 1;
+        Text header = (Text)SceneObjects.Get(hud, "headerTextClues");
+        Booted.RunUntil(() => header.text == "CLUES", "the clue header did not show");
+        // A status effect shows its text in the first slot.
+        hud.ShowTargetStatusEffect("Slowed", 5f, StatusEffectType.SLOWED);
+        EngineLoop.Run(2);
+        Assert.Equal(api.local.GetStringValue("status_slowed"), ((Text[])SceneObjects.Get(hud, "statusEffectText"))[0].text);
+        // Scrolling to the doodles puts their marker in the centre.
+        state.categoryFocusID = (int)HudFocusType.Doodles;
+        EngineLoop.Run(2);
+        var marks = (Image[])SceneObjects.Get(hud, "abilityTypeIcon");
+        Assert.Same(((GUIAbilityMarker[])SceneObjects.Get(hud, "abilityMarkers"))[1].iconSprite, marks[1].sprite);
+        // An objective and a hint show their translated texts.
+        hud.ShowTargetObjective("findescape");
+        hud.ShowMessageHint("sprint");
+        EngineLoop.Run(60);
+        Assert.Equal(api.local.GetStringValue("objective_findescape"), ((Text)SceneObjects.Get(hud, "objectiveText")).text);
+        Assert.Equal(api.local.GetStringValue("hint_sprint").ToUpper(), ((TMPro.TextMeshProUGUI)SceneObjects.Get(hud, "hintMsgText")).text);
+    }
+
     private static void Click(Selectable button)
     {
         ((Button)button).OnPointerClick(new PointerEventData(EventSystem.current));
