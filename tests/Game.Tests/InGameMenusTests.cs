@@ -425,6 +425,33 @@ public class InGameMenusTests
         Assert.Equal(api.local.GetStringValue("hint_sprint").ToUpper(), ((TMPro.TextMeshProUGUI)SceneObjects.Get(hud, "hintMsgText")).text);
     }
 
+    [Fact]
+    public void AChasesMusicPulsesTheDangerCameraUntilTheChaseEnds()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level => TestPlayer.Spawn(level));
+        // The pursuer the swarm focuses on, at the player (the level's monsters are its assets).
+        GameObject monster = new GameObject("Monster");
+        monster.SetActive(false);
+        monster.transform.SetParent(api.localPlayerEntity.transform, false);
+        Dollhouse.AI.MonsterAIController pursuer = monster.AddComponent<Dollhouse.AI.MonsterAIController>();
+        pursuer.motionController = monster.AddComponent<Dollhouse.AI.MonsterAnimationController>();
+        SceneObjects.Set(api.swarmManager, "_focus", pursuer);
+        var danger = (RainCameraController)SceneObjects.Get(api.ambientMusic, "dangerSenseCam");
+        Camera camera = danger.GetComponent<Camera>();
+        Assert.False(camera.enabled);
+
+        api.ambientMusic.OnChaseEnter(false);
+        EngineLoop.Run(10);
+        Assert.True(camera.enabled);
+        float alpha = danger.Alpha;
+        EngineLoop.Run(10);
+        Assert.InRange(danger.Alpha, 0.4f, 0.6f);
+        Assert.NotEqual(alpha, danger.Alpha);
+
+        api.ambientMusic.OnChaseExit();
+        Booted.RunUntil(() => !camera.enabled, "the danger camera did not turn off after the chase");
+    }
+
     private static void Click(Selectable button)
     {
         ((Button)button).OnPointerClick(new PointerEventData(EventSystem.current));
