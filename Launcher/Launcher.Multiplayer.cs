@@ -99,6 +99,42 @@ public static partial class Launcher
         Button leave = scene.Child<Button>(confirm.gameObject, "QuitConfirm");
         leave.onClick.AddListener(results.LeaveScoreboardConfirmed);
         SceneObjects.Set(results, "quitConfirmButton", leave.gameObject);
+        Results(scene, results);
+    }
+
+    /// <summary>
+    /// The versus results: a base EXP for each party index, the EXP texts (gain, level + 1,
+    /// level + 2, progress) in their section, a slide-in with the player's name for each player a
+    /// lobby holds, and the stats panel's row for each (name, recordings, keys, bottles, chalk).
+    /// The show, hide and quit buttons call their handlers.
+    /// </summary>
+    private static void Results(SceneObjects scene, MPResultsUIControllerV2 results)
+    {
+        int players = 8;
+        SceneObjects.Set(results, "expBaseAmount", new[] { 50, 50, 50, 50, 50, 50, 50, 50 });
+        SceneObjects.Set(results, "expTexts", scene.Children<Text>((CanvasGroup)SceneObjects.Get(results, "expSection"), "ExpText", 4));
+        CanvasGroup[] slideIns = scene.Children<CanvasGroup>((CanvasGroup)SceneObjects.Get(results, "resultsSection"), "SlideIn", players);
+        CanvasGroup[] rows = scene.Children<CanvasGroup>((CanvasGroup)SceneObjects.Get(results, "dataSection"), "Row", players);
+        SceneObjects.Set(results, "resultsSlideIns", slideIns);
+        SceneObjects.Set(results, "playerDataSections", rows);
+        SceneObjects.Set(results, "playerNameTexts", Array.ConvertAll(slideIns, s => scene.Child<Text>(s.gameObject, "Name")));
+        foreach (string field in new[] { "playerNameDataTexts", "playerRecordingTexts", "playerKeyTexts", "playerBottleTexts", "playerChalkTexts" })
+        {
+            SceneObjects.Set(results, field, Array.ConvertAll(rows, r => scene.Child<Text>(r.gameObject, field)));
+        }
+        var buttons = new (string, UnityAction)[]
+        {
+            ("showButton", results.ShowStatsButtonPressed),
+            ("hideButton", results.HideStatsButtonPressed),
+            ("quitButton", results.LeaveScoreboardRequested),
+        };
+        foreach ((string field, UnityAction handler) in buttons)
+        {
+            UnityEngine.Object.Destroy(((Selectable)SceneObjects.Get(results, field)).gameObject);
+            Button button = scene.Child<Button>(results.gameObject, field);
+            button.onClick.AddListener(handler);
+            SceneObjects.Set(results, field, button);
+        }
     }
 
     /// <summary>

@@ -257,11 +257,13 @@ public class MultiplayerTests
     }
 
     [Fact]
-    public void AVersusStartRunsFromTheVoteThroughPreparationToTheMapLoad()
+    public void AVersusMatchRunsFromTheVoteThroughPreparationAndTheMapLoadToItsResults()
     {
         DollhouseAPI api = Booted.MainMenu();
         MultiplayerMenuController mp = OpenMenu(api);
         Host(api);
+        // A second player in the party, with the recordings its player caches during the match.
+        api.multiplayer.GetPartyInfo().Add(new PartyMemberInfo { id = 2, playerName = "Rival", cachedRecs = 2 });
 
         // What the lobby's vote button reaches with a full lobby.
         api.multiplayer.StartVote();
@@ -286,5 +288,37 @@ public class MultiplayerTests
         Click(ready);
         Booted.RunUntil(() => SceneManager.GetSceneByName("Theme_House").isLoaded, "the map load did not reach the theme scene", 1200);
         Assert.False(mp.gameObject.activeSelf);
+
+        // In the level, the match's end (what the countdown calls when its time runs out) opens the
+        // results: the rival ranks first, the host second, and the host gains the base EXP.
+        Booted.RunUntil(() => !(bool)SceneObjects.Get(api.UI, "inTransition"), "the loading screen did not come in");
+        TestPlayer.Spawn(api);
+        api.LevelFadeIn();
+        Booted.RunUntil(() => api.gameState == GameState.InGame, "the level did not fade in");
+        int exp = api.statsManager.exp;
+        api.multiplayer.FinishMatch();
+        MPResultsUIControllerV2 results = api.UI.mpScoreboard;
+        Button quit = (Button)SceneObjects.Get(results, "quitButton");
+        Booted.RunUntil(() => api.gameState == GameState.InScoreboard && quit.gameObject.activeInHierarchy, "the results did not reach their end", 1500);
+        var slideIns = (CanvasGroup[])SceneObjects.Get(results, "resultsSlideIns");
+        var names = (Text[])SceneObjects.Get(results, "playerNameTexts");
+        Assert.Equal(new[] { "Rival", SteamFriends.GetPersonaName() }, new[] { names[0].text, names[1].text });
+        Assert.Equal(new[] { 1f, 1f, 0f }, new[] { slideIns[0].alpha, slideIns[1].alpha, slideIns[2].alpha });
+        Assert.Equal("+50 " + api.local.GetStringValue("exptext"), ((Text[])SceneObjects.Get(results, "expTexts"))[0].text);
+        Assert.Equal(exp + 50, api.statsManager.exp);
+
+        // Show opens the players' stats, hide closes them; quit asks first and its confirm leaves.
+        CanvasGroup stats = (CanvasGroup)SceneObjects.Get(results, "dataSection");
+        Click((Button)SceneObjects.Get(results, "showButton"));
+        Assert.Equal(1f, stats.alpha);
+        Text[] recordings = (Text[])SceneObjects.Get(results, "playerRecordingTexts");
+        Assert.Equal(new[] { "2", "0" }, new[] { recordings[0].text, recordings[1].text });
+        Click((Button)SceneObjects.Get(results, "hideButton"));
+        Assert.Equal(0f, stats.alpha);
+        Click(quit);
+        Click(((GameObject)SceneObjects.Get(results, "quitConfirmButton")).GetComponent<Button>());
+        Booted.RunUntil(() => !results.gameObject.activeSelf, "leaving did not close the results", 1200);
+        Assert.Equal(GameState.InMPMenu, api.gameState);
+        Assert.False(BoltNetwork.IsRunning);
     }
 }
