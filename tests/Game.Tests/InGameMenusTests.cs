@@ -424,11 +424,12 @@ public class InGameMenusTests
     [Fact]
     public void TheHUDSetsUpOnTheLevelLoadAndShowsItsCounterStatusEffectAbilityPageObjectiveAndHint()
     {
-        // The level load's part: the map's settings, the player, then the HUD's setup.
+        // The level load's part: the map's settings, the player, the menus' data, then the HUD's setup.
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
         {
             level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
             TestPlayer.Spawn(level);
+            typeof(GameController).GetMethod("SetupMenus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.gameManager, null);
             typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
         });
         GUIControllerV2 hud = api.UI.hudDisplay;
@@ -442,11 +443,12 @@ public class InGameMenusTests
         hud.ShowTargetStatusEffect("Slowed", 5f, StatusEffectType.SLOWED);
         EngineLoop.Run(2);
         Assert.Equal(api.local.GetStringValue("status_slowed"), ((Text[])SceneObjects.Get(hud, "statusEffectText"))[0].text);
-        // Scrolling to the doodles puts their marker in the centre.
+        // Scrolling to the doodles puts their marker in the centre and names the player's doodles.
         state.categoryFocusID = (int)HudFocusType.Doodles;
         EngineLoop.Run(2);
         var marks = (Image[])SceneObjects.Get(hud, "abilityTypeIcon");
         Assert.Same(((GUIAbilityMarker[])SceneObjects.Get(hud, "abilityMarkers"))[1].iconSprite, marks[1].sprite);
+        Assert.Equal(api.local.GetStringValue("doodle_0"), ((GUIControllerV2.AbilitiesUIIcon[])SceneObjects.Get(hud, "abilitiesIcons"))[0].nameText.text);
         // An objective and a hint show their translated texts.
         hud.ShowTargetObjective("findescape");
         hud.ShowMessageHint("sprint");
