@@ -122,19 +122,9 @@ public static partial class Launcher
         {
             SceneObjects.Set(results, field, Array.ConvertAll(rows, r => scene.Child<Text>(r.gameObject, field)));
         }
-        var buttons = new (string, UnityAction)[]
-        {
-            ("showButton", results.ShowStatsButtonPressed),
-            ("hideButton", results.HideStatsButtonPressed),
-            ("quitButton", results.LeaveScoreboardRequested),
-        };
-        foreach ((string field, UnityAction handler) in buttons)
-        {
-            UnityEngine.Object.Destroy(((Selectable)SceneObjects.Get(results, field)).gameObject);
-            Button button = scene.Child<Button>(results.gameObject, field);
-            button.onClick.AddListener(handler);
-            SceneObjects.Set(results, field, button);
-        }
+        Click(ViewAsButton(scene, results, "showButton"), results.ShowStatsButtonPressed);
+        Click(ViewAsButton(scene, results, "hideButton"), results.HideStatsButtonPressed);
+        Click(ViewAsButton(scene, results, "quitButton"), results.LeaveScoreboardRequested);
     }
 
     /// <summary>
