@@ -167,7 +167,7 @@ public class InGameMenusTests
     }
 
     [Fact]
-    public void SafeRoomLoadoutOpensOnTheGamesLoadoutAndClosesBackToTheGame()
+    public void SafeRoomLoadoutOpensOnTheGamesLoadoutEquipsADoodleAndClosesBackToTheGame()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder());
         Dollhouse.LoadoutMenu.LoadoutMenuController loadout = api.UI.loadout;
@@ -176,6 +176,15 @@ public class InGameMenusTests
         Settle(api, GameState.LoadoutMenu, "the loadout did not open");
         Assert.True(loadout.gameObject.activeSelf);
         Assert.NotNull(api.progressData.equippedUpgrades);
+
+        // A new campaign has no doodle equipped: the slot holds the first one and opens the picker.
+        var picker = loadout.GetComponentInChildren<Dollhouse.LoadoutMenu.LoadoutMenuDoodle>(true);
+        Click(loadout.transform.Find("Doodle").GetComponent<Button>());
+        Assert.True(picker.gameObject.activeSelf);
+        Doodle second = api.upgradeData.playerDoodles[1];
+        Click(picker.GetComponentsInChildren<Dollhouse.LoadoutMenu.LoadoutMenuDoodleButton>().Single(c => c.data == second && c.name != "Doodle").GetComponent<Button>());
+        Booted.RunUntil(() => !picker.gameObject.activeSelf, "the picker did not close");
+        Assert.Equal(new List<int> { 1 }, api.progressData.equippedDoodles);
 
         Click(loadout.transform.Find("Back").GetComponent<Button>());
         Settle(api, GameState.InGame, "the loadout's back did not close it");

@@ -183,7 +183,7 @@ namespace Dollhouse.LoadoutMenu
                 progress.equippedDoodles = mp.doodles;
             }
             if (progress.equippedUpgrades == null) progress.equippedUpgrades = new PlayerUpgradeRefs();
-            if (progress.equippedDoodles == null) progress.equippedDoodles = new List<int>();
+            if (progress.equippedDoodles == null || progress.equippedDoodles.Count == 0) progress.equippedDoodles = new List<int> { 0 };
 
             gameObject.SetActive(true);
             messenger.state = Messenger.MenuState.InMain;
