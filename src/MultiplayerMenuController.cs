@@ -1689,7 +1689,7 @@ public class MultiplayerMenuController : MonoBehaviour {
 		SetSelectedCharacter();
 		SetMapThemeResults(votingResult[0]);
 		votingResults[0].text = _api.local.GetStringValue(votingResult[0]);
-		votingResults[1].text = votingResult[1] + " " + votingResultsTranslated[0];
+		votingResults[1].text = playerVotes[1] + " " + votingResultsTranslated[0];
 		int tokenCount = 0;
 		// If several token options share the same id, the last one wins. If none matches, the
 		// count stays 0.

@@ -279,6 +279,7 @@ public class MultiplayerTests
 
         Booted.RunUntil(() => PageShown(mp, MPMenuID.PRESHOW), "the vote's results did not open the preparation");
         Assert.Equal(MapThemeType.House, api.gameManager.versusLevelSettings.mapgenSettings.type);
+        Assert.Equal("10 rooms", ((Text[])SceneObjects.Get(mp, "votingResults"))[1].text);
         Assert.Equal("10 tokens", ((Text[])SceneObjects.Get(mp, "votingResults"))[2].text);
         Assert.Equal(10, api.localPlayer.unlockTokenCount);
 
