@@ -26,12 +26,17 @@ public class AbilityEnabler : MonoBehaviour
     [SerializeField]
     private AudioClip generalCannotUseClip;
 
+    [SerializeField]
     private AudioSource generalAbilitySource;
 
     private void Start()
     {
         _api = Singleton<DollhouseAPI>.Instance;
         _api.abilities = this;
+        if (!generalAbilitySource)
+            generalAbilitySource = GetComponent<AudioSource>();
+        if (!generalAbilitySource)
+            generalAbilitySource = gameObject.AddComponent<AudioSource>();
         sightSwap = GetComponentInChildren<Dollhouse.AbilitySightSwap>(true);
         // Inactive children are included so disabled abilities still get registered. On a
         // duplicate key the first one found is kept and an error is logged.
