@@ -40,6 +40,7 @@ public class CollectibleUIData {
             titleLocal = this.titleLocal,
             type = this.type,
             bodyLocal = this.bodyLocal,
+            replaceLocal = this.replaceLocal,
             icon = this.icon,
             tSplash = this.tSplash,
             splash = this.splash,
