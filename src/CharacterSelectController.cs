@@ -621,11 +621,12 @@ public class CharacterSelectController : MonoBehaviour
 
     //costume
     int lvl = CurrentCosLevel(selectedCharacter);
+    int cos = selectedCharacter == currentCharacterFocus ? currentCostumeFocus : _api.saveWrapper.costumeSelected[selectedCharacter];
     // A costume can be equipped only when the wins against this character reach its cost.
     // Otherwise the choice falls back to costume 0 and the cancel sound plays.
-    if (lvl >= _api.upgradeData.playableCharacters[selectedCharacter].outfits[currentCostumeFocus].cost)
+    if (lvl >= _api.upgradeData.playableCharacters[selectedCharacter].outfits[cos].cost)
     {
-      selectedCostume = currentCostumeFocus;
+      selectedCostume = cos;
 
       PlaySound();
     }
@@ -650,7 +651,7 @@ public class CharacterSelectController : MonoBehaviour
     if (characterSelected == null) { ResetCharacterSelected(); }
     for (int i = 0; i < characterPorts.Length; i++)
     {
-      if (characterSelected[i] == true)
+      if (i < characterSelected.Length && characterSelected[i] == true)
       { characterPorts[i].body.color = unavailablePortColor; }
       else
       {
@@ -689,7 +690,7 @@ public class CharacterSelectController : MonoBehaviour
       {
         for (int j = 0; j < characterModels.Length; j++)
         {
-          if (characterModels[j].name.ToLower() == charactersInfo[newTarget].name.ToLower())
+          if (characterModels[j].name.ToLower() == charactersInfo[currentCharacterFocus].name.ToLower())
           {
             currentSprite = characterModels[j].charSplash;
 
@@ -697,12 +698,12 @@ public class CharacterSelectController : MonoBehaviour
         }
       }
 
-      characterOutfits = charactersInfo[newTarget].outfits;
+      characterOutfits = charactersInfo[currentCharacterFocus].outfits;
       UpdateDisplayCostume();
 
       if (_api != null)
       {
-        SetCharacterInfoWithLocal(newTarget);
+        SetCharacterInfoWithLocal(currentCharacterFocus);
       }
     }
   }
@@ -960,9 +961,10 @@ public class CharacterSelectController : MonoBehaviour
 
       //costume
       int lvl = CurrentCosLevel(selectedCharacter);
-      if (lvl >= _api.upgradeData.playableCharacters[selectedCharacter].outfits[currentCostumeFocus].cost)
+      int cos = selectedCharacter == currentCharacterFocus ? currentCostumeFocus : _api.saveWrapper.costumeSelected[selectedCharacter];
+      if (lvl >= _api.upgradeData.playableCharacters[selectedCharacter].outfits[cos].cost)
       {
-        selectedCostume = currentCostumeFocus;
+        selectedCostume = cos;
       }
       else
       {
