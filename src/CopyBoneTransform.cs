@@ -19,11 +19,12 @@ public class CopyBoneTransform : MonoBehaviour
             return;
         }
 
-        // Enum values include LastBone, which is not a real bone. Its lookup returning null is
-        // skipped by the check below.
+        // Enum values include LastBone, which is not a real bone. It is skipped before any
+        // lookup.
         var enums = Enum.GetValues(typeof(HumanBodyBones));
         foreach (var en in enums)
         {
+            if ((HumanBodyBones)en == HumanBodyBones.LastBone) continue;
             var source = sourcePose.GetBoneTransform((HumanBodyBones)en);
             var target = targetPose.GetBoneTransform((HumanBodyBones)en);
             if (source == null || target == null) continue;
