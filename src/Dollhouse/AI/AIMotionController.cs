@@ -95,6 +95,8 @@ namespace Dollhouse.AI
                 if (waypoints.Count <= curWayIndex || waypoints[curWayIndex] == null) { waypoints.Clear(); }
                 
                 m_animator.SetFloat(_speedV_id, 0, 0.25f, Time.deltaTime);
+
+                if (_api.localPlayerEntity == null) { return; }
                 
                 var relDirection = _api.localPlayerEntity.transform.position - transform.position;
                 
@@ -116,7 +118,7 @@ namespace Dollhouse.AI
 
             // Flattened height is used only for the arrival distance; difference keeps y for
             // steering and speed.
-            target.y = 0;
+            target.y = transform.position.y;
             
             var dist = Vector3.Distance(transform.position, target);
             // Within 3.86 units a waypoint counts as reached. On a loop the path starts over at 0;
