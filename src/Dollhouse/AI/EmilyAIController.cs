@@ -105,6 +105,11 @@ namespace Dollhouse.AI
       }
     }
     Debug.Log("Emily recording count " + recList.Count);
+    if (recList.Count == 0)
+    {
+      gameObject.SetActive(false);
+      return;
+    }
     // The first entry of the distance-sorted list is taken as the nearest target.
     var target = Helpers.SortByDist(gameObject, recList)[0];
 
