@@ -49,6 +49,8 @@ namespace Dollhouse.AI
 				if (FlamePauseCheck())
 				{
 					startTime += Time.deltaTime;
+					yield return new WaitForEndOfFrame();
+					continue;
 				}
 
 				MapNode playerNode = _api.mapgen.GetMapNode(_api.localPlayerEntity.transform.position);
@@ -121,6 +123,8 @@ namespace Dollhouse.AI
 				if (FlamePauseCheck())
 				{
 					startTime += Time.deltaTime;
+					yield return new WaitForEndOfFrame();
+					continue;
 				}
 
 				MapNode playerNode = _api.mapgen.GetMapNode(_api.localPlayerEntity.transform.position);
