@@ -207,7 +207,7 @@ namespace Dollhouse.AI
                             }
                         }
 
-                        if (cachedTargetTranform) target = targetBolt.transform;
+                        target = targetBolt.transform;
                     }
                 }
                 else
@@ -240,10 +240,11 @@ namespace Dollhouse.AI
             {
                 Vector2 targetMotion = Vector2.zero;
 
-                if (chaseTargetAnimator)
+                Animator targetAnimator = chaseTargetAnimator;
+                if (targetAnimator)
                 {
-                    targetMotion.x = m_animator.GetFloat("speedH");
-                    targetMotion.y = m_animator.GetFloat("speedV");
+                    targetMotion.x = targetAnimator.GetFloat("speedH");
+                    targetMotion.y = targetAnimator.GetFloat("speedV");
                 }
 
                 return targetMotion;
@@ -1475,7 +1476,7 @@ namespace Dollhouse.AI
 
         private void DoTargetting()
         {
-            float motionVal = Mathf.Max(chaseTargetMotion.x, chaseTargetMotion.y);
+            float motionVal = Mathf.Max(Mathf.Abs(chaseTargetMotion.x), Mathf.Abs(chaseTargetMotion.y));
             bool canDoSightSwap = !_api.mapgen.isStartingChapter;
 
             #region Attack The Player
@@ -1690,6 +1691,7 @@ namespace Dollhouse.AI
             if (_api.inSafeRoom)
             {
                 WandererAction();
+                return;
             }
 
             Vector3 playerPosition = chaseTargetTransform.position;
