@@ -1351,7 +1351,7 @@ namespace Dollhouse.AI
                     StartCoroutine(SwapTo(focus));
                 }
             }
-            else
+            else if (curIndex < 0 || _api.multiplayer.nextRoundStartTime - BoltNetwork.ServerTime <= _api.multiplayer.roundGracePeriodDuration)
             {
                 StartCoroutine(SwapTo(null));
             }
@@ -2330,6 +2330,7 @@ namespace Dollhouse.AI
                     manPos.Show(.25f);
 
                     curAvailablePoserCount++;
+                    mannequinPoserLastActivationTime = Time.time;
                     return;
                 }
             }
