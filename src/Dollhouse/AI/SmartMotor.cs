@@ -96,6 +96,11 @@ namespace Dollhouse.AI
                         }
                     }
                 }
+                else
+                {
+                    // Nothing blocks the rest of the way, so the target is reachable.
+                    return true;
+                }
             }
             while (pIndDistance - hit.distance > 2);
 
