@@ -29,6 +29,8 @@ namespace Dollhouse
 
 		private bool localIsTracking;
 
+		private IEnumerator effectTrackingIenu;
+
 		private void Start()
 		{
 			_api = DollhouseAPI.Instance;
@@ -153,6 +155,11 @@ namespace Dollhouse
 					playerEntity.transform.position = state.invBottles.decoyEntity.transform.position;
 				}
 				StartCoroutine(TeleportEffect(playerEntity));
+				if (effectTrackingIenu != null)
+				{
+					StopCoroutine(effectTrackingIenu);
+					effectTrackingIenu = null;
+				}
 				// The effect ends right after the teleport, and EffectOff destroys the decoy.
 				EffectOff(playerEntity);
 				return;
@@ -186,7 +193,12 @@ namespace Dollhouse
 				component.ForceIdle();
 				state.invBottles.decoyEntity = boltEntity;
 			}
-			StartCoroutine(EffectTracking(playerEntity));
+			if (effectTrackingIenu != null)
+			{
+				StopCoroutine(effectTrackingIenu);
+			}
+			effectTrackingIenu = EffectTracking(playerEntity);
+			StartCoroutine(effectTrackingIenu);
 		}
 
 		private IEnumerator EffectTracking(BoltEntity playerEntity)
