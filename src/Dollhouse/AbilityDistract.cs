@@ -74,12 +74,12 @@ namespace Dollhouse
             IPlayerState playerState = playerEntity.GetState<IPlayerState>();
             // Runs on every peer and reads decoyEntity after the delay, so the owner's replicated
             // state must be set by then.
-            SmartAIController sManager = playerState.invBottles.decoyEntity.GetComponent<SmartAIController>();
+            SmartAIController sManager = playerState.invBottles.decoyEntity != null ? playerState.invBottles.decoyEntity.GetComponent<SmartAIController>() : null;
 
             var startTime = BoltNetwork.ServerTime;
             // Ends one second before the full duration, leaving time for the hide and the later
             // 1.5 s wait.
-            while (BoltNetwork.ServerTime - startTime < effectDuration - 1 && !sManager.isHidden)
+            while (BoltNetwork.ServerTime - startTime < effectDuration - 1 && (!sManager || !sManager.isHidden))
             {
                 if (_api.enableGlobalPausing && _api.localPlayer.paused)
                 {
