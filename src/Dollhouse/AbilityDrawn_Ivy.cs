@@ -177,7 +177,7 @@ namespace Dollhouse
 				}
 				if (focusedDoodle.ContainsKey(playerEntity))
 				{
-					if (!isShowing)
+					if (!isShowing || _api.localPlayer.aimedTarget != focusedDoodle[playerEntity].transform)
 					{
 						isShowing = true;
 						_api.localPlayer.aimedTarget = focusedDoodle[playerEntity].transform;
