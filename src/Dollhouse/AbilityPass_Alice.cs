@@ -25,8 +25,8 @@ namespace Dollhouse
                 if (door.isDisabled)
                     continue;
 
-                // Distance is measured from the local player, not from playerEntity.
-                if (Vector3.Distance(door.transform.position, _api.localPlayerEntity.transform.position) < range)
+                // Distance is measured from playerEntity.
+                if (Vector3.Distance(door.transform.position, playerEntity.transform.position) < range)
                 {
                     // Unlocks any locked doors and then closes or opens the door
 
