@@ -80,6 +80,7 @@ namespace Dollhouse
                 {
                     foreach (BoltEntity pEntity in allPlayers)
                     {
+                        if (pEntity == null || !pEntity.isAttached) continue;
                         if (playerEntity == pEntity) continue; //you don't target yourself
                         IPlayerState pState = pEntity.GetState<IPlayerState>();
                         PlayerController.PlayerController pController =
