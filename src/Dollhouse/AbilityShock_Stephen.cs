@@ -103,6 +103,8 @@ namespace Dollhouse
             base.Setup();
             closestOutline.Clear();
             if (baseAudioTransform) Destroy(baseAudioTransform.gameObject);
+            baseAudioTransform = null;
+            isTracking = false;
         }
 
         public override void EffectOn(BoltEntity playerEntity)
@@ -128,7 +130,7 @@ namespace Dollhouse
                 }
             }
 
-            // The nearest recording is measured from the local player, not from playerEntity.
+            // The nearest recording is measured from playerEntity.
             List<RecordingController> pickupRecList = _api.pickups.CurRecordingPickups;
             if (pickupRecList.Count > 0) {
 
@@ -138,7 +140,7 @@ namespace Dollhouse
                 foreach (RecordingController recController in pickupRecList)
                 {
                     if (recController == null) continue;
-                    float testDist = Vector3.Distance(_api.localPlayerEntity.transform.position, recController.transform.position);
+                    float testDist = Vector3.Distance(playerEntity.transform.position, recController.transform.position);
                     if (testDist < closestDist)
                     {
                         closestDist = testDist;
