@@ -227,13 +227,12 @@ namespace Dollhouse
                 }
             }
 
-            // Only one swap coroutine is tracked. A new swap stops it and clears this entity's
-            // transition flag before starting over.
+            // Only one swap coroutine is tracked. A new swap stops it and clears the transition
+            // flags before starting over.
             if (swapIenu != null)
             {
                 StopCoroutine(swapIenu);
-                if (inSwapTransition.Contains(playerEntity))
-                    inSwapTransition.Remove(playerEntity);
+                inSwapTransition.Clear();
             }
             // Read after the toggle, so it passes the state being swapped to.
             swapIenu = EyelidSwap(playerEntity, isRunning.Contains(playerEntity));
