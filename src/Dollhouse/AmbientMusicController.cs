@@ -359,9 +359,9 @@ namespace Dollhouse
 
 		private IEnumerator PauseCrossFade(float crossFadeDuration = 0.25f)
 		{
-			// Fades the safe source, then stops the base source and clears its clip. Volume is
+			// Fades the base source, then stops it and clears its clip. Volume is
 			// restored a frame later so the next track plays at full level.
-			yield return AnimateVolume(musicSrcSafe, 0f, crossFadeDuration, null);
+			yield return AnimateVolume(musicSrcBase, 0f, crossFadeDuration, null);
 
 			musicSrcBase.Stop();
 			musicSrcBase.clip = null;
