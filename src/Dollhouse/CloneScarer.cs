@@ -120,8 +120,10 @@ namespace Dollhouse
         {
             if (!_api.gameManager.IsSinglePlayer)
                 return;
-            if (_scareProgression != null)
+            if (_scareProgression != null) {
                 StopCoroutine(_scareProgression);
+                _scareProgression = null;
+            }
             if (emilyInstance)
                 emilyInstance.HideUnit(0.25f);
         }
