@@ -84,6 +84,7 @@ namespace Dollhouse
             maxHeight = _api.mapgen.themeResources.ceilingHeightMax;
             minHeight = _api.mapgen.themeResources.ceilingHeightMin;
             if (delayCleanupIEnu != null) StopCoroutine(delayCleanupIEnu);
+            delayCleanupIEnu = null;
         }
 
         private void OnLevelEnter()
