@@ -128,6 +128,7 @@ namespace Dollhouse {
 			_api.UI.bars.UpdateProgress(0f);
 			_api.UI.bars.HideSkipText(0.25f);
 			_api.subtitles.ToggleMute(false);
+			hasSkipped = true;
 
 			if (OnSkip != null) {
 				OnSkip();
