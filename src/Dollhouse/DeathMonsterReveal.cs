@@ -73,11 +73,11 @@ namespace Dollhouse
             while (Time.time - startTime < camLerpTime)
             {
                 float progress = Mathfx.Sinerp(0f, 1f, (Time.time - startTime) / camLerpTime);
-                // Slerp runs from the head bone toward the camera's own current pose, and that
-                // pose changes every frame, so with progress going from 0 to 1 the camera stays
-                // close to where it is rather than moving onto the head.
-                targetCam.transform.rotation = Quaternion.Slerp(headBoneTransform.rotation, targetCam.transform.rotation, progress);
-                targetCam.transform.position = Vector3.Slerp(headBoneTransform.position, targetCam.transform.position, progress);
+                // Slerp runs from the camera's own current pose toward the head bone, and that
+                // pose changes every frame, so with progress going from 0 to 1 the camera eases
+                // from where it is onto the head.
+                targetCam.transform.rotation = Quaternion.Slerp(targetCam.transform.rotation, headBoneTransform.rotation, progress);
+                targetCam.transform.position = Vector3.Slerp(targetCam.transform.position, headBoneTransform.position, progress);
 
                 // Stepping at end of frame lets these writes land after the Animator has posed the
                 // head bone for that frame.
@@ -174,7 +174,7 @@ namespace Dollhouse
             Transform headBoneTransform = victimAnimator.GetBoneTransform(HumanBodyBones.Head);
             float camLerpStartTime = Time.time;
             float camLerpTime = 0.6f;
-            // The start pose is read once, so the lerp starts from the head as it was when the
+            // The head pose is read once, so the lerp ends at the head as it was when the
             // lerp began.
             Vector3 startPos = headBoneTransform.position;
             Quaternion startRot = headBoneTransform.rotation;
@@ -183,10 +183,10 @@ namespace Dollhouse
             while (Time.time - camLerpStartTime < camLerpTime)
             {
                 float progress = Mathfx.Sinerp(0f, 1f, (Time.time - camLerpStartTime) / camLerpTime);
-                // As in the other overload, the end point is the camera's own pose, which moves
+                // As in the other overload, the start point is the camera's own pose, which moves
                 // every frame.
-                targetCam.transform.rotation = Quaternion.Slerp(startRot, targetCam.transform.rotation, progress);
-                targetCam.transform.position = Vector3.Slerp(startPos, targetCam.transform.position, progress);
+                targetCam.transform.rotation = Quaternion.Slerp(targetCam.transform.rotation, startRot, progress);
+                targetCam.transform.position = Vector3.Slerp(targetCam.transform.position, startPos, progress);
 
                 // Fires once, when normalised time first passes 0.3; with camLerpTime at 0.6 that
                 // is about 0.18 seconds into the lerp.
