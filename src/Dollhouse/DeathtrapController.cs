@@ -139,7 +139,7 @@ namespace Dollhouse
 				// sides push out in opposite directions. The y position is replaced by
 				// ceilingOffset.
 				part.transform.localPosition =
-                    (Vector3.left * part.transform.localPosition.x) +
+                    (Vector3.right * part.transform.localPosition.x) +
                     (Vector3.forward * (part.transform.localPosition.z < 0.0f? -themeConfig.wallOffset : themeConfig.wallOffset)) +
 					(Vector3.up * themeConfig.ceilingOffset);
 			}
