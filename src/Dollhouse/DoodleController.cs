@@ -409,7 +409,7 @@ namespace Dollhouse
 			while (BoltNetwork.ServerTime - startTime < duration) {
 				float progress = (BoltNetwork.ServerTime - startTime) / duration;
 
-				float curveVal = Mathfx.Hermite (startVal, target, progress);
+				float curveVal = Mathfx.Hermite (0f, 1f, progress);
 
 				Color curColor = Color.Lerp (startColor, endColor, curveVal);
 
