@@ -160,6 +160,7 @@ namespace Dollhouse {
 				// on each side; bones missing on either rig stay as null entries and are skipped
 				// below.
 				foreach (HumanBodyBones bone in System.Enum.GetValues(typeof(HumanBodyBones))) {
+					if (bone == HumanBodyBones.LastBone) continue;
 					Transform srcBone = _targetAnimator.GetBoneTransform(bone);
 					Transform dscBone = _animator.GetBoneTransform(bone);
 					if (bone == HumanBodyBones.Head)
@@ -259,6 +260,7 @@ namespace Dollhouse {
 			// While AwakeID is 1 or 2 the hands hold full IK weight. Otherwise the weight eases to
 			// zero, snapping to 0 below 0.01 so it never lingers as a tiny value.
 			if(_animator.GetInteger("AwakeID") == 1 || _animator.GetInteger("AwakeID") == 2) {
+				ikWeight = 1f;
 				_animator.SetIKPositionWeight(AvatarIKGoal.LeftHand, ikWeight);
 				_animator.SetIKPositionWeight(AvatarIKGoal.RightHand, ikWeight);
 			} else {
@@ -281,7 +283,7 @@ namespace Dollhouse {
 					// degrees). The forward offset and rotation weight are then dropped, and the
 					// hand goes straight below the head.
 					float sideFlipper3 = angle > 45f && angle < 135f ? 0f : 1f;
-					sideFlipper2 *= (1f-sideFlipper3);
+					sideFlipper2 *= sideFlipper3;
 					_animator.SetIKPosition(AvatarIKGoal.RightHand, pos + killTarget.transform.forward * sideFlipper * sideFlipper2);
 					_animator.SetIKRotation(AvatarIKGoal.RightHand, transform.rotation);
 					float t0 = Time.time - killStartTime;
@@ -363,6 +365,10 @@ namespace Dollhouse {
 				}
 			}
 			if(duration <= 0f || !gameObject.activeInHierarchy) {
+				if(fadeIEnu != null) {
+					StopCoroutine(fadeIEnu);
+					fadeIEnu = null;
+				}
 				SetCutOutImmediate(1.0f);
 				return;
 			}
