@@ -97,7 +97,13 @@ public class EyelidsController : MonoBehaviour
 		{
 			if (eyelidImg.rectTransform.anchoredPosition != Vector2.zero)
 			{
+				if (animIenum != null)
+				{
+					StopCoroutine(animIenum);
+					animIenum = null;
+				}
 				eyelidImg.rectTransform.anchoredPosition = Vector2.zero;
+				curOpenVal = 0f;
 				curColVal = 1f;
 				eyelidImg.color = Color.black;
 			}
