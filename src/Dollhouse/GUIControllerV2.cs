@@ -176,11 +176,11 @@ using UnityEngine.UI;
 
 			if (_puzzleObjectives != null)
 			{
-				// Only the Image components are destroyed here. The list is then dropped so
+				// The icon GameObjects are destroyed here. The list is then dropped so
 				// UpdatePuzzleObjective stops placing icons.
 				foreach (Image obj in _puzzleObjectives)
 				{
-					Destroy(obj);
+					Destroy(obj.gameObject);
 				}
 				_puzzleObjectives = null;
 			}
