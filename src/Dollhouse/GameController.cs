@@ -1103,10 +1103,13 @@ namespace Dollhouse {
 
                 GameObject[] cutSceneRootObjects = cutscene.GetRootGameObjects();
                 CutsceneController cutsceneController = null;
-                // Every root object is searched, and the result from the last root overwrites the
-                // earlier ones.
+                // Every root object is searched, and a controller found under a later root
+                // replaces an earlier one.
                 foreach(var cutSceneGameObject in cutSceneRootObjects) {
-                    cutsceneController = cutSceneGameObject.GetComponentInChildren<CutsceneController>();
+                    var foundController = cutSceneGameObject.GetComponentInChildren<CutsceneController>();
+                    if(foundController != null) {
+                        cutsceneController = foundController;
+                    }
                 }
                 loadedScenes.Add(cutscene);
 
@@ -1947,7 +1950,7 @@ namespace Dollhouse {
             if(_api.LevelLoadStartEvent != null) {
                 // A new load is announced only when one will follow: a reload, or a win before the
                 // epilogue.
-                if(reloadLevel || (won && _api.progressData.curLevel != 15)) {
+                if(reloadLevel || (won && previousLevel != 15)) {
                     _api.LevelLoadStartEvent();
                 }
             }
