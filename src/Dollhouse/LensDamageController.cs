@@ -41,6 +41,7 @@ namespace Dollhouse
 
         private IEnumerator flashIenu;
         private IEnumerator curShockIenu;
+        private IEnumerator fireShutdownIenu;
 
         private Camera effectCam;
 
@@ -255,13 +256,17 @@ namespace Dollhouse
         {
             if (enabledDamage)
             {
+                if (fireShutdownIenu != null) StopCoroutine(fireShutdownIenu);
+                fireShutdownIenu = null;
                 fireParticles.gameObject.SetActive(true);
                 fireParticles.Play();
             }
             else
             {
                 fireParticles.Stop();
-                StartCoroutine(delayedParticleShutdown());
+                if (fireShutdownIenu != null) StopCoroutine(fireShutdownIenu);
+                fireShutdownIenu = delayedParticleShutdown();
+                StartCoroutine(fireShutdownIenu);
 
                 // force remaining particles to be suddenly destroyed
                 if (fastStop)
