@@ -603,10 +603,10 @@ namespace Dollhouse
             // "[NULL]" placeholder.
             if (_api.progressData.curLevel > 0) //If we are not on the first level of the game, grab the title of the level so that we can show the "title" + " complete."
             {
-                chapterStartCompleteText = _api.local.GetStringValue(_api.levelSettings[(int)_api.progressData.curLevel].loadingNameID[(int)_api.progressData.curStoryType], string.Empty);
+                chapterStartCompleteText = _api.local.GetStringValue(_api.levelSettings[(int)_api.progressData.curLevel - 1].loadingNameID[(int)_api.progressData.curStoryType], string.Empty);
                 if (chapterStartCompleteText == null || chapterStartCompleteText.Length == 0)
                 {
-                    chapterStartCompleteText = _api.levelSettings[(int)_api.progressData.curLevel].loadingNameID[(int)_api.progressData.curStoryType];
+                    chapterStartCompleteText = _api.levelSettings[(int)_api.progressData.curLevel - 1].loadingNameID[(int)_api.progressData.curStoryType];
                 }
             }
 
@@ -1459,10 +1459,13 @@ namespace Dollhouse
                 loadingCircleImage.fillAmount = newFill;
             }
 
-            //Then cleanup and quit out.
-            CleanupLoadingCircle();
+            //Then cleanup and quit out once the circle is full.
+            if (newFill >= 1f)
+            {
+                CleanupLoadingCircle();
 
-            loadingScreenComplete = true;
+                loadingScreenComplete = true;
+            }
             loadingCircleAnimIEnu = null;
         }
         #endregion
