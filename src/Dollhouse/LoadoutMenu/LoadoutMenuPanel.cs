@@ -103,6 +103,8 @@ namespace Dollhouse.LoadoutMenu
 				Debug.LogError (string.Format ("{0} panel tried to accommadate more items than slots.", this.type.ToString () ));
 			}
 
+			this.curUnlockBtnIndex = Mathf.Min(unlockedSlotCount, _slots.Count);
+
 			for (int i = 0; i < slots.Count; i++)
 			{
                 _slots[i].Setup(messenger);
