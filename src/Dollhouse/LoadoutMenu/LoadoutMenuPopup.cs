@@ -60,6 +60,7 @@ namespace Dollhouse.LoadoutMenu {
         [SerializeField] private Button cancelButton;
 
         private IEnumerator transitionCo;
+        private IEnumerator parentCo;
 
         [System.Serializable]
         private class UpgradeTypeData {
@@ -118,6 +119,14 @@ namespace Dollhouse.LoadoutMenu {
         public void Popup(LoadoutUpgradeItem item) {
             if(transitionCo != null) {
                 StopCoroutine(transitionCo);
+            }
+
+            if(parentCo != null) {
+                StopCoroutine(parentCo);
+                parentCo = null;
+                if(itemRect != null) {
+                    itemRect.SetParent(originParent);
+                }
             }
 
             messenger.audioSource.PlayOneShot(messenger.popupClip);
@@ -359,7 +368,8 @@ namespace Dollhouse.LoadoutMenu {
             messenger.audioSource.PlayOneShot(messenger.popdownClip);
 
             if(setParent) {
-                StartCoroutine(WaitToSetParent());
+                parentCo = WaitToSetParent();
+                StartCoroutine(parentCo);
             }
 
             itemRect.GetComponent<Button>().interactable = true;
@@ -373,6 +383,7 @@ namespace Dollhouse.LoadoutMenu {
             // Waits 0.25s so the item reparents after the close animation has mostly run. The wait
             // is shorter than the 0.3s hide.
             yield return new WaitForSeconds(0.25f);
+            parentCo = null;
 
             if(itemRect == null) {
                 yield break;
