@@ -195,6 +195,8 @@ namespace Dollhouse.LoadoutMenu {
                 }
             }
 
+            ResetPosition();
+
             RectTransform rect = GetComponent<RectTransform>();
             Vector2 focusParentPositions = Vector2.zero;
 
