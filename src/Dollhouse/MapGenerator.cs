@@ -3600,11 +3600,11 @@ namespace Dollhouse
                 }
 
                 // Remove edges that are not part of the minimum spanning tree
-                while (delunacyEdges.Count / maxEdgeCount > mapSettings.pruneRate)
+                while (delunacyEdges.Count / maxEdgeCount > mapSettings.pruneRate && delunacyEdges.Count > spanningTree.Count)
                 {
-                    // The upper bound of Range(int, int) is exclusive, so the last edge in the
-                    // list is never chosen for removal.
-                    int checkIndex = UnityEngine.Random.Range(0, delunacyEdges.Count - 1);
+                    // The upper bound of Range(int, int) is exclusive, so every edge in the
+                    // list can be chosen for removal.
+                    int checkIndex = UnityEngine.Random.Range(0, delunacyEdges.Count);
                     LineSegment checkEdge = delunacyEdges[checkIndex];
                     // An edge is removed only if it is not in the minimum spanning tree, in either
                     // point order. The tree edges always remain, so every room stays reachable.
