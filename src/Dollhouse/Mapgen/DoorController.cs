@@ -1225,9 +1225,8 @@ namespace Dollhouse.Mapgen
                     state.angle = lastOpenAngle;
                 }
 
-                // Uses ServerTime against playedSoundTime, which is set from Time.time elsewhere,
-                // so the two clocks are mixed in this check.
-                if (isClosed && state.angle < 10 && (BoltNetwork.ServerTime - playedSoundTime) > 2)
+                // Uses Time.time against playedSoundTime, the same clock as the hinge sounds.
+                if (isClosed && state.angle < 10 && (Time.time - playedSoundTime) > 2)
                 {
                     // slam closed SFX happens here cause its the last closing sound now
                     List<AudioClip> clips = doorSoundClips.closeSlam;
@@ -1235,6 +1234,7 @@ namespace Dollhouse.Mapgen
                     {
                         doorHingeSrc.PlayOneShot(clips[UnityEngine.Random.Range(0, clips.Count)], 1);
                     }
+                    playedSoundTime = Time.time;
                 }
                 // Steps in physics time because the rigidbody is non-kinematic during the swing.
                 yield return new WaitForFixedUpdate();
