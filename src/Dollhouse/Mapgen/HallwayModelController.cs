@@ -566,7 +566,7 @@ namespace Dollhouse.Mapgen
                         }
                         else
                         {
-                            objToSpawn = settings.smallFurnitures.gameObject;
+                            objToSpawn = settings.smallFurnitures != null ? settings.smallFurnitures.gameObject : null;
                         }
                     }
 
