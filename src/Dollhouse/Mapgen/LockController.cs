@@ -37,7 +37,7 @@ namespace Dollhouse.Mapgen
         }
         public void Lock() {
             if (doorMesh == null) {
-                Start();
+                return;
             }
             doorMesh.doorOutline.gameObject.layer = LayerMask.NameToLayer("DoorLocked");
         }
