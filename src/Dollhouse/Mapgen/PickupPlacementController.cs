@@ -518,9 +518,9 @@ namespace Dollhouse.Mapgen {
             if (curTapePickupCount < 6) {
                 var vanquished = _api.progressData.vanquishedCharacters;
                 // The index counts back from the second-to-last vanquished character. For example,
-                // 5 vanquished and id 1 gives 5 - 2 - 1 = 2; with the default id -1 and 4
-                // vanquished it gives 3. Negative results clamp to 0.
-                int frozenWidowProgress = (vanquished.Count - 2) - id;
+                // 5 vanquished and id 1 gives 5 - 2 - 1 = 2; with the default id -1 the counter
+                // is used, so 4 vanquished and counter 1 gives 1. Negative results clamp to 0.
+                int frozenWidowProgress = (vanquished.Count - 2) - curTapePickupCount;
                 if (frozenWidowProgress < 0)
                     frozenWidowProgress = 0;
 
