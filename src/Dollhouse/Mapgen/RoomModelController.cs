@@ -196,7 +196,8 @@ namespace Dollhouse.Mapgen
 
 			// At 90 or 270 degrees the room is turned sideways, so the probe box's x and z are
 			// swapped to match, e.g. 8x12 becomes 12x8.
-			if (transform.localEulerAngles.y == 90 || transform.localEulerAngles.y == 270)
+			int yaw = Mathf.RoundToInt(transform.localEulerAngles.y);
+			if (yaw == 90 || yaw == 270)
 			{
 				Vector3 size = target.size;
 
