@@ -358,9 +358,9 @@ namespace Dollhouse.Mapgen
                 do
                 {
                     rnum = UnityEngine.Random.Range(0, pickedClueEntries.Count);
-                } while (spawningClueEntries.Contains(rnum));
+                } while (spawningClueEntries.Contains(pickedClueEntries[rnum]));
 
-                spawningClueEntries.Add(rnum);
+                spawningClueEntries.Add(pickedClueEntries[rnum]);
             }
 
             // Clues are spawned only on the server.
@@ -379,9 +379,9 @@ namespace Dollhouse.Mapgen
                             noMoreRooms = true;
                         }
 
-                        // An empty hall list ends the search for this clue before any room spot is
-                        // tried.
-                        if (clueNodesHall.Count == 0)
+                        // An empty hall list ends the search for this clue unless it can still go
+                        // to a room spot.
+                        if (clueNodesHall.Count == 0 && (noMoreRooms || i >= clueSettings.InRoomCount))
                         {
                             Debug.LogWarning("No More Locations to pick from!");
                             validLocationFound = true;
