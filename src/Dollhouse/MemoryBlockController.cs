@@ -345,12 +345,14 @@ namespace Dollhouse
                             return false;
                         }
                     }
+                    if (!t.connected.Any(n => n.type != PathType.Door && !n.to.isBigHall)) return false;
                     // A node is rejected only when the player is both within 102.4 units and
                     // looking at it. It is also rejected when any archway is within 18 units.
                     return (!lookingAtIt && inWayOfItem) || !inWayOfItem;
                 }).ToList();
 
                 yield return new WaitForSeconds(.25f);
+                goodSpots.RemoveAll(n => !unusedWallPlacements.Contains(n));
             }
 
             // Place wall in new location
