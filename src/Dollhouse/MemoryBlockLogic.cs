@@ -546,7 +546,7 @@ namespace Dollhouse
 			MaterialPropertyBlock _propBlock = new MaterialPropertyBlock();
 			while( duration > 0f && Time.time - startTime < duration ) {
 				// animate
-				curVisibleVal = Mathf.Pow( Mathf.Lerp( startVal, target, (Time.time - startTime) / duration ), 2f );
+				curVisibleVal = Mathf.Lerp( startVal, target, (Time.time - startTime) / duration );
 				foreach( Renderer wallRenderer in wallRenderers ) {
 					wallRenderer.GetPropertyBlock( _propBlock );
 					_propBlock.SetFloat( "_Cutoff", curVisibleVal );
@@ -558,6 +558,7 @@ namespace Dollhouse
 			}
 
 			// done
+			curVisibleVal = target;
 			foreach( Renderer wallRenderer in wallRenderers ) {
 				wallRenderer.GetPropertyBlock( _propBlock );
 				_propBlock.SetFloat( "_Cutoff", curVisibleVal );
