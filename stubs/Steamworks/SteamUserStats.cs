@@ -99,6 +99,13 @@ namespace Steamworks
             return pchName != null && s_StatsReceived && s_IntStats.TryGetValue(pchName, out pData);
         }
 
+        // Only the local user's stats exist.
+        public static bool GetUserStat(CSteamID steamIDUser, string pchName, out int pData)
+        {
+            pData = 0;
+            return SteamLocalClient.IsUser(steamIDUser) && GetStat(pchName, out pData);
+        }
+
         public static bool GetStat(string pchName, out float pData)
         {
             pData = 0f;

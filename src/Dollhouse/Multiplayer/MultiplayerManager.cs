@@ -192,7 +192,7 @@ namespace Dollhouse.Multiplayer {
                         return picked;
                     }
 
-                    while (picked.Count < 3) {
+                    while (picked.Count < Mathf.Min(3, thingies.Count)) {
                         int ranVal = Random.Range(0, thingies.Count);
                         BaseVoteOption selected = thingies[ranVal];
                         if (!picked.Contains(selected)) {
@@ -994,6 +994,7 @@ namespace Dollhouse.Multiplayer {
                         if (quickMatchConnectIEnu != null) {
                             if (SteamMatchmaking.GetNumLobbyMembers(lobbyID) < 5) {// if quickmatching is on - join first not full one
                                 var joinGame = SteamMatchmaking.JoinLobby(lobbyID);
+                                connectedToLobby = true;
                             }
                         } else {// else - request the info for the name
                             lobbyName = SteamMatchmaking.GetLobbyData(lobbyID, "name");
@@ -1040,7 +1041,7 @@ namespace Dollhouse.Multiplayer {
                         isHost = false;
                         targetBoltServerID = hostinfo;
 
-                        if (_api.gameManager.t_debug.isTesting || _api.gameManager.isDemoMode) {
+                        if (!_api.gameManager.t_debug.isTesting || _api.gameManager.isDemoMode) {
                             _api.progressData = _api.gameManager.NewProgress;
                         }
                         BoltLauncher.SetUdpPlatform(new PhotonPlatform());
@@ -1067,6 +1068,9 @@ namespace Dollhouse.Multiplayer {
                 voteStarting = false;
             } else {
                 Debug.Log("Failed to join lobby.");
+                connectedToLobby = false;
+                current_lobbyCSteamID = new CSteamID();
+                current_lobbyID = 0;
             }
         }
 
@@ -1267,7 +1271,7 @@ namespace Dollhouse.Multiplayer {
                         if (currentLobbyMembers[i] == results.m_steamIDUser && i < partyInfo.Count) {
                             int expPoints = -1;
 
-                            if (SteamUserStats.GetStat("mpExp", out expPoints)) {
+                            if (SteamUserStats.GetUserStat(results.m_steamIDUser, "mpExp", out expPoints)) {
                                 partyInfo[i].exp = expPoints;
                             }
                             break;
