@@ -583,7 +583,7 @@ namespace Dollhouse.Multiplayer
                     spawnCount = Mathf.Clamp(spawnCount, 0, 13);//Clamp to the highest correlating count (7 players at that time) so no more are spawned
                     if ((_api.pickups.CurRecordingPickups.Count < _api.multiplayer.maxRecsSpawned) && (_api.pickups.CurRecordingPickups.Count + spawnCount > _api.multiplayer.maxRecsSpawned))
                     {
-                        spawnCount = Mathf.Max(0, _api.pickups.CurRecordingPickups.Count + spawnCount - _api.multiplayer.maxRecsSpawned);
+                        spawnCount = Mathf.Max(0, _api.multiplayer.maxRecsSpawned - _api.pickups.CurRecordingPickups.Count);
                     }
                     else if (_api.pickups.CurRecordingPickups.Count >= _api.multiplayer.maxRecsSpawned)
                     {
@@ -909,7 +909,7 @@ namespace Dollhouse.Multiplayer
             victimState.invLens.CurrAmount = 0;
             victimState.invKeys.CurrAmount = 0;
             
-            if(Helpers.LoadedAugment(_api.localPlayerEntity, PlayerUpgradeType.WardrobeAugment, (int)WardrobeAugments.ScavengerHunt))
+            if(Helpers.LoadedAugment(victimEntity, PlayerUpgradeType.WardrobeAugment, (int)WardrobeAugments.ScavengerHunt))
             {
                 victimState.invChalks.CurrAmount++;
                 victimState.invBottles.CurrAmount++;
@@ -960,7 +960,7 @@ namespace Dollhouse.Multiplayer
                 }
                 if ((_api.pickups.CurRecordingPickups.Count < _api.multiplayer.maxRecsSpawned) && (_api.pickups.CurRecordingPickups.Count + victimPoint > _api.multiplayer.maxRecsSpawned))
                 {
-                    victimPoint = Mathf.Max(0, _api.pickups.CurRecordingPickups.Count + victimPoint - _api.multiplayer.maxRecsSpawned);
+                    victimPoint = Mathf.Max(0, _api.multiplayer.maxRecsSpawned - _api.pickups.CurRecordingPickups.Count);
                 }
                 else if (_api.pickups.CurRecordingPickups.Count >= _api.multiplayer.maxRecsSpawned)
                 {
@@ -1025,7 +1025,7 @@ namespace Dollhouse.Multiplayer
 
             if (inKillMode.Contains(evnt.killed))
             {
-                if (isKilling[evnt.killed] == evnt.killer)
+                if (isKilling.ContainsKey(evnt.killed) && isKilling[evnt.killed] == evnt.killer)
                 {
                     isUnrehearsedDeath.Add(evnt.killed);
                 }
