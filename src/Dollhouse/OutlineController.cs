@@ -111,6 +111,7 @@ namespace Dollhouse
 			if (animIenu != null)
 				StopCoroutine(animIenu);
 
+			revealing = false;
 			animIenu = AnimateOutline(endColor, 0.2f);
 			StartCoroutine(animIenu);
 		}
@@ -118,8 +119,8 @@ namespace Dollhouse
 		IEnumerator AnimateOutline(Color endColor, float duration = 0.5f)
 		{
 			Color startColor = material.GetColor("_RimColor");
-			// Progress follows only the red channel, so a maxOutlineColor with zero red counts as
-			// "off".
+			// Only the red channel turns the renderer on and off, so a maxOutlineColor with zero
+			// red counts as "off".
 			float startVal = startColor.r;
 			float target = endColor.r;
 
@@ -132,7 +133,7 @@ namespace Dollhouse
 			{
 				float progress = (BoltNetwork.ServerTime - startTime) / duration;
 				// y = f(z0,z1,x) = SmoothInterpolate(z0,z1,x)
-				float curveVal = Mathfx.Hermite(startVal, target, progress);
+				float curveVal = Mathfx.Hermite(0f, 1f, progress);
 
 				Color curColor = Color.Lerp(startColor, endColor, curveVal);
 
