@@ -24,8 +24,17 @@ namespace Dollhouse
         private void Start()
         {
             _api = Singleton<DollhouseAPI>.Instance;
-            spawnTime = BoltNetwork.Time;
+            spawnTime = Time.time;
             rigs = GetComponentsInChildren<Rigidbody>(true);
+        }
+
+        private bool HasNewPlayer()
+        {
+            foreach (BoltEntity p in _api.multiplayer.allPlayerEntities)
+            {
+                if (!pEntities.Contains(p)) return true;
+            }
+            return false;
         }
 
         private void Update()
@@ -33,9 +42,9 @@ namespace Dollhouse
             BoltEntity entity = base.entity;
             if (!entity.isAttached) return;
 
-            // The player list is taken once, at load; players who join later are neither ignored
-            // in collisions nor checked for distance.
-            if (pEntities == null && _api.levelLoaded)
+            // The player list is taken at load and retaken whenever a new player appears, so later
+            // joiners are also ignored in collisions and checked for distance.
+            if (_api.levelLoaded && (pEntities == null || HasNewPlayer()))
             {
                 pEntities = new List<BoltEntity>(_api.multiplayer.allPlayerEntities);
                 //Ignore player collisions
