@@ -72,12 +72,11 @@ namespace Dollhouse.PlayerController {
 
         private void Start()
         {
-            // Can be null in a scene without the API; the null check two lines down dereferences
-            // it anyway.
+            // Can be null in a scene without the API, so it is checked before use.
             _api = Singleton<DollhouseAPI>.Instance;
 
             // use api player actions if available, otherwise use default bindings
-            if (Singleton<DollhouseAPI>.Instance.playerActions != null) {
+            if (_api != null && _api.playerActions != null) {
                 playerActions = _api.playerActions;
             }
             else {
@@ -217,6 +216,9 @@ namespace Dollhouse.PlayerController {
 
         void  FixedUpdate()
         {
+            if (!mainCam)
+                return;
+
             // position the camera using the offset from our selected height
             mainCam.transform.position =  _camBone.position + (_camBone.rotation * offset);
 
@@ -227,7 +229,8 @@ namespace Dollhouse.PlayerController {
                 if (startTime < 0 && !_api.UI.eyelidsController.eyeClosed)
                     startTime = Time.time;
 
-                FixedDistanceMove();
+                if (startTime >= 0)
+                    FixedDistanceMove();
             }
             else
             {
