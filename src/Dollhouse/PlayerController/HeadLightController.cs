@@ -137,12 +137,13 @@ namespace Dollhouse.PlayerController
 
         public void ToggleLight(bool lightState, float duration = 0.15F)
         {
-            // A toggle cancels any running fade or flicker; a cancelled flicker can leave
-            // flickerModifier below 1 until another flicker ends.
+            // A toggle cancels any running fade or flicker; a cancelled flicker's
+            // flickerModifier is reset to 1.
             if (lightIEnu != null)
             {
                 StopCoroutine(lightIEnu);
                 lightIEnu = null;
+                flickerModifier = 1;
             }
 
             float newLightValue = lightState ? 1.0F : 0.0F;
