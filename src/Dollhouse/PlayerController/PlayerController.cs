@@ -737,7 +737,10 @@ namespace Dollhouse.PlayerController
                                                            );
                         }
 
-                        _api.swarmManager.PlayMannequinTriggeredSfx();
+                        if (stateActivated)
+                        {
+                            _api.swarmManager.PlayMannequinTriggeredSfx();
+                        }
                     }
                     else
                     {
@@ -839,6 +842,11 @@ namespace Dollhouse.PlayerController
                 {
                     _imCon.SetMannequinAnimTarget(Mathf.Lerp(minStruckGlitchAmount, maxStruckGlitchAmount, curShatterVal));
                 }
+            }
+
+            if (curShatterVal <= 0f)
+            {
+                isUsingHealthPack = false;
             }
 
             // Clamping happens after the end check, because that check needs the unclamped
@@ -1812,9 +1820,9 @@ namespace Dollhouse.PlayerController
             // Alice frame
             if (Helpers.LoadedAugment(state, PlayerUpgradeType.CharactersUpgrade, 2))
             {
-                // A zero means Alice's frame has not been used yet. The cooldown compares
-                // Time.time against a time stored from the server clock.
-                if (aliceFrameLastInvisibleTime == 0 || Time.time - aliceFrameLastInvisibleTime > _api.augments.characters.alice_frame_cooldown)
+                // A zero means Alice's frame has not been used yet. The cooldown is measured
+                // on the server clock.
+                if (aliceFrameLastInvisibleTime == 0 || BoltNetwork.ServerTime - aliceFrameLastInvisibleTime > _api.augments.characters.alice_frame_cooldown)
                 {
                     aliceFrameLastInvisibleTime = BoltNetwork.ServerTime;
                     ApplyInvisibility(_api.augments.characters.alice_frame_invisibleDuration);
