@@ -487,28 +487,28 @@ namespace Dollhouse.PlayerController
 					finalUseCost -= state.invBottles.CurrAmount;
 					state.invBottles.CurrAmount = 0;
 				}
-				else state.invBottles.CurrAmount -= finalUseCost;
+				else { state.invBottles.CurrAmount -= finalUseCost; finalUseCost = 0; }
 
 				if (finalUseCost > state.invLens.CurrAmount)
 				{
 					finalUseCost -= state.invLens.CurrAmount;
 					state.invLens.CurrAmount = 0;
 				}
-				else state.invLens.CurrAmount -= finalUseCost;
+				else { state.invLens.CurrAmount -= finalUseCost; finalUseCost = 0; }
 
 				if (finalUseCost > state.invChalks.CurrAmount)
 				{
 					finalUseCost -= state.invChalks.CurrAmount;
 					state.invChalks.CurrAmount = 0;
 				}
-				else state.invChalks.CurrAmount -= finalUseCost;
+				else { state.invChalks.CurrAmount -= finalUseCost; finalUseCost = 0; }
 
 				if (finalUseCost > state.invKeys.CurrAmount)
 				{
 					finalUseCost -= state.invKeys.CurrAmount;
 					state.invKeys.CurrAmount = 0;
 				}
-				else state.invKeys.CurrAmount -= finalUseCost;
+				else { state.invKeys.CurrAmount -= finalUseCost; finalUseCost = 0; }
 
 				if (finalUseCost > state.invLens.numHealthpacks)
 				{
