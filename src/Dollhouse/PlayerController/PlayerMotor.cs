@@ -205,7 +205,7 @@ namespace Dollhouse.PlayerController
 
         public void ApplyRecoverSpeedUp()
         {
-            this.characterAugmentRecoverApplyTime = BoltNetwork.Time;
+            this.characterAugmentRecoverApplyTime = BoltNetwork.ServerTime;
         }
 
         public void ApplyStandbySpeedUp(float duration)
@@ -327,7 +327,7 @@ namespace Dollhouse.PlayerController
 
                 if (!didRun)
                 {
-                    if (Time.time - this.lastRunTime < 0.5f && !isTooTired)
+                    if (BoltNetwork.ServerTime - this.lastRunTime < 0.5f && !isTooTired)
                     {
                         this._state.tiredness += tirednessIncrement;
                     }
