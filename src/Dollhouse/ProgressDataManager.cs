@@ -480,6 +480,11 @@ namespace Dollhouse
 
         public void AddFlag(CompletedLevelSectionsType type)
         {
+            if (completedLevelEvents == null)
+            {
+                completedLevelEvents = new System.Collections.Generic.List<CompletedLevelSectionsType>();
+            }
+
             if (completedLevelEvents.Contains(type))
             {
                 return;
