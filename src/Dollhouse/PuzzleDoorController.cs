@@ -50,8 +50,10 @@ namespace Dollhouse {
                 }
             }
 
-            originalPosition = animatedTransform.position;
-            originalRotation = animatedTransform.rotation;
+            if (animatedTransform) {
+                originalPosition = animatedTransform.position;
+                originalRotation = animatedTransform.rotation;
+            }
         }
 
         /// <summary>
@@ -62,12 +64,16 @@ namespace Dollhouse {
             // Waiting a frame lets any same-frame changes settle before the tween starts.
             yield return new WaitForEndOfFrame();
 
-            animatedTransform.gameObject.SetActive(true);
+            if (animatedTransform) {
+                animatedTransform.gameObject.SetActive(true);
+            }
             if (source && _api.mapgen.themeResources.puzzleDoorUnlockClip) {
                 source.PlayOneShot(_api.mapgen.themeResources.puzzleDoorUnlockClip);
             }
-            iTween.MoveTo(animatedTransform.gameObject, iTween.Hash("position", RecTargetTransform, "time", 1f, "easetype", iTween.EaseType.easeInOutCubic));
-            iTween.RotateTo(animatedTransform.gameObject, iTween.Hash("rotation", RecTargetTransform, "time", 1f, "easetype", iTween.EaseType.easeInOutCubic));
+            if (animatedTransform) {
+                iTween.MoveTo(animatedTransform.gameObject, iTween.Hash("position", RecTargetTransform, "time", 1f, "easetype", iTween.EaseType.easeInOutCubic));
+                iTween.RotateTo(animatedTransform.gameObject, iTween.Hash("rotation", RecTargetTransform, "time", 1f, "easetype", iTween.EaseType.easeInOutCubic));
+            }
 
             HideAllTexture();
 
@@ -122,6 +128,11 @@ namespace Dollhouse {
         /// </summary>
         private IEnumerator UpdateRequirementAnimations(int requiredCount) {
             yield return new WaitForEndOfFrame();
+
+            if (!animatedTransform) {
+                textTarget.text = requiredCount.ToString();
+                yield break;
+            }
 
             // Resets to the stored pose first so a repeated update always animates from the same
             // start.
