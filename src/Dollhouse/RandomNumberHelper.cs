@@ -34,12 +34,13 @@ namespace Dollhouse
             while ( result == 1313 )
             {
                 result = UnityEngine.Random.Range(min, max);
-                // Waiting between rolls delays the text by a frame, which can overwrite an earlier
-                // SetAsThirteen.
+                // Waiting between rolls delays the text by a frame, so the roll is only shown if
+                // SetAsThirteen has not run in the meantime.
                 yield return new WaitForEndOfFrame();
             }
 
-            numberMesh.text = result.ToString();
+            if ( !_isThirteen )
+                numberMesh.text = result.ToString();
         }
 
         public void SetAsThirteen()
