@@ -207,6 +207,10 @@ namespace Dollhouse {
                 }
             }
 
+            if ((!iconRenderer || this.type != RecordingProcessedState.Cleanse) && state.count >= maxUsableCount) {
+                DisableInteractivity();
+            }
+
             // Networked state is written only by the owner.
             if (entity.isOwner) {
                 state.id = (int)StationState.Idle;
@@ -376,7 +380,7 @@ namespace Dollhouse {
                 }
 
                 // With maxUsableCount 5, the fifth retrieval raises count to 5. Cooldown is then
-                // skipped, and Reset disables a cleanse station.
+                // skipped, and Reset disables the station.
                 state.count++;
 
                 if (state.count < maxUsableCount) {
