@@ -181,8 +181,8 @@ namespace Dollhouse
 
                 // Each pass tightens the spacing by 2 until there are more candidates than the
                 // stations wanted plus 3, e.g. 16, 14, 12 and so on. If that count is never
-                // reached, this loop does not end.
-                while(potentialSpawnPoints.Count <= _api.mapgen.Settings.recordingsControl.totalStationsSpawned + 3)
+                // reached, this loop stops after the pass with a spacing of 2.
+                while(potentialSpawnPoints.Count <= _api.mapgen.Settings.recordingsControl.totalStationsSpawned + 3 && maxGap > 0)
                 {
                     potentialSpawnPoints = _api.mapgen.EvenlySpacedMapNodes(
                         startingHall,
