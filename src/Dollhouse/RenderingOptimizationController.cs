@@ -495,6 +495,8 @@ namespace Dollhouse
         private void DisableNodes(HashSet<MapNodeModelController> cons, bool cullNear = false) {
             if (debugDisable)
                 return;
+            if (cullNear && cullMode == CullMode.GameObject)
+                return;
             if(cullMode == CullMode.GameObject)
             {
                 foreach (var mapNodeContainer in cons)
