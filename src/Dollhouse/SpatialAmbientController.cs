@@ -200,8 +200,13 @@ namespace Dollhouse
 
 				MapNode curNode = _api.mapgen.GetMapNode(curPos);
 
-				// GetMapNode is not null-checked here, unlike RoomBase, so the perspective must
-				// always be on a map node.
+				// A frame with no map node under the perspective is skipped, as in RoomBase.
+				if (curNode == null)
+				{
+					yield return new WaitForEndOfFrame();
+					continue;
+				}
+
 				if (curNode.type == NodeType.Hall)
 				{
 					source.volume = Mathf.Lerp(source.volume, 1f, Time.deltaTime);
@@ -300,6 +305,12 @@ namespace Dollhouse
 
 				MapNode hallNode = curNode;
 
+				if (curNode == null)
+				{
+					yield return new WaitForEndOfFrame();
+					continue;
+				}
+
 				if (curNode.type == NodeType.Room)
 				{
 					// In a room the zone moves to that room's hall space so the hall reverb stays
@@ -356,6 +367,12 @@ namespace Dollhouse
 				Vector3 curPos = _api.optimizer.PerspectivePosition;
 
 				MapNode curNode = _api.mapgen.GetMapNode(curPos);
+
+				if (curNode == null)
+				{
+					yield return new WaitForEndOfFrame();
+					continue;
+				}
 
 				if (Time.time - lastPlayed > nextPlayWaitDuration)
 				{
@@ -431,8 +448,13 @@ namespace Dollhouse
 							}
 						}
 
-						// The list is not checked for empty here, unlike the hall branch;
-						// Random.Range(0, 0) returns 0 and indexing throws.
+						// An empty list is skipped, as in the hall branch.
+						if (availablePositions.Count == 0)
+						{
+							yield return new WaitForEndOfFrame();
+							continue;
+						}
+
 						MapNode pickedPosition = availablePositions[Random.Range(0, availablePositions.Count)];
 
 						transform.position = _api.mapgen.MapSpaceToWorldSpace(pickedPosition) + Vector3.up * 30;
@@ -506,6 +528,11 @@ namespace Dollhouse
 				{
 					Vector3 curPos = _api.optimizer.PerspectivePosition;
 					MapNode curNode = _api.mapgen.GetMapNode(curPos);
+					if (curNode == null)
+					{
+						yield return new WaitForEndOfFrame();
+						continue;
+					}
 					Vector3 curNodePos = _api.mapgen.MapSpaceToWorldSpace(curNode);
 
 					// Assumes the current node has at least one connection; the sound moves toward
