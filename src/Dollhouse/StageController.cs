@@ -286,9 +286,10 @@ namespace Dollhouse {
                 return;
             }
 
-            // When the cooldown runs out in single player, only a new cooldown is rolled and
-            // restarted here. No scare is triggered from this block.
+            // When the cooldown runs out in single player, an ambient scare is started and a new
+            // cooldown is rolled and restarted here.
             if (_api.gameManager.IsSinglePlayer && !_api.mapgen.isFinalLevel && !_api.mapgen.isTutorial && Time.time - coolDownStartTime > _coolDownTime && !_api.gameManager.IsDead && !_api.swarmManager.IsInPlayerKilling && !_api.swarmManager.inChaseSequence) {
+                Scare ();
                 _coolDownTime = newCoolDownTime;
                 coolDownStartTime = Time.time;
             }
