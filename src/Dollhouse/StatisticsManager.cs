@@ -135,7 +135,15 @@ namespace Dollhouse
                         bool hasAchieved;
                         if (SteamUserStats.GetAchievement(achievement.ToString(), out hasAchieved))
                         {
-                            statsContainer.SetBool(achievement, hasAchieved);
+                            if (hasAchieved || !statsContainer.GetBool(achievement))
+                            {
+                                statsContainer.SetBool(achievement, hasAchieved);
+                            }
+                            else
+                            {
+                                SteamUserStats.SetAchievement(achievement.ToString());
+                                m_bStoreStats = true;
+                            }
                         }
                         else
                         {
