@@ -22,7 +22,7 @@ namespace Dollhouse {
             }
 	    }
 
-        public int AchievedCount { get { return achieved.Count; } }
+        public int AchievedCount { get { return System.Linq.Enumerable.Count(achieved.Values, v => v); } }
 
         public int GetInt(StatisticType stat) {
             if(!statsInt.ContainsKey(stat)) {
