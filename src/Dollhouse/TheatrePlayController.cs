@@ -269,8 +269,9 @@ namespace Dollhouse
             
             int[] deathCount = new int[7];
 
-            // Skips the begin clip and the last two entries. Index i is used directly in
-            // killableTypes, which is offset by one from the playlist when a begin clip exists.
+            // Skips the begin clip and the last two entries. Index i is shifted back by the begin
+            // slot to read killableTypes, which has no entry for the begin clip.
+            int beginning = (beginClip != null && beginClip.Length > 0) ? 1 : 0;
             for(int i = 1 ; i < selectedPlayingList.Length - 2; i++)
             {
                 if(selectedPlayingList[i] == null || selectedPlayingList[i].name == string.Empty) 
@@ -279,7 +280,7 @@ namespace Dollhouse
                     continue;
                 }
                 // deathCount has 7 slots, so every KillableCharType value must be below 7.
-                deathCount[(int)targetMovie.killableTypes[i]]++; // Just to see who they killed the most...
+                deathCount[(int)targetMovie.killableTypes[i - beginning]]++; // Just to see who they killed the most...
             }
 
             // Now, find the most popular death.
@@ -315,14 +316,14 @@ namespace Dollhouse
 
             // Waits until the first entry (the begin clip when one is set) has loaded before
             // playback starts.
-            while(!_api.videoClipsManager.IsReady(selectedPlayingList[0].resourcePath))
+            while(!_api.videoClipsManager.IsReady(GetTheatreNextClip(-1)))
                 yield return new WaitForEndOfFrame();
 
             if(targetMovie != null) 
             {
-                // curMovie starts at -1 and counts playlist steps; the loop ends after the entry
-                // past clipNumbers has been started.
-                while(curMovie < targetMovie.clipNumbers.Length) 
+                // curMovie starts at -1 and counts playlist steps; the loop ends once the step at
+                // clipNumbers.Length has finished.
+                while(curMovie <= targetMovie.clipNumbers.Length) 
                 { 
                     movTimer += Time.deltaTime;
 
@@ -334,7 +335,7 @@ namespace Dollhouse
                         {
                             // Setup the pre-transition phase.
                             // Ensure movie clip exists.
-                            if(curClipPath != string.Empty && targetMovie.transitions[curMovie] != MovieTransitions.CUT) 
+                            if(curClipPath != string.Empty && curMovie < targetMovie.transitions.Length && targetMovie.transitions[curMovie] != MovieTransitions.CUT) 
                             {
                                 switch(targetMovie.transitions[curMovie]) 
                                 {
@@ -649,6 +650,8 @@ namespace Dollhouse
             CleanupCurrentPlaylist();
 
             targetMovie = _api.progressData.currentMovieSave;
+            if(targetMovie == null)
+                return;
 
             int totalListLength = targetMovie.clipNumbers.Length;
             // Begin and end clips each add one slot only when their paths are set.
@@ -682,7 +685,7 @@ namespace Dollhouse
             if(selectedPlayingList.Length > 0) 
             {
                 // Preloads the first two entries; SetupQueue then keeps preloading ahead.
-                _api.videoClipsManager.VideoClipRequest(selectedPlayingList[0].resourcePath, false);
+                _api.videoClipsManager.VideoClipRequest(GetTheatreNextClip(-1), false);
             }
             if(selectedPlayingList.Length > 1) 
             {
@@ -723,6 +726,11 @@ namespace Dollhouse
             {
                 StopCoroutine(cutSceneRunner);
                 cutSceneRunner = null;
+            }
+            if(playMovieIEnu != null)
+            {
+                StopCoroutine(playMovieIEnu);
+                playMovieIEnu = null;
             }
 
             if(theatreScreen != null)
