@@ -71,6 +71,9 @@ namespace Dollhouse {
 								pattern = new List<List<bool>>();
 							}
 						}
+						if (pattern.Count > 0) {
+							configs.Add(pattern);
+						}
 					}
 					catch {
 						Debug.LogError("Treasure Grid File Error");
