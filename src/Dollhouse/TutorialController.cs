@@ -35,6 +35,7 @@ namespace Dollhouse{
 		DetectiveScanController manniScan;
 		IEnumerator scanIEnu;
 		bool scanDelay = true;
+		bool treasureEnterPlaying;
 		RecordingStationController[] stations;
 		// Use this for initialization
 		void Start () {
@@ -914,7 +915,10 @@ namespace Dollhouse{
                             playing = true;
                             break;
 						case "treasureEnter":
-	                        PlayTreasureEnter();
+							if(!treasureEnterPlaying){
+								treasureEnterPlaying = true;
+								PlayTreasureEnter();
+							}
 							// This case leaves playing false, so the flag is not added here.
 							// _PlayTreasureEnter adds "treasureEnter" itself after its 7 s
 							// narration. Until then, later calls still pass the Contains check
@@ -2476,6 +2480,7 @@ namespace Dollhouse{
 				yield return new WaitForEndOfFrame();
 			}
 			_api.progressData.tutorialState.tutorialFlagsReached.Add("treasureEnter");
+			treasureEnterPlaying = false;
 			if(treasureRoom != null){
 				treasureRoom.EnableSequence();
 			}
