@@ -54,8 +54,10 @@ namespace Dollhouse
         void PlayBack()
         {  
             _api.LevelLoadEndEvent -= PlayBack;
-            StartCoroutine( ProjectorPlayback() );
+            playbackRoutine = StartCoroutine( ProjectorPlayback() );
         }
+
+        Coroutine playbackRoutine;
 
         IEnumerator ProjectorPlayback()
         {
@@ -117,6 +119,9 @@ namespace Dollhouse
 
             _api.LevelEnterEvent -= CleanUp;
             cleanedUp = true;
+
+            if ( playbackRoutine != null )
+                StopCoroutine( playbackRoutine );
 
             audioSources[1].Stop();
 
