@@ -109,14 +109,13 @@ namespace Dollhouse
 
         public PlayerUpgradeData GetAbilityFromID(int id, int characterID = 0)
         {
-            // Ids 0 and 1 map to the character's first default upgrade, and only when it has more
-            // than one default.
+            // Ids 0 and 1 map to the character's first default upgrade, when it has one.
             if(id == 0 || id == 1)
             {
                 if(characterID >= 0 && characterID < playableCharacters.Count)
                 {
                     PlayableCharacter chr = playableCharacters[characterID];
-                    if(chr.defaultUpgrades.Count > 1) {
+                    if(chr.defaultUpgrades.Count > 0) {
                         return chr.defaultUpgrades[0];
                     }
                 }
