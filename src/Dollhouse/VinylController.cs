@@ -146,7 +146,9 @@ namespace Dollhouse
                         }
 
                         for (int i=0; i<vinyls.Length; i++){
-                            vinyls[i].Cleanup();
+                            if (i != target && vinyls[i].audioClip != _audio.clip) {
+                                vinyls[i].Cleanup();
+                            }
                         }
 
                         // A coroutine cannot start on an inactive object, so the clip is swapped
