@@ -20,7 +20,7 @@ public class DoodlePlacementTest : MonoBehaviour {
 		if (Physics.Raycast (raycast, out hit, 2f)) {
 
 			//raycast rotation angle test
-			if (Input.GetKeyUp ("Action") && hit.transform.gameObject.layer == 13) {
+			if (Input.GetButtonUp ("Action") && hit.transform.gameObject.layer == 13) {
 
 				//two vectors
 				float angle = Vector3.Angle (raycast.direction, hit.normal);
