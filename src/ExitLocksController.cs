@@ -71,10 +71,10 @@ public class ExitLocksController : MonoBehaviour
         // timer keeps running during the pause.
         while (Time.time - startTime < animDuration)
         {
-            // These paths use _anim without the null check made above.
+            // These paths check _anim the same way as above.
             if (_api.enableGlobalPausing && _api.localPlayer.paused)
             {
-                if (_anim.enabled)
+                if (_anim && _anim.enabled)
                 {
                     _anim.enabled = false;
                 }
@@ -82,7 +82,7 @@ public class ExitLocksController : MonoBehaviour
             }
             else
             {
-                if (!_anim.enabled)
+                if (_anim && !_anim.enabled)
                 {
                     _anim.enabled = true;
                 }
@@ -99,7 +99,7 @@ public class ExitLocksController : MonoBehaviour
         {
             if (_api.enableGlobalPausing && _api.localPlayer.paused)
             {
-                if (_anim.enabled)
+                if (_anim && _anim.enabled)
                 {
                     _anim.enabled = false;
                 }
@@ -107,7 +107,7 @@ public class ExitLocksController : MonoBehaviour
             }
             else
             {
-                if (!_anim.enabled)
+                if (_anim && !_anim.enabled)
                 {
                     _anim.enabled = true;
                 }
