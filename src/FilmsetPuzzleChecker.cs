@@ -49,7 +49,6 @@ public class FilmsetPuzzleChecker : MonoBehaviour
 		}
 		camCol = targetCameraPos.GetComponent<Collider>();
 		complete = false;
-		isPuzzle = false;
 		if (counterIEnu != null)
 		{
 			StopCoroutine(counterIEnu);
