@@ -396,7 +396,10 @@ public partial class GUIControllerV2 : MonoBehaviour
 
 		abilitiesIcons[listPosition[(int)currentDisplay]].nameGroup.alpha = 0f;
 		abilitiesIcons[listPosition[(int)currentDisplay]].nameBackGroup.alpha = 0f;
-		bottleResourcesSection.alpha = 0f;
+		if (bottleResourcesSection != null)
+		{
+			bottleResourcesSection.alpha = 0f;
+		}
 		abilitiesMoveAnimationIEnu = null;
 	}
 
@@ -566,7 +569,10 @@ public partial class GUIControllerV2 : MonoBehaviour
 				left -= listCount;
 			}
 
-			bottleResourcesSection.alpha = 1f;
+			if (bottleResourcesSection != null)
+			{
+				bottleResourcesSection.alpha = 1f;
+			}
 
 			abilitiesIcons[oldFocus].icon.alpha = abIconDimmed;
 			abilitiesIcons[newFocus].icon.alpha = 1f;
@@ -670,14 +676,20 @@ public partial class GUIControllerV2 : MonoBehaviour
 			abilitiesIcons[next].icon.alpha = newA;
 			abilitiesIcons[newFocus].nameGroup.alpha = newA;
 			abilitiesIcons[newFocus].nameBackGroup.alpha = newA;
-			bottleResourcesSection.alpha = newA;
+			if (bottleResourcesSection != null)
+			{
+				bottleResourcesSection.alpha = newA;
+			}
 			yield return null;
 		}
 
 		// snap to zero
 		abilitiesIcons[prev].icon.alpha = 0f;
 		abilitiesIcons[next].icon.alpha = 0f;
-		bottleResourcesSection.alpha = 0f;
+		if (bottleResourcesSection != null)
+		{
+			bottleResourcesSection.alpha = 0f;
+		}
 
 		// set no more moving going on
 		abilitiesMoveAnimationIEnu = null;
