@@ -631,6 +631,11 @@ public partial class GUIControllerV2 : MonoBehaviour
             StopCoroutine(multiplayerKinfeAnimIEnu);
             multiplayerKinfeAnimIEnu = null;
         }
+        if (multiplayerKnifeBlockedAnimIEnu != null)
+        {
+            StopCoroutine(multiplayerKnifeBlockedAnimIEnu);
+            multiplayerKnifeBlockedAnimIEnu = null;
+        }
 
     }
     /// <summary>
@@ -782,8 +787,7 @@ public partial class GUIControllerV2 : MonoBehaviour
             // early.
             if(multiplayerKnifeIcon.alpha == 0.0f)
             {
-                // The knife and blocked-knife icons share one coroutine slot, so starting either
-                // fade stops whichever fade was running.
+                // Starting a knife fade stops any knife fade that was still running.
                 if(multiplayerKinfeAnimIEnu != null)
                 { StopCoroutine(multiplayerKinfeAnimIEnu); }
                 multiplayerKinfeAnimIEnu = _FadeSectionEffect(multiplayerKnifeIcon, 1.0f, 0.01f);
@@ -810,6 +814,7 @@ public partial class GUIControllerV2 : MonoBehaviour
             }
         }
     }
+    private IEnumerator multiplayerKnifeBlockedAnimIEnu;
     /// <summary>
     /// Show the blocked knife icon
     /// </summary>
@@ -819,10 +824,10 @@ public partial class GUIControllerV2 : MonoBehaviour
         {
             if (multiplayerKnifeBlockedIcon.alpha == 0.0f)
             {
-                if (multiplayerKinfeAnimIEnu != null)
-                { StopCoroutine(multiplayerKinfeAnimIEnu); }
-                multiplayerKinfeAnimIEnu = _FadeSectionEffect(multiplayerKnifeBlockedIcon, 1.0f, 0.0f);
-                StartCoroutine(multiplayerKinfeAnimIEnu);
+                if (multiplayerKnifeBlockedAnimIEnu != null)
+                { StopCoroutine(multiplayerKnifeBlockedAnimIEnu); }
+                multiplayerKnifeBlockedAnimIEnu = _FadeSectionEffect(multiplayerKnifeBlockedIcon, 1.0f, 0.0f);
+                StartCoroutine(multiplayerKnifeBlockedAnimIEnu);
             }
         }
     }
@@ -835,10 +840,10 @@ public partial class GUIControllerV2 : MonoBehaviour
         {
             if (multiplayerKnifeBlockedIcon.alpha == 1.0f)
             {
-                if (multiplayerKinfeAnimIEnu != null)
-                { StopCoroutine(multiplayerKinfeAnimIEnu); }
-                multiplayerKinfeAnimIEnu = _FadeSectionEffect(multiplayerKnifeBlockedIcon, 0.0f, 0.0f);
-                StartCoroutine(multiplayerKinfeAnimIEnu);
+                if (multiplayerKnifeBlockedAnimIEnu != null)
+                { StopCoroutine(multiplayerKnifeBlockedAnimIEnu); }
+                multiplayerKnifeBlockedAnimIEnu = _FadeSectionEffect(multiplayerKnifeBlockedIcon, 0.0f, 0.0f);
+                StartCoroutine(multiplayerKnifeBlockedAnimIEnu);
             }
         }
     }
