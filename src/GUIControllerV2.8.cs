@@ -137,12 +137,12 @@ public partial class GUIControllerV2 : MonoBehaviour
         if (detectiveCompleteText != null)
             detectiveCompleteText.alpha = 1.0f;
 
-        // After the wait, the scan is hidden only if the bar is still full. If the bar was lowered
+        // After the wait, the scan is hidden only if there is no bar or the bar is still full. If the bar was lowered
         // during the wait, the panel stays up.
         yield return new WaitForSeconds(3.0f);
         
         //Drop Alpha
-        if (detectiveScanBar.fillAmount >= 1.0f)
+        if (detectiveScanBar == null || detectiveScanBar.fillAmount >= 1.0f)
         {
             HideDetectiveScan();
             if (detectiveScanImage != null)
