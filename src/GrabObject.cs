@@ -96,12 +96,14 @@ public class GrabObject : MonoBehaviour
 		// path.
 		float oldDrag = springJoint.connectedBody.drag;
 		float oldAngularDrag = springJoint.connectedBody.angularDrag;
+		Rigidbody body = springJoint.connectedBody;
+		GameObject dragger = springJoint.gameObject;
 		springJoint.connectedBody.drag = drag;
 		springJoint.connectedBody.angularDrag = angularDrag;
 
 		Camera mainCamera = FindCamera();
 
-		while (Input.GetMouseButton(0))
+		while (springJoint && Input.GetMouseButton(0))
 		{
 			// condition to break
 			Vector3 objectPosition = springJoint.connectedBody.transform.position;
@@ -122,6 +124,18 @@ public class GrabObject : MonoBehaviour
 			// keeps its distance as the view turns.
 			springJoint.transform.position = ray.GetPoint(distance);
 			yield return null;
+		}
+		
+		// The joint is destroyed when its break force is exceeded; release the body and the dragger.
+		if (!springJoint)
+		{
+			if (body)
+			{
+				body.drag = oldDrag;
+				body.angularDrag = oldAngularDrag;
+			}
+			Destroy(dragger);
+			yield break;
 		}
 		
 		// if bolted (clicked on the same place)
