@@ -783,10 +783,15 @@ public class HUDController : MonoBehaviour
 				}
 			}
 			// Sorted by ascending score and reversed, so highest first. The leader flags and num14
-			// were set from the unsorted order, and num14 is then used as an index into the sorted
+			// were set from the unsorted order, and num14 is then found again in the sorted
 			// list.
+			ScoreboardInfo localInfo = (num14 >= 0) ? list2[num14] : null;
 			list2.Sort((ScoreboardInfo p1, ScoreboardInfo p2) => p1.playerScore.CompareTo(p2.playerScore));
 			list2.Reverse();
+			if (localInfo != null)
+			{
+				num14 = list2.IndexOf(localInfo);
+			}
 			num10 = -1;
 			int num15 = -1;
 			for (int m = 0; m < list2.Count; m++)
