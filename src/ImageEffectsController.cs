@@ -401,6 +401,7 @@ public class ImageEffectsController : MonoBehaviour
         {
             if(postfx.enableAmbientOcclusion)
             {
+                postfx.enableAmbientOcclusion = false;
             }
         }
     }
@@ -914,6 +915,7 @@ public class ImageEffectsController : MonoBehaviour
                     {
                         StopCoroutine(_fogAnimIenu);
                     }
+                    appliedFogScare = false;
                     // During normal play, each wind change also drifts the void radius by up to
                     // ±25 around the theme value over 8 s.
                     _fogAnimIenu = DoFogAnimation(_api.mapgen.themeResources.fogAlpha, _api.mapgen.themeResources.fogBaseHeight, _api.mapgen.themeResources.fogHeight, _api.mapgen.themeResources.fogVoidFallOff, _api.mapgen.themeResources.fogVoidRaidus + UnityEngine.Random.Range(-25f,25f), 8f);
