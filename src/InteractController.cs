@@ -291,17 +291,23 @@ public class InteractController : MonoBehaviour {
 
         Dollhouse.AbilityPacify pacify = (Dollhouse.AbilityPacify)_api.abilities.GetAbility(Dollhouse.BasicAbilityType.Pacify);
         // Pacify and the cannotKill flag drop player targets only after they were counted, so
-        // counter is not reduced; the array keeps empty slots at the end in that case.
+        // counter is reduced by the dropped targets.
         if (pacify && pacify.CannotAttack(targetEntity)) {
+            counter -= players.Count;
             players.Clear();
         }
 
 
         if (targetEntity.StateIs<IPlayerState>() && targetEntity.GetState<IPlayerState>().cannotKill) {
+            counter -= players.Count;
             players.Clear();
         }
 
-        foreach (UnityEngine.AI.NavMeshAgent monster in monsterList.Keys) {
+        foreach (UnityEngine.AI.NavMeshAgent monster in monsterList.Keys.ToList()) {
+            if (monster == null || monsterList[monster] == null || monsterList[monster].col == null || !monsterList[monster].col.gameObject.activeInHierarchy) {
+                monsterList.Remove(monster);
+                continue;
+            }
             // While the swarm forbids killing monsters, only entries marked special (set for the
             // Emily profile on entry) stay targetable.
             if(!_api.swarmManager.CanPlayerKillMonster && monsterList[monster].special == 0) {
