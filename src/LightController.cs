@@ -94,7 +94,7 @@ public class LightController : MonoBehaviour
         var curVal = originlIntensity * curIntensity * flickerModifier * curAbleness;
         foreach (Light l in lightSources)
         {
-            l.intensity = curVal;
+            l.intensity = originalIntensity[l] * curVal;
         }
 
         // Mesh emission is extra nice.
@@ -166,7 +166,7 @@ public class LightController : MonoBehaviour
             {
                 l.range = range;
             }
-            l.intensity = originlIntensity * intensityModifier;
+            l.intensity = originalIntensity[l] * originlIntensity * intensityModifier;
         }
     }
 
@@ -447,8 +447,6 @@ public class LightController : MonoBehaviour
                 UpdateValues();
             }
             yield return new WaitForEndOfFrame();
-
-            time += Time.deltaTime;
         }
     }
 
@@ -463,11 +461,12 @@ public class LightController : MonoBehaviour
             StopCoroutine(flickerIEnu);
             flickerIEnu = null;
         }
+        flickerModifier = 1f;
         foreach (Light l in lightSources)
         {
             if (l.enabled)
             {
-                l.intensity = originlIntensity;
+                l.intensity = originalIntensity[l] * originlIntensity;
             }
         }
     }
