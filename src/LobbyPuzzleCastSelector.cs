@@ -10,7 +10,7 @@ public class LobbyPuzzleCastSelector : MonoBehaviour {
     int current = -1;
 
     public void SelectTarget(int target) {
-        if(current != -1) {
+        if(current != -1 && current < models.Length) {
             models[current].SetActive(false);
         }
 
