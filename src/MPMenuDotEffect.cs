@@ -20,6 +20,18 @@ public class MPMenuDotEffect : MonoBehaviour
         ienum = null;
     }
 
+    void OnDisable()
+    {
+        // Deactivation stops running coroutines, so let Update roll again on re-enable.
+        ienum = null;
+        if(targetImage != null)
+        {
+            Color tc = targetImage.color;
+            tc.a = 1f;
+            targetImage.color = tc;
+        }
+    }
+
     /// <summary>
     /// A new roll only happens once the previous coroutine clears ienum, so each idle wait lasts
     /// one second, whatever the frame rate. Each roll has a 10% chance to flicker.
