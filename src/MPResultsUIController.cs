@@ -368,11 +368,20 @@ public class MPResultsUIController : MonoBehaviour
 			}
 		}
 
+		if (winnerModel != null) {
+			Destroy (winnerModel);
+			winnerModel = null;
+		}
+		if (playerModel != null) {
+			Destroy (playerModel);
+			playerModel = null;
+		}
+
 		// An empty party leaves no winner model. The local player's model below is still created
 		// from the current character ID.
 		if (dInfo.Length > 0) {
 			int charID = dInfo [0].characterID;
-			script = Resources.Load<GameObject> (_api.upgradeData.playableCharacters[charID].mpResultsCharacterModel);
+			script = (charID >= 0 && charID < _api.upgradeData.playableCharacters.Count) ? Resources.Load<GameObject> (_api.upgradeData.playableCharacters[charID].mpResultsCharacterModel) : null;
 			if (script != null) {
 				winnerModel = (GameObject)Instantiate (script);
 
