@@ -533,6 +533,7 @@ public class MPResultsUIControllerV2 : MonoBehaviour
 
 			List<PartyMemberInfo> partyInfoList = _api.multiplayer.GetPartyInfo();
 			ResultsDisplayInfo[] showMemberInfo = new ResultsDisplayInfo[partyInfoList.Count];
+			ResultsDisplayInfo localInfo = null;
 			expGain = 0;
 
 			for (int i = 0; i < showMemberInfo.Length; i++)
@@ -564,15 +565,19 @@ public class MPResultsUIControllerV2 : MonoBehaviour
 					if (curMem.id == _api.multiplayer.GetLocalID())
 					{
 						// Experience is score times expScoreModifier plus a base amount chosen by
-						// the member's index in the party list. For example, a score of 3 with a
-						// modifier of 20 and a base of 50 gives 110. The index is taken before the
-						// array is sorted, so the base follows party order, not rank.
+						// the member's rank after sorting. For example, a score of 3 with a
+						// modifier of 20 and a base of 50 gives 110.
 						// expBaseAmount must have at least as many entries as there are party
 						// members.
-						expGain = showMemberInfo[i].score * expScoreModifier + expBaseAmount[i];
+						localInfo = showMemberInfo[i];
 					}
                 }
 			}
+			// Sorting happens before the experience calculation and before filling the slide-ins.
+			// From here on, index 0 is the winner and the slide-in order matches the ranking.
+			Array.Sort(showMemberInfo);
+			if (localInfo != null)
+				expGain = localInfo.score * expScoreModifier + expBaseAmount[Array.IndexOf(showMemberInfo, localInfo)];
 			// oldXP is captured before AddToExp. Both the bar drawn at setup and the animation in
 			// _ResultsSectionEffect start from this value, not from the updated total.
 			oldXP = _api.statsManager.exp;
@@ -603,9 +608,6 @@ public class MPResultsUIControllerV2 : MonoBehaviour
 			}
 
 			showLength = showMemberInfo.Length;
-			// Sorting happens after the experience calculation and before filling the slide-ins.
-			// From here on, index 0 is the winner and the slide-in order matches the ranking.
-			Array.Sort(showMemberInfo);
 			for (int i = 0; i < resultsSlideIns.Length; i++)
 			{
 				resultsSlideIns [i].interactable = false;
