@@ -53,7 +53,7 @@ public class MainMenuDoorController : MonoBehaviour {
             float ratio = curAngle / maxOpeningAngle;
             // The speed falls from 16.5 at start to 2.5 near maxOpeningAngle, and it is squared,
             // so steps go from about 272 to 6.25 degrees per second.
-            float curSpeed = Mathf.Lerp(16.5f, 2.5f, 1.0f - ratio);
+            float curSpeed = Mathf.Lerp(16.5f, 2.5f, ratio);
 
             transform.RotateAround(pivot.position, -Vector3.up, curSpeed * curSpeed *Time.deltaTime);
             curAngle = Vector3.Angle(transform.forward, originalOrientation);
