@@ -378,10 +378,13 @@ public class MerryGoRoundController : MonoBehaviour
             StopCoroutine(soundIEnu);
             soundIEnu = null;
         }
-        // sound is used here without a null check, unlike the other sound helpers.
-        sound.Stop();
-        sound.loop = false;
-        sound.pitch = 1;
+        // sound may be unassigned, as in the other sound helpers.
+        if(sound != null)
+        {
+            sound.Stop();
+            sound.loop = false;
+            sound.pitch = 1;
+        }
     }
 
     public void Focus() {
