@@ -553,7 +553,7 @@ public class MovieEditorController : MonoBehaviour {
     /// </summary>
     public void ClipPreviewButtonSelect() {
         //Phase 1: Replace all movies in the playlist
-        if(moviePlaylist[curPlaylistPos] >= 0) {
+        if(moviePlaylist[curPlaylistPos] >= 0 && currentClipSelected >= 0 && (currentClipSelected == moviePlaylist[curPlaylistPos] || clipPreviewButtons[currentClipSelected].interactable)) {
             // The replaced clip becomes selectable again before the check below, so re-placing the
             // same clip into its own slot is allowed.
             clipPreviewButtons[moviePlaylist[curPlaylistPos]].interactable = true;
@@ -561,7 +561,7 @@ public class MovieEditorController : MonoBehaviour {
             moviePlaylistImages[curPlaylistPos].texture = null;
             moviePlaylistImages[curPlaylistPos].color = Color.clear;
         }
-        if(clipPreviewButtons[currentClipSelected].interactable) {
+        if(currentClipSelected >= 0 && clipPreviewButtons[currentClipSelected].interactable) {
             //Phase 2:
             previousPlaylistPos = curPlaylistPos;
             previousFocus = moviePlaylist[curPlaylistPos];
@@ -632,9 +632,10 @@ public class MovieEditorController : MonoBehaviour {
     }
 
     private void PreviewCheck() {
-        // The preview is stopped as soon as the manager reports it playing while the flag is set.
-        if(clipPreviewIsPlaying && currentPreviewPath != null && currentPreviewPath != string.Empty && _api.videoClipsManager.IsPlaying(currentPreviewPath)) {
-            _api.videoClipsManager.StopVideoClip(currentPreviewPath);
+        // The preview is stopped once its queued playback has finished while the flag is set.
+        if(clipPreviewIsPlaying && queuedPlayIEnu == null) {
+            if(!string.IsNullOrEmpty(currentPreviewPath))
+                _api.videoClipsManager.StopVideoClip(currentPreviewPath);
             movieDisplayImage.color = Color.clear;
             clipPreviewIsPlaying = false;
         }
@@ -856,9 +857,8 @@ public class MovieEditorController : MonoBehaviour {
                         }
                     }
                     if(!string.IsNullOrEmpty(nextTarget)) {
-                        // Resetting the clock here starts a new clip-length countdown for the slot
-                        // being crossfaded out.
-                        curMovieTimer = 0.0f;
+                        // The clock keeps running, so the slot being crossfaded out still ends on
+                        // time.
                         // curMovieNumber + 1 must exist; the crossfade reaches here only when a
                         // later filled slot exists, so this index is in range.
                         _api.videoClipsManager.PlayVideoWithTime(nextTarget, cutPositionList[curMovieNumber + 1], false);
@@ -1100,7 +1100,7 @@ public class MovieEditorController : MonoBehaviour {
     }
 
     private void FindNextClip() {
-        if(!movieIsPlaying) {
+        if(string.IsNullOrEmpty(curRecPath)) {
             curMovieNumber = 0;
             return;
         }
