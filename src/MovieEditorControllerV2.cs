@@ -481,6 +481,11 @@ public class MovieEditorControllerV2 : MonoBehaviour
             movieData.Clear();
         }
 
+        if (playMovieIEnu != null)
+        {
+            StoppedButtonPressed();
+        }
+
         CleanupOp();
 
         gameObject.SetActive(false);
@@ -1885,7 +1890,7 @@ public class MovieEditorControllerV2 : MonoBehaviour
     {
         if (previewPlayerIEnu != null)
         {
-            StopCoroutine(previewPlayerIEnu);
+            StopPreviewClip();
         }
         previewPlayerIEnu = _PreviewClip(target);
         StartCoroutine(previewPlayerIEnu);
@@ -3036,7 +3041,7 @@ public class MovieEditorControllerV2 : MonoBehaviour
                 }
 
                 yield return new WaitForEndOfFrame();
-                curEXP += Mathf.RoundToInt(Time.deltaTime * 100); // exp per second
+                curEXP += Mathf.Max(1, Mathf.RoundToInt(Time.deltaTime * 100)); // exp per second
             }
 
             // Just to make sure
