@@ -73,6 +73,7 @@ public class OnRailController : MonoBehaviour
 					transform.eulerAngles = transformations[0].target.eulerAngles;
 					transform.localScale = transformations[0].target.localScale;
 				}
+				curPoint = 0;
 				reversed = false;
 			}
 		}
@@ -113,13 +114,12 @@ public class OnRailController : MonoBehaviour
 			while (timer >= Time.time)
 			{
 				float frac		= (Time.time + duration - timer) / duration;
-				// Slerp on positions and Euler angles bends the path and can take the long way
-				// round on angles across the 0/360 wrap.
-				Vector3 tv3		= Vector3.Slerp(curPos, target.position, frac);
+				// Position and scale move in a straight line; rotation takes the shortest way
+				// round, including across the 0/360 wrap.
+				Vector3 tv3		= Vector3.Lerp(curPos, target.position, frac);
 				transform.position = tv3;
-				tv3				= Vector3.Slerp(curRot, target.eulerAngles, frac);
-				transform.eulerAngles = tv3;
-				tv3				= Vector3.Slerp(curSca, target.localScale, frac);
+				transform.rotation = Quaternion.Slerp(Quaternion.Euler(curRot), target.rotation, frac);
+				tv3				= Vector3.Lerp(curSca, target.localScale, frac);
 				transform.localScale = tv3;
 				yield return new WaitForEndOfFrame();
 			}
@@ -203,5 +203,6 @@ public class OnRailController : MonoBehaviour
 				curSca			= transform.localScale;
 			}
 		}
+		_RailIEnu = null;
 	}
 }
