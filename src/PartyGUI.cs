@@ -19,6 +19,8 @@ public class PartyGUI : MonoBehaviour
 
     List<CSteamID> lobbyIDS;
 
+    private Dictionary<GameObject, Sprite> avatarSprites = new Dictionary<GameObject, Sprite>();
+
 	// Use this for initialization
 	void Start ()
     {
@@ -69,11 +71,20 @@ public class PartyGUI : MonoBehaviour
                 byte[] Image = new byte[imageWidth * imageHeight * 4];
                 success = SteamUtils.GetImageRGBA(imageId, Image, (int)(imageWidth * imageHeight * 4));
                 Texture2D AvatarTexture = new Texture2D((int)imageWidth, (int)imageHeight, TextureFormat.RGBA32, false, true);
+                FlipRows(Image, (int)imageWidth, (int)imageHeight);
                 AvatarTexture.LoadRawTextureData(Image);
                 AvatarTexture.Apply();
 
                 Avatar_Icon_Image_Sprite.SetActive(true);
-                Avatar_Icon_Image_Sprite.GetComponent<Image>().sprite = Sprite.Create(AvatarTexture, new Rect(0, 0, AvatarTexture.width, AvatarTexture.height), new Vector2(0, 0));
+                Sprite oldAvatarSprite;
+                if (avatarSprites.TryGetValue(Avatar_Icon_Image_Sprite, out oldAvatarSprite) && oldAvatarSprite != null)
+                {
+                    Destroy(oldAvatarSprite.texture);
+                    Destroy(oldAvatarSprite);
+                }
+                Sprite avatarSprite = Sprite.Create(AvatarTexture, new Rect(0, 0, AvatarTexture.width, AvatarTexture.height), new Vector2(0, 0));
+                avatarSprites[Avatar_Icon_Image_Sprite] = avatarSprite;
+                Avatar_Icon_Image_Sprite.GetComponent<Image>().sprite = avatarSprite;
             }
         }
 
@@ -86,7 +97,20 @@ public class PartyGUI : MonoBehaviour
 
         // Three members give "PARTY (3/5)".
         partyTitle = "PARTY (" + showLobbyCount + "/" + 5 + ")";
+        partyTitleObject.transform.GetComponent<Text>().text = partyTitle;
 
+    }
+
+    private static void FlipRows(byte[] data, int width, int height)
+    {
+        int rowSize = width * 4;
+        byte[] row = new byte[rowSize];
+        for (int top = 0, bottom = height - 1; top < bottom; ++top, --bottom)
+        {
+            System.Buffer.BlockCopy(data, top * rowSize, row, 0, rowSize);
+            System.Buffer.BlockCopy(data, bottom * rowSize, data, top * rowSize, rowSize);
+            System.Buffer.BlockCopy(row, 0, data, bottom * rowSize, rowSize);
+        }
     }
 
     private void OnGetLobbyInfo(LobbyDataUpdate_t result)
