@@ -14,6 +14,6 @@ public class PendulumController : MonoBehaviour {
 			// Amplitude 6 degrees; Sin(time*PI) has period 2 seconds, e.g. peak +6 at t=0.5, -6 at
 			// t=1.5.
 			curRot = 6 * Mathf.Sin(Time.time * Mathf.PI);
-			this.transform.localRotation = defaultRot * Quaternion.AngleAxis(curRot, defaultRot * Vector3.forward);
+			this.transform.localRotation = defaultRot * Quaternion.AngleAxis(curRot, Vector3.forward);
 		}
 }
