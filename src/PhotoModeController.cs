@@ -136,6 +136,8 @@ public class PhotoModeController : MonoBehaviour {
                 photoCanvas.blocksRaycasts = false;
             }
             if (photoTextIEnu != null) { StopCoroutine(photoTextIEnu); photoTextIEnu = null; }
+            if (photoText != null) { photoText.alpha = 0f; }
+            rootCanvas.enabled = false;
 
             // and set game state appropriately
             _api.localPlayer.StartInGameMenu.Invoke(Dollhouse.GameState.PauseMenu);
