@@ -53,6 +53,10 @@ public class PinController : MonoBehaviour {
             aniIEnu = _UnlockPin();
             StartCoroutine(aniIEnu);
         }
+        else
+        {
+            master.AddSuccess();
+        }
         unlocked = true;
     }
 
