@@ -1446,7 +1446,7 @@ public class ProfilerUIController : MonoBehaviour {
 			incorrectText.text = Mathf.Max(_api.levelProgress.numWrong, 0).ToString("00");
 		}
 
-		if (_api.levelProgress.numWrong <= 0) {
+		if (_api.levelProgress.numWrong <= 0 && _api.levelProgress.numTries > 0) {
 			if (incompleteText != null) {
 				incompleteText.color = Color.clear;
 			}
@@ -1463,7 +1463,9 @@ public class ProfilerUIController : MonoBehaviour {
 			// proCom makes the achievement and experience grant happen only once per level.
 			// Example: 2 tokens with expPerTier 50 adds 100 XP.
 			if (!_api.levelProgress.proCom && _api.levelProgress.numRight == clues.entries.Count - _api.levelProgress.unusedClueIndexes.Count) {
-				_api.statsManager.UnlockAchievement(AchievementType.SHORT_BEGINNINGS);
+				if (_api.progressData.curLevel == 0) {
+					_api.statsManager.UnlockAchievement(AchievementType.SHORT_BEGINNINGS);
+				}
 				_api.statsManager.AddToExp(_api.levelProgress.numClueTokenReceived * expPerTier);
 				_api.levelProgress.proCom = true;
 			}
@@ -1477,7 +1479,7 @@ public class ProfilerUIController : MonoBehaviour {
 			}
 		}
 
-		if (tokenRewardText != null) {
+		if (tokenRewardText != null && currentProfileChapter == _api.progressData.curLevel) {
 			tokenRewardText.text = "x" + _api.levelProgress.numClueTokenReceived;
 		}
 	}
@@ -1936,8 +1938,8 @@ public class ProfilerUIController : MonoBehaviour {
 			StopCoroutine(tutorialObjectiveIEnu);
 			tutorialObjectiveIEnu = null;
 		}
-		// Objective numbering starts at 3 each time the profiler opens.
-		curTutorialObjective = 3;
+		// Objective numbering starts at 0 each time the profiler opens.
+		curTutorialObjective = 0;
 		SetCurrentTutorialObjective();
 	}
 
