@@ -123,6 +123,14 @@ public class PuzzleRevealController : MonoBehaviour {
         if (timerIEnu != null) {
             StopCoroutine(timerIEnu);
             timerIEnu = null;
+
+            if (_hint != null)
+                _hint.ShowDefault();
+
+            _api.UI.hudDisplay.ClearPuzzleObjective();
+
+            if (activeSound != null)
+                activeSound.Stop();
         }
     }
 
