@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Dollhouse;
 using Dollhouse.Mapgen;
@@ -247,7 +248,7 @@ public class RecordingEffect : MonoBehaviour
         {
             Dictionary<string, float> filenameToDur = new Dictionary<string, float>();
             // Each line is expected as name;seconds. Duplicate names keep their first value, and
-            // lines without exactly one ';' are ignored. float.Parse uses the current culture and
+            // lines without exactly one ';' are ignored. float.Parse uses the invariant culture and
             // throws on text it cannot read.
             string[] movieOptions = movieDur.text.Split('\n');
 
@@ -256,7 +257,7 @@ public class RecordingEffect : MonoBehaviour
                 string[] namedump = movieOptions[j].Split(';');
                 if (namedump.Length == 2 && !filenameToDur.ContainsKey(namedump[0]))
                 {
-                    filenameToDur.Add(namedump[0], float.Parse(namedump[1]));
+                    filenameToDur.Add(namedump[0], float.Parse(namedump[1], CultureInfo.InvariantCulture));
                 }
             }
             KillableCharType[] killableCharArray = (KillableCharType[])KillableCharType.GetValues(typeof(KillableCharType));
