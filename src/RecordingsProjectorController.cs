@@ -57,6 +57,13 @@ public class RecordingsProjectorController : MonoBehaviour {
 		cachedBurnTex = burnTex;
 
         gameObject.SetActive(true);
+        StopAllCoroutines();
+		// A fade-out stopped here never reaches Reset, so its projectors go back to the pool now.
+		foreach (Projector proj in curProjectors) {
+			proj.transform.parent.gameObject.SetActive (false);
+			projectorContainers.Add (proj.transform.parent);
+		}
+		curProjectors.Clear ();
         if (_api == null)
         {
             _api = Singleton<DollhouseAPI>.Instance;
@@ -93,6 +100,7 @@ public class RecordingsProjectorController : MonoBehaviour {
 			
 			projInst.material.SetTexture ("_boxTex", boxTex);
 			projInst.material.SetTexture ("_ShadowTex", mainTex);
+			projInst.material.SetTexture ("_burnTex", burnTex);
         }
 		StartCoroutine (DoFadeInAnimation ());
     }
