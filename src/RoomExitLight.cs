@@ -7,6 +7,7 @@ using UnityEngine;
 /// </summary>
 public class RoomExitLight : MonoBehaviour {
   private DollhouseAPI _api;
+  private Coroutine _toggleRoutine;
 
   void Start() {
     _api = Singleton<DollhouseAPI>.Instance;
@@ -21,7 +22,10 @@ public class RoomExitLight : MonoBehaviour {
       return;
     }
 
-    StartCoroutine(ToggleLight(1f, duration));
+    if(_toggleRoutine != null) {
+      StopCoroutine(_toggleRoutine);
+    }
+    _toggleRoutine = StartCoroutine(ToggleLight(1f, duration));
 
     Renderer curRend = GetComponent<Renderer>();
     // The layer switches at once while the glow fades, so the exit is interactive before it looks
@@ -34,7 +38,10 @@ public class RoomExitLight : MonoBehaviour {
       return;
     }
 
-    StartCoroutine(ToggleLight(0f, duration));  
+    if(_toggleRoutine != null) {
+      StopCoroutine(_toggleRoutine);
+    }
+    _toggleRoutine = StartCoroutine(ToggleLight(0f, duration));  
 
     Renderer curRend = GetComponent<Renderer>();
     curRend.gameObject.layer = LayerMask.NameToLayer("Default");
