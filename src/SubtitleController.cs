@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.IO;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -314,10 +315,10 @@ public class SubtitleController : MonoBehaviour {
 	}
 
 	void Start () {
-		// Any extra instance destroys its own object, yet Reset still runs this frame before the
-		// destroy takes effect.
+		// Any extra instance destroys its own object and skips setup.
 		if(FindObjectsOfType<SubtitleController>().Length > 1){
 			Destroy(this.gameObject);	
+			return;
 		}
 		Reset();
 	}
@@ -481,7 +482,7 @@ public class SubtitleController : MonoBehaviour {
 						// Expected format is id,start,end,localID with times in seconds; extra
 						// fields are ignored. Several lines with the same id build that clip's
 						// list in file order.
-						if(splits.Length >= 4 && splits[0].Length > 0 && float.TryParse(splits[1], out workPar1) && float.TryParse(splits[2], out workPar2) && splits[3].Length > 0){
+						if(splits.Length >= 4 && splits[0].Length > 0 && float.TryParse(splits[1], NumberStyles.Float, CultureInfo.InvariantCulture, out workPar1) && float.TryParse(splits[2], NumberStyles.Float, CultureInfo.InvariantCulture, out workPar2) && splits[3].Length > 0){
 							workEntry = new SubtitleEntry();
 							workEntry.id = splits[0];
 							workEntry.startTime = workPar1;
@@ -685,7 +686,7 @@ public class SubtitleController : MonoBehaviour {
 		while(playing){
 			// While the game is paused the source reports not playing, so the paused flag keeps
 			// the tracker alive instead of ending the queue early.
-			playing = audioEffectSource.isPlaying || _api.localPlayer.paused;
+			playing = audioEffectSource.isPlaying || (_api.localPlayer != null && _api.localPlayer.paused);
 			// A clip counts as finished once its playback time reaches its length, even if
 			// isPlaying still reports true; a missing clip also counts as finished so the next
 			// queued entry can start.
@@ -718,7 +719,7 @@ public class SubtitleController : MonoBehaviour {
 			audioEffectSource.Play();
 			// A clip started while the game is paused is paused at once and its overlay hidden, so
 			// it resumes with the game.
-			if(_api.enableGlobalPausing && _api.localPlayer.paused){
+			if(_api.enableGlobalPausing && _api.localPlayer != null && _api.localPlayer.paused){
 				if(audioEffectSection != null){ audioEffectSection.alpha = 0;}
 				audioEffectSource.Pause();
 				isPaused = true;
