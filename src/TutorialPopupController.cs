@@ -125,7 +125,7 @@ public class TutorialPopupController : MonoBehaviour
             isFirstTime = firstTime == 0;
         }
 
-        if (isFirstTime)
+        if (isFirstTime && curTutDat != null)
         {
             // Background image
             if (tutorialBackgroundPicture != null)
