@@ -326,6 +326,7 @@ namespace Dollhouse.AI
                     Animator targetAnimator = targetMannequin.GetComponentInChildren<Animator>(true);
                     foreach (HumanBodyBones bone in Enum.GetValues(typeof(HumanBodyBones)))
                     {
+                        if (bone == HumanBodyBones.LastBone) continue;
                         Transform source = targetAnimator.GetBoneTransform(bone);
                         Transform dest = m_animator.GetBoneTransform(bone);
 
@@ -376,6 +377,7 @@ namespace Dollhouse.AI
                 Animator targetAnimator = targetMannequin.GetComponentInChildren<Animator>(true);
                 foreach (HumanBodyBones bone in Enum.GetValues(typeof(HumanBodyBones)))
                 {
+                    if (bone == HumanBodyBones.LastBone) continue;
                     Transform source = targetAnimator.GetBoneTransform(bone);
                     Transform dest = m_animator.GetBoneTransform(bone);
 
