@@ -358,6 +358,8 @@ public class InGameMenusTests
 
         Click((Button)SceneObjects.Get(photo, "defaultSelect"));
         Assert.Equal(0f, panel.alpha);
+        // Leaving before the hint's timer ends still switches the photo canvas off.
+        Assert.False(photo.GetComponent<Canvas>().enabled);
         Settle(api, GameState.PauseMenu, "photo mode's submit did not return to the pause menu");
         Assert.True(pause.gameObject.activeSelf);
         Assert.Equal(1f, pause.pauseMenu.alpha);
