@@ -153,6 +153,7 @@ namespace Dollhouse
         {
             base.Setup();
             pastPositions.Clear();
+            isTracking = false;
 
             // The indicator object is created once and kept across Setup calls as a child of this
             // ability.
