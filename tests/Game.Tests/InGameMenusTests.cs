@@ -495,6 +495,28 @@ public class InGameMenusTests
         Booted.RunUntil(() => !camera.enabled, "the danger camera did not turn off after the chase");
     }
 
+    [Fact]
+    public void OnceTheScareCooldownRunsOutTheLevelsLightsFlicker()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
+        {
+            level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
+            TestPlayer.Spawn(level);
+            typeof(GameController).GetMethod("SetupMenus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.gameManager, null);
+            typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
+            // The scares the stage allows, its cooldown's base and the first cooldown, 5 s.
+            SceneObjects.Set(level.scaresManager, "enabledScares", new List<Dollhouse.Mapgen.StageScareType> { Dollhouse.Mapgen.StageScareType.LightsFlicker });
+            SceneObjects.Set(level.scaresManager, "coolDownTimeBase", 30f);
+            SceneObjects.Set(level.scaresManager, "_coolDownTime", 5f);
+        });
+        // The player steps out of the starting room into the hall (its trigger enters the level).
+        api.gameManager.OnLevelEnter();
+        // Before the cooldown the ambient light stays at its normal level; after it, a scare dims it.
+        EngineLoop.Run(120);
+        Assert.True(RenderSettings.ambientLight.r > 0.3f);
+        Booted.RunUntil(() => RenderSettings.ambientLight.r < 0.2f, "no scare dimmed the lights after the cooldown", 600);
+    }
+
     private static void Click(Selectable button)
     {
         ((Button)button).OnPointerClick(new PointerEventData(EventSystem.current));
