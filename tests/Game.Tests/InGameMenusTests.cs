@@ -23,6 +23,8 @@ public class InGameMenusTests
         Assert.True(caseFile.gameObject.activeSelf);
         Assert.Equal(1f, canvas.alpha);
         Assert.True(api.localPlayer.paused);
+        // Nothing checked yet: no finished stamp.
+        Assert.Equal(Color.clear, ((Image)SceneObjects.Get(caseFile, "finishedStamp")).color);
         // The back button asks first; the prompt's back returns to the case file, its default leaves.
         Button back = (Button)SceneObjects.Get(caseFile, "backSelectable");
         CanvasGroup prompt = (CanvasGroup)SceneObjects.Get(caseFile, "continueSection");
