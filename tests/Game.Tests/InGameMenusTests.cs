@@ -119,6 +119,16 @@ public class InGameMenusTests
         Assert.Equal(MovieTransitions.FADE_BLACK, movie.transitions[0]);
         Assert.Equal(new[] { MovieCutPositions.FRONT, MovieCutPositions.BACK, MovieCutPositions.FRONT }, movie.cutPositions.Take(3));
 
+        // Left while the movie plays, the editor opened again plays it again.
+        Click(play.GetComponent<Button>());
+        Click(editor.transform.Find("Back").GetComponent<Button>());
+        Click((Button)SceneObjects.Get(editor, "continueDefaultSelectable"));
+        Settle(api, GameState.InGame, "the movie editor's back button did not return to the game");
+        api.localPlayer.StartInGameMenu(GameState.MovieEditor);
+        Settle(api, GameState.MovieEditor, "the movie editor did not open again");
+        Click(play.GetComponent<Button>());
+        Assert.False(play.activeSelf);
+
         // Back asks first; the prompt's default leaves.
         Click(editor.transform.Find("Back").GetComponent<Button>());
         Click((Button)SceneObjects.Get(editor, "continueDefaultSelectable"));
