@@ -297,6 +297,8 @@ public class MultiplayerTests
         api.LevelFadeIn();
         Booted.RunUntil(() => api.gameState == GameState.InGame, "the level did not fade in");
         int exp = api.statsManager.exp;
+        // The base EXP goes by rank: the winner's base is the larger one.
+        SceneObjects.Set(api.UI.mpScoreboard, "expBaseAmount", new[] { 100, 50, 50, 50, 50, 50, 50, 50 });
         api.multiplayer.FinishMatch();
         MPResultsUIControllerV2 results = api.UI.mpScoreboard;
         Button quit = (Button)SceneObjects.Get(results, "quitButton");
