@@ -335,10 +335,10 @@ public partial class GUIControllerV2 : MonoBehaviour {
 			if (headerFillCluesIEnu != null) {
 				StopCoroutine(headerFillCluesIEnu);
 			}
-			// Resource counter 4 feeds the clue header; a zero or negative max shows an empty bar
+			// The clues counter feeds the clue header; a zero or negative max shows an empty bar
 			// instead of dividing by zero.
-			if ((int)resourceCounters[4].maxCount > 0) {
-				headerFillCluesIEnu = _HeaderNewClueValue((float)resourceCounters[4].currentCount / (float)resourceCounters[4].maxCount);
+			if (resourceCounters[(int)GUICounterType.CLUES].maxCount > 0) {
+				headerFillCluesIEnu = _HeaderNewClueValue((float)resourceCounters[(int)GUICounterType.CLUES].currentCount / (float)resourceCounters[(int)GUICounterType.CLUES].maxCount);
 			} else {
 				headerFillCluesIEnu = _HeaderNewClueValue(0.0f);
 			}
@@ -372,8 +372,8 @@ public partial class GUIControllerV2 : MonoBehaviour {
 			}
 			// Resource counter 1 feeds the recording header, with the same zero-max guard as the
 			// clues.
-			if ((int)resourceCounters[1].maxCount > 0) {
-				headerFillReelIEnu = _HeaderNewRecordingValue((float)resourceCounters[1].currentCount / (float)resourceCounters[1].maxCount);
+			if (resourceCounters[(int)GUICounterType.REEL].maxCount > 0) {
+				headerFillReelIEnu = _HeaderNewRecordingValue((float)resourceCounters[(int)GUICounterType.REEL].currentCount / (float)resourceCounters[(int)GUICounterType.REEL].maxCount);
 			} else {
 				headerFillReelIEnu = _HeaderNewRecordingValue(0.0f);
 			}

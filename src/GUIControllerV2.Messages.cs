@@ -53,7 +53,7 @@ public partial class GUIControllerV2 : MonoBehaviour
         {
             // Counter index 4 holds the collectible count; "00" pads to two digits, e.g. 7 of 12
             // shows "07/12".
-            cluesMessageText.text = resourceCounters[4].currentCount.ToString("00") + "/" + resourceCounters[4].maxCount.ToString("00") + " " + _api.local.GetStringValue("foundmovie", string.Empty).ToUpper();
+            cluesMessageText.text = resourceCounters[(int)GUICounterType.CLUES].currentCount.ToString("00") + "/" + resourceCounters[(int)GUICounterType.CLUES].maxCount.ToString("00") + " " + _api.local.GetStringValue("foundmovie", string.Empty).ToUpper();
 
             // Clearing the other info sections first means only one of the collectible, puzzle or
             // recording messages is visible at a time.
@@ -81,7 +81,7 @@ public partial class GUIControllerV2 : MonoBehaviour
         {
             // Counter index 1 holds the recordings count, formatted the same way as the
             // collectible message.
-            recordingMessageText.text = resourceCounters[1].currentCount.ToString("00") + "/" + resourceCounters[1].maxCount.ToString("00") + " " + _api.local.GetStringValue("foundmovie", string.Empty).ToUpper();
+            recordingMessageText.text = resourceCounters[(int)GUICounterType.REEL].currentCount.ToString("00") + "/" + resourceCounters[(int)GUICounterType.REEL].maxCount.ToString("00") + " " + _api.local.GetStringValue("foundmovie", string.Empty).ToUpper();
 
             CleanupInfoMessages();
             recordingMessageFadeIEnu = _MessageFadeOnTimer(recordingMessageSection, messageShowDuration);

@@ -213,7 +213,7 @@ public partial class GUIControllerV2 : MonoBehaviour
         {
             // Uses the max of counter slot 1, then shows collected out of total. For example, max
             // 10 with 4 left shows "6/10".
-            recordingLeftCounterText.text = (resourceCounters[1].maxCount - recordingsLeft).ToString() + "/" + resourceCounters[1].maxCount + " " + _api.local.GetStringValue("remaining", "REMAINING");
+            recordingLeftCounterText.text = (resourceCounters[(int)GUICounterType.REEL].maxCount - recordingsLeft).ToString() + "/" + resourceCounters[(int)GUICounterType.REEL].maxCount + " " + _api.local.GetStringValue("remaining", "REMAINING");
         }
     }
 
