@@ -37,15 +37,15 @@ public partial class GUIControllerV2 : MonoBehaviour
 				break;
 		}
 
-		bool flag = newState == ScanStates.CANNOT;
+		bool cannotScan = newState == ScanStates.CANNOT;
 
 		if (this.scanBlockIcon != null)
 		{
-			this.scanBlockIcon.gameObject.SetActive(flag);
+			this.scanBlockIcon.gameObject.SetActive(cannotScan);
 		}
 		if (this.scanHotkeySection != null)
 		{
-			this.scanHotkeySection.SetActive(!flag);
+			this.scanHotkeySection.SetActive(!cannotScan);
 		}
 		// Only FOUND and NOTHING revert on their own. Any other state cancels a pending revert so
 		// it cannot overwrite the new state later.
@@ -523,10 +523,10 @@ public partial class GUIControllerV2 : MonoBehaviour
 			{
 				this.scoreboardPlayerCharacterText.text = input[localPos].playerName;
 			}
-			bool flag = otherPos < input.Length && otherPos >= 0;
+			bool hasOther = otherPos < input.Length && otherPos >= 0;
 			if (this.scoreboardOthersBar != null)
 			{
-				if (flag)
+				if (hasOther)
 				{
 					this.scoreboardOthersBar.fillAmount = input[otherPos].playerScore / maxPoint;
 				}
@@ -537,7 +537,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 			}
 			if (this.scoreboardOthersScoreText != null)
 			{
-				if (flag)
+				if (hasOther)
 				{
 					this.scoreboardOthersScoreText.text = input[otherPos].playerScore.ToString("#00");
 				}
@@ -548,7 +548,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 			}
 			if (this.scoreboardOtherNameText != null)
 			{
-				if (flag)
+				if (hasOther)
 				{
 					this.scoreboardOtherNameText.text = input[otherPos].playerName;
 				}
@@ -560,7 +560,7 @@ public partial class GUIControllerV2 : MonoBehaviour
 			// Compares input[localPos] without checking localPos's range when the other slot is
 			// valid, so callers must pass a valid localPos whenever otherPos is valid. When there
 			// is no opponent, the local player counts as first.
-			if (!flag || input[localPos].playerScore >= input[otherPos].playerScore)
+			if (!hasOther || input[localPos].playerScore >= input[otherPos].playerScore)
 			{
 				this.scoreboardFirstPlaceIcon[0].gameObject.SetActive(true);
 				this.scoreboardFirstPlaceIcon[1].gameObject.SetActive(false);
@@ -668,12 +668,12 @@ public partial class GUIControllerV2 : MonoBehaviour
 		// Maps tiredness above fatigueThreshold onto 0..1. With a threshold of 0.6, a tiredness of
 		// 0.8 gives (0.8-0.6)/0.4 = 0.5, and anything at or below the threshold gives 0. A
 		// threshold of 1 would divide by zero.
-		float num = Mathf.Min(1f, Mathf.Max(0f, (tiredness - this.fatigueThreshold) / (1f - this.fatigueThreshold)));
+		float fill = Mathf.Min(1f, Mathf.Max(0f, (tiredness - this.fatigueThreshold) / (1f - this.fatigueThreshold)));
 		if (this.fatigueMetres != null)
 		{
 			for (int i = 0; i < this.fatigueMetres.Length; i++)
 			{
-				this.fatigueMetres[i].fillAmount = num;
+				this.fatigueMetres[i].fillAmount = fill;
 			}
 		}
 		if (this.fatigueIcon != null)
@@ -689,8 +689,8 @@ public partial class GUIControllerV2 : MonoBehaviour
 			}
 			else
 			{
-				bool state = _api.abilities.sightSwap.IsActive(_api.localPlayerEntity);
-				if (state)
+				bool sightSwapActive = _api.abilities.sightSwap.IsActive(_api.localPlayerEntity);
+				if (sightSwapActive)
 				{
 					this.HideFatigueSection();
 				}
@@ -701,11 +701,11 @@ public partial class GUIControllerV2 : MonoBehaviour
 			}
 			// The icon tier comes from the normalised value: below 0.33 uses the fast sprite,
 			// below 0.67 the mid sprite, otherwise the slow sprite.
-			if ((double)num < 0.33)
+			if (fill < 0.33)
 			{
 				this.fatigueIcon.sprite = this.fatigueFastSprite;
 			}
-			else if ((double)num < 0.67)
+			else if (fill < 0.67)
 			{
 				this.fatigueIcon.sprite = this.fatigueMidSprite;
 			}
