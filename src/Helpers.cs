@@ -161,15 +161,12 @@ public static class Helpers
         return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
     }
 
-    // Every layer but "Ignore Raycast" (layer 2), what a raycast tests by default.
-    private const int DefaultRaycastLayers = ~(1 << 2);
-
     /// <summary>
     /// True when nothing on the layers stands between the camera and the collider's centre: a
     /// ray from the camera towards it hits nothing before it, or hits the collider (or its
     /// children) first.
     /// </summary>
-    public static bool IsVisibleFrom(this Collider col, Camera cam, int layerMask = DefaultRaycastLayers)
+    public static bool IsVisibleFrom(this Collider col, Camera cam, int layerMask = Physics.DefaultRaycastLayers)
     {
         if (col == null || cam == null) return false;
         return LineOfSight(cam.transform.position, col.bounds.center, col.transform, layerMask);
@@ -178,7 +175,7 @@ public static class Helpers
     /// <summary>
     /// As above for a rigidbody: the first hit must belong to the rigidbody's object.
     /// </summary>
-    public static bool IsVisibleFrom(this Rigidbody body, Camera cam, int layerMask = DefaultRaycastLayers)
+    public static bool IsVisibleFrom(this Rigidbody body, Camera cam, int layerMask = Physics.DefaultRaycastLayers)
     {
         if (body == null || cam == null) return false;
         return LineOfSight(cam.transform.position, body.transform.position, body.transform, layerMask);
