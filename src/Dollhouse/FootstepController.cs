@@ -46,11 +46,7 @@ namespace Dollhouse
         /// </summary>
         private List<string> floorTypesInContact = new List<string>();
 
-        /// <summary>
-        /// Sized to 100 to match maxPrintCount; raising maxPrintCount without resizing this array
-        /// makes Start index past the end.
-        /// </summary>
-        private Footprint[] footprintsArray = new Footprint[100];
+        private Footprint[] footprintsArray = new Footprint[maxPrintCount];
 
         private void OnTriggerEnter(Collider other)
         {
