@@ -83,7 +83,7 @@ public class AnimTestRig : MonoBehaviour // An early dev class used to test out 
             }
         }
 
-        DollhouseAPI api = Singleton<DollhouseAPI>.Instance as DollhouseAPI;
+        DollhouseAPI api = Singleton<DollhouseAPI>.Instance;
         if (api != null && mainCam != null && !isThirdPerson) {
             api.localPlayer.playerCam = mainCam;
         }

@@ -517,7 +517,7 @@ public class GUIController : MonoBehaviour {
 
 	public void OnUIPointerEnter(BaseEventData data) {
 		PointerEventData pointerData	= (PointerEventData)data;
-		GameObject target	= (GameObject)pointerData.pointerCurrentRaycast.gameObject;
+		GameObject target	= pointerData.pointerCurrentRaycast.gameObject;
 		EventSystem.current.SetSelectedGameObject(target);
 	}
 

@@ -9,7 +9,7 @@ namespace Dollhouse {
         Camera curCam;
 
 		IEnumerator Start() {
-			_api = Singleton<DollhouseAPI>.Instance as DollhouseAPI;
+			_api = Singleton<DollhouseAPI>.Instance;
 			curCam = GetComponent<Camera>();
             // Waits a second, presumably so the renderer has created its output texture.
             yield return new WaitForSeconds(1f);

@@ -15,7 +15,7 @@ namespace Dollhouse
 		public CharacterClues epilogueBurnedClues;
 
         void Awake() {
-			DollhouseAPI api = Singleton<DollhouseAPI>.Instance as DollhouseAPI;
+			DollhouseAPI api = Singleton<DollhouseAPI>.Instance;
 			api.charactersData = this;
 
 			SpCharacterNormalContainer[] normMonsters = GetComponentsInChildren<SpCharacterNormalContainer>();

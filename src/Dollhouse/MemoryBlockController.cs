@@ -126,7 +126,7 @@ namespace Dollhouse
                                 // Neighbour cells outside the map bounds are ignored rather than
                                 // read.
                                 if (mapSpace.x + x < 0 || mapSpace.x + x >= _api.mapgen.Dimension.x || mapSpace.y + y < 0 || mapSpace.y + y >= _api.mapgen.Dimension.y) continue;
-                                var n = _api.mapgen.GetMapNode((int)Mathf.RoundToInt(mapSpace.x) + x, (int)Mathf.RoundToInt(mapSpace.y) + y);
+                                var n = _api.mapgen.GetMapNode(Mathf.RoundToInt(mapSpace.x) + x, Mathf.RoundToInt(mapSpace.y) + y);
                                 if (n.type == NodeType.Room) return false;
                             }
                         }

@@ -25,7 +25,7 @@ namespace Dollhouse.AI {
 
         // Use this for initialization
         void Start() {
-            _api = Singleton<DollhouseAPI>.Instance as DollhouseAPI;
+            _api = Singleton<DollhouseAPI>.Instance;
             motionController = GetComponentInChildren<AIMotionController>();
             // Remembers the walker's start so each Setup can reset it.
             walkerPosition = motionController.transform.localPosition;

@@ -498,24 +498,24 @@ namespace Dollhouse.Mapgen
                     {
                         if (i % 4 < 2)
                         {
-                            SpawnOnWallAtLocation(left, (MapNodeModelController)hall[i].model, leftIndex);
-                            SpawnOnWallAtLocation(-left, (MapNodeModelController)hall[i].model, rightIndex);
+                            SpawnOnWallAtLocation(left, hall[i].model, leftIndex);
+                            SpawnOnWallAtLocation(-left, hall[i].model, rightIndex);
                         }
                         else
                         {
-                            SpawnOnWallAtLocation(left, (MapNodeModelController)hall[i].model, otherLeft);
-                            SpawnOnWallAtLocation(-left, (MapNodeModelController)hall[i].model, otherRight);
+                            SpawnOnWallAtLocation(left, hall[i].model, otherLeft);
+                            SpawnOnWallAtLocation(-left, hall[i].model, otherRight);
                         }
                     }
                     else if (i % 2 == 0)
                     {
-                        SpawnOnWallAtLocation(left, (MapNodeModelController)hall[i].model, leftIndex);
-                        SpawnOnWallAtLocation(-left, (MapNodeModelController)hall[i].model, rightIndex);
+                        SpawnOnWallAtLocation(left, hall[i].model, leftIndex);
+                        SpawnOnWallAtLocation(-left, hall[i].model, rightIndex);
                     }
                     else
                     {
-                        SpawnOnWallAtLocation(left, (MapNodeModelController)hall[i].model, otherLeft);
-                        SpawnOnWallAtLocation(-left, (MapNodeModelController)hall[i].model, otherRight);
+                        SpawnOnWallAtLocation(left, hall[i].model, otherLeft);
+                        SpawnOnWallAtLocation(-left, hall[i].model, otherRight);
                     }
                 }
             }

@@ -58,7 +58,7 @@ namespace Dollhouse.PlayerController
 
         void Awake()
         {
-            this._api     = DollhouseAPI.Instance as DollhouseAPI;
+            this._api     = DollhouseAPI.Instance;
             this._cc      = this.GetComponent<CharacterController>();
             this._state   = new State();
             
