@@ -48,24 +48,24 @@ namespace Dollhouse
             puzzleCompleted = false;
             puzzleRoomEmily.SetActive(value: true);
             spinning.enabled = true;
-            EmilyPuzzleController[] array = UnityEngine.Object.FindObjectsOfType<EmilyPuzzleController>();
-            foreach (EmilyPuzzleController emilyPuzzleController in array)
+            EmilyPuzzleController[] emilyPuzzles = UnityEngine.Object.FindObjectsOfType<EmilyPuzzleController>();
+            foreach (EmilyPuzzleController emilyPuzzleController in emilyPuzzles)
             {
                 emilyPuzzleController.HideEmily();
             }
-            if (array.Length > 0)
+            if (emilyPuzzles.Length > 0)
             {
                 // Starting at -1 makes the first candidate always win, even at distance 0. Ties
                 // keep the earlier entry, and with no candidates emily stays null.
-                float num = -1f;
-                float num2 = 0f;
-                for (int j = 0; j < array.Length; j++)
+                float farthest = -1f;
+                float distance = 0f;
+                for (int j = 0; j < emilyPuzzles.Length; j++)
                 {
-                    num2 = Vector3.Distance(base.transform.position, array[j].transform.position);
-                    if (num2 > num)
+                    distance = Vector3.Distance(base.transform.position, emilyPuzzles[j].transform.position);
+                    if (distance > farthest)
                     {
-                        num = num2;
-                        emily = array[j];
+                        farthest = distance;
+                        emily = emilyPuzzles[j];
                     }
                 }
             }
@@ -78,57 +78,57 @@ namespace Dollhouse
         /// </summary>
         private void SpawnIndicators()
         {
-            Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(emily.transform.position);
-            HashSet<Mapgen.MapNode> hashSet = new HashSet<Mapgen.MapNode>();
-            LinkedList<Mapgen.MapNode> linkedList = new LinkedList<Mapgen.MapNode>();
-            Dictionary<Mapgen.MapNode, int> dictionary = new Dictionary<Mapgen.MapNode, int>();
-            Dictionary<Mapgen.MapNode, GameObject> dictionary2 = new Dictionary<Mapgen.MapNode, GameObject>();
+            Mapgen.MapNode emilyNode = _api.mapgen.GetMapNode(emily.transform.position);
+            HashSet<Mapgen.MapNode> visited = new HashSet<Mapgen.MapNode>();
+            LinkedList<Mapgen.MapNode> queue = new LinkedList<Mapgen.MapNode>();
+            Dictionary<Mapgen.MapNode, int> distances = new Dictionary<Mapgen.MapNode, int>();
+            Dictionary<Mapgen.MapNode, GameObject> indicators = new Dictionary<Mapgen.MapNode, GameObject>();
             spawnedIndicators = new List<GameObject>();
-            linkedList.AddLast(mapNode);
-            dictionary.Add(mapNode, 0);
-            while (linkedList.Count > 0)
+            queue.AddLast(emilyNode);
+            distances.Add(emilyNode, 0);
+            while (queue.Count > 0)
             {
-                Mapgen.MapNode mapNode2 = linkedList.First();
-                linkedList.RemoveFirst();
+                Mapgen.MapNode current = queue.First();
+                queue.RemoveFirst();
                 // A node can be queued several times because neighbours are added without a check;
                 // the visited set makes each node expand only once.
-                if (hashSet.Contains(mapNode2))
+                if (visited.Contains(current))
                 {
                     continue;
                 }
-                hashSet.Add(mapNode2);
-                int num = dictionary[mapNode2];
-                foreach (Mapgen.NodeConnector connected in mapNode2.connected)
+                visited.Add(current);
+                int currentDistance = distances[current];
+                foreach (Mapgen.NodeConnector connected in current.connected)
                 {
-                    Mapgen.MapNode mapNode3 = connected.to;
-                    linkedList.AddLast(mapNode3);
-                    int num2 = num + 1;
-                    GameObject gameObject;
-                    if (!dictionary2.ContainsKey(mapNode3))
+                    Mapgen.MapNode neighbour = connected.to;
+                    queue.AddLast(neighbour);
+                    int nextDistance = currentDistance + 1;
+                    GameObject indicator;
+                    if (!indicators.ContainsKey(neighbour))
                     {
-                        gameObject = UnityEngine.Object.Instantiate(directionIndicator);
-                        List<Mapgen.NavNode> navNodes = _api.mapgen.GetMapNodeModelController(mapNode3).navNodes;
+                        indicator = UnityEngine.Object.Instantiate(directionIndicator);
+                        List<Mapgen.NavNode> navNodes = _api.mapgen.GetMapNodeModelController(neighbour).navNodes;
                         Vector3 position = navNodes[UnityEngine.Random.Range(0, navNodes.Count)].transform.position;
                         position.y = 0.1f;
-                        gameObject.transform.localPosition = position;
-                        dictionary2[mapNode3] = gameObject;
-                        spawnedIndicators.Add(gameObject);
-                        gameObject.SetActive(value: false);
+                        indicator.transform.localPosition = position;
+                        indicators[neighbour] = indicator;
+                        spawnedIndicators.Add(indicator);
+                        indicator.SetActive(value: false);
                     }
                     else
                     {
-                        gameObject = dictionary2[mapNode3];
+                        indicator = indicators[neighbour];
                     }
                     // Since the search is breadth-first, the first distance recorded is already
                     // the shortest. The arrow is aimed from its room's centre toward the neighbour
                     // one step closer to Emily, then moved back to its spawn point.
-                    if (!dictionary.ContainsKey(mapNode3) || num2 < dictionary[mapNode3])
+                    if (!distances.ContainsKey(neighbour) || nextDistance < distances[neighbour])
                     {
-                        dictionary[mapNode3] = num2;
-                        Vector3 position2 = gameObject.transform.position;
-                        gameObject.transform.position = _api.mapgen.MapSpaceToWorldSpace(mapNode3);
-                        gameObject.transform.LookAt(_api.mapgen.MapSpaceToWorldSpace(mapNode2));
-                        gameObject.transform.position = position2;
+                        distances[neighbour] = nextDistance;
+                        Vector3 savedPosition = indicator.transform.position;
+                        indicator.transform.position = _api.mapgen.MapSpaceToWorldSpace(neighbour);
+                        indicator.transform.LookAt(_api.mapgen.MapSpaceToWorldSpace(current));
+                        indicator.transform.position = savedPosition;
                     }
                 }
             }
