@@ -102,16 +102,14 @@ namespace Dollhouse
             }
             puzzleStarted = false;
             puzzleCompleted = false;
-            GameObject[] array = puzzleLights;
-            foreach (GameObject gameObject in array)
+            foreach (GameObject puzzleLight in puzzleLights)
             {
-                if (gameObject != null)
+                if (puzzleLight != null)
                 {
-                    gameObject.SetActive(value: false);
+                    puzzleLight.SetActive(value: false);
                 }
             }
-            Renderer[] array2 = puzzleLightEmissions;
-            foreach (Renderer renderer in array2)
+            foreach (Renderer renderer in puzzleLightEmissions)
             {
                 if (renderer != null)
                 {
@@ -148,16 +146,14 @@ namespace Dollhouse
 
         public void StartPuzzle()
         {
-            GameObject[] array = puzzleLights;
-            foreach (GameObject gameObject in array)
+            foreach (GameObject puzzleLight in puzzleLights)
             {
-                if (gameObject != null)
+                if (puzzleLight != null)
                 {
-                    gameObject.SetActive(value: true);
+                    puzzleLight.SetActive(value: true);
                 }
             }
-            Renderer[] array2 = puzzleLightEmissions;
-            foreach (Renderer renderer in array2)
+            foreach (Renderer renderer in puzzleLightEmissions)
             {
                 if (renderer != null)
                 {
@@ -216,16 +212,14 @@ namespace Dollhouse
         {
             if (puzzleStarted)
             {
-                GameObject[] array = puzzleLights;
-                foreach (GameObject gameObject in array)
+                foreach (GameObject puzzleLight in puzzleLights)
                 {
-                    if (gameObject != null)
+                    if (puzzleLight != null)
                     {
-                        gameObject.SetActive(value: true);
+                        puzzleLight.SetActive(value: true);
                     }
                 }
-                Renderer[] array2 = puzzleLightEmissions;
-                foreach (Renderer renderer in array2)
+                foreach (Renderer renderer in puzzleLightEmissions)
                 {
                     if (renderer != null)
                     {
