@@ -36,12 +36,12 @@ public class PuzzleHintController : MonoBehaviour
     {
         // The counterpart of Deactivate: the view stays as it is, and the object and its children
         // move back to the Interactive layer, where the player can interact with the hint.
-        int num = LayerMask.NameToLayer("Interactive");
-        base.gameObject.layer = num;
+        int interactiveLayer = LayerMask.NameToLayer("Interactive");
+        base.gameObject.layer = interactiveLayer;
         Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
         foreach (Renderer renderer in componentsInChildren)
         {
-            renderer.gameObject.layer = num;
+            renderer.gameObject.layer = interactiveLayer;
         }
     }
 
@@ -57,12 +57,12 @@ public class PuzzleHintController : MonoBehaviour
         {
             ShowDefault();
         }
-        int num = LayerMask.NameToLayer("Default");
-        base.gameObject.layer = num;
+        int defaultLayer = LayerMask.NameToLayer("Default");
+        base.gameObject.layer = defaultLayer;
         Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
         foreach (Renderer renderer in componentsInChildren)
         {
-            renderer.gameObject.layer = num;
+            renderer.gameObject.layer = defaultLayer;
         }
     }
 
