@@ -11,18 +11,18 @@ namespace Dollhouse
 			base.EffectOn(playerEntity);
 			if (animationID != -1)
 			{
-				PlayerController.PlayerController component = playerEntity.GetComponent<PlayerController.PlayerController>();
-				if (component != null)
+				PlayerController.PlayerController playerController = playerEntity.GetComponent<PlayerController.PlayerController>();
+				if (playerController != null)
 				{
-					component.DoAbilityAnimation(animationID);
+					playerController.DoAbilityAnimation(animationID);
 				}
 				else
 				{
-					Animator componentInChildren = playerEntity.GetComponentInChildren<Animator>();
-					if (componentInChildren != null)
+					Animator animator = playerEntity.GetComponentInChildren<Animator>();
+					if (animator != null)
 					{
-						componentInChildren.SetTrigger("DoAbility");
-						componentInChildren.SetInteger("AbilityAnimID", animationID);
+						animator.SetTrigger("DoAbility");
+						animator.SetInteger("AbilityAnimID", animationID);
 					}
 				}
 			}
@@ -41,13 +41,13 @@ namespace Dollhouse
 			if (playerEntity.hasControl)
 			{
 				playerCam = _api.localPlayer.playerCam;
-				CameraFilterPack_Distortion_ShockWaveManualPulse component = playerCam.GetComponent<CameraFilterPack_Distortion_ShockWaveManualPulse>();
-				component.PosX = 0.5f;
-				component.PosY = 0.5f;
-				if (component != null)
+				CameraFilterPack_Distortion_ShockWaveManualPulse shockWave = playerCam.GetComponent<CameraFilterPack_Distortion_ShockWaveManualPulse>();
+				shockWave.PosX = 0.5f;
+				shockWave.PosY = 0.5f;
+				if (shockWave != null)
 				{
-					component.enabled = true;
-					component.Pulse();
+					shockWave.enabled = true;
+					shockWave.Pulse();
 				}
 				fxFilter = playerCam.GetComponent<CameraFilterPack_Vision_Warp2>();
 				fxFilter.enabled = true;
@@ -57,12 +57,12 @@ namespace Dollhouse
 			{
 				if ((bool)fxFilter)
 				{
-					float num = BoltNetwork.ServerTime - startTime;
-					if (num < 0.5f)
+					float elapsed = BoltNetwork.ServerTime - startTime;
+					if (elapsed < 0.5f)
 					{
 						fxFilter.Value = Mathf.Lerp(fxFilter.Value, 0.6f, Time.deltaTime * 5f);
 					}
-					else if (num > base.effectDuration - 0.5f)
+					else if (elapsed > base.effectDuration - 0.5f)
 					{
 						fxFilter.Value = Mathf.Lerp(fxFilter.Value, 1f, Time.deltaTime * 5f);
 					}
