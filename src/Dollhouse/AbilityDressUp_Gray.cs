@@ -14,18 +14,18 @@ namespace Dollhouse
 			base.EffectOn(playerEntity);
 			if (animationID != -1)
 			{
-				PlayerController.PlayerController component = playerEntity.GetComponent<PlayerController.PlayerController>();
-				if (component != null)
+				PlayerController.PlayerController playerController = playerEntity.GetComponent<PlayerController.PlayerController>();
+				if (playerController != null)
 				{
-					component.DoAbilityAnimation(animationID);
+					playerController.DoAbilityAnimation(animationID);
 				}
 				else
 				{
-					Animator componentInChildren = playerEntity.GetComponentInChildren<Animator>();
-					if (componentInChildren != null)
+					Animator animator = playerEntity.GetComponentInChildren<Animator>();
+					if (animator != null)
 					{
-						componentInChildren.SetTrigger("DoAbility");
-						componentInChildren.SetInteger("AbilityAnimID", animationID);
+						animator.SetTrigger("DoAbility");
+						animator.SetInteger("AbilityAnimID", animationID);
 					}
 				}
 			}
@@ -48,9 +48,9 @@ namespace Dollhouse
 				}
 				else
 				{
-					PlayerController.PlayerController component = allPlayerEntity.GetComponent<PlayerController.PlayerController>();
-					component.StopDisguise();
-					component.DoDisguise(base.effectDuration, true);
+					PlayerController.PlayerController playerController = allPlayerEntity.GetComponent<PlayerController.PlayerController>();
+					playerController.StopDisguise();
+					playerController.DoDisguise(base.effectDuration, true);
 				}
 				IPlayerState state = playerEntity.GetState<IPlayerState>();
 				// Sets disguiseID 13 on the caster's state. The cleanup loop sets it back to -1.
