@@ -11,18 +11,18 @@ namespace Dollhouse
 			base.EffectOn(playerEntity);
 			if (animationID != -1)
 			{
-				PlayerController.PlayerController component = playerEntity.GetComponent<PlayerController.PlayerController>();
-				if (component != null)
+				PlayerController.PlayerController playerController = playerEntity.GetComponent<PlayerController.PlayerController>();
+				if (playerController != null)
 				{
-					component.DoAbilityAnimation(animationID);
+					playerController.DoAbilityAnimation(animationID);
 				}
 				else
 				{
-					Animator componentInChildren = playerEntity.GetComponentInChildren<Animator>();
-					if (componentInChildren != null)
+					Animator animator = playerEntity.GetComponentInChildren<Animator>();
+					if (animator != null)
 					{
-						componentInChildren.SetTrigger("DoAbility");
-						componentInChildren.SetInteger("AbilityAnimID", animationID);
+						animator.SetTrigger("DoAbility");
+						animator.SetInteger("AbilityAnimID", animationID);
 					}
 				}
 			}
