@@ -42,8 +42,8 @@ namespace Dollhouse
 			base.Setup();
 			if (localIndicatorTransform == null)
 			{
-				GameObject gameObject = new GameObject("Dahlia's Indicator");
-				localIndicatorTransform = gameObject.transform;
+				GameObject indicator = new GameObject("Dahlia's Indicator");
+				localIndicatorTransform = indicator.transform;
 				localIndicatorTransform.SetParent(base.transform);
 			}
 		}
@@ -180,17 +180,17 @@ namespace Dollhouse
 			{
 				// Only the owner spawns the networked decoy and stores it in the player state.
 				BoltEntity boltEntity = BoltNetwork.Instantiate(BoltPrefabs.PlayerDecoyPrefab, playerEntity.transform.position, playerEntity.transform.rotation);
-				SmartAIController component = boltEntity.GetComponent<SmartAIController>();
+				SmartAIController aiController = boltEntity.GetComponent<SmartAIController>();
 				// isManni players give the decoy appearance ID 13 instead of their characterID.
 				if (state.isManni)
 				{
-					component.SetID(playerEntity, 13, state.skinID);
+					aiController.SetID(playerEntity, (int)CharacterType.Manni, state.skinID);
 				}
 				else
 				{
-					component.SetID(playerEntity, state.characterID, state.skinID);
+					aiController.SetID(playerEntity, state.characterID, state.skinID);
 				}
-				component.ForceIdle();
+				aiController.ForceIdle();
 				state.invBottles.decoyEntity = boltEntity;
 			}
 			if (effectTrackingIenu != null)
@@ -209,7 +209,7 @@ namespace Dollhouse
 			bool hidden = false;
 			while (BoltNetwork.ServerTime - startTime < base.effectDuration)
 			{
-				float num = BoltNetwork.ServerTime - startTime;
+				float elapsed = BoltNetwork.ServerTime - startTime;
 				if (_api.exitedLevel)
 				{
 					break;
@@ -224,7 +224,7 @@ namespace Dollhouse
 					}
 					// Hides the decoy in the last 0.7 s before removal. With a duration of 10 s,
 					// this happens at about 9.3 s.
-					if (!hidden && base.effectDuration - num < 0.7f)
+					if (!hidden && base.effectDuration - elapsed < 0.7f)
 					{
 						IAIState state = playerState.invBottles.decoyEntity.GetState<IAIState>();
 						state.Hide();
@@ -251,16 +251,16 @@ namespace Dollhouse
 				float startTime = BoltNetwork.ServerTime;
 				while (BoltNetwork.ServerTime - startTime < 2f)
 				{
-					float num = BoltNetwork.ServerTime - startTime;
-					if (num < 0.4f && playerCam.fieldOfView < maxFoV)
+					float elapsed = BoltNetwork.ServerTime - startTime;
+					if (elapsed < 0.4f && playerCam.fieldOfView < maxFoV)
 					{
 						playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, maxFoV, Time.deltaTime * distortSpeed);
 					}
-					else if (num >= 0.4f && num < 0.8f)
+					else if (elapsed >= 0.4f && elapsed < 0.8f)
 					{
 						playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, minFoV, Time.deltaTime * distortSpeed);
 					}
-					else if (num >= 0.8f)
+					else if (elapsed >= 0.8f)
 					{
 						playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, defaultFoV, Time.deltaTime * distortSpeed);
 					}
