@@ -66,13 +66,13 @@ namespace Dollhouse
 				{
 					list.Sort(delegate(DoodleController d1, DoodleController d2)
 					{
-						Vector3 vector = new Vector3(0.5f, 0.5f, 0f);
+						Vector3 screenCentre = new Vector3(0.5f, 0.5f, 0f);
 						// z is zeroed so that only screen position is compared, not depth.
-						Vector3 vector2 = playerCon.mainCamera.WorldToViewportPoint(d1.transform.position);
-						vector2.z = 0f;
-						Vector3 vector3 = playerCon.mainCamera.WorldToViewportPoint(d2.transform.position);
-						vector3.z = 0f;
-						return Vector3.Distance(vector, vector2).CompareTo(Vector3.Distance(vector, vector3));
+						Vector3 pos1 = playerCon.mainCamera.WorldToViewportPoint(d1.transform.position);
+						pos1.z = 0f;
+						Vector3 pos2 = playerCon.mainCamera.WorldToViewportPoint(d2.transform.position);
+						pos2.z = 0f;
+						return Vector3.Distance(screenCentre, pos1).CompareTo(Vector3.Distance(screenCentre, pos2));
 					});
 					// Only the local player's previous doodle receives Unfocus.
 					if (focusedDoodle.ContainsKey(allPlayerEntity) && allPlayerEntity == _api.localPlayerEntity)
@@ -110,26 +110,26 @@ namespace Dollhouse
 			{
 				return;
 			}
-			Camera componentInChildren = playerEntity.GetComponentInChildren<Camera>(includeInactive: true);
-			Vector3 vector = _api.localPlayer.aimedTarget.position - componentInChildren.transform.position;
-			Ray ray = new Ray(componentInChildren.transform.position, vector);
+			Camera playerCamera = playerEntity.GetComponentInChildren<Camera>(includeInactive: true);
+			Vector3 aimDirection = _api.localPlayer.aimedTarget.position - playerCamera.transform.position;
+			Ray ray = new Ray(playerCamera.transform.position, aimDirection);
 			// Casts toward aimedTarget, which LocalPositionTracking points at the focused doodle.
 			if (Physics.Raycast(ray, out var hitInfo, blinkRange))
 			{
 				// Lands 6 units back along the camera's forward direction from the hit point, at
 				// floor height y = 0.
-				Vector3 vector2 = hitInfo.point - componentInChildren.transform.forward * 6f;
-				vector2.y = 0f;
-				Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(vector2);
+				Vector3 landing = hitInfo.point - playerCamera.transform.forward * 6f;
+				landing.y = 0f;
+				Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(landing);
 				// If the landing node is unvisited (impassable), fall back to the centre of the doodle's own map
 				// node.
 				if (mapNode != null && mapNode.type == Mapgen.NodeType.Impassable)
 				{
 					Mapgen.MapNode mapNode2 = _api.mapgen.GetMapNode(focusedDoodle[playerEntity].transform.position);
-					vector2 = _api.mapgen.MapSpaceToWorldSpace(mapNode2);
-					vector2.y = 0f;
+					landing = _api.mapgen.MapSpaceToWorldSpace(mapNode2);
+					landing.y = 0f;
 				}
-				playerEntity.transform.position = vector2;
+				playerEntity.transform.position = landing;
 			}
 			// A blink always ends the selection.
 			Deselect(playerEntity);
@@ -205,16 +205,16 @@ namespace Dollhouse
 			float startTime = BoltNetwork.ServerTime;
 			while (BoltNetwork.ServerTime - startTime < 2f)
 			{
-				float num = BoltNetwork.ServerTime - startTime;
-				if (num < 0.4f && playerCam.fieldOfView < maxFoV)
+				float elapsed = BoltNetwork.ServerTime - startTime;
+				if (elapsed < 0.4f && playerCam.fieldOfView < maxFoV)
 				{
 					playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, maxFoV, Time.deltaTime * distortSpeed);
 				}
-				else if (num >= 0.4f && num < 0.8f)
+				else if (elapsed >= 0.4f && elapsed < 0.8f)
 				{
 					playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, minFoV, Time.deltaTime * distortSpeed);
 				}
-				else if (num >= 0.8f)
+				else if (elapsed >= 0.8f)
 				{
 					playerCam.fieldOfView = Mathf.Lerp(playerCam.fieldOfView, defaultFoV, Time.deltaTime * distortSpeed);
 				}
