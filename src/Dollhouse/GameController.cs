@@ -519,8 +519,6 @@ namespace Dollhouse {
             if(_api.localPlayerEntity == null) {
                 return;
             }
-            Transform transform = _api.localPlayerEntity.transform;
-            PlayerMotor motor = _api.localPlayerEntity.GetComponent<PlayerMotor>();
 
             if(!_api.levelStarted) {
                 _api.LevelEnterEvent();
@@ -541,8 +539,7 @@ namespace Dollhouse {
             if(_api.localPlayerEntity == null) {
                 return;
             }
-            Transform transform = _api.localPlayerEntity.transform;
-            PlayerMotor motor = _api.localPlayerEntity.GetComponent<PlayerMotor>();
+            Transform playerTransform = _api.localPlayerEntity.transform;
 
             if(!_api.levelStarted) {
                 _api.LevelEnterEvent();
@@ -553,7 +550,7 @@ namespace Dollhouse {
             if(_api.mapgen.isFinalLevel) {
                 MasterKeyController masterkey = FindObjectOfType<MasterKeyController>();
                 MapRoom final = _api.mapgen.GetRoom(masterkey.transform.position);
-                transform.position = _api.mapgen.MapSpaceToWorldSpace(final.hallSpace);
+                playerTransform.position = _api.mapgen.MapSpaceToWorldSpace(final.hallSpace);
                 return;
             }
             // With no puzzle or treasure rooms there is nowhere to cycle to.
@@ -584,7 +581,7 @@ namespace Dollhouse {
             isPuzzleRoom |= forcePuzzle;
 
             Vector3 hallPos = _api.mapgen.MapSpaceToWorldSpace(_api.mapgen.StartNode);
-            Vector3 faceDirection = transform.forward;
+            Vector3 faceDirection = playerTransform.forward;
             if(isPuzzleRoom) {
                 MapRoom mapRoom = _api.mapgen.PuzzleRooms.ToList()[curDoorId];
                 hallPos = _api.mapgen.MapSpaceToWorldSpace(mapRoom.hallSpace);
@@ -617,9 +614,6 @@ namespace Dollhouse {
                 _api.LevelEnterEvent();
             }
 
-            Transform transform = _api.localPlayerEntity.transform;
-            PlayerMotor motor = _api.localPlayerEntity.GetComponent<PlayerMotor>();
-
             MapNode node = _api.mapgen.GetMapNode(stations[curStationID].transform.position);
             Vector3 hallPos = _api.mapgen.MapSpaceToWorldSpace(node);
             Vector3 faceDirection = stations[curStationID].transform.GetChild(0).position - hallPos;
@@ -647,8 +641,6 @@ namespace Dollhouse {
             if(!_api.levelStarted) {
                 _api.LevelEnterEvent();
             }
-
-            Transform transform = _api.localPlayerEntity.transform;
 
             MapNode node = _api.mapgen.GetMapNode(blocks[curWallId].transform.position);
             Vector3 hallPos = _api.mapgen.MapSpaceToWorldSpace(node);
