@@ -280,37 +280,37 @@ public class SubtitleController : MonoBehaviour {
 	}
 
 	public void SVTTRSCFVD(){
-		String tChangerello;
+		String resourcePath;
 		Debug.Log("Converting to string");
 		if(audioEffectClipFrontSprite != null){
-			tChangerello = Helpers.GetResourcePath(audioEffectClipFrontSprite);
-			audioEffectClipFrontSpritePath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(audioEffectClipFrontSprite);
+			audioEffectClipFrontSpritePath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 		if(audioEffectRadioFrontSprite != null){
-			tChangerello = Helpers.GetResourcePath(audioEffectRadioFrontSprite);
-			audioEffectRadioFrontSpritePath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(audioEffectRadioFrontSprite);
+			audioEffectRadioFrontSpritePath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 		if(recordingOpeningClip != null){
-			tChangerello = Helpers.GetResourcePath(recordingOpeningClip);
-			recordingOpeningClipPath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(recordingOpeningClip);
+			recordingOpeningClipPath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 		if(recordingClosingClip != null){
-			tChangerello = Helpers.GetResourcePath(recordingClosingClip);
-			recordingClosingClipPath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(recordingClosingClip);
+			recordingClosingClipPath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 		if(radioOpeningClip != null){
-			tChangerello = Helpers.GetResourcePath(radioOpeningClip);
-			radioOpeningClipPath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(radioOpeningClip);
+			radioOpeningClipPath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 		if(radioClosingClip != null){
-			tChangerello = Helpers.GetResourcePath(radioClosingClip);
-			radioClosingClipPath = tChangerello;
-			Debug.Log(tChangerello);
+			resourcePath = Helpers.GetResourcePath(radioClosingClip);
+			radioClosingClipPath = resourcePath;
+			Debug.Log(resourcePath);
 		}
 	}
 
@@ -749,7 +749,7 @@ public class SubtitleController : MonoBehaviour {
 	// Subtitle Stuff
 	public void UpdateFontSize(){
 		if(subtitleText != null){
-			int work = (int)PlayerPrefs.GetInt("SubtitleSize", 0);
+			int work = PlayerPrefs.GetInt("SubtitleSize", 0);
 			// An out-of-range stored size falls back to the first entry; fontSizes must hold at
 			// least one value. A negative stored value is not guarded.
 			if(work < fontSizes.Length){
