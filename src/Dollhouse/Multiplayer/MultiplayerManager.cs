@@ -186,15 +186,15 @@ namespace Dollhouse.Multiplayer {
                 AvailableVoteOptions returnVal = new AvailableVoteOptions();
 
                 // Select 3 random candidate from the list.
-                Func<List<BaseVoteOption>, List<BaseVoteOption>> randomizer = delegate (List<BaseVoteOption> thingies) {
+                Func<List<BaseVoteOption>, List<BaseVoteOption>> randomizer = delegate (List<BaseVoteOption> options) {
                     List<BaseVoteOption> picked = new List<BaseVoteOption>();
-                    if (thingies == null || thingies.Count == 0) {
+                    if (options == null || options.Count == 0) {
                         return picked;
                     }
 
-                    while (picked.Count < Mathf.Min(3, thingies.Count)) {
-                        int ranVal = Random.Range(0, thingies.Count);
-                        BaseVoteOption selected = thingies[ranVal];
+                    while (picked.Count < Mathf.Min(3, options.Count)) {
+                        int ranVal = Random.Range(0, options.Count);
+                        BaseVoteOption selected = options[ranVal];
                         if (!picked.Contains(selected)) {
                             picked.Add(selected);
                         }
