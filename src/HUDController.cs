@@ -133,28 +133,28 @@ public class HUDController : MonoBehaviour
 		lastCluesCount = state.cluesCollected;
 		lastMPScore = 0;
 		lastMPOther = 0;
-		int num = 0;
+		int processedCount = 0;
 		// Processed states of -1 are not counted as processed recordings.
 		foreach (int item in state.invRecs.processedState)
 		{
 			if (item != -1)
 			{
-				num++;
+				processedCount++;
 			}
 		}
-		lastRecordingCount = num;
-		int num2 = 0;
+		lastRecordingCount = processedCount;
+		int depositCount = 0;
 		// When several doors are puzzle rooms, the last one in the list sets the deposit count,
 		// though each updates the lock icon.
 		foreach (DoorController door in _api.doorsManager.doors)
 		{
 			if (door.type == MapRoomType.PuzzleRoom)
 			{
-				num2 = door.doorDepositCount;
+				depositCount = door.doorDepositCount;
 				view.UpdatePuzzleRoomLock(door.hasUnlocked);
 			}
 		}
-		lastDepositCount = num2;
+		lastDepositCount = depositCount;
 		lastCleansedCount = 0;
 		lastBlacklistCount = 0;
 		lastPurifiedCount = 0;
@@ -359,61 +359,61 @@ public class HUDController : MonoBehaviour
 
 	public void UpdateAbilityCache()
 	{
-		IPlayerState a = _api.localPlayerEntity.GetState<IPlayerState>();
-		List<string> list = new List<string>();
-		for (int i = 0; i < a.invBottles.abilityLoadedCount; i++)
+		IPlayerState state = _api.localPlayerEntity.GetState<IPlayerState>();
+		List<string> names = new List<string>();
+		for (int i = 0; i < state.invBottles.abilityLoadedCount; i++)
 		{
-			int abilityID = a.invBottles.abilityIDs[i];
-			PlayerUpgradeData abilityFromID = _api.upgradeData.GetAbilityFromID(abilityID, a.characterID);
+			int abilityID = state.invBottles.abilityIDs[i];
+			PlayerUpgradeData abilityFromID = _api.upgradeData.GetAbilityFromID(abilityID, state.characterID);
 			// Ability IDs with no upgrade data for this character are left out, so list positions
 			// can differ from invBottles slots.
 			if (!(abilityFromID == null))
 			{
-				list.Add(abilityFromID.name);
+				names.Add(abilityFromID.name);
 			}
 		}
-		abilityNamesNormal = list.ToArray();
+		abilityNamesNormal = names.ToArray();
 		view.InputNewAbilityList(GUIAbilityDisplay.LUCID, abilityNamesNormal);
 	}
 
 	public void UpdateDoodleCache()
 	{
-		IPlayerState a = _api.localPlayerEntity.GetState<IPlayerState>();
-		List<string> list = new List<string>();
-		for (int num = 0; num < a.invChalks.curDoodleList.Length; num++)
+		IPlayerState state = _api.localPlayerEntity.GetState<IPlayerState>();
+		List<string> names = new List<string>();
+		for (int i = 0; i < state.invChalks.curDoodleList.Length; i++)
 		{
-			int num2 = a.invChalks.curDoodleList[num];
+			int doodleId = state.invChalks.curDoodleList[i];
 			// Out-of-range doodle ids are logged and skipped, so later names shift down one slot.
-			if (num2 >= 0 && num2 < _api.upgradeData.playerDoodles.Count)
+			if (doodleId >= 0 && doodleId < _api.upgradeData.playerDoodles.Count)
 			{
-				Doodle doodle = _api.upgradeData.playerDoodles[num2];
-				list.Add(doodle.name);
+				Doodle doodle = _api.upgradeData.playerDoodles[doodleId];
+				names.Add(doodle.name);
 			}
 			else
 			{
-				Debug.LogError("HUDController Error - chalk id range is wrong: " + num2);
+				Debug.LogError("HUDController Error - chalk id range is wrong: " + doodleId);
 			}
 		}
-		doodleNames = list.ToArray();
+		doodleNames = names.ToArray();
 		view.InputNewAbilityList(GUIAbilityDisplay.CHALK, doodleNames);
 	}
 
 	public void UpdateRecordingCache()
 	{
-		IPlayerState a = _api.localPlayerEntity.GetState<IPlayerState>();
-		List<string> list = new List<string>();
-		for (int i = 0; i < a.invRecs.curCollectedCount; i++)
+		IPlayerState state = _api.localPlayerEntity.GetState<IPlayerState>();
+		List<string> names = new List<string>();
+		for (int i = 0; i < state.invRecs.curCollectedCount; i++)
 		{
-			int num = a.invRecs.Collected[i];
+			int recordingIndex = state.invRecs.Collected[i];
 			// Slots holding -1 are skipped, so memoryNames can be shorter than curCollectedCount.
-			if (num == -1)
+			if (recordingIndex == -1)
 			{
 				continue;
 			}
-			Recording recording = _api.recordingsManager.RecordingsAvailable[num];
-			list.Add(recording.name);
+			Recording recording = _api.recordingsManager.RecordingsAvailable[recordingIndex];
+			names.Add(recording.name);
 		}
-		memoryNames = list.ToArray();
+		memoryNames = names.ToArray();
 		view.InputNewAbilityList(GUIAbilityDisplay.REEL, memoryNames);
 	}
 
@@ -502,75 +502,75 @@ public class HUDController : MonoBehaviour
 			view.ShowMPRecordingMessage(curCollectedCount - lastMemoriesCount);
 			lastMemoriesCount = curCollectedCount;
 		}
-		int num = 0;
+		int processedCount = 0;
 		foreach (int item in state.invRecs.processedState)
 		{
 			if (item != -1)
 			{
-				num++;
+				processedCount++;
 			}
 		}
-		int num2 = 0;
+		int depositCount = 0;
 		foreach (DoorController door in _api.doorsManager.doors)
 		{
 			if (door.type == MapRoomType.PuzzleRoom)
 			{
-				num2 = door.doorDepositCount;
+				depositCount = door.doorDepositCount;
 				view.UpdatePuzzleRoomLock(door.hasUnlocked);
 			}
 		}
-		if (lastRecordingCount != num || lastDepositCount != num2)
+		if (lastRecordingCount != processedCount || lastDepositCount != depositCount)
 		{
-			lastRecordingCount = num;
-			lastDepositCount = num2;
-			view.UpdateRecordingCount(num, lastDepositCount);
+			lastRecordingCount = processedCount;
+			lastDepositCount = depositCount;
+			view.UpdateRecordingCount(processedCount, lastDepositCount);
 		}
 		view.UpdateRecordingLeftCount(state.invRecs.curCollectedCount);
 		if (_api.gameManager.IsSinglePlayer)
 		{
-			int num3 = 0;
-			int num4 = 0;
-			int num5 = 0;
-			int num6 = 0;
+			int unpolishedCount = 0;
+			int cleansedCount = 0;
+			int blacklistedCount = 0;
+			int purifiedCount = 0;
 			for (int j = 0; j < state.invRecs.processedState.Length; j++)
 			{
 				switch (state.invRecs.processedState[j])
 				{
 				case 0:
-					num4++;
+					cleansedCount++;
 					break;
 				case 1:
-					num5++;
+					blacklistedCount++;
 					break;
 				case 2:
-					num6++;
+					purifiedCount++;
 					break;
 				}
 			}
-			num3 = state.invRecs.curCollectedCount - num4 - num5 - num6;
-			if (lastUnpolishedCount != num3)
+			unpolishedCount = state.invRecs.curCollectedCount - cleansedCount - blacklistedCount - purifiedCount;
+			if (lastUnpolishedCount != unpolishedCount)
 			{
-				lastUnpolishedCount = num3;
+				lastUnpolishedCount = unpolishedCount;
 				view.UpdateRecordingUnpolishedCount(lastUnpolishedCount);
 			}
-			if (lastCleansedCount != num4)
+			if (lastCleansedCount != cleansedCount)
 			{
-				lastCleansedCount = num4;
+				lastCleansedCount = cleansedCount;
 				view.UpdateRecordingCleansedCount(lastCleansedCount);
 			}
-			if (lastBlacklistCount != num5)
+			if (lastBlacklistCount != blacklistedCount)
 			{
-				lastBlacklistCount = num5;
+				lastBlacklistCount = blacklistedCount;
 				view.UpdateRecordingBlacklistedCount(lastBlacklistCount);
 			}
-			if (lastPurifiedCount != num6)
+			if (lastPurifiedCount != purifiedCount)
 			{
-				lastPurifiedCount = num6;
+				lastPurifiedCount = purifiedCount;
 				view.UpdateRecordingPurifiedCount(lastPurifiedCount);
 			}
 		}
 		HudFocusType hudFocusType = (HudFocusType)state.categoryFocusID;
-		int num7 = 0;
+		int focusIndex = 0;
 		// On a category change the view changes page and the selection is synced without
 		// refocusing; the focus call below only runs when the index inside the category changes.
 		if (lastCategoryFocus != hudFocusType)
@@ -581,56 +581,56 @@ public class HUDController : MonoBehaviour
 			{
 			case HudFocusType.Abilities:
 				displayType = GUIAbilityDisplay.LUCID;
-				num7 = state.invBottles.curFocusIndex;
+				focusIndex = state.invBottles.curFocusIndex;
 				break;
 			case HudFocusType.Doodles:
 				displayType = GUIAbilityDisplay.CHALK;
-				num7 = state.invChalks.curDoodleIndex;
+				focusIndex = state.invChalks.curDoodleIndex;
 				break;
 			case HudFocusType.Memories:
 				displayType = GUIAbilityDisplay.REEL;
-				num7 = state.invRecs.curFocusIndex;
+				focusIndex = state.invRecs.curFocusIndex;
 				break;
 			default:
 				displayType = GUIAbilityDisplay.LUCID;
-				num7 = state.invBottles.curFocusIndex;
+				focusIndex = state.invBottles.curFocusIndex;
 				break;
 			}
 			view.ShowDefaultGUISection();
 			view.AbilitiesShiftToTargetPage(displayType);
-			lastAbilitySelected = num7;
+			lastAbilitySelected = focusIndex;
 		}
 		else
 		{
 			switch (lastCategoryFocus)
 			{
 			case HudFocusType.Abilities:
-				num7 = state.invBottles.curFocusIndex;
+				focusIndex = state.invBottles.curFocusIndex;
 				break;
 			case HudFocusType.Doodles:
-				num7 = state.invChalks.curDoodleIndex;
+				focusIndex = state.invChalks.curDoodleIndex;
 				break;
 			case HudFocusType.Memories:
-				num7 = state.invRecs.curFocusIndex;
+				focusIndex = state.invRecs.curFocusIndex;
 				break;
 			}
 		}
-		if (lastAbilitySelected != num7)
+		if (lastAbilitySelected != focusIndex)
 		{
-			lastAbilitySelected = num7;
+			lastAbilitySelected = focusIndex;
 			view.ShowDefaultGUISection();
-			view.AbilitiesFocusTarget(FindCurrentFocusName((HudFocusType)state.categoryFocusID, num7));
+			view.AbilitiesFocusTarget(FindCurrentFocusName((HudFocusType)state.categoryFocusID, focusIndex));
 		}
 		AbilitySightSwap sightSwap = _api.abilities.sightSwap;
 		// The sight swap cooldown only shows while no swap or Awaken is active and a swap has
 		// happened (lastSwappedTime > 0); otherwise the icon is cleared to 0.
 		if (sightSwap != null && !sightSwap.IsActive(_api.localPlayerEntity) && state.lastSwappedTime > 0f && !_api.abilities.GetAbility(BasicAbilityType.Awaken).IsActive(_api.localPlayerEntity))
 		{
-			float num8 = BoltNetwork.ServerTime - state.lastSwappedTime;
+			float timeSinceSwap = BoltNetwork.ServerTime - state.lastSwappedTime;
 			float cooldownDuration = sightSwap.cooldownDuration;
 			// Icon fill runs from 1 just after a swap down to 0 once the cooldown has passed.
 			// Example: 3 s elapsed of a 12 s cooldown gives 1 - 0.25 = 0.75.
-			float sightSwapIconCooldown = 1f - Mathf.Clamp01(num8 / cooldownDuration);
+			float sightSwapIconCooldown = 1f - Mathf.Clamp01(timeSinceSwap / cooldownDuration);
 			view.SetSightSwapIconCooldown(sightSwapIconCooldown);
 		}
 		else
@@ -663,13 +663,13 @@ public class HUDController : MonoBehaviour
 			{
 				view.SetCooldownValues(cooldownValue, cooldownDurations);
 			}
-			float num9 = -1f;
+			float timeSinceAbilityUse = -1f;
 			// A last-use time of -1 means never used; the duration metre gets -1 in that case.
 			if (state.invBottles.abilityLastUseTime[state.invBottles.curFocusIndex] != -1f)
 			{
-				num9 = BoltNetwork.ServerTime - state.invBottles.abilityLastUseTime[state.invBottles.curFocusIndex];
+				timeSinceAbilityUse = BoltNetwork.ServerTime - state.invBottles.abilityLastUseTime[state.invBottles.curFocusIndex];
 			}
-			view.SetDurationMetre(num9);
+			view.SetDurationMetre(timeSinceAbilityUse);
 		}
 		else
 		{
@@ -737,84 +737,84 @@ public class HUDController : MonoBehaviour
 		}
 		if (!_api.gameManager.IsSinglePlayer)
 		{
-			List<BoltEntity> list = _api.multiplayer.allPlayerEntities.ToList();
-			List<ScoreboardInfo> list2 = new List<ScoreboardInfo>();
-			int num10 = -1;
-			int num11 = -1;
-			int num12 = 0;
-			ulong num13 = 0uL;
+			List<BoltEntity> playerEntities = _api.multiplayer.allPlayerEntities.ToList();
+			List<ScoreboardInfo> scoreboard = new List<ScoreboardInfo>();
+			int topScore = -1;
+			int leaderIndex = -1;
+			int score = 0;
+			ulong playerId = 0uL;
 			List<PartyMemberInfo> partyInfo = _api.multiplayer.GetPartyInfo();
-			int num14 = -1;
-			for (int k = 0; k < list.Count; k++)
+			int localIndex = -1;
+			for (int k = 0; k < playerEntities.Count; k++)
 			{
-				list2.Add(new ScoreboardInfo());
-				IPlayerState state2 = list[k].GetState<IPlayerState>();
-				// Players with no info key keep the previous loop's num13, so they can match the
+				scoreboard.Add(new ScoreboardInfo());
+				IPlayerState playerState = playerEntities[k].GetState<IPlayerState>();
+				// Players with no info key keep the previous loop's playerId, so they can match the
 				// party member of an earlier player.
-				if (state2.playerInfoKey != null)
+				if (playerState.playerInfoKey != null)
 				{
 					// ulong.Parse throws on a key that is not a number.
-					num13 = ulong.Parse(state2.playerInfoKey);
-					if (state2.playerInfoKey == _api.localPlayerEntity.GetState<IPlayerState>().playerInfoKey)
+					playerId = ulong.Parse(playerState.playerInfoKey);
+					if (playerState.playerInfoKey == _api.localPlayerEntity.GetState<IPlayerState>().playerInfoKey)
 					{
-						num14 = k;
+						localIndex = k;
 					}
 				}
 				for (int l = 0; l < partyInfo.Count; l++)
 				{
-					if (partyInfo[l].id == num13)
+					if (partyInfo[l].id == playerId)
 					{
-						list2[k].playerName = partyInfo[l].playerName;
-						list2[k].playerIcon = partyInfo[l].playerIcon;
-						list2[k].characterID = partyInfo[l].characterID;
+						scoreboard[k].playerName = partyInfo[l].playerName;
+						scoreboard[k].playerIcon = partyInfo[l].playerIcon;
+						scoreboard[k].characterID = partyInfo[l].characterID;
 					}
 				}
-				num12 = _api.multiplayer.score(state2);
-				list2[k].playerScore = num12;
-				if (list2[k].playerScore > num10)
+				score = _api.multiplayer.score(playerState);
+				scoreboard[k].playerScore = score;
+				if (scoreboard[k].playerScore > topScore)
 				{
-					if (num11 >= 0)
+					if (leaderIndex >= 0)
 					{
-						list2[num11].leader = false;
+						scoreboard[leaderIndex].leader = false;
 					}
-					num10 = list2[k].playerScore;
-					num11 = k;
-					list2[num11].leader = true;
+					topScore = scoreboard[k].playerScore;
+					leaderIndex = k;
+					scoreboard[leaderIndex].leader = true;
 				}
 			}
-			// Sorted by ascending score and reversed, so highest first. The leader flags and num14
-			// were set from the unsorted order, and num14 is then found again in the sorted
-			// list.
-			ScoreboardInfo localInfo = (num14 >= 0) ? list2[num14] : null;
-			list2.Sort((ScoreboardInfo p1, ScoreboardInfo p2) => p1.playerScore.CompareTo(p2.playerScore));
-			list2.Reverse();
+			// Sorted by ascending score and reversed, so highest first. The leader flags and
+			// localIndex were set from the unsorted order, and localIndex is then found again in
+			// the sorted list.
+			ScoreboardInfo localInfo = (localIndex >= 0) ? scoreboard[localIndex] : null;
+			scoreboard.Sort((ScoreboardInfo p1, ScoreboardInfo p2) => p1.playerScore.CompareTo(p2.playerScore));
+			scoreboard.Reverse();
 			if (localInfo != null)
 			{
-				num14 = list2.IndexOf(localInfo);
+				localIndex = scoreboard.IndexOf(localInfo);
 			}
-			num10 = -1;
-			int num15 = -1;
-			for (int m = 0; m < list2.Count; m++)
+			topScore = -1;
+			int otherIndex = -1;
+			for (int m = 0; m < scoreboard.Count; m++)
 			{
 				// Picks the top score that is not at the local player's index, to show as the
 				// rival bar.
-				if (list2[m].playerScore > num10 && m != num14)
+				if (scoreboard[m].playerScore > topScore && m != localIndex)
 				{
-					num10 = list2[m].playerScore;
-					num15 = m;
+					topScore = scoreboard[m].playerScore;
+					otherIndex = m;
 				}
 			}
-			if (num14 >= 0)
+			if (localIndex >= 0)
 			{
-				view.SetScoreboardInfo(list2.ToArray(), num14, num15);
-				if (lastMPScore != list2[num14].playerScore)
+				view.SetScoreboardInfo(scoreboard.ToArray(), localIndex, otherIndex);
+				if (lastMPScore != scoreboard[localIndex].playerScore)
 				{
-					lastMPScore = list2[num14].playerScore;
+					lastMPScore = scoreboard[localIndex].playerScore;
 					view.PopPlayerScorebar();
 				}
-				if (num15 < list2.Count && num15 >= 0 && lastMPOther != list2[num15].playerScore)
+				if (otherIndex < scoreboard.Count && otherIndex >= 0 && lastMPOther != scoreboard[otherIndex].playerScore)
 				{
-					lastMPOther = list2[num15].playerScore;
+					lastMPOther = scoreboard[otherIndex].playerScore;
 					view.PopOtherScorebar();
 				}
 			}
@@ -824,15 +824,15 @@ public class HUDController : MonoBehaviour
 		// maxRefillDuration 20 gives 10 / 20 = 0.5.
 		float chargeDurationLeft = Mathf.Max(-0.5f, state.invLens.nextFullTime - BoltNetwork.ServerTime);
 		float maxRefillDuration = state.invLens.maxRefillDuration;
-		float num16 = chargeDurationLeft / maxRefillDuration;
+		float flashCooldown = chargeDurationLeft / maxRefillDuration;
 		// An empty lens that has been used, or the tutorial flash lock, forces the ratio to at
 		// least 0.0001 so the view still shows a cooldown rather than treating it as ready at
 		// zero.
 		if ((state.invLens.CurrAmount == 0 && state.invLens.chargeUsedPercentage > 0.01f) || (_api.mapgen.isTutorial && _api.UI.hudDisplay.flashLock))
 		{
-			num16 = Mathf.Max(num16, 0.0001f);
+			flashCooldown = Mathf.Max(flashCooldown, 0.0001f);
 		}
-		view.SetFlashCD(num16);
+		view.SetFlashCD(flashCooldown);
 		view.SetFlashlightStatus(state.invLens.isLightOn);
 		if (BoltNetwork.IsRunning && !_api.gameManager.IsSinglePlayer)
 		{
@@ -888,10 +888,10 @@ public class HUDController : MonoBehaviour
 		{
 			float angle = 0f;
 			Sprite icon = null;
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
-			float num = 0f;
+			bool showsKillTarget = false;
+			bool targetHasEyeAugment = false;
+			bool targetHidden = false;
+			float distance = 0f;
 			float target_opacity = 1f;
 			int curCollectedCount = 0;
 			if (_api.gameManager.IsSinglePlayer)
@@ -902,8 +902,8 @@ public class HUDController : MonoBehaviour
 					{
 						icon = killTargetFinalBossSprite;
 						angle = KillTargetAngle(_api.localPlayerEntity.transform, _api.swarmManager.focus.motionController.transform);
-						num = Vector3.Distance(_api.localPlayerEntity.transform.position, _api.swarmManager.focus.motionController.transform.position);
-						flag = true;
+						distance = Vector3.Distance(_api.localPlayerEntity.transform.position, _api.swarmManager.focus.motionController.transform.position);
+						showsKillTarget = true;
 						view.ShowAbilityOverrideSection(false, true);
 						setupKillState = true;
 					}
@@ -913,7 +913,7 @@ public class HUDController : MonoBehaviour
 						// from the monster's view, using character 0's radar image.
 						icon = _api.upgradeData.playableCharacters[0].hudRadarCharcterImage;
 						angle = KillTargetAngle(_api.swarmManager.focus.motionController.transform, _api.localPlayerEntity.transform);
-						num = Vector3.Distance(_api.swarmManager.focus.motionController.transform.position, _api.localPlayerEntity.transform.position);
+						distance = Vector3.Distance(_api.swarmManager.focus.motionController.transform.position, _api.localPlayerEntity.transform.position);
 						if (setupKillState)
 						{
 							setupKillState = false;
@@ -933,7 +933,7 @@ public class HUDController : MonoBehaviour
 					icon = _api.upgradeData.playableCharacters[playerState.characterID].hudRadarCharcterImage;
 				}
 				angle = KillTargetAngle(_api.swarmManager.curMPFocus.transform, _api.localPlayerEntity.transform);
-				num = Vector3.Distance(_api.swarmManager.curMPFocus.transform.position, _api.localPlayerEntity.transform.position);
+				distance = Vector3.Distance(_api.swarmManager.curMPFocus.transform.position, _api.localPlayerEntity.transform.position);
 				curCollectedCount = playerState.invRecs.curCollectedCount;
 			}
 			else if (playerState.killTarget != null)
@@ -949,22 +949,22 @@ public class HUDController : MonoBehaviour
 				}
 				if (Helpers.LoadedAugment(playerState.killTarget, PlayerUpgradeType.EyeAugment, 4))
 				{
-					flag2 = true;
+					targetHasEyeAugment = true;
 				}
 				angle = KillTargetAngle(_api.localPlayerEntity.transform, playerState.killTarget.transform);
-				num = Vector3.Distance(_api.localPlayerEntity.transform.position, playerState.killTarget.transform.position);
-				flag = true;
+				distance = Vector3.Distance(_api.localPlayerEntity.transform.position, playerState.killTarget.transform.position);
+				showsKillTarget = true;
 				if (state.invisible || state.disguiseID != -1 || state.invBottles.decoyEntity != null)
 				{
-					flag3 = true;
+					targetHidden = true;
 				}
 				curCollectedCount = state.invRecs.curCollectedCount;
 			}
 			// Reference range is 60% of the larger map side in world units. Distances beyond it
 			// get a fixed 0.4 scale and 0.3 opacity.
-			float num2 = Mathf.Max(_api.mapgen.Dimension.x, _api.mapgen.Dimension.y) * _api.mapgen.MapBlockUnit * 0.6f;
+			float referenceRange = Mathf.Max(_api.mapgen.Dimension.x, _api.mapgen.Dimension.y) * _api.mapgen.MapBlockUnit * 0.6f;
 			float target_scale = 0.25f;
-			if (num > num2)
+			if (distance > referenceRange)
 			{
 				target_scale = 0.4f;
 				target_opacity = 0.3f;
@@ -972,39 +972,39 @@ public class HUDController : MonoBehaviour
 			else
 			{
 				// Within range, scale grows with distance, clamped to 0.05 to 0.4, and opacity
-				// falls from 1 to at least 0.7. Example: num2 = 100, distance 20 gives scale 0.2
-				// and opacity 0.8.
-				target_scale = Mathf.Clamp(num / num2, 0.05f, 0.4f);
-				target_opacity = 1f - Mathf.Clamp(num / num2, 0f, 0.3f);
+				// falls from 1 to at least 0.7. Example: referenceRange = 100, distance 20 gives
+				// scale 0.2 and opacity 0.8.
+				target_scale = Mathf.Clamp(distance / referenceRange, 0.05f, 0.4f);
+				target_opacity = 1f - Mathf.Clamp(distance / referenceRange, 0f, 0.3f);
 			}
-			if (flag)
+			if (showsKillTarget)
 			{
-				float num3 = Mathf.Sin(Time.time * (float)Math.PI * 0.1f);
-				float num4 = (Mathf.PerlinNoise(Time.time * 0.1f, 1f) - 0.5f) * 1.5f;
-				// Wobble weight is 0 within 51.2 units, then grows to 1 at num2 + 51.2; raising it
-				// to the power 1.5 keeps the wobble small at mid range.
-				float t = Mathf.Clamp(num - 51.2f, 0f, num2) / num2;
-				float num5 = 60f;
+				float sineWobble = Mathf.Sin(Time.time * (float)Math.PI * 0.1f);
+				float noiseWobble = (Mathf.PerlinNoise(Time.time * 0.1f, 1f) - 0.5f) * 1.5f;
+				// Wobble weight is 0 within 51.2 units, then grows to 1 at referenceRange + 51.2;
+				// raising it to the power 1.5 keeps the wobble small at mid range.
+				float t = Mathf.Clamp(distance - 51.2f, 0f, referenceRange) / referenceRange;
+				float wobbleAngle = 60f;
 				t = Mathf.Pow(t, 1.5f);
 				// A hidden target (invisible, disguised or using a decoy) fixes the wobble weight
 				// at 5 and pulses scale and opacity so the compass is clearly unreliable.
-				if (flag3)
+				if (targetHidden)
 				{
 					t = 5f;
-					angle += (num3 + num4) * num5 * t;
+					angle += (sineWobble + noiseWobble) * wobbleAngle * t;
 					target_scale = Mathf.Clamp(Mathf.Sin(Time.time * (float)Math.PI) * 0.1f, 0.05f, 0.5f);
 					target_opacity = target_opacity + Mathf.Sin(Time.time * (float)Math.PI) * 0.2f;
 					target_opacity = Mathf.Clamp01(target_opacity);
 				}
 				else
 				{
-					angle += (num3 + num4) * num5 * t * target_scale;
-					target_scale = Mathf.Clamp(target_scale + num3 * 0.05f, 0.05f, 0.4f);
+					angle += (sineWobble + noiseWobble) * wobbleAngle * t * target_scale;
+					target_scale = Mathf.Clamp(target_scale + sineWobble * 0.05f, 0.05f, 0.4f);
 					// A kill target with the eye augment at level 4 adds extra Perlin jitter to
 					// the angle and an opacity pulse.
-					if (flag2)
+					if (targetHasEyeAugment)
 					{
-						angle += (Mathf.PerlinNoise(Time.time, 1f) - 0.5f) * 2f * num5 * t;
+						angle += (Mathf.PerlinNoise(Time.time, 1f) - 0.5f) * 2f * wobbleAngle * t;
 						target_opacity += Mathf.Sin(Time.time * (float)Math.PI) * 0.2f;
 					}
 					target_opacity = Mathf.Clamp01(target_opacity);
@@ -1023,19 +1023,19 @@ public class HUDController : MonoBehaviour
 	/// </summary>
 	private float KillTargetAngle(Transform viewTransform, Transform objTransform)
 	{
-		Vector3 position = viewTransform.position;
-		position.y = 0f;
-		Vector3 position2 = objTransform.position;
+		Vector3 viewPos = viewTransform.position;
+		viewPos.y = 0f;
+		Vector3 objPos = objTransform.position;
 		// Both positions are flattened to y = 0 so height difference does not change the compass
 		// angle.
-		position2.y = 0f;
-		Vector3 vector = position2 - position;
-		vector = vector.normalized;
-		float num = Vector3.Angle(vector, viewTransform.forward);
+		objPos.y = 0f;
+		Vector3 direction = objPos - viewPos;
+		direction = direction.normalized;
+		float angle = Vector3.Angle(direction, viewTransform.forward);
 		// Vector3.Angle is unsigned (0 to 180); the sign of the cross product's y picks the side,
 		// giving a signed angle from -180 to 180 relative to viewTransform.forward.
-		int num2 = (!(Vector3.Cross(vector, viewTransform.forward).y < 0f)) ? 1 : (-1);
-		return (float)num2 * num;
+		int side = (!(Vector3.Cross(direction, viewTransform.forward).y < 0f)) ? 1 : (-1);
+		return (float)side * angle;
 	}
 
 	private string FindCurrentFocusName(HudFocusType type, int focusID)
@@ -1243,11 +1243,11 @@ public class HUDController : MonoBehaviour
 		{
 			// The "HUD" preference defaults to 1 (shown). The current alpha is cast to int, so a
 			// partial alpha counts as 0.
-			int @int = PlayerPrefs.GetInt("HUD", 1);
-			int num = (int)view.GetHUDAlpha();
-			if (@int != num)
+			int hudSetting = PlayerPrefs.GetInt("HUD", 1);
+			int hudAlpha = (int)view.GetHUDAlpha();
+			if (hudSetting != hudAlpha)
 			{
-				view.SetHUDAlpha(@int);
+				view.SetHUDAlpha(hudSetting);
 			}
 		}
 	}
