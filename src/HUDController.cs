@@ -926,7 +926,7 @@ public class HUDController : MonoBehaviour
 			{
 				if (playerState.isManni)
 				{
-					icon = _api.upgradeData.playableCharacters[13].hudRadarCharcterImage;
+					icon = _api.upgradeData.playableCharacters[(int)CharacterType.Manni].hudRadarCharcterImage;
 				}
 				else
 				{
@@ -941,7 +941,7 @@ public class HUDController : MonoBehaviour
 				IPlayerState state = playerState.killTarget.GetState<IPlayerState>();
 				if (state.isManni)
 				{
-					icon = _api.upgradeData.playableCharacters[13].hudRadarCharcterImage;
+					icon = _api.upgradeData.playableCharacters[(int)CharacterType.Manni].hudRadarCharcterImage;
 				}
 				else
 				{
@@ -1035,7 +1035,7 @@ public class HUDController : MonoBehaviour
 		// Vector3.Angle is unsigned (0 to 180); the sign of the cross product's y picks the side,
 		// giving a signed angle from -180 to 180 relative to viewTransform.forward.
 		int side = (!(Vector3.Cross(direction, viewTransform.forward).y < 0f)) ? 1 : (-1);
-		return (float)side * angle;
+		return side * angle;
 	}
 
 	private string FindCurrentFocusName(HudFocusType type, int focusID)
