@@ -447,14 +447,7 @@ public class InGameMenusTests
     [Fact]
     public void TheHUDSetsUpOnTheLevelLoadAndShowsItsCounterStatusEffectAbilityPageObjectiveAndHint()
     {
-        // The level load's part: the map's settings, the player, the menus' data, then the HUD's setup.
-        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
-        {
-            level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
-            TestPlayer.Spawn(level);
-            typeof(GameController).GetMethod("SetupMenus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.gameManager, null);
-            typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
-        });
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), LevelLoadsPlayerMenusAndHUD);
         GUIControllerV2 hud = api.UI.hudDisplay;
         IPlayerState state = api.localPlayerEntity.GetState<IPlayerState>();
 
@@ -512,10 +505,7 @@ public class InGameMenusTests
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
         {
-            level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
-            TestPlayer.Spawn(level);
-            typeof(GameController).GetMethod("SetupMenus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.gameManager, null);
-            typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
+            LevelLoadsPlayerMenusAndHUD(level);
             // The scares the stage allows, its cooldown's base and the first cooldown, 5 s.
             SceneObjects.Set(level.scaresManager, "enabledScares", new List<Dollhouse.Mapgen.StageScareType> { Dollhouse.Mapgen.StageScareType.LightsFlicker });
             SceneObjects.Set(level.scaresManager, "coolDownTimeBase", 30f);
@@ -569,6 +559,15 @@ public class InGameMenusTests
         api.LevelFadeIn();
         Settle(api, GameState.InGame, "the level did not fade in");
         return api;
+    }
+
+    /// <summary>The level load's part: the map's settings, the player, the menus' data, then the HUD's setup.</summary>
+    private static void LevelLoadsPlayerMenusAndHUD(DollhouseAPI level)
+    {
+        level.mapgen.LoadMapSettings(level.levelSettings[0].mapgenSettings);
+        TestPlayer.Spawn(level);
+        typeof(GameController).GetMethod("SetupMenus", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.gameManager, null);
+        typeof(HUDController).GetMethod("OnLevelLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(level.UI.hudControls, null);
     }
 
     /// <summary>Runs until the state is reached and the menu transition has finished.</summary>
