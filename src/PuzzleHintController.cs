@@ -38,8 +38,7 @@ public class PuzzleHintController : MonoBehaviour
         // move back to the Interactive layer, where the player can interact with the hint.
         int interactiveLayer = LayerMask.NameToLayer("Interactive");
         base.gameObject.layer = interactiveLayer;
-        Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
-        foreach (Renderer renderer in componentsInChildren)
+        foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
         {
             renderer.gameObject.layer = interactiveLayer;
         }
@@ -59,8 +58,7 @@ public class PuzzleHintController : MonoBehaviour
         }
         int defaultLayer = LayerMask.NameToLayer("Default");
         base.gameObject.layer = defaultLayer;
-        Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
-        foreach (Renderer renderer in componentsInChildren)
+        foreach (Renderer renderer in GetComponentsInChildren<Renderer>())
         {
             renderer.gameObject.layer = defaultLayer;
         }

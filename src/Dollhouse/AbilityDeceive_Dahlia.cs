@@ -170,8 +170,8 @@ namespace Dollhouse
 			}
 			else if (!_api.gameManager.IsSinglePlayer && _api.localPlayerEntity != playerEntity)
 			{
-				IPlayerState state2 = _api.localPlayerEntity.GetState<IPlayerState>();
-				if (state2 != null && state2.killTarget == playerEntity)
+				IPlayerState localState = _api.localPlayerEntity.GetState<IPlayerState>();
+				if (localState != null && localState.killTarget == playerEntity)
 				{
 					_api.UI.hudDisplay.ShowTargetStatusEffect("AbilityDahlia", base.effectDuration, StatusEffectType.DIRECT_DISABLED);
 				}
@@ -179,8 +179,8 @@ namespace Dollhouse
 			if (playerEntity.isOwner)
 			{
 				// Only the owner spawns the networked decoy and stores it in the player state.
-				BoltEntity boltEntity = BoltNetwork.Instantiate(BoltPrefabs.PlayerDecoyPrefab, playerEntity.transform.position, playerEntity.transform.rotation);
-				SmartAIController aiController = boltEntity.GetComponent<SmartAIController>();
+				BoltEntity decoyEntity = BoltNetwork.Instantiate(BoltPrefabs.PlayerDecoyPrefab, playerEntity.transform.position, playerEntity.transform.rotation);
+				SmartAIController aiController = decoyEntity.GetComponent<SmartAIController>();
 				// isManni players give the decoy appearance ID 13 instead of their characterID.
 				if (state.isManni)
 				{
@@ -191,7 +191,7 @@ namespace Dollhouse
 					aiController.SetID(playerEntity, state.characterID, state.skinID);
 				}
 				aiController.ForceIdle();
-				state.invBottles.decoyEntity = boltEntity;
+				state.invBottles.decoyEntity = decoyEntity;
 			}
 			if (effectTrackingIenu != null)
 			{

@@ -120,13 +120,13 @@ namespace Dollhouse
 				// floor height y = 0.
 				Vector3 landing = hitInfo.point - playerCamera.transform.forward * 6f;
 				landing.y = 0f;
-				Mapgen.MapNode mapNode = _api.mapgen.GetMapNode(landing);
+				Mapgen.MapNode landingNode = _api.mapgen.GetMapNode(landing);
 				// If the landing node is unvisited (impassable), fall back to the centre of the doodle's own map
 				// node.
-				if (mapNode != null && mapNode.type == Mapgen.NodeType.Impassable)
+				if (landingNode != null && landingNode.type == Mapgen.NodeType.Impassable)
 				{
-					Mapgen.MapNode mapNode2 = _api.mapgen.GetMapNode(focusedDoodle[playerEntity].transform.position);
-					landing = _api.mapgen.MapSpaceToWorldSpace(mapNode2);
+					Mapgen.MapNode doodleNode = _api.mapgen.GetMapNode(focusedDoodle[playerEntity].transform.position);
+					landing = _api.mapgen.MapSpaceToWorldSpace(doodleNode);
 					landing.y = 0f;
 				}
 				playerEntity.transform.position = landing;

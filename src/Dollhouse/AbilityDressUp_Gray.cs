@@ -66,14 +66,14 @@ namespace Dollhouse
 				}
 				yield return new WaitForEndOfFrame();
 			}
-			foreach (BoltEntity allPlayerEntity2 in _api.multiplayer.allPlayerEntities)
+			foreach (BoltEntity allPlayerEntity in _api.multiplayer.allPlayerEntities)
 			{
-				if (allPlayerEntity2.hasControl)
+				if (allPlayerEntity.hasControl)
 				{
 					_api.UI.hudDisplay.HideTargetStatusEffect("AbilityGray");
 				}
-				IPlayerState state2 = playerEntity.GetState<IPlayerState>();
-				state2.disguiseID = -1;
+				IPlayerState state = playerEntity.GetState<IPlayerState>();
+				state.disguiseID = -1;
 			}
 			base.EffectOff(playerEntity);
 		}

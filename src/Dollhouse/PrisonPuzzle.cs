@@ -31,8 +31,7 @@ namespace Dollhouse
 
         private void Awake()
         {
-            Animator[] componentsInChildren = GetComponentsInChildren<Animator>();
-            foreach (Animator animator in componentsInChildren)
+            foreach (Animator animator in GetComponentsInChildren<Animator>())
             {
                 if (animator.enabled)
                 {

@@ -78,10 +78,10 @@ namespace Dollhouse
 
         public GameObject GetMasterKeyObject()
         {
-            MasterKeyController componentInChildren = GetComponentInChildren<MasterKeyController>(includeInactive: true);
-            if (componentInChildren != null)
+            MasterKeyController masterKey = GetComponentInChildren<MasterKeyController>(includeInactive: true);
+            if (masterKey != null)
             {
-                return componentInChildren.gameObject;
+                return masterKey.gameObject;
             }
             return null;
         }

@@ -942,13 +942,13 @@ namespace Dollhouse.AI
         {
             // The outline only shows while the player's own camera is inactive, which is when the
             // player is looking through a monster's view.
-            bool flag = !_api.localPlayer.playerCam.gameObject.activeSelf;
+            bool inMonsterView = !_api.localPlayer.playerCam.gameObject.activeSelf;
 
             //Cache here does not refresh in-time for this routine
             cachedLocalPlayerOutline = _api.localPlayerEntity.GetComponentInChildren<OutlineController>();
             if (cachedLocalPlayerOutline != null)
             {
-                if (flag)
+                if (inMonsterView)
                 {
                     cachedLocalPlayerOutline.Goto(target);
                 }
