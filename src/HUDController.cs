@@ -856,8 +856,8 @@ public class HUDController : MonoBehaviour
 		}
 		// Remaining charge is 1 - chargeUsedPercentage, eased through Coserp before display.
 		// Example: 25% used gives Coserp(0, 1, 0.75).
-		float y = Mathfx.Coserp(0f, 1f, 1f - state.invLens.chargeUsedPercentage);
-		view.UpdateCurrentFlashlightCharge(y, 1f);
+		float charge = Mathfx.Coserp(0f, 1f, 1f - state.invLens.chargeUsedPercentage);
+		view.UpdateCurrentFlashlightCharge(charge, 1f);
 		view.SetHealthPackCounter(state.invLens.numHealthpacks, state.invLens.maxHealthpacks);
 		view.UpdateTargetStatusEffect();
 		if (_api.mapgen.isFinalLevel)
@@ -1223,14 +1223,14 @@ public class HUDController : MonoBehaviour
 	{
 		if (view != null && _api.gameManager.t_debug.enableCheats)
 		{
-			float hUDAlpha = view.GetHUDAlpha();
+			float hudAlpha = view.GetHUDAlpha();
 			// Exact comparison: only fully shown or fully hidden alpha toggles; values in between
 			// are left alone.
-			if (hUDAlpha == 1f)
+			if (hudAlpha == 1f)
 			{
 				view.SetHUDAlpha(0f);
 			}
-			else if (hUDAlpha == 0f)
+			else if (hudAlpha == 0f)
 			{
 				view.SetHUDAlpha(1f);
 			}
