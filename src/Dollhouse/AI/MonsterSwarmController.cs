@@ -1351,7 +1351,7 @@ namespace Dollhouse.AI
                     StartCoroutine(SwapTo(focus));
                 }
             }
-            else if (curIndex < 0 || _api.multiplayer.nextRoundStartTime - BoltNetwork.ServerTime <= _api.multiplayer.roundGracePeriodDuration)
+            else if (_api.multiplayer.nextRoundStartTime - BoltNetwork.ServerTime <= _api.multiplayer.roundGracePeriodDuration)
             {
                 StartCoroutine(SwapTo(null));
             }
