@@ -1011,19 +1011,17 @@ public partial class GUIControllerV2 : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 		}
 		this.objectiveWrapper.alpha = 0f;
+		if (cleanup)
+		{
+			this.objectiveAnimIEnu = null;
+		}
 		// Runs after the fade-out: the queued objective starts via ShowTargetObjective, which
-		// replaces objectiveAnimIEnu. When cleanup is true the line below then sets that field to
-		// null, so the queued coroutine keeps running but is no longer tracked and a later
-		// StopCoroutine call will not reach it.
+		// replaces objectiveAnimIEnu, so a later StopCoroutine call reaches it.
 		if (this.objectiveQueue.Count > 0)
 		{
 			string target = this.objectiveQueue[0];
 			this.objectiveQueue.RemoveAt(0);
 			this.ShowTargetObjective(target);
-		}
-		if (cleanup)
-		{
-			this.objectiveAnimIEnu = null;
 		}
 		yield break;
 	}

@@ -471,6 +471,17 @@ public class InGameMenusTests
         EngineLoop.Run(60);
         Assert.Equal(api.local.GetStringValue("objective_findescape"), ((Text)SceneObjects.Get(hud, "objectiveText")).text);
         Assert.Equal(api.local.GetStringValue("hint_sprint").ToUpper(), ((TMPro.TextMeshProUGUI)SceneObjects.Get(hud, "hintMsgText")).text);
+        // An objective queued while the shown one is hidden follows it; clearing the objectives
+        // during its start stops it.
+        CanvasGroup objective = (CanvasGroup)SceneObjects.Get(hud, "objectiveWrapper");
+        hud.QueueObjective("exposeit");
+        hud.HideObjective();
+        Booted.RunUntil(() => objective.alpha == 0f, "the objective did not hide");
+        Booted.RunUntil(() => objective.alpha == 1f, "the queued objective did not start");
+        hud.ClearObjectives();
+        EngineLoop.Run(300);
+        Assert.Equal(0f, objective.alpha);
+        Assert.Equal(string.Empty, ((Text)SceneObjects.Get(hud, "objectiveText")).text);
     }
 
     [Fact]
