@@ -127,8 +127,6 @@ namespace Dollhouse
                     {
                         foreach (Rigidbody r in rigs)
                         {
-                            // These bodies stay kinematic; thawing later does not give them
-                            // physics back.
                             if (!r.isKinematic) r.isKinematic = true;
                         }
                     }
@@ -137,6 +135,10 @@ namespace Dollhouse
                 {
                     isFrozen = false;
                     entity.Freeze(false);
+                    if (usePhysics && rigs != null)
+                    {
+                        foreach (Rigidbody r in rigs) r.isKinematic = false;
+                    }
                 }
             }
         }

@@ -512,6 +512,27 @@ public class InGameMenusTests
     }
 
     [Fact]
+    public void AnIdlePickupFarFromThePlayersFreezesAndThawsWithItsPhysicsWhenOneComesNear()
+    {
+        DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level => TestPlayer.Spawn(level));
+        // The level load marks the level loaded after its fade-in.
+        SceneObjects.Set(api.gameManager, "_levelLoaded", true);
+        SceneObjects.Set(api.features, "_freezeFarEntities", true);
+        GameObject prefab = new GameObject("Pickup");
+        prefab.SetActive(false);
+        prefab.AddComponent<Rigidbody>().useGravity = false;
+        prefab.AddComponent<Dollhouse.PickupOptimizer>();
+        BoltEntity pickup = BoltNetwork.Instantiate(prefab, new Vector3(1000f, 0f, 0f), Quaternion.identity);
+        Rigidbody body = pickup.GetComponent<Rigidbody>();
+        Booted.RunUntil(() => pickup.isFrozen && body.isKinematic, "the far pickup did not freeze", 1200);
+
+        pickup.transform.position = api.localPlayerEntity.transform.position;
+        EngineLoop.Run(2);
+        Assert.False(pickup.isFrozen);
+        Assert.False(body.isKinematic);
+    }
+
+    [Fact]
     public void OnceTheScareCooldownRunsOutTheLevelsLightsFlicker()
     {
         DollhouseAPI api = InLevel(Booted.NewSaveFolder(), level =>
