@@ -66,8 +66,9 @@ public static partial class Launcher
     /// <summary>
     /// The theatre. The library page: the grid section with six movie slots (a slot's thumbnail is
     /// its button), the page buttons (previous, next), the filter (its default) with a label for
-    /// each filter. The movie page: the controls (play/pause, its default; edit; delete), the
-    /// favourite button with its labels (off, on), and a back button that also ends the movie.
+    /// each filter. The movie page: the poster, the controls (play/pause, its default; edit;
+    /// delete), the favourite button with its labels (off, on), and a back button that also ends
+    /// the movie.
     /// The edit page: the title input (its default) and the submit button. The thumbnails atlas
     /// as a few blank sprites, indexed by thumbnail id.
     /// </summary>
@@ -95,6 +96,7 @@ public static partial class Launcher
         SceneObjects.Set(menu, "theatreGridFilterText", scene.Children<Text>(library.defaultSelected, "FilterText", Enum.GetValues(typeof(MoviesFilter)).Length));
 
         MenuPagesInfo theatre = MenuPage(menu, MenuPagesID.THEATRE);
+        SceneObjects.Set(menu, "theatrePosterImage", scene.Child<Image>(theatre.centerSection.gameObject, "Poster"));
         Button play = (Button)theatre.defaultSelected;
         Button edit = scene.Child<Button>(theatre.centerSection.gameObject, "Edit");
         Button delete = scene.Child<Button>(theatre.centerSection.gameObject, "Delete");

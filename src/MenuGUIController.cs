@@ -1479,7 +1479,13 @@ public class MenuGUIController : MonoBehaviour {
                 }
 
                 if(theatrePosterImage != null) {
-                    theatrePosterImage.sprite = thumbnailsSprites[theatreCurMovie.thumbnailID];
+                    if(theatreCurMovie.thumbnailID < thumbnailsSprites.Length) {
+                        theatrePosterImage.sprite = thumbnailsSprites[theatreCurMovie.thumbnailID];
+                    } else if(thumbnailsSprites.Length > 0) {
+                        theatrePosterImage.sprite = thumbnailsSprites[0];
+                    } else {
+                        theatrePosterImage.sprite = null;
+                    }
                 }
 
                 if(theatreFilmName != null) {

@@ -204,6 +204,8 @@ public class MenuPagesTests
             movie.killableTypes = new KillableCharType[0];
             movie.transitions = new MovieTransitions[0];
             movie.cutPositions = new MovieCutPositions[0];
+            // A thumbnail id past the thumbnails atlas.
+            movie.thumbnailID = 9;
             api.saveWrapper.movies.Add(movie);
         }
         ProgressDataManager.SavePlayerProgressData(api.saveWrapper);
@@ -225,6 +227,7 @@ public class MenuPagesTests
 
         Click(grid[1].thumbnail.GetComponent<Button>());
         Assert.Equal("THEATRE", menu.CurrentMenu());
+        Assert.Same(((Sprite[])SceneObjects.Get(menu, "thumbnailsSprites"))[0], ((Image)SceneObjects.Get(menu, "theatrePosterImage")).sprite);
         Click((Button)MainMenuTests.Page(menu, MenuPagesID.THEATRE).defaultSelected);
         Assert.Equal(Color.white, ((Text)SceneObjects.Get(menu, "theatrePauseText")).color);
         Click(MainMenuTests.Button(menu, MenuPagesID.THEATRE, "Favourite"));
