@@ -18,12 +18,12 @@ namespace Dollhouse.Mapgen {
             MapNodeModelController mapNodeModelController = this.GetComponentInParent<MapNodeModelController>();
             if (mapNodeModelController) {
                 mapNodeModelController.RegisterPickupSpot(this);
-            }
 
-            // Reparenting keeps the spot with the node model; localScale is reset to one so the
-            // node's scale is not compounded onto this transform.
-            transform.SetParent(mapNodeModelController.transform);
-            transform.localScale = Vector3.one;
+                // Reparenting keeps the spot with the node model; localScale is reset to one so the
+                // node's scale is not compounded onto this transform.
+                transform.SetParent(mapNodeModelController.transform);
+                transform.localScale = Vector3.one;
+            }
 
             DollhouseAPI _api = Singleton<DollhouseAPI>.Instance;
             // When mapgen settings override generation, the type is left at its default rather
