@@ -46,10 +46,10 @@ namespace Dollhouse
 																				  KillableCharType.Rose
 			};
 			if (!Singleton<DollhouseAPI>.Instance.gameManager.IsSinglePlayer) {
-				// Multiplayer splits recordings evenly across all seven characters; the remainder
-				// from integer division is not assigned, so for example 20 recordings give 2 each
-				// and only 14 in total.
-				int numPerChar = totalRecs / characterList.Count;
+				// Multiplayer splits recordings across all seven characters, rounding up and giving
+				// the last characters what is left, so for example 20 recordings give 3 each to the
+				// first six and 2 to the seventh.
+				int numPerChar = Mathf.CeilToInt((float)totalRecs / characterList.Count);
 
 				int totalAdded = 0;
                 foreach (KillableCharType character in characterList)
@@ -68,6 +68,7 @@ namespace Dollhouse
 						}
                         // Throws if a character has fewer recordings than requested.
                         recordings.AddRange(Helpers.Shuffle(availableRecs.recordings).GetRange(0, numPerChar));
+                        totalAdded += numPerChar;
                     }
                 }
 
